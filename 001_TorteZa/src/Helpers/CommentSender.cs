@@ -1,0 +1,116 @@
+using Newtonsoft.Json.Linq;
+using System;
+using System.Collections.Generic;
+using TorteZa.DAL;
+using Xamarin.Forms;
+
+namespace TorteZa.Helpers
+{
+    /// <summary>
+    /// Same one-at-a-time queue as MessageSender, for photo comments.
+    /// </summary>
+    public class CommentSender
+    {
+        private static readonly object lockObject = new object();
+
+        public static Dictionary<string, string> new2old = new Dictionary<string, string>();
+
+        private static readonly Queue<CommentInQueue> q = new Queue<CommentInQueue>();
+
+        public static void Send(string photoId, string msg, string dt)
+        {
+            bool isProcessRequired = false;
+
+            lock (lockObject)
+            {
+                if (q.Count == 0)
+                {
+                    isProcessRequired = true;
+                }
+                q.Enqueue(new CommentInQueue() { photoId = photoId, msg = msg, dt = dt });
+            }
+
+            // Only an empty-to-nonempty change starts the chain; there is no idle restart here,
+            // unlike MessageSender.
+            if (isProcessRequired)
+            {
+                Device.StartTimer(new TimeSpan(0, 0, 0, 0, 100), () =>
+                {
+                    return ProcessQ();
+                });
+            }
+        }
+
+        private static bool isWaitingCallback = false;
+
+        private static bool ProcessQ()
+        {
+            lock (lockObject)
+            {
+                if (isWaitingCallback)
+                {
+                    return true;
+                }
+
+                // The head stays queued until a reply parses, so a timeout resends the same
+                // comment.
+                CommentInQueue itemToProcess = q.Peek();
+                isWaitingCallback = true;
+                CommentDAL.SendComment(SendCommentCallback, itemToProcess.msg, itemToProcess.photoId);
+                return false;
+            }
+        }
+
+        private static void SendCommentCallback(string callbackResult)
+        {
+            lock (lockObject)
+            {
+                isWaitingCallback = false;
+
+                // On timeout, warns and retries after 10 seconds.
+                if (callbackResult.Equals("timeout"))
+                {
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        DependencyService.Get<Plugin.Toasts.IToastNotificator>().Notify(new Plugin.Toasts.NotificationOptions { Title = "Предупреждение", Description = "Связь отсутствует", IsClickable = false });
+                    });
+
+                    if (q.Count > 0)
+                    {
+                        Device.StartTimer(new TimeSpan(0, 0, 10), () =>
+                        {
+                            return ProcessQ();
+                        });
+                    }
+
+                    return;
+                }
+
+                JObject callbackResultPrepared = JObject.Parse(callbackResult);
+
+                CommentInQueue itemProcessed = q.Dequeue();
+                // The key is the reply's Text plus Date, which Comment uses to rebuild the local
+                // temp id.
+                new2old[(string)callbackResultPrepared["Text"] + (string)callbackResultPrepared["Date"]] = itemProcessed.msg + itemProcessed.dt;
+
+                MessagingCenter.Send(ViewModels.CommonPages.MenuViewModel2.getMenu(), "CommentWasSent", callbackResultPrepared);
+
+
+                if (q.Count > 0)
+                {
+                    Device.StartTimer(new TimeSpan(0, 0, 0, 0, 100), () =>
+                    {
+                        return ProcessQ();
+                    });
+                }
+            }
+        }
+    }
+
+    class CommentInQueue
+    {
+        public string photoId;
+        public string msg;
+        public string dt;
+    }
+}

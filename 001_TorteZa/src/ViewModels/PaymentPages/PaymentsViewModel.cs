@@ -1,0 +1,9 @@
+namespace TorteZa.ViewModels.PaymentPages
+{
+    public class PaymentsViewModel : BaseViewModel
+    {
+        public PaymentsViewModel()
+        {
+        }
+    }
+}

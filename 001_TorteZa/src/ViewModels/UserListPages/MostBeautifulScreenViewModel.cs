@@ -1,0 +1,300 @@
+namespace TorteZa.ViewModels.UserListPages
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using System.Windows.Input;
+
+    using Newtonsoft.Json.Linq;
+
+    using TorteZa.DAL;
+    using TorteZa.Helpers;
+    using TorteZa.Interfaces;
+    using TorteZa.Models;
+    using TorteZa.ViewModels.UserPagePages;
+    using TorteZa.Views.MainPages2;
+    using TorteZa.Views.UserListPages;
+
+    using Xamarin.Forms;
+
+    /// <summary>
+    /// "Most beautiful" screen. The server returns separate Guys and Girls arrays, and the callback
+    /// merges them into one list.
+    /// </summary>
+    class MostBeautifulScreenViewModel : BaseViewModel, ITitle
+    {
+        static readonly object lockObject = new object();
+
+        private static MostBeautifulScreenViewModel mbvm;
+
+        private bool _isLoading;
+
+        List<UserV1> loadedUsers = new List<UserV1>();
+
+        private ICommand _menuCommand;
+        private ICommand _searchResultMoreCommand;
+
+        private int currentPage;
+
+        HashSet<int> repeatedIds = new HashSet<int>();
+
+        bool IsDataLoading = false;
+
+
+        /// <summary>
+        /// The constructor loads from the app cache when it can. Otherwise it requests the first
+        /// page.
+        /// </summary>
+        MostBeautifulScreenViewModel()
+        {
+            MessagingCenter.Subscribe<SearchResultScreenPage2, UserV1>(
+                this,
+                "PersonWasTapped",
+                (sender, person) =>
+                {
+                    if (sender.BindingContext == this)
+                    {
+                        this.pushDetailScreen(person);
+                    }
+                },
+                null);
+
+            this._menuCommand = new Command(this.RunMenu, () => this.CanRunMenu);
+
+            this._searchResultMoreCommand = new Command(this.RunSearchResultMore, () => this.CanRunSearchResultMore);
+
+            if (UserDAL.CurrentUserId > 0)
+            {
+                if (AppDataContext.Instatce.BeautifulUsers != null)
+                {
+                    LoadedUsers = AppDataContext.Instatce.BeautifulUsers;
+                    return;
+                }
+
+                currentPage = 0;
+
+                // Page 0 is requested and currentPage becomes 1, so the next scroll asks for page
+                // 1.
+                UserDAL.GetBeautyUsersAsync(this.SearchUsersCallback, false, false, this.currentPage++);
+            }
+
+        }
+
+        public bool CanRunMenu
+        {
+            get
+            {
+                return true;
+            }
+        }
+        
+        public bool CanRunSearchResultMore
+        {
+            get
+            {
+                return true;
+            }
+        }
+
+        public bool IsLoading
+        {
+            get
+            {
+                return _isLoading;
+            }
+            set
+            {
+                _isLoading = value;
+                OnPropertyChanged();
+            }
+        }
+
+        public List<UserV1> LoadedUsers
+        {
+            get
+            {
+                return loadedUsers;
+            }
+            set
+            {
+                if (loadedUsers == value)
+                {
+                    return;
+                }
+
+                loadedUsers = value;
+
+                AppDataContext.Instatce.BeautifulUsers = value.ToList();
+
+                Device.BeginInvokeOnMainThread(() => { this.OnPropertyChanged(); });
+            }
+        }
+
+        public ICommand MenuCommand
+        {
+            get
+            {
+                return this._menuCommand;
+            }
+            set
+            {
+                if (this._menuCommand == value)
+                {
+                    return;
+                }
+                this._menuCommand = value;
+                this.OnPropertyChanged();
+            }
+        }
+
+        public ICommand SearchResultMoreCommand
+        {
+            get
+            {
+                return this._searchResultMoreCommand;
+            }
+            set
+            {
+                if (this._searchResultMoreCommand == value)
+                {
+                    return;
+                }
+                this._searchResultMoreCommand = value;
+                this.OnPropertyChanged();
+            }
+        }
+
+        public static MostBeautifulScreenViewModel getScreen()
+        {
+            if (mbvm == null)
+            {
+                mbvm = new MostBeautifulScreenViewModel();
+            }
+            else
+            {
+                // Later visits clear the list and ids, then show the cache or refetch.
+                mbvm.reparent();
+            }
+
+            GetScreenParameter = null;
+            return mbvm;
+        }
+
+        void reparent()
+        {
+            // currentPage is not reset here, only when a fresh request is made below.
+            this.loadedUsers.Clear();
+            this.repeatedIds.Clear();
+
+            if (UserDAL.CurrentUserId > 0)
+            {
+                if (AppDataContext.Instatce.BeautifulUsers != null)
+                {
+                    LoadedUsers = AppDataContext.Instatce.BeautifulUsers;
+                    return;
+                }
+
+                currentPage = 0;
+
+                UserDAL.GetBeautyUsersAsync(this.SearchUsersCallback, false, false, this.currentPage++);
+            }
+        }
+
+        public override void RunSearchResultMore()
+        {
+            // This is a double check around the static lock, so only one page request runs at a
+            // time.
+            if (UserDAL.CurrentUserId > 0 && !IsDataLoading)
+            {
+                lock (lockObject)
+                {
+                    if (!IsDataLoading)
+                    {
+                        IsDataLoading = true;
+                        IsLoading = true;
+
+                        UserDAL.GetBeautyUsersAsync(this.SearchUsersCallback, false, false, this.currentPage++);
+                    }
+                }
+            }
+        }
+
+        public void pushDetailScreen(UserV1 person)
+        {
+            Navigation.NavigateTo(PersonScreenViewModel.getScreen(person), this.GetType());
+        }
+
+        public void RunMenu()
+        {
+            Navigation.ShowMenu();
+            MessagingCenter.Send(this, "MenuWasRun");
+        }
+
+        void SearchUsersCallback(string jsonResult)
+        {
+            lock (lockObject)
+            {
+                if (jsonResult != null)
+                {
+                    if (loadedUsers.Count == 1 && loadedUsers[0].Id == 0)
+                    {
+                        loadedUsers.RemoveAt(0);
+                    }
+
+                    // Both arrays are read from the same response object, under the "Guys" and
+                    // "Girls" keys.
+                    var respons_g = (JArray)JObject.Parse(jsonResult)["Guys"];
+                    var respons_p = (JArray)JObject.Parse(jsonResult)["Girls"];
+
+                    // The lists are interleaved two at a time, Girls first. Index is (i/4)*2 +
+                    // i%2, so i = 0..7 gives Girls 0, Girls 1, Guys 0, Guys 1, Girls 2, Girls 3,
+                    // Guys 2, Guys 3. The loop runs twice the shorter length. With 3 girls and 5
+                    // guys it runs 6 steps, so guys 2 to 4 are never shown.
+                    for (int i = 0; i < Math.Min(respons_g.Count, respons_p.Count) * 2; i++)
+                    {
+                        var respons = i % 4 < 2 ? respons_p : respons_g;
+
+                        int iii = i / 4;
+
+                        int jjj = i % 2;
+
+                        int iiii = iii * 2 + jjj;
+
+                        // The index can pass the end of the shorter array. For example, with 3
+                        // girls, i = 5 asks for Girls 3, which is skipped here.
+                        if (iiii < respons.Count)
+                        {
+                            var person = new UserV1((JObject)respons[iiii]);
+
+                            // Ids already shown are skipped, across pages and across both arrays.
+                            if (!this.repeatedIds.Contains(person.Id))
+                            {
+                                this.loadedUsers.Add(person);
+                                this.repeatedIds.Add(person.Id);
+                            }
+                        }
+                    }
+                }
+                else
+                {
+                    this.LoadedUsers = new List<UserV1> { new UserV1() };
+                }
+
+                // A new list reference is needed to get past the setter's equality check and
+                // notify the view.
+                this.LoadedUsers = this.loadedUsers.ToList();
+
+                this.IsLoading = false;
+                this.IsDataLoading = false;
+            }
+        }
+
+        public override string Title
+        {
+            get
+            {
+                return "Самые красивые";
+            }
+        }
+    }
+}

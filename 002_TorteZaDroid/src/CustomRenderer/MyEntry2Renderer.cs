@@ -1,0 +1,94 @@
+using System;
+using Android.Content;
+using Android.Graphics;
+using Android.Text;
+using Android.Views;
+using Android.Widget;
+using TorteZa.AlertResponders;
+using TorteZa.Controls;
+using TorteZa.Droid.CustomRenderer;
+using TorteZa.Helpers;
+using TorteZa.Plugins.Paginator;
+using TorteZa.ViewModels;
+using TorteZa.ViewModels.ChatPages;
+using TorteZa.Views;
+using TorteZa.Views._Cells_CVC;
+using TorteZa.Views._Shared;
+using TorteZa.Web.API;
+using Color = Android.Graphics.Color;
+using Stream = System.IO.Stream;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+
+namespace TorteZa.Droid.CustomRenderer
+{
+    /// <summary>
+    /// Entry renderer that styles the text field and reports keyboard height to the MyEntry2
+    /// element.
+    /// </summary>
+    public class MyEntry2Renderer : EntryRenderer
+    {
+        protected override void OnElementChanged(ElementChangedEventArgs<Entry> e)
+        {
+            base.OnElementChanged(e); // always invoke base first
+
+            // do your customizations here           
+            if (Control == null) {
+                return;
+            }
+
+            this.SetBackgroundResource(Resource.Drawable.RoundBlackWhiteBack);
+            // Element must be a MyEntry2, otherwise this cast throws.
+            var myE = (MyEntry2) Element;
+            Control.SetBackgroundColor(new Android.Graphics.Color((int) (Element.BackgroundColor.R * 255), (int) (Element.BackgroundColor.G * 255), (int) (Element.BackgroundColor.B * 255)));
+            Control.SetTextColor(new Android.Graphics.Color((int) (myE.TextColor.R * 255), (int) (myE.TextColor.G * 255), (int) (myE.TextColor.B * 255)));
+            Control.TextSize = myE.FontSize;
+            Control.SetHintTextColor(Android.Graphics.Color.Gray);
+            Control.SetPadding(12,0,0,0);
+            // The layout listener is only added when the control sits inside an EditorRenderer.
+            var myEditorRender = Control.Parent as EditorRenderer;
+            if( myEditorRender != null ) myEditorRender.ViewTreeObserver.GlobalLayout += myEditorRender_LayoutChange;
+        }
+
+        /// <summary>
+        /// Static, so all entries share one last height; a change seen by one entry is not reported
+        /// again by another.
+        /// </summary>
+        private static int lastKeyboardHeight = 0;
+
+        private void myEditorRender_LayoutChange(object sender, System.EventArgs e) {
+            try {
+                Android.Graphics.Rect r = new Android.Graphics.Rect();
+                var myEditorRender = Control.Parent as EditorRenderer;
+                if (myEditorRender == null) {
+                    return;
+                }
+
+                if (!myEditorRender.CanResolveLayoutDirection()) {
+                    return;
+                }
+                myEditorRender.GetWindowVisibleDisplayFrame(r);
+
+                var screenHeight = myEditorRender.RootView.Height;
+                // Keyboard height is the root height minus the visible frame, e.g. 1920 - 1200
+                // gives 720.
+                var keyboardHeight = screenHeight - (r.Bottom - r.Top);
+
+                var myE = ((MyEntry2)Element);
+
+                // fire listeners only when height changes
+                if ((lastKeyboardHeight != keyboardHeight)) {
+                    lastKeyboardHeight = keyboardHeight;
+                    myE.FireKeyboardHeightCounted(keyboardHeight, screenHeight, keyboardHeight > screenHeight / 3);
+                    // A keyboard counts as shown when it covers more than a third of the screen,
+                    // e.g. 720 > 640 for a 1920 screen.
+                    if (keyboardHeight > screenHeight / 3) {
+                        this.Control.MoveCursorToVisibleOffset();
+                    }
+                }
+            }
+            catch {
+            }
+        }
+    }
+}
