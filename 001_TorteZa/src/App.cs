@@ -2,12 +2,10 @@ namespace TorteZa
 {
 	using System;
 
-	using Rg.Plugins.Popup.Events;
 
 	using SQLite;
 
 	using TorteZa.Data;
-	using TorteZa.Service;
 	using TorteZa.Views;
 	using TorteZa.Views.ChatPages;
 	using TorteZa.Views.CommonPages;
@@ -16,7 +14,6 @@ namespace TorteZa
 	using TorteZa.Views.UserListPages;
 	using TorteZa.Views.UserPages;
 	using Syncfusion.SfAutoComplete.XForms;
-	using Syncfusion.SfRangeSlider.XForms;
 	using Xamarin.Forms;
 
 	/// <summary>

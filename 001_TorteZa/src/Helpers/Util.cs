@@ -1,5 +1,4 @@
 using System;
-using CBDAPI;
 using Xamarin.Forms;
 using System.Security.Cryptography;
 using System.Text;
@@ -49,7 +48,7 @@ namespace TorteZa.Helpers
         /// </summary>
         public static string SCrc(string sCrcBase)
         { 
-           MD5CryptoServiceProvider x = new MD5CryptoServiceProvider();
+           MD5 x = MD5.Create();
            byte[] bs = System.Text.Encoding.UTF8.GetBytes(sCrcBase);
            bs = x.ComputeHash(bs);
            StringBuilder s = new StringBuilder();
@@ -82,8 +81,5 @@ namespace TorteZa.Helpers
 
             return for5;
         }
-    }
-    public class MD5CryptoServiceProvider:MD5
-    {
     }
 }

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using Newtonsoft.Json.Linq;
 using TorteZa.Helpers;
-using TorteZa.Resources;
 using Xamarin.Forms;
 
 namespace TorteZa.Models

@@ -1,17 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Syncfusion.SfRangeSlider.XForms;
 using TorteZa.Helpers;
 using TorteZa.Helpers.Converters;
-using TorteZa.Resources.localization;
-using TorteZa.ViewModels.BasePages;
-using TorteZa.ViewModels.TestPages;
 using TorteZa.Views._Shared;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using static TorteZa.Constant;
-using TorteZa.Elements;
 using TorteZa.Interfaces;
 using TorteZa.Interfaces.Services;
 using TorteZa.ViewModels;
@@ -19,7 +14,6 @@ using TorteZa.ViewModels.ChatPages;
 using TorteZa.ViewModels.CommonPages;
 using TorteZa.ViewModels.GiftPages;
 using TorteZa.ViewModels.UserPagePages;
-using TorteZa.ViewModels.VotePages;
 using TorteZa.Views._ListViews;
 
 namespace TorteZa.Views
@@ -31,7 +25,7 @@ namespace TorteZa.Views
 
         public BoxView bxTopBorder = new BoxView {WidthRequest = 0, HeightRequest = 0};
         public Image imgIsOnline = new Image
-            {Source = ImageSource.FromResource("TorteZa.Images.Onlain.png", null)};
+            {Source = ImageSource.FromResource("TorteZa.Images.Onlain.png")};
 
         public MyLabel LblNameControl = new MyLabel();
         public MyLabelBold LblTitleCity = new MyLabelBold {TextColor = Color.Black};
@@ -154,7 +148,7 @@ namespace TorteZa.Views
                         Padding = new Thickness(delta, delta, delta, delta),
                         Content = new Image
                         {
-                            Source = ImageSource.FromResource("TorteZa.Images.icons.menu.png", null),
+                            Source = ImageSource.FromResource("TorteZa.Images.icons.menu.png"),
                             HeightRequest = 2 * delta
                         }
                     }
@@ -179,12 +173,12 @@ namespace TorteZa.Views
                 _rltBan = new RelativeLayout {BackgroundColor = Color.White, IsVisible = false};
 
                 var isBanned = ((IFavoriteContainer) BindingContext).IsBanned;
-                var imgBanuserIcon = new Image {Source = ImageSource.FromResource("TorteZa.Images.icons.user_complain.png", null)};
+                var imgBanuserIcon = new Image {Source = ImageSource.FromResource("TorteZa.Images.icons.user_complain.png")};
                 imgBanuser = new Image
                 {
                     Source = isBanned
-                        ? ImageSource.FromResource("TorteZa.Images.icons.user_unban.png", null)
-                        : ImageSource.FromResource("TorteZa.Images.icons.user_ban.png", null)
+                        ? ImageSource.FromResource("TorteZa.Images.icons.user_unban.png")
+                        : ImageSource.FromResource("TorteZa.Images.icons.user_ban.png")
                 };
                 var btn2Lbl = new MyLabel {TextColor = Color.Black, Text = "Пожаловаться"};
                 lblBanuser = new MyLabel
@@ -374,8 +368,8 @@ namespace TorteZa.Views
                 {
                     var isFavorite = ((IFavoriteContainer) BindingContext).IsFavorite;
                     imgFavorite.Source = isFavorite
-                        ? ImageSource.FromResource("TorteZa.Images.icons.favorite.png", null)
-                        : ImageSource.FromResource("TorteZa.Images.icons.FavoriteNotActive.png", null);
+                        ? ImageSource.FromResource("TorteZa.Images.icons.favorite.png")
+                        : ImageSource.FromResource("TorteZa.Images.icons.FavoriteNotActive.png");
                 }
                 return;
             }
@@ -588,8 +582,8 @@ namespace TorteZa.Views
             var f = ((IFavoriteContainer) BindingContext).IsFavorite;
             ((IFavoriteContainer) BindingContext).RunAddRemoveFavorites();
             imgFavorite.Source = (!f)
-                ? ImageSource.FromResource("TorteZa.Images.icons.favorite.png", null)
-                : ImageSource.FromResource("TorteZa.Images.icons.FavoriteNotActive.png", null);
+                ? ImageSource.FromResource("TorteZa.Images.icons.favorite.png")
+                : ImageSource.FromResource("TorteZa.Images.icons.FavoriteNotActive.png");
         }
     }
 }

@@ -11,7 +11,6 @@ using TorteZa.DAL;
 using TorteZa.Global.Location;
 using TorteZa.Helpers;
 using TorteZa.Models;
-using TorteZa.Views.Common;
 using TorteZa.Views.CommonPages;
 using TorteZa.ViewModels.UserListPages;
 using TorteZa.ViewModels.UserPagePages;

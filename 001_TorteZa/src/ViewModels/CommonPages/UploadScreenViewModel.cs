@@ -4,7 +4,6 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using TorteZa.Config;
 using TorteZa.DAL;
 using TorteZa.ViewModels.UserPagePages;
 using Xamarin.Forms;

@@ -88,16 +88,16 @@ namespace TorteZa.ViewModels.CommonPages
                         // A photo still in moderation shows the moderation placeholder instead of
                         // the stored image.
                         if (photo.Contains("no_photo_moderation.png"))
-                            link = TorteZa.Config.Constant.ImagePathNoPhotoModeration(isFemale);
+                            link = TorteZa.Constant.ImagePathNoPhotoModeration(isFemale);
                         else
                             link = ImageHelper.GetImageUri160(photo);
                     }
                     else
-                        link = TorteZa.Config.Constant.ImagePathNoPhoto(isFemale);
+                        link = TorteZa.Constant.ImagePathNoPhoto(isFemale);
                 }
                 else
                 {
-                    link = TorteZa.Config.Constant.ImagePathNoPhoto(false);
+                    link = TorteZa.Constant.ImagePathNoPhoto(false);
                 }
 
                 return new System.Uri(link);

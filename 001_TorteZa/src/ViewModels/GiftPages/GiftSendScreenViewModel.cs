@@ -9,9 +9,7 @@ using TorteZa.Helpers;
 using TorteZa.Interfaces;
 using TorteZa.Models;
 using TorteZa.Models.PageModels;
-using TorteZa.ViewModels.Components;
 using TorteZa.ViewModels.PaymentPages;
-using TorteZa.ViewModels.Popups;
 using TorteZa.ViewModels.UserPagePages;
 using Xamarin.Forms;
 
@@ -103,12 +101,12 @@ namespace TorteZa.ViewModels.GiftPages
 
     public ImageSource GiftFilePath
     {
-      get { return ImageSource.FromResource("TorteZa.Images.Gifts.g" + GiftId + ".png", null); }
+      get { return ImageSource.FromResource("TorteZa.Images.Gifts.g" + GiftId + ".png"); }
     }
 
     public ImageSource GiftFilePathBig
     {
-      get { return ImageSource.FromResource("TorteZa.Images.Gifts.b" + GiftId + "_large.png", null); }
+      get { return ImageSource.FromResource("TorteZa.Images.Gifts.b" + GiftId + "_large.png"); }
     }
 
     public ICommand GiftSendCommand

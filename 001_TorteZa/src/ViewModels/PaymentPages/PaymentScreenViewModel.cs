@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Windows.Input;
 using TorteZa.DAL;
-using TorteZa.Enums;
 using TorteZa.Helpers;
 using TorteZa.Interfaces;
 using TorteZa.Models;

@@ -12,7 +12,6 @@ namespace TorteZa.ViewModels.UserListPages
     using TorteZa.Interfaces;
     using TorteZa.Models;
     using TorteZa.ViewModels.UserPagePages;
-    using TorteZa.Views.MainPages2;
     using TorteZa.Views.UserListPages;
 
     using Xamarin.Forms;

@@ -4,7 +4,6 @@ namespace TorteZa.ViewModels.UserListPages
     using System.Collections.Generic;
     using System.Linq;
     using System.Resources;
-    using System.Windows;
     using System.Windows.Input;
 
     using Newtonsoft.Json.Linq;
@@ -15,7 +14,6 @@ namespace TorteZa.ViewModels.UserListPages
     using TorteZa.Models;
     using TorteZa.ViewModels.UserPagePages;
     using TorteZa.Views;
-    using TorteZa.Views.MainPages2;
     using TorteZa.Views.UserListPages;
 
     using Xamarin.Forms;

@@ -7,7 +7,6 @@ using TorteZa.DAL;
 using TorteZa.Helpers;
 using TorteZa.Models;
 using TorteZa.ViewModels.UserPagePages;
-using TorteZa.Views.BasePages.Menu;
 using TorteZa.Views.UserListPages;
 using Xamarin.Forms;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
 using TorteZa.DAL;
-using TorteZa.DAL.Services;
 using TorteZa.Interfaces;
 using TorteZa.Models;
 using TorteZa.ViewModels.UserPagePages;

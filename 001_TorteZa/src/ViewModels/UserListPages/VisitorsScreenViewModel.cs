@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows.Input;
 using Newtonsoft.Json.Linq;
 using TorteZa.DAL;
-using TorteZa.Enums;
 using TorteZa.Interfaces;
 using TorteZa.Models;
 using TorteZa.Views.UserListPages;

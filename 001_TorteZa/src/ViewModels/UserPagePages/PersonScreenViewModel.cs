@@ -5,7 +5,6 @@ using TorteZa.ViewModels.UserPagePages;
 using TorteZa.Models;
 using TorteZa.ViewModels.ChatPages;
 using TorteZa.Models.ElraTor;
-using TorteZa.Behaviors;
 using TorteZa.ViewModels.CommonPages;
 using TorteZa.DAL;
 using static TorteZa.Data.TorteZaDatabase;

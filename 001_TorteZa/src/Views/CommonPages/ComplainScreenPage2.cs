@@ -5,7 +5,6 @@ using Plugin.Media.Abstractions;
 using Plugin.Media;
 using TorteZa.Helpers;
 using TorteZa.ViewModels;
-using TorteZa.Services;
 using TorteZa.Models;
 using XLabs.Forms.Controls;
 using XLabs;

@@ -1,14 +1,10 @@
 using System.Collections.Generic;
 using TorteZa.ViewModels.CommonPages;
 using Xamarin.Forms;
-using TorteZa.Services;
 using TorteZa.ViewModels;
-using TorteZa.Models.Services;
 using XLabs.Platform.Services.Geolocation;
 using XLabs.Ioc;
-using TorteZa.Services.DataServices;
 using TorteZa.Views._Shared;
-using TorteZa.Services.Base;
 using Newtonsoft.Json;
 using System.Net.Http;
 using System.Net.Http.Headers;

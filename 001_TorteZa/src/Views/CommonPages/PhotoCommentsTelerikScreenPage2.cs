@@ -58,7 +58,7 @@ namespace TorteZa.Views.CommonPages
                             Padding = new Thickness(0,0,0,0),
                             Content = new Image
                             {
-                                Source = ImageSource.FromResource("TorteZa.Images.icons.send.png",null),
+                                Source = ImageSource.FromResource("TorteZa.Images.icons.send.png"),
                                 Aspect = Aspect.AspectFill
                             },
                             VerticalOptions = LayoutOptions.Center,

@@ -10,8 +10,6 @@ using TorteZa.Views._ListViews;
 using TorteZa.DAL;
 using TorteZa.Interfaces.Services;
 using XLabs.Forms.Controls;
-using Rg.Plugins.Popup.Pages;
-using XLabs.Forms.Mvvm;
 
 namespace TorteZa.Views.CommonPages
 {
@@ -81,7 +79,7 @@ namespace TorteZa.Views.CommonPages
             {
                 if (_slCommentsControls == null)
                 {
-                    var CommentsImageSource = ImageSource.FromResource("TorteZa.Images.icons.cooment_new.png", null);
+                    var CommentsImageSource = ImageSource.FromResource("TorteZa.Images.icons.cooment_new.png");
                     _cbtnComments = new ContentButton{ Content = new Image {
                         VerticalOptions = LayoutOptions.Center,
                         Source = CommentsImageSource,
@@ -103,7 +101,7 @@ namespace TorteZa.Views.CommonPages
             {
                 if (_slPhotoIndexer == null)
                 {
-                    var PhotoCountImageSource = ImageSource.FromResource("TorteZa.Images.FotoVMenu.png", null);
+                    var PhotoCountImageSource = ImageSource.FromResource("TorteZa.Images.FotoVMenu.png");
                     _labelPhotoCountControl = new Label{ TextColor = Color.White };
                     _labelPhotoCountControl.SetBinding(Label.TextProperty, "PhotoNumber");
                     var slPhotoCount = new StackLayout
@@ -190,21 +188,21 @@ namespace TorteZa.Views.CommonPages
                             HeightRequest = squareSize - 5 ,
                             Padding = new Thickness (0.0, 0.0, 0.0, 0.0),
                         };
-                        ((Image)btnRating1.Content).Source = ImageSource.FromResource("TorteZa.Images.r1.png", null);
+                        ((Image)btnRating1.Content).Source = ImageSource.FromResource("TorteZa.Images.r1.png");
                         ((Image)btnRating1.Content).HeightRequest = squareSize - 5;
-                        ((Image)btnRating2.Content).Source = ImageSource.FromResource("TorteZa.Images.r2.png", null);
+                        ((Image)btnRating2.Content).Source = ImageSource.FromResource("TorteZa.Images.r2.png");
                         ((Image)btnRating2.Content).HeightRequest = squareSize - 5;
-                        ((Image)btnRating5.Content).Source = ImageSource.FromResource("TorteZa.Images.r3.png", null);
+                        ((Image)btnRating5.Content).Source = ImageSource.FromResource("TorteZa.Images.r3.png");
                         ((Image)btnRating5.Content).HeightRequest = squareSize - 5;
-                        ((Image)btnRating3.Content).Source = ImageSource.FromResource("TorteZa.Images.r4.png", null);
+                        ((Image)btnRating3.Content).Source = ImageSource.FromResource("TorteZa.Images.r4.png");
                         ((Image)btnRating3.Content).HeightRequest = squareSize - 5;
-                        ((Image)btnRating4.Content).Source = ImageSource.FromResource("TorteZa.Images.r5.png", null);
+                        ((Image)btnRating4.Content).Source = ImageSource.FromResource("TorteZa.Images.r5.png");
                         ((Image)btnRating4.Content).HeightRequest = squareSize - 5;
-                        ((Image)btnRating51.Content).Source = ImageSource.FromResource("TorteZa.Images.r10.png", null);
+                        ((Image)btnRating51.Content).Source = ImageSource.FromResource("TorteZa.Images.r10.png");
                         ((Image)btnRating51.Content).HeightRequest = squareSize - 5;
-                        ((Image)btnRating5001.Content).Source = ImageSource.FromResource("TorteZa.Images.r100.png", null);
+                        ((Image)btnRating5001.Content).Source = ImageSource.FromResource("TorteZa.Images.r100.png");
                         ((Image)btnRating5001.Content).HeightRequest = squareSize - 5;
-                        ((Image)btnRating51000.Content).Source = ImageSource.FromResource("TorteZa.Images.r500.png", null);
+                        ((Image)btnRating51000.Content).Source = ImageSource.FromResource("TorteZa.Images.r500.png");
                         ((Image)btnRating51000.Content).HeightRequest = squareSize - 5;
                         var slRating = new StackLayout
                         {
@@ -321,7 +319,7 @@ namespace TorteZa.Views.CommonPages
             _lblCommentCount.IsVisible = false;
             // Needs for fix bug about not reset(?) binding when page pushes in stack
             _lblCommentCount.IsVisible = true;
-            var buyMenuContent = new ContentButton { Content = new StackLayout { Children = { new Image { Source = ImageSource.FromResource("TorteZa.Images.icons.more_point.png", null), WidthRequest = squareSizeSmall * 1.5, HeightRequest = squareSizeSmall * 1.5 }, }, }, };
+            var buyMenuContent = new ContentButton { Content = new StackLayout { Children = { new Image { Source = ImageSource.FromResource("TorteZa.Images.icons.more_point.png"), WidthRequest = squareSizeSmall * 1.5, HeightRequest = squareSizeSmall * 1.5 }, }, }, };
             ContentButton buyMenu = buyMenuContent;
             // The options menu is shown only to the owner, because delete and make-main apply only
             // to one's own photos.

@@ -133,8 +133,7 @@ namespace TorteZa.Views.CommonPages
                         {
                             Source =
                                 ImageSource.FromResource(
-                                    "TorteZa.Images.Nastroiki.png",
-                                    null),
+                                    "TorteZa.Images.Nastroiki.png"),
                             HeightRequest = 2*quarterSize
                         },
                         Padding = new Thickness(quarterSize, quarterSize, quarterSize, quarterSize)
@@ -157,7 +156,7 @@ namespace TorteZa.Views.CommonPages
             {
                 if (_imgNavigation == null)
                 {
-                    var isu = ImageSource.FromResource("TorteZa.Images.NavLine.png", null);
+                    var isu = ImageSource.FromResource("TorteZa.Images.NavLine.png");
                     _imgNavigation = new Image
                     {
                         Source = isu,

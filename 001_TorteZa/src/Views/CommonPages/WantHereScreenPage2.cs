@@ -1,7 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
 using TorteZa.Models;
-using TorteZa.Resources;
 using TorteZa.ViewModels.CommonPages;
 using TorteZa.Views._ListViews;
 using Xamarin.Forms;
@@ -52,7 +51,7 @@ namespace TorteZa.Views.CommonPages
 
                     btnGrid.Children.Add(new Image
                     {
-                        Source = ImageSource.FromResource("TorteZa.Images.icons.button.png", null),
+                        Source = ImageSource.FromResource("TorteZa.Images.icons.button.png"),
                         Aspect = Aspect.Fill
                     });
                     btnGrid.Children.Add(new Views._Shared.MyLabel

@@ -1,7 +1,5 @@
 using System;
 using TorteZa.Interfaces;
-using TorteZa.Services;
-using TorteZa.Views._Shared.Behaviours;
 using Xamarin.Forms;
 using TorteZa.ViewModels.PaymentPages;
 using TorteZa.DAL;

@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using TorteZa.Interfaces;
 using TorteZa.Interfaces.Services;
-using TorteZa.Services;
 using TorteZa.ViewModels.CommonPages;
 using TorteZa.ViewModels.PaymentPages;
 using TorteZa.Views._Shared;
-using TorteZa.Views._Shared.Behaviours;
 using Xamarin.Forms;
 using TorteZa.DAL;
 

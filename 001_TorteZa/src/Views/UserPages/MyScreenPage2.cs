@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TorteZa.Enumerations;
-using TorteZa.Helper;
 using TorteZa.Interfaces;
 using TorteZa.Interfaces.Services;
 using TorteZa.ViewModels;

@@ -5,16 +5,12 @@ using PushNotification.Plugin;
 
 namespace TorteZa.Views.UserPages
 {
-	using global::TorteZa.Enums;
 	using global::TorteZa.Interfaces;
-	using global::TorteZa.ListItems;
 	using global::TorteZa.Models;
-	using global::TorteZa.Resources.Localization;
 	using global::TorteZa.Views;
 	using global::TorteZa.Views._ListViews;
 	using global::TorteZa.Views._Shared;
 	using global::TorteZa.Views._UserControls;
-	using global::TorteZa.Views.Filters;
 	using global::PushNotification.Plugin.Abstractions;
 
 	public class RecomendationScreenPage2 : BaseScreenPage

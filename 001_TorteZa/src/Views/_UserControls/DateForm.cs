@@ -2,7 +2,6 @@ using System;
 using Xamarin.Forms;
 using TorteZa.Models;
 using TorteZa.ViewModels;
-using TorteZa.Services;
 using TorteZa.Views._Shared;
 
 namespace TorteZa.Views._UserControls

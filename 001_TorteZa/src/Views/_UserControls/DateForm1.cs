@@ -5,8 +5,6 @@ using TorteZa.ViewModels.CommonPages;
 using TorteZa.DAL;
 using TorteZa.Helpers.Converters;
 using TorteZa.ViewModels;
-using TorteZa.ViewModels.MyPages;
-using TorteZa.PageObjects;
 using TorteZa.Views;
 using TorteZa.Views._Shared;
 using TorteZa.Helpers;
@@ -191,7 +189,7 @@ namespace TorteZa.Views._UserControls
                 Format = "dd/MM/yyyy",
                 TextColor = Color.Black,                
                 VerticalOptions = LayoutOptions.Center,
-                FontSize = 14f * AppHelper.FontX
+                FontSize = (float)(14f * AppHelper.FontX)
             };
 
             lblDate.BindingContext = user;

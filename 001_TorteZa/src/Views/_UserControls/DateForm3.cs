@@ -6,8 +6,6 @@ using TorteZa.ViewModels.CommonPages;
 using TorteZa.DAL;
 using TorteZa.Helpers.Converters;
 using TorteZa.ViewModels;
-using TorteZa.ViewModels.MyPages;
-using TorteZa.PageObjects;
 using TorteZa.Views;
 using TorteZa.Views._Shared;
 using TorteZa.Helpers;

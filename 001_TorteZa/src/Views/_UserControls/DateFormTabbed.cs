@@ -1,10 +1,7 @@
 using Xamarin.Forms;
 using TorteZa.Models;
 using TorteZa.Views._Shared;
-using TorteZa.Services;
-using TorteZa.DependencyServices._Base;
 
-using TorteZa.Resources;
 
 
 namespace TorteZa.Views._UserControls

@@ -1,0 +1,136 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+
+namespace TorteZa.Tests
+{
+	/// <summary>
+	/// The Forms platform the tests run the shared code on: one main thread that runs posted
+	/// actions in order, timers on it, RuntimePlatform Android and the system resources.
+	/// </summary>
+	public sealed class FormsPlatform : SynchronizationContext, IPlatformServices, ISystemResourcesProvider
+	{
+		static FormsPlatform current;
+		readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
+		readonly Thread thread;
+
+		FormsPlatform()
+		{
+			thread = new Thread(() =>
+			{
+				SetSynchronizationContext(this);
+				foreach (var action in queue.GetConsumingEnumerable())
+				{
+					try { action(); }
+					catch (Exception e) { Console.WriteLine("main thread: " + e); }
+				}
+			}) { IsBackground = true, Name = "main" };
+			thread.Start();
+		}
+
+		/// <summary>
+		/// Installs the platform once per process and returns it.
+		/// </summary>
+		public static FormsPlatform Init()
+		{
+			if (current == null)
+			{
+				current = new FormsPlatform();
+				Device.PlatformServices = current;
+				DependencyService.Register<ISystemResourcesProvider, FormsPlatform>();
+			}
+			return current;
+		}
+
+		public override void Post(SendOrPostCallback d, object state) => queue.Add(() => d(state));
+
+		public override void Send(SendOrPostCallback d, object state) => Run(() => d(state));
+
+		/// <summary>
+		/// Runs the function on the main thread and waits for its result.
+		/// </summary>
+		public T Run<T>(Func<T> f)
+		{
+			if (Thread.CurrentThread == thread)
+				return f();
+			var done = new TaskCompletionSource<T>();
+			queue.Add(() =>
+			{
+				try { done.SetResult(f()); }
+				catch (Exception e) { done.SetException(e); }
+			});
+			return done.Task.GetAwaiter().GetResult();
+		}
+
+		public void Run(Action a) => Run(() => { a(); return 0; });
+
+		public bool IsInvokeRequired => Thread.CurrentThread != thread;
+
+		public string RuntimePlatform => Device.Android;
+
+		public OSAppTheme RequestedTheme => OSAppTheme.Light;
+
+		public void BeginInvokeOnMainThread(Action action) => queue.Add(action);
+
+		public Ticker CreateTicker() => new MainThreadTicker();
+
+		public Assembly[] GetAssemblies() => AppDomain.CurrentDomain.GetAssemblies();
+
+		public string GetHash(string input) => GetMD5Hash(input);
+
+		public string GetMD5Hash(string input)
+		{
+			using (var md5 = System.Security.Cryptography.MD5.Create())
+				return BitConverter.ToString(md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes(input))).Replace("-", "");
+		}
+
+		public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => size switch
+		{
+			NamedSize.Micro => 10, NamedSize.Small => 12, NamedSize.Large => 22, _ => 14
+		};
+
+		public Color GetNamedColor(string name) => Color.Default;
+
+		public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => Task.FromResult<Stream>(null);
+
+		public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+
+		/// <summary>
+		/// The last address the app asked the system to open.
+		/// </summary>
+		public static Uri OpenedUri;
+
+		public void OpenUriAction(Uri uri) => OpenedUri = uri;
+
+		public void StartTimer(TimeSpan interval, Func<bool> callback)
+		{
+			Timer timer = null;
+			timer = new Timer(_ => BeginInvokeOnMainThread(() =>
+			{
+				if (!callback())
+					timer.Dispose();
+			}), null, interval, interval);
+		}
+
+		public void QuitApplication() { }
+
+		public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new SizeRequest();
+
+		public IResourceDictionary GetSystemResources() => new ResourceDictionary();
+
+		sealed class MainThreadTicker : Ticker
+		{
+			Timer timer;
+
+			protected override void EnableTimer() =>
+				timer = new Timer(_ => current.BeginInvokeOnMainThread(() => SendSignals()), null, 0, 16);
+
+			protected override void DisableTimer() => timer?.Dispose();
+		}
+	}
+}
