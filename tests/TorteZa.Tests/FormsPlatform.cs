@@ -42,7 +42,7 @@ namespace TorteZa.Tests
 			{
 				current = new FormsPlatform();
 				Device.PlatformServices = current;
-				DependencyService.Register<ISystemResourcesProvider, FormsPlatform>();
+				DependencyService.RegisterSingleton<ISystemResourcesProvider>(current);
 			}
 			return current;
 		}
@@ -98,7 +98,7 @@ namespace TorteZa.Tests
 
 		public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => Task.FromResult<Stream>(null);
 
-		public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+		public IIsolatedStorageFile GetUserStoreForApplication() => new NoStore();
 
 		/// <summary>
 		/// The last address the app asked the system to open.
@@ -122,6 +122,24 @@ namespace TorteZa.Tests
 		public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new SizeRequest();
 
 		public IResourceDictionary GetSystemResources() => new ResourceDictionary();
+
+		/// <summary>
+		/// An image cache that keeps nothing.
+		/// </summary>
+		sealed class NoStore : IIsolatedStorageFile
+		{
+			public Task CreateDirectoryAsync(string path) => Task.CompletedTask;
+
+			public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(false);
+
+			public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(false);
+
+			public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(DateTimeOffset.MinValue);
+
+			public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => Task.FromResult<Stream>(new MemoryStream());
+
+			public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(new MemoryStream());
+		}
 
 		sealed class MainThreadTicker : Ticker
 		{
