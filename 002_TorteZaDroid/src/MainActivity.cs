@@ -7,9 +7,6 @@ using Android.OS;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
-using ModernHttpClient;
-using Toasts.Forms.Plugin.Abstractions;
-using XLabs.Platform.Services;
 using Xamarin.Forms;
 using Telerik.XamarinForms.Common.Android;
 using SQLite;
@@ -19,7 +16,6 @@ using Xamarin.InAppBilling;
 using Xamarin.InAppBilling.Utilities;
 using TorteZa;
 using TorteZa.DAL;
-using TorteZa.Common;
 using TorteZa.Views;
 
 namespace TorteZa.Droid

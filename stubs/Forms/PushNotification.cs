@@ -50,6 +50,11 @@ namespace PushNotification.Plugin
         public static IPushNotification Current { get; } = new PushNotificationImplementation();
 
         /// <summary>
+        /// The app's listener created by Initialize, null before; push messages are delivered to it.
+        /// </summary>
+        public static IPushNotificationListener Listener => listener;
+
+        /// <summary>
         /// Creates the app's listener; until this is called Register and Unregister do nothing.
         /// </summary>
         public static void Initialize<T>(string senderId) where T : IPushNotificationListener, new()

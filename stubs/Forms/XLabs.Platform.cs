@@ -112,6 +112,18 @@ namespace XLabs.Platform.Device
     public interface IDevice
     {
         IMediaPicker MediaPicker { get; }
+
+        IDisplay Display { get; }
+    }
+
+    /// <summary>
+    /// The device's screen, in pixels.
+    /// </summary>
+    public interface IDisplay
+    {
+        int Width { get; }
+
+        int Height { get; }
     }
 }
 

@@ -81,8 +81,17 @@ namespace TorteZa.Tests
 		[Fact]
 		public async Task UnreachableServerAnswersTimeout()
 		{
-			Assert.Equal("timeout", await BaseDAL.MakeAsyncRequest("https://app.example/restuser/GetNewCount", 5));
-			Assert.Equal("timeout", await BaseDAL.MakeAsyncPostRequest("https://app.example/restuser/login", new() { new("email", "a") }, true, 5));
+			var saved = Environment.GetEnvironmentVariable("TORTEZA_SERVER");
+			Environment.SetEnvironmentVariable("TORTEZA_SERVER", "http://127.0.0.1:9");
+			try
+			{
+				Assert.Equal("timeout", await BaseDAL.MakeAsyncRequest("https://app.example/restuser/GetNewCount", 5));
+				Assert.Equal("timeout", await BaseDAL.MakeAsyncPostRequest("https://app.example/restuser/login", new() { new("email", "a") }, true, 5));
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("TORTEZA_SERVER", saved);
+			}
 		}
 
 		/// <summary>

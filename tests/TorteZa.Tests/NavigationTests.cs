@@ -13,11 +13,7 @@ namespace TorteZa.Tests
 		public void NavigateToRecordsTheWayBackThatNavigateBackTakes()
 		{
 			var main = TestApp.Start();
-			var root = main.Run(() =>
-			{
-				new App();
-				return RootPage.getPage();
-			});
+			var root = TestApp.Root;
 			Assert.IsType<LoginPage>(root.Detail);
 
 			main.Run(() => BaseViewModel.Navigation.NavigateTo(RegistrationViewModel.getScreen(), typeof(LoginViewModel)));

@@ -1,7 +1,10 @@
 using System;
 using System.IO;
-using SQLite;
-using Xamarin.Forms;
+using System.Linq;
+using Android.App;
+using TorteZa.Droid;
+using TorteZa.Views;
+using Xamarin.Forms.Platform.Android;
 using Xunit;
 
 namespace TorteZa.Tests
@@ -15,28 +18,33 @@ namespace TorteZa.Tests
 	}
 
 	/// <summary>
-	/// What the platform does before the shared code runs: the Forms platform, the local
-	/// database and the screen metrics of the stand-in phone.
+	/// The app as a user has it: the server of stubs/Server in-process, and the app started through
+	/// MainActivity on the stand-in, as the example does, with its documents folder in a new home.
 	/// </summary>
 	public static class TestApp
 	{
-		static FormsPlatform platform;
+		static FormsPlatform main;
+
+		/// <summary>
+		/// The address of the in-process server.
+		/// </summary>
+		public static string Server { get; private set; }
 
 		public static FormsPlatform Start()
 		{
-			if (platform == null)
+			if (main == null)
 			{
-				// No test talks to any host but this machine: a closed local port until a
-				// test points the app elsewhere.
-				Environment.SetEnvironmentVariable("TORTEZA_SERVER", "http://127.0.0.1:9");
-				platform = FormsPlatform.Init();
-				App.SetDatabaseConnection(new SQLiteConnection(Path.Combine(Path.GetTempPath(), "torteza-test-" + Guid.NewGuid() + ".db"), true));
-				AppHelper.Density = 2.625;
-				AppHelper.ScreenSize = new Size(411, 731);
-				AppHelper.ScreenSizePixels = new Size(1080, 1920);
-				AppHelper.FontX = Math.Sqrt(411 / 360.0);
+				var home = Path.Combine(Path.GetTempPath(), "torteza-test-" + Guid.NewGuid());
+				Directory.CreateDirectory(Path.Combine(home, "Documents"));
+				Environment.SetEnvironmentVariable("HOME", home);
+				Server = TorteZa.Server.Program.Start("http://127.0.0.1:0").Urls.First();
+				Environment.SetEnvironmentVariable("TORTEZA_SERVER", Server);
+				ActivityThread.Start<MainApplication, MainActivity>();
+				main = FormsPlatform.Init();
 			}
-			return platform;
+			return main;
 		}
+
+		public static RootPage Root => RootPage.getPage();
 	}
 }

@@ -10,8 +10,6 @@ using Android.Runtime;
 using static Android.Views.View;
 using Android.App;
 using Android.Graphics;
-using PhotoView;
-using TorteZa.Services;
 using Android.Content;
 using System.Linq;
 using TorteZa.Views._ListViews;

@@ -7,6 +7,7 @@ using Android.Support.V7.Widget;
 using Com.Telerik.Widget.List;
 using System.Linq;
 
+[assembly: ExportRenderer(typeof(ActiveSearchListView), typeof(TorteZa.Droid.CustomRenderer.ActiveSearchListViewRenderer))]
 namespace TorteZa.Droid.CustomRenderer
 {
     /// <summary>

@@ -7,6 +7,7 @@ using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms;
 using TorteZa.ViewModels.ChatPages;
 
+[assembly: ExportRenderer(typeof(ChatListView), typeof(TorteZa.Droid.CustomRenderer.ChatListViewRenderer))]
 namespace TorteZa.Droid.CustomRenderer
 {
     /// <summary>

@@ -24,6 +24,7 @@ using TorteZa.Models;
 using TorteZa.ViewModels.CommonPages;
 using TorteZa.Models.PageModels;
 
+[assembly: ExportRenderer(typeof(TorteZa.Views._ListViews.CommentListView), typeof(CommentListViewRenderer))]
 namespace TorteZa.Droid.CustomRenderer
 {
     public class CommentListViewRenderer : ViewRenderer<TorteZa.Views._ListViews.CommentListView, RadListView>

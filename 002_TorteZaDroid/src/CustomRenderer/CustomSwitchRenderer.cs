@@ -1,22 +1,16 @@
 using Android.Content;
 using Android.Graphics.Drawables;
-using TorteZa.Localization;
 
-using Android.Graphics.Drawables.Shapes;
 using Android.Graphics;
 using Android.Text.Method;
-using TorteZa.ViewModels.Core;
 using Java.Lang;
 
 using TorteZa.ViewModels.CommonPages;
-using TorteZa.ViewModels.Profile;
-using TorteZa.Controls.GridController;
-using TorteZa.ViewModels.AdvancedSearch;
-using TorteZa.Views._Shared.RadPicker;
 using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms;
 using Switch = Xamarin.Forms.Switch;
 
+[assembly: ExportRenderer(typeof(TorteZa.Views._Shared.CustomSwitch), typeof(TorteZa.Droid.CustomRenderer.CustomSwitchRenderer))]
 namespace TorteZa.Droid.CustomRenderer
 {
     /// <summary>

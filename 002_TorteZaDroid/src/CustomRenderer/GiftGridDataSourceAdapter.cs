@@ -9,29 +9,18 @@ using TorteZa.Views._ListViews;
 using Android.Support.V7.Widget;
 using TorteZa.ViewModels;
 using TorteZa.Models;
-using TorteZa.Services;
-using Java.Util.Zip;
 using System.Linq;
-using TorteZa.Activities;
-using RangeGridViewCell = TorteZa.Views._ListViews.RangeGridViewCell;
 using Android.Graphics;
 
 using Android.Views;
 using Android.Widget;
 using System.Runtime.CompilerServices;
 using TorteZa.Droid.Helpers;
-using Android.Views.Animations;
 using Android.Text;
 using Android.Text.Method;
 using Android.App;
-using Java.Sql;
 using Android.Content;
-using Android.Provider;
 using Android.Content.Res;
-using Android.Support.V4.Widget;
-using Android.Support.V4.Content;
-using Android.Support.V4.Graphics.Drawable;
-using TorteZa.Droid.Activities;
 
 namespace TorteZa.Droid.CustomRenderer
 {

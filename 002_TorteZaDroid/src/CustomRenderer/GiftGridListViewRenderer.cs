@@ -8,7 +8,6 @@ using Android.Content;
 using Android.OS;
 using TorteZa;
 using TorteZa.Droid;
-using TorteZa.Interface;
 using TorteZa.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
@@ -19,9 +18,8 @@ using XLabs.Platform.Device;
 using TorteZa.Helpers;
 using TorteZa.ViewModels;
 using TorteZa.Models;
-using TorteZa.Services;
-using Xamarin.Forms.Platform.Android.AppCompat;
 
+[assembly: ExportRenderer(typeof(GiftGridListView), typeof(TorteZa.Droid.CustomRenderer.GiftGridListViewRenderer))]
 namespace TorteZa.Droid.CustomRenderer
 {
     // Вывод коллекции подарков

@@ -13,7 +13,6 @@ using TorteZa;
 using TorteZa.Droid.CustomRenderer;
 using TorteZa.Models;
 using TorteZa.Models.ElraTor;
-using TorteZa.Services;
 using TorteZa.ViewModels;
 using TorteZa.Views;
 using TorteZa.Views._ListViews;
@@ -21,6 +20,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using static Android.Views.View;
 
+[assembly: ExportRenderer(typeof(MessageListView), typeof(MessageListViewRenderer))]
 namespace TorteZa.Droid.CustomRenderer
 {
     public class MessageListViewRenderer : ViewRenderer<MessageListView, RadListView>

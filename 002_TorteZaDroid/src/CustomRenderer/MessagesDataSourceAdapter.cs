@@ -6,7 +6,6 @@ using Android.Views;
 using Android.Widget;
 using Com.Telerik.Android.Common;
 using Com.Telerik.Widget.List;
-using PhotoView;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -14,7 +13,6 @@ using System.Linq;
 using TorteZa.Droid.Helpers;
 using TorteZa.Models;
 using TorteZa.Models.ElraTor;
-using TorteZa.Services;
 using TorteZa.ViewModels;
 using TorteZa.ViewModels.ChatPages;
 using TorteZa.Views._ListViews;
@@ -248,7 +246,7 @@ namespace TorteZa.Droid.CustomRenderer
             messageViewHolder.leftNameDatetimeView.Text = message.MesDateTime.ToString("HH:mm");
             if (message.IsNewDate)
             {
-                var td = message.MesDateTime.ToString("M", TorteZa.Services.AppHelper.Culture);
+                var td = message.MesDateTime.ToString("M", TorteZa.AppHelper.Culture);
 
                 messageViewHolder.rightNameDatetimeView.Text = td;
                 messageViewHolder.rightNameDatetimeView.Visibility = ViewStates.Visible;

@@ -6,10 +6,6 @@ using Android.Views;
 using Android.Widget;
 using Android.Content.Res;
 
-using TorteZa.AlertResponders;
-using TorteZa.Controls;
-using TorteZa.Plugins.Paginator;
-using TorteZa.Services;
 using TorteZa.ViewModels;
 using TorteZa.Views;
 using TorteZa.Views._Shared;
@@ -25,6 +21,7 @@ using Char = Java.Lang.Character;
 using Syncfusion.SfAutoComplete.XForms.Droid;
 using Syncfusion.SfAutoComplete.XForms;
 
+[assembly: ExportRenderer(typeof(MyAutocomplete), typeof(TorteZa.Droid.CustomRenderer.MyAutocompleteRenderer))]
 namespace TorteZa.Droid.CustomRenderer
 {
     /// <summary>

@@ -5,6 +5,7 @@ using Android.Views;
 using TorteZa.Droid.CustomRenderer;
 using TorteZa.Views._Shared;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(MyButton), typeof(MyButtonRenderer))]
 namespace TorteZa.Droid.CustomRenderer
 {
     public class MyButtonRenderer : ButtonRenderer

@@ -8,24 +8,14 @@ using Android.Views;
 using Android.Widget;
 using Android.Content.Res;
 
-using TorteZa.AlertResponders;
-using TorteZa.Controls;
-using TorteZa.Controls.GridController;
 using TorteZa.Droid.CustomRenderer;
-using TorteZa.Droid.Listeners;
 using TorteZa.Helpers;
-using TorteZa.Localization;
 using TorteZa.Models;
 using TorteZa.Models.ElraTor;
-using TorteZa.Plugins.Paginator;
-using TorteZa.Services;
 using TorteZa.ViewModels;
-using TorteZa.ViewModels.AdvancedSearch;
 using TorteZa.ViewModels.ChatPages;
 using TorteZa.ViewModels.CommonPages;
 using TorteZa.Views;
-using TorteZa.Views._Cells_CVC;
-using TorteZa.Views._Cells_CVC.CorrespondentListCells;
 using TorteZa.Views._Shared;
 using Color = Android.Graphics.Color;
 using Point = Xamarin.Forms.Point;
@@ -38,23 +28,18 @@ using KeyEventArgs = Android.Views.KeyEventArgs;
 using ListView = Xamarin.Forms.ListView;
 using View = Xamarin.Forms.View;
 using ViewGroup = Android.Views.ViewGroup;
-using Android.Support.V4.View;
-using TorteZa.Droid.Adapters;
-using TorteZa.ViewModels.Profile;
 using static Java.Lang.System;
 using System.ComponentModel;
 using TorteZa.Droid.Helpers;
-using TorteZa.Plugins.AndroidUtilites;
 using Char = Java.Lang.Character;
-using TorteZa.ViewModels.Core;
 using AlertDialog = Android.App.AlertDialog;
 
 using SearchView = Android.Support.V7.Widget.SearchView;
-using Java.Text;
 
 using DateTime = System.DateTime;
 using Android.Text.Method;
 
+[assembly: ExportRenderer(typeof(MyDatePicker), typeof(MyDatePickerRenderer))]
 namespace TorteZa.Droid.CustomRenderer
 {
     /// <summary>

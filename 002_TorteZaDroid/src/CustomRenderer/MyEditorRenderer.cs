@@ -8,10 +8,8 @@ using TorteZa.Droid.CustomRenderer;
 
 using Android.Content;
 using Android.Text.Method;
-using Android.Views.InputMethods;
 using Android.Views;
 using Android.Graphics;
-using TorteZa.Model;
 
 [assembly: ExportRenderer(typeof(MyEditor), typeof(MyEditorRenderer))]
 namespace TorteZa.Droid.CustomRenderer
@@ -78,7 +76,7 @@ namespace TorteZa.Droid.CustomRenderer
             }
             Control.Typeface = TypeFace;
 
-            Control.TextSize = ed.FontSize;
+            Control.TextSize = (float)ed.FontSize;
 
             if (ed.LineCount > 0)
                 Control.SetLines(ed.LineCount);
@@ -98,9 +96,9 @@ namespace TorteZa.Droid.CustomRenderer
                 Control.SetTextColor(new Android.Graphics.Color((int)(ed.TextColor.R * 255), (int)(ed.TextColor.G * 255), (int)(ed.TextColor.B * 255)));
 
             Control.Hint = ed.Placeholder;
-            if (ed.PlaceholderColor != null)
+            if (ed.PlaceholderColor != Xamarin.Forms.Color.Default)
             {
-                this.Control.SetHintTextColor(ed.PlaceholderColor.Value.ToAndroid());
+                this.Control.SetHintTextColor(ed.PlaceholderColor.ToAndroid());
             }
             var parent = Control.Parent;
             // Keyboard tracking is wired up only when the native control sits inside an
@@ -121,8 +119,8 @@ namespace TorteZa.Droid.CustomRenderer
                 {
                     try
                     {
-                        Rect r = new Rect();
-                        Rect m_rect = new Rect();
+                        Android.Graphics.Rect r = new Android.Graphics.Rect();
+                        Android.Graphics.Rect m_rect = new Android.Graphics.Rect();
                         if (parenView == null)
                         {
                             return;

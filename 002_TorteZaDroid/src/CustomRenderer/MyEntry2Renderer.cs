@@ -4,22 +4,18 @@ using Android.Graphics;
 using Android.Text;
 using Android.Views;
 using Android.Widget;
-using TorteZa.AlertResponders;
-using TorteZa.Controls;
 using TorteZa.Droid.CustomRenderer;
 using TorteZa.Helpers;
-using TorteZa.Plugins.Paginator;
 using TorteZa.ViewModels;
 using TorteZa.ViewModels.ChatPages;
 using TorteZa.Views;
-using TorteZa.Views._Cells_CVC;
 using TorteZa.Views._Shared;
-using TorteZa.Web.API;
 using Color = Android.Graphics.Color;
 using Stream = System.IO.Stream;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(MyEntry2), typeof(MyEntry2Renderer))]
 namespace TorteZa.Droid.CustomRenderer
 {
     /// <summary>
@@ -42,7 +38,7 @@ namespace TorteZa.Droid.CustomRenderer
             var myE = (MyEntry2) Element;
             Control.SetBackgroundColor(new Android.Graphics.Color((int) (Element.BackgroundColor.R * 255), (int) (Element.BackgroundColor.G * 255), (int) (Element.BackgroundColor.B * 255)));
             Control.SetTextColor(new Android.Graphics.Color((int) (myE.TextColor.R * 255), (int) (myE.TextColor.G * 255), (int) (myE.TextColor.B * 255)));
-            Control.TextSize = myE.FontSize;
+            Control.TextSize = (float)myE.FontSize;
             Control.SetHintTextColor(Android.Graphics.Color.Gray);
             Control.SetPadding(12,0,0,0);
             // The layout listener is only added when the control sits inside an EditorRenderer.

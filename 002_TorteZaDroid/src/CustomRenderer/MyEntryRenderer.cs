@@ -8,6 +8,7 @@ using Android.Content;
 using Android.Graphics;
 using TorteZa.Views._Shared;
 
+[assembly: ExportRenderer(typeof(MyEntry), typeof(MyEntryRenderer))]
 namespace TorteZa.Droid.CustomRenderer
 {
     /// <summary>
@@ -48,7 +49,7 @@ namespace TorteZa.Droid.CustomRenderer
             Control.Typeface = TypeFace;
 
             // FontSize is passed on as scaled pixels (sp).
-            Control.TextSize = el.FontSize;
+            Control.TextSize = (float)el.FontSize;
 
             // Цвет фона
             Control.SetBackgroundColor(new Android.Graphics.Color((int)(Element.BackgroundColor.R * 255), (int)(Element.BackgroundColor.G * 255), (int)(Element.BackgroundColor.B * 255)));

@@ -8,6 +8,7 @@ using Xamarin.Forms.Platform.Android;
 using PaintFlags = Android.Graphics.PaintFlags;
 using Typeface = Android.Graphics.Typeface;
 
+[assembly: ExportRenderer(typeof(MyLabel), typeof(TorteZa.Droid.CustomRenderer.MyLabelRenderer))]
 namespace TorteZa.Droid.CustomRenderer
 {
     /// <summary>

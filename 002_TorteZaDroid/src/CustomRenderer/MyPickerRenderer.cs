@@ -13,6 +13,7 @@ using Xamarin.Forms.Platform.Android;
 
 using Graphics = Android.Graphics;
 
+[assembly: ExportRenderer(typeof(MyPicker), typeof(TorteZa.Droid.CustomRenderer.MyPickerRenderer))]
 namespace TorteZa.Droid.CustomRenderer
 {
     /// <summary>

@@ -2,12 +2,9 @@ using Android.App;
 using Android.Support.V7.Widget;
 using Android.Views;
 using Com.Telerik.Widget.List;
-using Com.Telerik.Widget.List.Decorations;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TorteZa.Controls;
-using TorteZa.Controls.GridController;
 using TorteZa.Models;
 using TorteZa.Models.ElraTor;
 using TorteZa.ViewModels;
@@ -19,6 +16,7 @@ using Notification = TorteZa.Models.ElraTor.Notification;
 
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(NotificationsListView), typeof(TorteZa.Droid.CustomRenderer.NotificationListViewRenderer))]
 namespace TorteZa.Droid.CustomRenderer
 {
     /// <summary>

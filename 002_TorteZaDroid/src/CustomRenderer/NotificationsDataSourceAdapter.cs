@@ -30,7 +30,7 @@ namespace TorteZa.Droid.CustomRenderer
         class NotificationsDataSourceAdapter : ListViewDataSourceAdapter
         {
             /// <summary>
-            /// Passed to RenderHelper.assignImage; nothing in the shown code assigns it.
+            /// Passed to RenderHelper.assignImage.
             /// </summary>
             private readonly Android.App.Activity context;
             public LoadOnDemandBehavior loadOnDemandBehavior;
@@ -38,8 +38,7 @@ namespace TorteZa.Droid.CustomRenderer
 
             public RadListView lv;
             /// <summary>
-            /// Set from outside this adapter; clicked2 relies on it being assigned before any
-            /// avatar can be tapped.
+            /// The list whose NotifyPersonClicked an avatar tap (clicked2) calls.
             /// </summary>
             public Views._ListViews.NotificationsListView nlw2;
             static Typeface CurrentFont;
@@ -50,6 +49,14 @@ namespace TorteZa.Droid.CustomRenderer
             /// writes it.
             /// </summary>
             public static Dictionary<ImageView, EventHandler> dicImage2Handler = new Dictionary<ImageView, EventHandler>();
+
+            public NotificationsDataSourceAdapter(Android.App.Activity context, Views._ListViews.NotificationsListView view, RadListView lv)
+                : base(wrap(new List<Notification>(view.Items)))
+            {
+                this.context = context;
+                this.nlw2 = view;
+                this.lv = lv;
+            }
             
             /// <summary>
             /// Runs once per process, so the fonts come from the shared RenderHelper.TypefaceCache

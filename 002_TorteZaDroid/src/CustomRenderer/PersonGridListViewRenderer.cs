@@ -12,7 +12,6 @@ using Android.Content;
 using Android.OS;
 using TorteZa;
 using TorteZa.Droid;
-using TorteZa.Interface;
 using TorteZa.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
@@ -23,12 +22,10 @@ using XLabs.Platform.Device;
 using TorteZa.Helpers;
 using TorteZa.ViewModels;
 using TorteZa.Models;
-using TorteZa.Services;
-using Xamarin.Forms.Platform.Android.AppCompat;
 using TorteZa.Droid.Helpers;
 using Console = System.Diagnostics.Debug;
-using Android.Support.V7.Widget.Helper;
 
+[assembly: ExportRenderer(typeof(PersonGridListView), typeof(TorteZa.Droid.CustomRenderer.PersonGridListViewRenderer))]
 namespace TorteZa.Droid.CustomRenderer
 {
     /// <summary>

@@ -8,7 +8,6 @@ using CP = TorteZa.Views.CommonPages;
 using Xamarin.Forms.Platform.Android;
 using System.Reflection;
 using System.IO;
-using Java.Net;
 using Android.Graphics;
 using Xamarin.Forms;
 using Android.OS;
@@ -16,7 +15,6 @@ using Android.Content.Res;
 using System.Collections.Concurrent;
 using TorteZa.DAL;
 using System.Linq;
-using TorteZa.Model;
 using Plugin.Connectivity;
 
 namespace TorteZa.Droid.CustomRenderer

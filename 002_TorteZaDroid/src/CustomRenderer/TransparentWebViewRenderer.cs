@@ -6,11 +6,9 @@ using Xamarin.Forms.Platform.Android;
 using XLabs.Forms;
 using XLabs.Forms.Controls;
 using Android.Webkit;
-using Java.Interop;
 using Android.Media;
 using Android.Content;
 using TorteZa.Droid.CustomRenderer;
-using TorteZa.Model;
 
 [assembly: ExportRenderer(typeof(HybridWebView), typeof(TransparentWebViewRenderer))]
 namespace TorteZa.Droid.CustomRenderer
@@ -70,6 +68,17 @@ namespace TorteZa.Droid.CustomRenderer
         }
 
         #endregion
+
+        /// <summary>
+        /// The JavaScript bridge the page reaches as "Xamarin". No page the app shows calls a method
+        /// on it, so it has none.
+        /// </summary>
+        class Xamarin : Java.Lang.Object
+        {
+            public Xamarin(TransparentWebViewRenderer renderer)
+            {
+            }
+        }
     }
 
 }

@@ -9,6 +9,7 @@ using TorteZa.Views._Shared;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(UIPicker), typeof(TorteZa.Droid.CustomRenderer.UIPickerRenderer))]
 namespace TorteZa.Droid.CustomRenderer
 {
     /// <summary>

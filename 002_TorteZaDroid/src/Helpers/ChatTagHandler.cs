@@ -10,7 +10,6 @@ using Org.Xml.Sax;
 using Android.Text;
 using Android.Text.Style;
 using Android.Views;
-using TorteZa.Services;
 using Console = System.Console;
 using TorteZa.Droid.Helpers;
 using TorteZa.Helpers;

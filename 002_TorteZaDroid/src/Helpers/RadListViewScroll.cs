@@ -1,13 +1,11 @@
 using System;
 using Android.Content;
-using Android.Preferences;
 using Android.Runtime;
 using Android.Util;
 using Android.Views;
 using Com.Telerik.Widget.List;
 using TorteZa.Models;
 using TorteZa.Models.ElraTor;
-using TorteZa.Services;
 using TorteZa.ViewModels.CommonPages;
 using Exception = System.Exception;
 

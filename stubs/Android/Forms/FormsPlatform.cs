@@ -1,3 +1,5 @@
+// Stand-in for the Forms platform that Xamarin.Forms.Platform.Android installs in Forms.Init:
+// Device.PlatformServices and the system resources of the stand-in phone.
 using System;
 using System.Collections.Concurrent;
 using System.IO;
@@ -7,11 +9,14 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
-namespace TorteZa.Tests
+namespace Xamarin.Forms.Platform.Android
 {
 	/// <summary>
-	/// The Forms platform the tests run the shared code on: one main thread that runs posted
-	/// actions in order, timers on it, RuntimePlatform Android and the system resources.
+	/// The Forms platform of the stand-in phone: one main thread that runs posted actions in
+	/// order, timers on it, RuntimePlatform Android and the system resources. Alerts and action
+	/// sheets are written to the console and left unanswered. Init may be called from any thread
+	/// and its caller is not the main thread, so callers (the example, tests) run the app start,
+	/// MainActivity.OnCreate included, through Run: the shared code runs on the main thread.
 	/// </summary>
 	public sealed class FormsPlatform : SynchronizationContext, IPlatformServices, ISystemResourcesProvider
 	{
@@ -42,7 +47,13 @@ namespace TorteZa.Tests
 			{
 				current = new FormsPlatform();
 				Device.PlatformServices = current;
+				Device.Info = new PhoneInfo();
+				Device.SetIdiom(TargetIdiom.Phone);
 				DependencyService.RegisterSingleton<ISystemResourcesProvider>(current);
+				MessagingCenter.Subscribe<Page, AlertArguments>(current, Page.AlertSignalName,
+					(page, args) => Console.WriteLine("alert: " + args.Title + " / " + args.Message));
+				MessagingCenter.Subscribe<Page, ActionSheetArguments>(current, Page.ActionSheetSignalName,
+					(page, args) => Console.WriteLine("action sheet: " + args.Title + " / " + string.Join(", ", args.Buttons)));
 			}
 			return current;
 		}
@@ -139,6 +150,23 @@ namespace TorteZa.Tests
 			public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => Task.FromResult<Stream>(new MemoryStream());
 
 			public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(new MemoryStream());
+		}
+
+		/// <summary>
+		/// The screen of the stand-in phone: 1080 × 1920 pixels at density 2.625, portrait.
+		/// </summary>
+		sealed class PhoneInfo : DeviceInfo
+		{
+			public PhoneInfo()
+			{
+				CurrentOrientation = DeviceOrientation.Portrait;
+			}
+
+			public override Size PixelScreenSize => new Size(1080, 1920);
+
+			public override Size ScaledScreenSize => new Size(1080 / ScalingFactor, 1920 / ScalingFactor);
+
+			public override double ScalingFactor => 2.625;
 		}
 
 		sealed class MainThreadTicker : Ticker

@@ -1,0 +1,45 @@
+using System;
+using AuditApp.Android;
+using TorteZa.Interfaces;
+using TorteZa.ViewModels;
+using Xamarin.Forms;
+
+[assembly: Dependency(typeof(TorteZa.Droid.Services.ReviewService))]
+namespace TorteZa.Droid.Services
+{
+    /// <summary>
+    /// The rate-the-app prompt that MainActivity configures through AndroidInterceptAudit. Each
+    /// Review call is a use; once UsesUntilPrompt uses are counted and TimeUntilPrompt has passed
+    /// since the first, the prompt is shown on the page shown. The answers count for the process.
+    /// </summary>
+    public class ReviewService : IReviewService
+    {
+        static int uses;
+        static DateTime promptTime;
+        static bool finished;
+
+        public void Review()
+        {
+            var audit = AndroidInterceptAudit.Instance;
+            if (uses++ == 0)
+                promptTime = DateTime.Now + audit.TimeUntilPrompt;
+            if (finished || uses < audit.UsesUntilPrompt || DateTime.Now < promptTime)
+                return;
+
+            // Asked once until answered; a dismissed prompt counts as "remind later".
+            finished = true;
+            BaseViewModel.Navigation.MyDisplayActionSheet(answer =>
+            {
+                if (answer == audit.PositiveButtonText)
+                {
+                    Device.OpenUri(new Uri("market://details?id=torteza.droid"));
+                }
+                else if (answer != audit.DontRemindButtonText && answer != audit.NegativeButtonText)
+                {
+                    promptTime = DateTime.Now + audit.RemindLaterTimeToWait;
+                    finished = false;
+                }
+            }, audit.PromptTitle, null, null, audit.PositiveButtonText, audit.RemindLaterButtonText, audit.DontRemindButtonText, audit.NegativeButtonText);
+        }
+    }
+}
