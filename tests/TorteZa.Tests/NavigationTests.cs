@@ -1,6 +1,5 @@
 using TorteZa.ViewModels;
 using TorteZa.ViewModels.CommonPages;
-using TorteZa.Views;
 using TorteZa.Views.CommonPages;
 using Xunit;
 
@@ -12,16 +11,22 @@ namespace TorteZa.Tests
 		[Fact]
 		public void NavigateToRecordsTheWayBackThatNavigateBackTakes()
 		{
-			var main = TestApp.Start();
+			TestApp.Start();
 			var root = TestApp.Root;
+			TestApp.Run(() =>
+			{
+				MenuViewModel2.StackNavigation.Clear();
+				BaseViewModel.Navigation.NavigateTo(LoginViewModel.getScreen());
+			});
 			Assert.IsType<LoginPage>(root.Detail);
+			Assert.False(MenuViewModel2.canNavigateBack());
 
-			main.Run(() => BaseViewModel.Navigation.NavigateTo(RegistrationViewModel.getScreen(), typeof(LoginViewModel)));
+			TestApp.Run(() => BaseViewModel.Navigation.NavigateTo(RegistrationViewModel.getScreen(), typeof(LoginViewModel)));
 			Assert.IsType<RegistrationPage>(root.Detail);
 			Assert.IsType<RegistrationViewModel>(ViewModelNavigation.LastModelNavigated);
 			Assert.False(root.IsPresented);
 
-			main.Run(() => MenuViewModel2.navigateBack());
+			TestApp.Run(() => MenuViewModel2.navigateBack());
 			Assert.IsType<LoginPage>(root.Detail);
 			Assert.False(MenuViewModel2.canNavigateBack());
 		}

@@ -1,9 +1,18 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Android.App;
+using TorteZa.DAL;
 using TorteZa.Droid;
+using TorteZa.ViewModels;
+using TorteZa.ViewModels.CommonPages;
 using TorteZa.Views;
+using TorteZa.Views.CommonPages;
+using TorteZa.Views.UserPages;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
 
@@ -39,12 +48,96 @@ namespace TorteZa.Tests
 				Environment.SetEnvironmentVariable("HOME", home);
 				Server = TorteZa.Server.Program.Start("http://127.0.0.1:0").Urls.First();
 				Environment.SetEnvironmentVariable("TORTEZA_SERVER", Server);
-				ActivityThread.Start<MainApplication, MainActivity>();
 				main = FormsPlatform.Init();
+				MessagingCenter.Subscribe<Page, AlertArguments>(dialogs, Page.AlertSignalName, (page, alert) => dialogs.Add(alert));
+				MessagingCenter.Subscribe<Page, ActionSheetArguments>(dialogs, Page.ActionSheetSignalName, (page, sheet) => dialogs.Add(sheet));
+				ActivityThread.Start<MainApplication, MainActivity>();
 			}
 			return main;
 		}
 
 		public static RootPage Root => RootPage.getPage();
+
+		/// <summary>
+		/// The page the user sees.
+		/// </summary>
+		public static Page Shown => Run(() => Root.Detail);
+
+		/// <summary>
+		/// Alerts and action sheets in the order the app showed them, until a test takes them.
+		/// </summary>
+		static readonly BlockingCollection<object> dialogs = new BlockingCollection<object>();
+
+		public static T Run<T>(Func<T> f) => Start().Run(f);
+
+		public static void Run(Action a) => Start().Run(a);
+
+		/// <summary>
+		/// Lets the app work until the condition holds; fails after the given seconds.
+		/// </summary>
+		public static void WaitFor(Func<bool> condition, int seconds = 15)
+		{
+			var until = DateTime.Now.AddSeconds(seconds);
+			while (!Run(condition))
+			{
+				Assert.True(DateTime.Now < until, "timed out waiting");
+				Thread.Sleep(20);
+			}
+		}
+
+		public static T WaitForPage<T>() where T : Page
+		{
+			WaitFor(() => Root.Detail is T);
+			return (T)Shown;
+		}
+
+		/// <summary>
+		/// The next alert or action sheet the app shows (older ones are skipped when skipOthers).
+		/// </summary>
+		public static T Next<T>(int seconds = 15) where T : class
+		{
+			var until = DateTime.Now.AddSeconds(seconds);
+			while (true)
+			{
+				Assert.True(dialogs.TryTake(out var dialog, until - DateTime.Now), "no " + typeof(T).Name + " shown");
+				if (dialog is T found)
+					return found;
+			}
+		}
+
+		/// <summary>
+		/// Forgets the alerts and action sheets shown so far.
+		/// </summary>
+		public static void ClearDialogs()
+		{
+			while (dialogs.TryTake(out _))
+			{
+			}
+		}
+
+		/// <summary>
+		/// Signs the user in as the login page lets one: back to it when someone is signed in,
+		/// e-mail and password typed, "Войти" tapped; returns the page the app lands on.
+		/// </summary>
+		public static MyScreenPage2 SignIn(string email, string password)
+		{
+			Start();
+			Run(() =>
+			{
+				if (!(Root.Detail is LoginPage))
+				{
+					UserDAL.ClearLoginTicket();
+					BaseViewModel.Navigation.NavigateTo(LoginViewModel.getScreen());
+				}
+			});
+			var login = WaitForPage<LoginPage>();
+			Run(() =>
+			{
+				((Entry)login.FrameUsername.Content).Text = email;
+				((Entry)login.FramePassword.Content).Text = password;
+				login.CbtnEnter.BtnImpl.SendClicked();
+			});
+			return WaitForPage<MyScreenPage2>();
+		}
 	}
 }
