@@ -17,6 +17,9 @@ namespace TorteZa.Tests
 			Assert.Equal(1001, user.Id);
 			Assert.Equal("Алия", user.Name);
 			Assert.Equal(2, user.PhotoCount);
+
+			TestApp.OpenFromMenu("Онлайн");
+			TestApp.WaitForPage<TorteZa.Views.UserListPages.OnlineTelerikScreenPage2>();
 		}
 	}
 }

@@ -116,12 +116,45 @@ namespace TorteZa.Tests
 		}
 
 		/// <summary>
+		/// The first element of type T under the given one (itself included) that matches.
+		/// </summary>
+		public static T Find<T>(Element root, Func<T, bool> match = null) where T : Element
+		{
+			if (root is T found && (match == null || match(found)))
+				return found;
+			var children = ((IElementController)root).LogicalChildren.AsEnumerable();
+			if (root is Layout<View> layout)
+				children = children.Concat(layout.Children);
+			foreach (var child in children)
+			{
+				var inner = Find(child, match);
+				if (inner != null)
+					return inner;
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// Taps the menu row with the given title, as the user does after opening the menu.
+		/// </summary>
+		public static void OpenFromMenu(string title)
+		{
+			Run(() =>
+			{
+				var row = Find<TorteZa.Views._Shared.TLMenuItem>(Root.Master, item => Find<Label>(item, label => label.Text == title) != null);
+				Assert.True(row != null, "no menu row " + title);
+				row.BtnImpl.SendClicked();
+			});
+		}
+
+		/// <summary>
 		/// Signs the user in as the login page lets one: back to it when someone is signed in,
 		/// e-mail and password typed, "Войти" tapped; returns the page the app lands on.
 		/// </summary>
 		public static MyScreenPage2 SignIn(string email, string password)
 		{
 			Start();
+			ClearDialogs();
 			Run(() =>
 			{
 				if (!(Root.Detail is LoginPage))

@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using TorteZa.DAL;
 using TorteZa.Models;
 using TorteZa.ViewModels.CommonPages;
+using TorteZa.Views;
 using Xamarin.Forms;
 
 namespace TorteZa.ViewModels
@@ -46,6 +48,12 @@ namespace TorteZa.ViewModels
 					MenuViewModel2.pushToNavigationStack(new KeyValuePair<Type, object>(returnViewModelType, returnParameter));
 				}
 				root.Detail = page;
+				// RootPage gives the menu only to a user signed in at start; it is handed on once
+				// somebody signs in.
+				if (root is RootPage rootPage && root.Master != rootPage.mp && UserDAL.GetLoginTicket() != null)
+				{
+					root.Master = rootPage.mp;
+				}
 				root.IsPresented = false;
 				LastModelNavigated = viewModel;
 				MenuViewModel2.getMenu().handleHighlight(viewModel);
