@@ -5,8 +5,8 @@ using TorteZa.Models;
 namespace TorteZa
 {
     /// <summary>
-    /// Process-wide cache of fetched user lists, one per list screen, each expiring five minutes
-    /// after it was last set.
+    /// Cache of the signed-in user's fetched lists, one per list screen, each expiring five
+    /// minutes after it was last set; another user signed in starts with none.
     /// </summary>
     public class AppDataContext
     {
@@ -15,6 +15,7 @@ namespace TorteZa
         /// create an instance, and only one is kept.
         /// </summary>
         private static AppDataContext instance = null;
+        private int userId;
 
         private AppDataContext()
         {
@@ -24,9 +25,9 @@ namespace TorteZa
         {
             get
             {
-                if(instance == null)
+                if(instance == null || instance.userId != DAL.UserDAL.CurrentUserId)
                 {
-                    instance = new AppDataContext();
+                    instance = new AppDataContext() { userId = DAL.UserDAL.CurrentUserId };
                 }
                 return instance;
             }

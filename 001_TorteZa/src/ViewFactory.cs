@@ -76,7 +76,6 @@ namespace TorteZa
 				|| view == typeof(Views.CommonPages.SearchScreenPage2) 
 				|| view == typeof(Views.UserListPages.SearchResultScreenPage2) 
 				|| view == typeof(Views.PaymentPages.PaymentsPage) 
-				|| view == typeof(Views.PaymentPages.PaymentScreenPage2) 
 				|| view == typeof(Views.CommonPages.WantHereScreenPage2) 
 			  || view == typeof(Views.CommonPages.NotificationsScreenPage2) || view == typeof(Views.UserPages.RecomendationScreenPage2))
 			{

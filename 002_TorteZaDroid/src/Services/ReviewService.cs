@@ -20,11 +20,25 @@ namespace TorteZa.Droid.Services
 
         public void Review()
         {
-            var audit = AndroidInterceptAudit.Instance;
             if (uses++ == 0)
-                promptTime = DateTime.Now + audit.TimeUntilPrompt;
-            if (finished || uses < audit.UsesUntilPrompt || DateTime.Now < promptTime)
+                promptTime = DateTime.Now + AndroidInterceptAudit.Instance.TimeUntilPrompt;
+            Prompt();
+        }
+
+        /// <summary>
+        /// Shows the prompt when it is due, or looks again when it will be: the profile page is
+        /// built once, so there may be no later Review call.
+        /// </summary>
+        static void Prompt()
+        {
+            var audit = AndroidInterceptAudit.Instance;
+            if (finished || uses < audit.UsesUntilPrompt)
                 return;
+            if (DateTime.Now < promptTime)
+            {
+                Device.StartTimer(promptTime - DateTime.Now, () => { Prompt(); return false; });
+                return;
+            }
 
             // Asked once until answered; a dismissed prompt counts as "remind later".
             finished = true;

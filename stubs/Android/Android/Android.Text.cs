@@ -88,11 +88,14 @@ namespace Android.Text
 
 		/// <summary>
 		/// Keeps the text, decodes entities, turns br into a line break and p/div ends into line
-		/// breaks; img asks the image getter; any other tag goes to the tag handler.
+		/// breaks; img asks the image getter; any other tag goes to the tag handler. As Android's
+		/// parser does, an end tag that closes no open tag is skipped, and tags still open are
+		/// closed at the end.
 		/// </summary>
 		public static ISpanned FromHtml(string source, IImageGetter imageGetter, ITagHandler tagHandler)
 		{
 			var output = new SpannableStringBuilder();
+			var open = new List<string>();
 			foreach (Match m in markup.Matches(source ?? ""))
 			{
 				if (!m.Groups[2].Success)
@@ -110,13 +113,17 @@ namespace Android.Text
 					imageGetter?.GetDrawable(src);
 					output.Append("\uFFFC");
 				}
-				else if (!knownTags.Contains(tag))
+				else if (!knownTags.Contains(tag) && (!closing || open.Remove(tag)))
 				{
 					tagHandler?.HandleTag(!closing, tag, output, null);
 					if (m.Groups[3].Value.TrimEnd().EndsWith("/"))
 						tagHandler?.HandleTag(false, tag, output, null);
+					else if (!closing)
+						open.Add(tag);
 				}
 			}
+			for (var i = open.Count - 1; i >= 0; i--)
+				tagHandler?.HandleTag(false, open[i], output, null);
 			return output;
 		}
 

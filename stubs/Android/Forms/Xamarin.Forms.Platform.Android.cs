@@ -114,6 +114,9 @@ namespace Xamarin.Forms.Platform.Android
 			page.Layout(new Rectangle(Point.Zero, Device.Info.ScaledScreenSize));
 			if (page is FlyoutPage flyout)
 			{
+				// As the flyout's renderer does: each pane gets the screen whenever the flyout lays
+				// them out again.
+				((IFlyoutPageController)flyout).FlyoutBounds = ((IFlyoutPageController)flyout).DetailBounds = new Rectangle(Point.Zero, Device.Info.ScaledScreenSize);
 				Show(flyout.Flyout);
 				Show(flyout.Detail);
 				if (followed.TryAdd(flyout, null))

@@ -14,6 +14,11 @@ namespace Plugin.Toasts
 	public class ToastNotification : IToastNotificator
 	{
 		/// <summary>
+		/// The last toast shown.
+		/// </summary>
+		public static NotificationOptions Last;
+
+		/// <summary>
 		/// Nothing to set up on the stand-in.
 		/// </summary>
 		public static void Init(Activity activity)
@@ -23,6 +28,7 @@ namespace Plugin.Toasts
 		public Task Notify(NotificationOptions options)
 		{
 			Console.WriteLine("toast: " + options.Title + " / " + options.Description);
+			Last = options;
 			return Task.CompletedTask;
 		}
 	}

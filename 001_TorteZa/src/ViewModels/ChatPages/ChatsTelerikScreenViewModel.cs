@@ -17,14 +17,18 @@ using Newtonsoft.Json.Linq;
 namespace TorteZa.ViewModels.ChatPages
 {
     /// <summary>
-    /// View model for the member's conversation list; one shared instance is handed out by
-    /// getScreen, so subscriptions and paging state persist across visits.
+    /// View model for the member's conversation list; one shared instance per signed-in member is
+    /// handed out by getScreen, so subscriptions and paging state persist across visits.
     /// </summary>
     public class ChatsTelerikScreenViewModel : BaseViewModel
     {
         private Dictionary<int, int> _dictionaryOfMessages = new Dictionary<int, int>();
         private readonly int pageSize = 20;
         private static ChatsTelerikScreenViewModel cvm;
+        /// <summary>
+        /// The member whose conversations this instance holds.
+        /// </summary>
+        private readonly int userId = UserDAL.CurrentUserId;
 
         public DateTime LastScrolledDate;
 
@@ -272,7 +276,8 @@ namespace TorteZa.ViewModels.ChatPages
 
         public static ChatsTelerikScreenViewModel getScreen()
         {
-            if (cvm == null)
+            // Another signed-in member gets an instance of their own.
+            if (cvm == null || cvm.userId != UserDAL.CurrentUserId)
             {
                 cvm = new ChatsTelerikScreenViewModel();
             }

@@ -506,6 +506,10 @@ namespace TorteZa.ViewModels.CommonPages
         /// Starts far in the past so the first 30-minute comparison always passes.
         /// </summary>
         private static DateTime LastLocationUpdatedTime = new DateTime(2015, 1, 1);
+        /// <summary>
+        /// The sign-in the 30 minutes are counted for.
+        /// </summary>
+        private static string LastLocationTicket;
         private static bool IsFirstGeoCheck = true;
 
         public void UpdateCurrentUser()
@@ -721,10 +725,16 @@ namespace TorteZa.ViewModels.CommonPages
         }
 
         /// <summary>
-        /// Обновляет координаты, если с последнего обновления прошло не меньше 30 минут
+        /// Обновляет координаты, если с последнего обновления прошло не меньше 30 минут или
+        /// пользователь вошёл заново
         /// </summary>
         private async void EnsurePosition()
         {
+            if (LastLocationTicket != UserDAL.GetLoginTicket())
+            {
+                LastLocationTicket = UserDAL.GetLoginTicket();
+                LastLocationUpdatedTime = new DateTime(2015, 1, 1);
+            }
             if ((DateTime.Now - LastLocationUpdatedTime).TotalMinutes >= 30)
             {
                 await GetPosition();

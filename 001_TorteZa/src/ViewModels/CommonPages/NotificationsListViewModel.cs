@@ -30,12 +30,12 @@ namespace TorteZa.ViewModels.CommonPages
         }
 
         /// <summary>
-        /// Returns the single shared instance, creating it on first use; later calls reload the
-        /// first page unless a load is already in flight.
+        /// Returns the single shared instance, creating it on first use and anew for another
+        /// signed-in member; later calls reload the first page unless a load is already in flight.
         /// </summary>
         public static NotificationsListViewModel getScreen()
         {
-            if (cvm == null)
+            if (cvm == null || cvm.userId != UserDAL.CurrentUserId)
             {
                 cvm = new NotificationsListViewModel();
             }
@@ -56,6 +56,10 @@ namespace TorteZa.ViewModels.CommonPages
         #endregion
 
         public string Mode { get; private set; } = "all";
+        /// <summary>
+        /// The member whose notifications this instance holds.
+        /// </summary>
+        private readonly int userId = UserDAL.CurrentUserId;
         public bool PageIsShown;
         public DateTime LastScrolledDate;
         private bool _isLoading;
@@ -317,13 +321,13 @@ namespace TorteZa.ViewModels.CommonPages
                     var tempNotifications = new List<Notification>();
                     // A push-triggered refresh is dropped when the newest item on the server
                     // matches the one already at the top, so no reload and no sound happen for an
-                    // unchanged list.
+                    // unchanged list; the in-flight guard is still cleared.
                     if (Notifications.Count > 0)
                     {
                         if (Notifications[0].OwnerId > 0 || Notifications.Count > 1)
                         {
                             if (Notifications[0].ID.Equals(JsonResult[0]["ID"].ToString()))
-                            { return; }
+                            { IsForbiddenLoadOnTimer = false; return; }
 
                         }
                     }

@@ -91,9 +91,10 @@ namespace TorteZa.ViewModels.CommonPages
                           }
                           else
                           {
-                              // An existing comment is replaced only when its date differs; a
-                              // change in text alone makes a new id and is appended.
-                              if (tempMessages[_dictionaryOfMessages[c.id]].MesDateTime != c.MesDateTime)
+                              // An existing comment is replaced when its date differs or when it is
+                              // the local copy still without the server's id; a change in text
+                              // alone makes a new id and is appended.
+                              if (tempMessages[_dictionaryOfMessages[c.id]].MesDateTime != c.MesDateTime || tempMessages[_dictionaryOfMessages[c.id]].CommentId != c.CommentId)
                               {
                                   tempMessages[_dictionaryOfMessages[c.id]] = c;
                               }
@@ -328,6 +329,9 @@ namespace TorteZa.ViewModels.CommonPages
                                     }
                                
                                     Messages = tempMessages;
+                                    // The comments added here are shown, so the next older page
+                                    // starts after them.
+                                    LoadedInOld += addedCount;
                                     _photo.CommentCount = String.Format("{0}", Messages.Count);
                                     MessagingCenter.Send<Photo>(_photo, "CommentsUpdated");
                                 }

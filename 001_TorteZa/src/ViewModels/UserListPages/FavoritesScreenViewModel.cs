@@ -239,8 +239,10 @@ namespace TorteZa.ViewModels.UserListPages
             this.loadedUsers.Clear();
 
             // The list was cleared in place, so a new copy is assigned to get past the reference
-            // check and notify the view.
+            // check and notify the view; the cached copy is dropped so that the next load asks the
+            // server.
             this.LoadedUsers = this.loadedUsers.ToList();
+            AppDataContext.Instatce.FavoriteUsers = null;
         }
 
         public void load()

@@ -151,9 +151,13 @@ namespace TorteZa.ViewModels.UserPagePages
 				if (_contents != null && _contents.Count > 0)
 				{
 					// Assigning SelectedIndex starts the photo request for the first profile and
-					// makes it current; an empty or null list leaves the index untouched, so a
-					// stale index from the old list can remain.
+					// makes it current; an empty list leaves no profile current, so the page shows
+					// "Нет новых рекомендаций".
 					SelectedIndex = 0;
+				}
+				else
+				{
+					CurrentDateScreenUser = new UserV1();
 				}
 				OnPropertyChanged("Contents");
 			}

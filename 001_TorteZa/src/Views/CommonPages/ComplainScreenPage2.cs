@@ -20,7 +20,7 @@ namespace TorteZa.Views.CommonPages
 			/// {0} is the reported person's Id. The topic handlers rebuild this exact string to
 			/// recognise the pre-filled text, so any change here must keep them in step.
 			/// </summary>
-			public const string ComplainTextForm = "Я считаю, что пользователь нарушает правила портала(укажите, что именно), привожу ссылку на страницу: http://portal.example/{0}";
+			public const string ComplainTextForm = "Я считаю, что пользователь нарушает правила портала(укажите, что именно), привожу ссылку на страницу: http://www.dating-portal.example/{0}";
 			public const string Zhaloba = "Жалоба на пользователя";
 			public const string ProblemiUI = "Проблемы с использованием приложения";
 			public const string ProblemiTech = "Технические проблемы с приложением";

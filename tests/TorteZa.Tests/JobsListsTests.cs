@@ -1,0 +1,229 @@
+using System;
+using System.Linq;
+using Plugin.Geolocator;
+using TorteZa.ViewModels;
+using TorteZa.Views.CommonPages;
+using TorteZa.Views.UserListPages;
+using TorteZa.Views.UserPages;
+using TorteZa.Views._ListViews;
+using Xamarin.Forms;
+using Xunit;
+
+namespace TorteZa.Tests
+{
+	/// <summary>
+	/// J8, J9, J24-J28 and the location report: the lists of people, as Мария (1003, Москва) and
+	/// Диляра (1009, Казань, no photo, no position). Nobody here opens Диляра's profile, so she
+	/// has no visitors.
+	/// </summary>
+	[Collection("App")]
+	public class JobsListsTests
+	{
+		[Fact]
+		public void OnlineListAndStripOpenProfilesAndTheButtonsOpenSearchAndWantHere()
+		{
+			TestApp.SignIn("maria@example.com", "maria123");
+			var page = OpenOnline();
+			var grid = TestApp.Run(() => TestApp.Find<PersonGridListView>(page));
+			var strip = TestApp.Run(() => (ActiveSearchListView)page.ScrollUpperPics);
+			TestApp.WaitFor(() => grid.Items.Any() && strip.Items.Any());
+			Assert.DoesNotContain(TestApp.Run(() => grid.Items.ToList()), u => u.Id == 1003);
+			Assert.All(TestApp.Run(() => grid.Items.ToList()), u => Assert.True(u.IsOnline));
+			Tap(() => grid.NotifyItemSelected(grid.Items.Last()), TestApp.Run(() => grid.Items.Last().Name));
+
+			page = OpenOnline();
+			Tap(() => strip.NotifyItemSelected(strip.Items.First()), TestApp.Run(() => strip.Items.First().Name));
+
+			page = OpenOnline();
+			TestApp.Run(() => page.CbtnLupaControl.BtnImpl.SendClicked());
+			TestApp.WaitForPage<SearchScreenPage2>();
+
+			page = OpenOnline();
+			TestApp.Run(() => page.CbtnWantHereControl.BtnImpl.SendClicked());
+			TestApp.WaitForPage<WantHereScreenPage2>();
+		}
+
+		[Fact]
+		public void SearchFindsUsersByTheFiltersAndOpensOne()
+		{
+			TestApp.SignIn("maria@example.com", "maria123");
+			var results = Search("Россия", "Москва", "Москва");
+			TestApp.WaitFor(() => results.ScrollMainRegion2.Items.Any(u => u.Id == 1006));
+			Assert.All(TestApp.Run(() => results.ScrollMainRegion2.Items.ToList()), u => Assert.True(u.Gender && u.CityId == 39828));
+			Assert.False(TestApp.Run(() => results.LblErrorNotification.IsVisible));
+			Tap(() => results.ScrollMainRegion2.NotifyItemSelected(results.ScrollMainRegion2.Items.First(u => u.Id == 1006)), "Андрей");
+		}
+
+		[Fact]
+		public void SearchSaysWhenNobodyMatches()
+		{
+			TestApp.SignIn("maria@example.com", "maria123");
+			var results = Search("Беларусь", "Минская область", "Любой город");
+			TestApp.WaitFor(() => results.LblErrorNotification.IsVisible);
+			Assert.Equal("Никого не удалось найти по заданым критериям поиска.", TestApp.Run(() => results.LblErrorNotification.Text));
+			Assert.Empty(TestApp.Run(() => results.ScrollMainRegion2.Items.ToList()));
+		}
+
+		[Fact]
+		public void AViewedProfileIsInViewedAndItsViewerInVisitors()
+		{
+			TestApp.SignIn("dilyara@example.com", "dilyara123");
+			var beautiful = OpenList("Самые красивые");
+			TestApp.WaitFor(() => beautiful.ScrollMainRegion2.Items.Any(u => u.Id == 1003));
+			Tap(() => beautiful.ScrollMainRegion2.NotifyItemSelected(beautiful.ScrollMainRegion2.Items.First(u => u.Id == 1003)), "Мария");
+
+			var seen = OpenList("Просмотренные");
+			TestApp.WaitFor(() => seen.ScrollMainRegion2.Items.FirstOrDefault()?.Id == 1003);
+			Tap(() => seen.ScrollMainRegion2.NotifyItemSelected(seen.ScrollMainRegion2.Items.First()), "Мария");
+
+			TestApp.SignIn("maria@example.com", "maria123");
+			var visitors = OpenList("Посетители");
+			TestApp.WaitFor(() => visitors.ScrollMainRegion2.Items.FirstOrDefault()?.Id == 1009);
+			Assert.False(TestApp.Run(() => visitors.LblErrorNotification.IsVisible));
+			// Not Диляра: she keeps no visitors.
+			var other = TestApp.Run(() => visitors.ScrollMainRegion2.Items.Last());
+			Assert.NotEqual(1009, other.Id);
+			Tap(() => visitors.ScrollMainRegion2.NotifyItemSelected(other), other.Name);
+		}
+
+		[Fact]
+		public void VisitorsSaysWhenNobodyVisited()
+		{
+			TestApp.SignIn("dilyara@example.com", "dilyara123");
+			var visitors = OpenList("Посетители");
+			TestApp.WaitFor(() => visitors.LblErrorNotification.IsVisible);
+			Assert.StartsWith("Вашу страницу пока никто не посещал", TestApp.Run(() => visitors.LblErrorNotification.Text));
+			Assert.Empty(TestApp.Run(() => visitors.ScrollMainRegion2.Items.ToList()));
+		}
+
+		/// <summary>
+		/// Диляра's phone reports where it is once she signs in; Мария, 7.8 km away, sees her
+		/// among the people nearby with that range.
+		/// </summary>
+		[Fact]
+		public void PeopleNearbyShowTheRangeFromThePositionTheirPhonesReported()
+		{
+			try
+			{
+				CrossGeolocator.DeviceLocation = (55.75, 49.2);
+				TestApp.SignIn("dilyara@example.com", "dilyara123");
+				CrossGeolocator.DeviceLocation = (55.7961, 49.1064);
+				TestApp.SignIn("maria@example.com", "maria123");
+				var near = OpenList("Люди рядом");
+				TestApp.WaitFor(() => near.ScrollMainRegion2.Items.Any(u => u.Id == 1009));
+				var users = TestApp.Run(() => near.ScrollMainRegion2.Items.ToList());
+				Assert.True(TestApp.Run(() => near.ScrollMainRegion2.ShowRange));
+				Assert.InRange(users.Single(u => u.Id == 1009).Range, 7600, 8000);
+				Assert.Equal(users.Select(u => u.Range).OrderBy(r => r), users.Select(u => u.Range));
+				var other = users.Last(u => u.Id != 1009);
+				Tap(() => near.ScrollMainRegion2.NotifyItemSelected(other), other.Name);
+			}
+			finally
+			{
+				CrossGeolocator.DeviceLocation = (55.7961, 49.1064);
+			}
+		}
+
+		[Fact]
+		public void PeopleNearbySayWhenThePhoneHasNoPosition()
+		{
+			try
+			{
+				CrossGeolocator.DeviceLocation = null;
+				TestApp.SignIn("dilyara@example.com", "dilyara123");
+				var near = OpenList("Люди рядом");
+				TestApp.WaitFor(() => near.LblErrorNotification.IsVisible);
+				Assert.StartsWith("Не удалось получить данные геолокации.", TestApp.Run(() => near.LblErrorNotification.Text));
+			}
+			finally
+			{
+				CrossGeolocator.DeviceLocation = (55.7961, 49.1064);
+			}
+		}
+
+		[Fact]
+		public void MostBeautifulShowsGirlsAndGuysWithPhotosInTurn()
+		{
+			TestApp.SignIn("maria@example.com", "maria123");
+			var page = OpenList("Самые красивые");
+			TestApp.WaitFor(() => page.ScrollMainRegion2.Items.Count() >= 4);
+			var users = TestApp.Run(() => page.ScrollMainRegion2.Items.ToList());
+			Assert.Equal(new[] { false, false, true, true }, users.Take(4).Select(u => u.Gender));
+			Assert.All(users, u => Assert.True(u.PhotoCount > 0));
+			Tap(() => page.ScrollMainRegion2.NotifyItemSelected(users[2]), users[2].Name);
+		}
+
+		[Fact]
+		public void MostPopularShowsGirlsAndGuysInTurn()
+		{
+			TestApp.SignIn("maria@example.com", "maria123");
+			var page = OpenList("Самые популярные");
+			TestApp.WaitFor(() => page.ScrollMainRegion2.Items.Count() >= 4);
+			var users = TestApp.Run(() => page.ScrollMainRegion2.Items.ToList());
+			Assert.Equal(new[] { false, false, true, true }, users.Take(4).Select(u => u.Gender));
+			Tap(() => page.ScrollMainRegion2.NotifyItemSelected(users[3]), users[3].Name);
+		}
+
+		static OnlineTelerikScreenPage2 OpenOnline()
+		{
+			TestApp.OpenFromMenu("Онлайн");
+			return TestApp.WaitForPage<OnlineTelerikScreenPage2>();
+		}
+
+		/// <summary>
+		/// Opens a list from the menu; the lists share SearchResultScreenPage2, one page per title.
+		/// </summary>
+		static SearchResultScreenPage2 OpenList(string title)
+		{
+			TestApp.OpenFromMenu(title);
+			return OpenedList(title);
+		}
+
+		/// <summary>
+		/// Men from 18 to 60 in the given place, online or not, with or without a photo: "Найти".
+		/// </summary>
+		static SearchResultScreenPage2 Search(string country, string region, string city)
+		{
+			TestApp.OpenFromMenu("Поиск");
+			var page = TestApp.WaitForPage<SearchScreenPage2>();
+			TestApp.Run(() =>
+			{
+				page.CbtnMaleControl.BtnImpl.SendClicked();
+				page.EntryAgeFromControl.Text = "18";
+				page.EntryAgeToControl.Text = "60";
+				Pick(page.PickerCountryControl, country);
+				Pick(page.PickerRegionControl, region);
+				Pick(page.PickerCityControl, city);
+				page.SwitchOnlineControl.IsToggled = false;
+				page.SwitchPhotoControl.IsToggled = false;
+				page.CbtnSearchControl.BtnImpl.SendClicked();
+			});
+			return OpenedList("Поиск");
+		}
+
+		/// <summary>
+		/// Waits until the list page with the given title is shown.
+		/// </summary>
+		static SearchResultScreenPage2 OpenedList(string title)
+		{
+			TestApp.WaitFor(() => TestApp.Root.Detail is SearchResultScreenPage2 page && ((BaseViewModel)page.BindingContext).Title == title);
+			return (SearchResultScreenPage2)TestApp.Shown;
+		}
+
+		static void Pick(Picker picker, string item)
+		{
+			Assert.Contains(item, picker.Items);
+			picker.SelectedIndex = picker.Items.IndexOf(item);
+		}
+
+		/// <summary>
+		/// Taps a person in a list and waits for the profile showing the name.
+		/// </summary>
+		static void Tap(Action tap, string name)
+		{
+			TestApp.Run(tap);
+			var person = TestApp.WaitForPage<PersonScreenPage2>();
+			TestApp.WaitFor(() => person.LblTitleName.Text?.StartsWith(name) == true);
+		}
+	}
+}

@@ -1,0 +1,294 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Threading.Tasks;
+using Com.Telerik.Widget.List;
+using Newtonsoft.Json.Linq;
+using PushNotification.Plugin;
+using PushNotification.Plugin.Abstractions;
+using TorteZa.DAL;
+using TorteZa.Droid;
+using TorteZa.ViewModels.ChatPages;
+using TorteZa.ViewModels.CommonPages;
+using TorteZa.Views._ListViews;
+using TorteZa.Views._Shared;
+using TorteZa.Views.ChatPages;
+using TorteZa.Views.CommonPages;
+using TorteZa.Views.UserPages;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+namespace TorteZa.Tests
+{
+	/// <summary>
+	/// J5, J6, J7, J32 and the unread badges, as Алия (1001); Ильдар (1002) writes to her from his
+	/// own phone, straight to the server.
+	/// </summary>
+	[Collection("App")]
+	public class JobsMessagesTests
+	{
+		[Fact]
+		public void ConversationsListShowsTheServersRowsFiltersPagesAndOpensTheProfile()
+		{
+			var vm = OpenChats();
+			var page = (ChatsTelerikScreenPage2)TestApp.Shown;
+			var all = Inbox("all");
+			TestApp.WaitFor(() => Contacts(vm).Contains(1002) && Contacts(vm).IsSubsetOf(all));
+
+			var unread = Inbox("unread");
+			TestApp.Run(() => page.CbtnNewChats.BtnImpl.SendClicked());
+			TestApp.WaitFor(() => vm.Mode == "unread" && Contacts(vm).SetEquals(unread) && vm.Chats.All(c => c.UCount > 0));
+
+			// The list header offers the same filters in a sheet.
+			var online = Inbox("online");
+			TestApp.Run(() => page.ListChats.NotifyHeaderClicked());
+			var sheet = TestApp.Next<ActionSheetArguments>();
+			Assert.Equal("Выберите фильтр", sheet.Title);
+			sheet.SetResult("Онлайн");
+			TestApp.WaitFor(() => vm.Mode == "online" && Contacts(vm).SetEquals(online));
+
+			TestApp.Run(() => page.CbtnAllChats.BtnImpl.SendClicked());
+			TestApp.WaitFor(() => vm.Mode == "all" && Contacts(vm).SetEquals(all));
+			// Scrolling to the end asks for the next page (as the list's load-on-demand does); the
+			// server has no more rows and the list stays as it is.
+			TestApp.Run(() => vm.RunSearchResultMore());
+			TestApp.WaitFor(() => !vm.IsLoading);
+			Assert.Equal(all.Count, TestApp.Run(() => vm.Chats.Count));
+
+			TestApp.Run(() => page.ListChats.NotifyPersonClicked(vm.Chats.First(c => c.ContactId == 1002)));
+			var person = TestApp.WaitForPage<PersonScreenPage2>();
+			TestApp.WaitFor(() => person.LblTitleName.Text?.StartsWith("Ильдар") == true);
+		}
+
+		[Fact]
+		public void ChatShowsTheHistorySendsAMessageAndMarksTheConversationRead()
+		{
+			TestApp.SignIn("aliya@example.com", "aliya123");
+			var incoming = SendAsIldar("Во сколько?");
+			Assert.True(UnreadFrom(1002) > 0);
+
+			var vm = OpenChats();
+			TestApp.WaitFor(() => Contacts(vm).Contains(1002));
+			TestApp.Run(() => TestApp.Find<ChatListView>(TestApp.Shown).NotifyItemSelected(vm.Chats.First(c => c.ContactId == 1002)));
+			var page = TestApp.WaitForPage<ChatTelerikScreenPage2>();
+			var chat = TestApp.Run(() => (ChatTelerikScreenViewModel)page.BindingContext);
+			TestApp.WaitFor(() => chat.Messages.Any(m => m.MesText == incoming && !m.IsMyMessage));
+			Assert.Equal(0, UnreadFrom(1002));
+			// The newest page of the conversation, oldest first.
+			var history = Messages(1002);
+			Assert.Equal(history.Skip(history.Count - Math.Min(history.Count, Constant.CountOfMessagesShownInitially)),
+				TestApp.Run(() => chat.Messages.Select(m => m.MesText).ToList()));
+			// The list is told (SetRead) and reloads its unread counts.
+			TestApp.WaitFor(() => vm.Chats.Any(c => c.ContactId == 1002 && c.UCount == 0));
+
+			var answer = "В семь " + Guid.NewGuid().ToString("N").Substring(0, 6);
+			TestApp.Run(() =>
+			{
+				page.FrameInputMessage.Text = answer;
+				page.CbtnSendMessage.BtnImpl.SendClicked();
+			});
+			Assert.Equal("", TestApp.Run(() => page.FrameInputMessage.Text));
+			Assert.True(TestApp.Run(() => chat.Messages.Last().MesText == answer && chat.Messages.Last().IsMyMessage));
+			// The shown copy takes the stored message's id once the server has it.
+			TestApp.WaitFor(() => chat.Messages.Any(m => m.MesText == answer && !m.id.StartsWith("temp")));
+			Assert.Contains(answer, Messages(1002));
+		}
+
+		[Fact]
+		public void NotificationsListPagesAndOpensTheSendersProfileAndThePhotosComments()
+		{
+			TestApp.SignIn("aliya@example.com", "aliya123");
+			var expected = Notifications();
+			var vm = OpenNotifications();
+			var page = (NotificationsScreenPage2)TestApp.Shown;
+			// Newest first, down to the oldest (a list loaded on an earlier visit may lack newer ones).
+			var shown = TestApp.Run(() => vm.Notifications.Select(n => n.ID).ToList());
+			Assert.Equal(expected.SkipWhile(id => id != shown[0]), shown);
+			Assert.False(TestApp.Run(() => page.LblErrorNotification.IsVisible));
+			// The next page is empty: the list stays as it is.
+			TestApp.Run(() => vm.RunSearchResultMore());
+			TestApp.WaitFor(() => !vm.IsLoading);
+			Assert.Equal(shown, TestApp.Run(() => vm.Notifications.Select(n => n.ID).ToList()));
+
+			TestApp.Run(() => page.ListNotifications.NotifyPersonClicked(vm.Notifications.First(n => n.FromId == 1002).FromId));
+			var person = TestApp.WaitForPage<PersonScreenPage2>();
+			TestApp.WaitFor(() => person.LblTitleName.Text?.StartsWith("Ильдар") == true);
+
+			// The photo of a comment notification, tapped in the Android list, opens its comments.
+			vm = OpenNotifications();
+			page = (NotificationsScreenPage2)TestApp.Shown;
+			var comment = TestApp.Run(() => vm.Notifications.FindIndex(n => !string.IsNullOrEmpty(n.Image2)));
+			var photoId = TestApp.Run(() => vm.Notifications[comment].RemoveKey1);
+			TestApp.Run(() =>
+			{
+				var renderer = (ViewRenderer<NotificationsListView, RadListView>)Activator.CreateInstance(
+					typeof(MainActivity).Assembly.GetType("TorteZa.Droid.CustomRenderer.NotificationListViewRenderer"), true);
+				renderer.SetElement(page.ListNotifications);
+				renderer.Control.BindItem(comment).ItemView.FindViewById(Resource.Id.Image2).PerformClick();
+			});
+			var comments = TestApp.WaitForPage<PhotoCommentsTelerikScreenPage2>();
+			var commentsVm = TestApp.Run(() => (PhotoCommentsTelerikScreenViewModel)comments.BindingContext);
+			TestApp.WaitFor(() => commentsVm.PhotoUri.ToString().Contains(photoId) && commentsVm.Messages.Any());
+		}
+
+		[Fact]
+		public void NotificationsOfAMemberWithoutAnyShowTheEmptyListMessage()
+		{
+			var email = "new" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com";
+			using (var http = new HttpClient())
+				Assert.Equal("1", (string)JObject.Parse(Post(http, "/restuser/Registration", ("email", email), ("password", "new12345"), ("name", "Камила"),
+					("gender", "2"), ("year", "1996"), ("month", "5"), ("day", "17"), ("cityId", "37774")))["status"]);
+			TestApp.SignIn(email, "new12345");
+			TestApp.OpenFromMenu("Уведомления");
+			var page = TestApp.WaitForPage<NotificationsScreenPage2>();
+			TestApp.WaitFor(() => page.LblErrorNotification.IsVisible);
+			Assert.Equal("У Вас нет новых уведомлений. Пока вы можете загрузить фото и загляните сюда позднее.",
+				TestApp.Run(() => page.LblErrorNotification.Text));
+			Assert.Empty(TestApp.Run(() => ((NotificationsListViewModel)page.BindingContext).Notifications));
+		}
+
+		[Fact]
+		public void APushRefreshesTheShownConversationsOrNotifications()
+		{
+			var vm = OpenChats();
+			TestApp.WaitFor(() => Contacts(vm).Contains(1002));
+			var text = SendAsIldar("Ты где?");
+			Push("Chats");
+			TestApp.WaitFor(() => vm.Chats.Any(c => c.ContactId == 1002 && c.LastMsgText == text));
+
+			var notifications = OpenNotifications();
+			// A push that brings nothing new doesn't stop the list from taking later ones.
+			Push("Notifications");
+			SendAsIldar("Ответь, пожалуйста");
+			var newest = Notifications().First();
+			// Pushes come until one finds the list free to reload.
+			TestApp.WaitFor(() =>
+			{
+				Push("Notifications");
+				return notifications.Notifications.First().ID == newest;
+			});
+		}
+
+		[Fact]
+		public void OpeningTheAppFromAPushShowsTheScreenThePushNames()
+		{
+			TestApp.SignIn("aliya@example.com", "aliya123");
+			OpenFromPush("Notifications");
+			TestApp.WaitForPage<NotificationsScreenPage2>();
+			Assert.False(PushNotificationGcmListener.IsWasCreatedNotification);
+			OpenFromPush("Questionnaire");
+			TestApp.WaitForPage<MyScreenPage2>();
+			OpenFromPush("Chats");
+			TestApp.WaitForPage<ChatsTelerikScreenPage2>();
+		}
+
+		[Fact]
+		public void ANewMessageFromAnotherMemberShowsInTheMenuBadge()
+		{
+			TestApp.SignIn("aliya@example.com", "aliya123");
+			SendAsIldar("Ты тут?");
+			var unread = int.Parse(Call(UserDAL.GetNewCount).Trim('"').Split('_')[0]);
+			var menu = MenuViewModel2.getMenu();
+			// The counters are asked for at most every 3 seconds.
+			TestApp.WaitFor(() =>
+			{
+				menu.UpdateCounters();
+				return menu.MessagesCount == unread;
+			});
+			Assert.True(TestApp.Run(() => menu.IsMessagesCountVisible));
+			TestApp.Run(() =>
+			{
+				var row = TestApp.Find<TLMenuItem>(TestApp.Root.Master, item => TestApp.Find<Label>(item, label => label.Text == "Сообщения") != null);
+				Assert.NotNull(TestApp.Find<Label>(row, label => label.IsVisible && label.Text == unread.ToString()));
+			});
+		}
+
+		static ChatsTelerikScreenViewModel OpenChats()
+		{
+			TestApp.SignIn("aliya@example.com", "aliya123");
+			TestApp.OpenFromMenu("Сообщения");
+			var page = TestApp.WaitForPage<ChatsTelerikScreenPage2>();
+			return TestApp.Run(() => (ChatsTelerikScreenViewModel)page.BindingContext);
+		}
+
+		/// <summary>
+		/// Opens the notifications from the menu and waits until the list has (re)loaded.
+		/// </summary>
+		static NotificationsListViewModel OpenNotifications()
+		{
+			var before = TestApp.Run(() => NotificationsListViewModel.getCurrentScreen()?.Notifications);
+			TestApp.OpenFromMenu("Уведомления");
+			var page = TestApp.WaitForPage<NotificationsScreenPage2>();
+			var vm = TestApp.Run(() => (NotificationsListViewModel)page.BindingContext);
+			TestApp.WaitFor(() => vm.Notifications != before && vm.Notifications.Any());
+			return vm;
+		}
+
+		static HashSet<int> Contacts(ChatsTelerikScreenViewModel vm) => vm.Chats.Select(c => c.ContactId).ToHashSet();
+
+		/// <summary>
+		/// A push as the plugin hands it to the app's listener.
+		/// </summary>
+		static void Push(string screen) =>
+			CrossPushNotification.Listener.OnMessage(new JObject { ["screen"] = screen }, DeviceType.Android);
+
+		/// <summary>
+		/// The user taps a push: it reaches the listener, and Android creates the activity again.
+		/// </summary>
+		static void OpenFromPush(string screen)
+		{
+			Push(screen);
+			PushNotificationGcmListener.IsWasCreatedNotification = true;
+			TestApp.Run(() => ((MainApplication)MainApplication.AppContext).OnActivityCreated(MainActivity.CurrentMainActivity, null));
+		}
+
+		/// <summary>
+		/// The correspondents of the signed-in user's conversations in the server's inbox.
+		/// </summary>
+		static HashSet<int> Inbox(string mode) =>
+			JArray.Parse(Call(cb => MailDAL.InboxAsync(cb, mode, 0, 100))).Select(c => (int)c["MailInfo"]["Key"]["CorrespondentID"]).ToHashSet();
+
+		static int UnreadFrom(int correspondentId) =>
+			JArray.Parse(Call(cb => MailDAL.InboxAsync(cb, "all", 0, 100))).Where(c => (int)c["MailInfo"]["Key"]["CorrespondentID"] == correspondentId).Select(c => (int)c["MailInfo"]["UCount"]).Single();
+
+		static List<string> Messages(int correspondentId) =>
+			JArray.Parse(Call(cb => MailDAL.GetMessagesAsync(cb, correspondentId, 0, 20))).Select(m => (string)m["Msg"]).ToList();
+
+		/// <summary>
+		/// The ids of the signed-in user's notifications on the server, newest first.
+		/// </summary>
+		static List<string> Notifications() =>
+			JArray.Parse(Call(cb => UserDAL.GetUserNotificationsAsync(cb, UserDAL.CurrentUserId, 1, 100))).Select(n => (string)n["ID"]).ToList();
+
+		/// <summary>
+		/// Ильдар writes to Алия from his phone; returns the text sent (made unique).
+		/// </summary>
+		static string SendAsIldar(string text)
+		{
+			text += " " + Guid.NewGuid().ToString("N").Substring(0, 6);
+			using var http = new HttpClient();
+			var login = JObject.Parse(Post(http, "/restuser/login", ("email", "ildar@example.com"), ("password", "ildar123")));
+			http.DefaultRequestHeaders.Add("Cookie", "ticket=" + (string)login["ticket"]);
+			Assert.Equal(text, (string)JObject.Parse(Post(http, "/restmail/SendMessage", ("fromId", "1002"), ("toId", "1001"), ("msg", text)))["Msg"]);
+			return text;
+		}
+
+		static string Post(HttpClient http, string path, params (string, string)[] form) =>
+			http.PostAsync(TestApp.Server + path, new FormUrlEncodedContent(form.Select(f => new KeyValuePair<string, string>(f.Item1, f.Item2))))
+				.Result.Content.ReadAsStringAsync().Result;
+
+		/// <summary>
+		/// Runs a DAL request off the main thread and returns what its callback got.
+		/// </summary>
+		static string Call(Action<Action<string>> request)
+		{
+			var reply = new TaskCompletionSource<string>();
+			request(s => reply.TrySetResult(s));
+			Assert.True(reply.Task.Wait(TimeSpan.FromSeconds(15)), "no reply");
+			return reply.Task.Result;
+		}
+	}
+}

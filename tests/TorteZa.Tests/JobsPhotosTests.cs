@@ -1,0 +1,395 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using TorteZa.DAL;
+using TorteZa.Droid.CustomRenderer;
+using TorteZa.ViewModels.CommonPages;
+using TorteZa.ViewModels.PaymentPages;
+using TorteZa.ViewModels.UserPagePages;
+using TorteZa.Views._ListViews;
+using TorteZa.Views._Shared;
+using TorteZa.Views._UserControls;
+using TorteZa.Views.CommonPages;
+using TorteZa.Views.PaymentPages;
+using TorteZa.Views.UserListPages;
+using TorteZa.Views.UserPages;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+using XLabs.Forms.Controls;
+using Xunit;
+
+namespace TorteZa.Tests
+{
+	/// <summary>
+	/// J17-J23: the photo viewer, ratings, comments, own photos and the own questionnaire, as Елена
+	/// (1007, 12 лав, 600 MP), on her own photos and on the photo of Гульназ (1005).
+	/// </summary>
+	[Collection("App")]
+	public class JobsPhotosTests
+	{
+		const string GulnazPhoto = "5930360100e6f39f75f4603ddf3fb9fd";
+
+		[Fact]
+		public void OwnProfileFromTheMenuShowsPhotosAndQuestionnaireFromTheServer()
+		{
+			var signedIn = SignIn();
+			var server = User();
+			TestApp.Run(() => TestApp.Find<ContentButton>(TestApp.Root.Master, b => b.Content is Image image && image.AutomationId == "Avatar").BtnImpl.SendClicked());
+			TestApp.WaitFor(() => TestApp.Root.Detail is MyScreenPage2 && TestApp.Root.Detail != signedIn);
+			var page = (MyScreenPage2)TestApp.Shown;
+			var vm = TestApp.Run(() => (MyScreenViewModel)page.BindingContext);
+			var photos = PhotoIds(1007);
+			TestApp.WaitFor(() => vm.Photos.Select(p => p.Id).SequenceEqual(photos));
+			Assert.Equal(photos.Length + " фото", TestApp.Run(() => vm.PhotosText));
+			Assert.True(TestApp.Run(() => TestApp.Find<Label>(page, l => l.Text == (string)server["QuestAboutme"]) != null));
+		}
+
+		[Fact]
+		public void ViewerPagesThroughThePhotosWithTheirCommentCounts()
+		{
+			var profile = SignIn();
+			var photos = Photos(1007);
+			TestApp.WaitFor(() => profile.ListPhotos.Items.Count() == photos.Count);
+			Render(profile.ListPhotos);
+			TestApp.Run(() =>
+			{
+				while (profile.ListPhotos.IsHavePrevious)
+					profile.btnLeft.BtnImpl.SendClicked();
+				profile.btnRight.BtnImpl.SendClicked();
+			});
+			Assert.Equal(("2/" + photos.Count, true), TestApp.Run(() => (profile.lblPhotoCount.Text, profile.btnLeft.IsVisible)));
+
+			TestApp.Run(() => profile.ListPhotos.NotifyItemSelected2(profile.ListPhotos, EventArgs.Empty));
+			var viewer = Viewer(photos);
+			var vm = TestApp.Run(() => (PhotosScreenViewModel)viewer.BindingContext);
+			Assert.Equal(("2/" + photos.Count, (string)photos[1]["id"], (string)photos[1]["commentCount"]), TestApp.Run(() => (vm.PhotoNumber, vm.PhotoId, vm.CommentCount)));
+			TestApp.Run(() => viewer.ListPhotos.FireScrollPrevious());
+			Assert.Equal(("1/" + photos.Count, (string)photos[0]["id"], (string)photos[0]["commentCount"]), TestApp.Run(() => (vm.PhotoNumber, vm.PhotoId, vm.CommentCount)));
+
+			TestApp.Run(() => viewer.ListPhotos.NotifyExitRequested());
+			TestApp.WaitFor(() => TestApp.Root.Detail is MyScreenPage2 page && page != profile);
+		}
+
+		[Fact]
+		public void FreeRatingIsSentAndItsAnswerShown()
+		{
+			SignIn();
+			var viewer = GulnazViewer();
+			TestApp.Run(() => ((ContentButton)viewer.SlRating.Children[2]).BtnImpl.SendClicked());
+			var sheet = TestApp.Next<ActionSheetArguments>();
+			Assert.Equal("Оценка: 3 принята", sheet.Title);
+			sheet.SetResult("OK");
+		}
+
+		[Fact]
+		public void PaidRatingGoesThroughPaymentWithItsCode()
+		{
+			SignIn();
+			var mp = (int)User()["MP"];
+			var viewer = GulnazViewer();
+			TestApp.Run(() => ((ContentButton)viewer.SlRating.Children[5]).BtnImpl.SendClicked());
+			var payment = TestApp.WaitForPage<PaymentScreenPage2>();
+			Assert.Equal("58810", TestApp.Run(() => ((PaymentScreenViewModel)payment.BindingContext).Code));
+			TestApp.Run(() =>
+			{
+				TestApp.Find<BindableRadioGroup>(payment).SelectedIndex = 1;
+				payment.CbtnSendGiftControl.BtnImpl.SendClicked();
+			});
+			var result = TestApp.Next<AlertArguments>();
+			Assert.Equal("Результат", result.Title);
+			Assert.Equal("Фотография оценена на 10 баллов. Списано 150 баллов модерации", result.Message);
+			result.SetResult(true);
+			Assert.Equal(mp - 150, (int)User()["MP"]);
+			TestApp.WaitForPage<PersonScreenPage2>();
+		}
+
+		[Fact]
+		public void CommentIsPostedAndDeletedByItsAuthor()
+		{
+			SignIn();
+			var shown = Comments(GulnazPhoto).Length;
+			var comments = GulnazComments();
+			var vm = TestApp.Run(() => (PhotoCommentsTelerikScreenViewModel)comments.BindingContext);
+			TestApp.WaitFor(() => vm.Messages.Count == shown);
+			TestApp.Run(() =>
+			{
+				comments.FrameInputMessage.Text = "Очень красиво!";
+				comments.CbtnSendComment.BtnImpl.SendClicked();
+			});
+			TestApp.WaitFor(() => vm.Messages.Any(m => m.MesText == "Очень красиво!" && m.CommentId != ""));
+			var mine = TestApp.Run(() => vm.Messages.Last());
+			Assert.Equal("Очень красиво!", mine.MesText);
+			Assert.Equal(("Елена", true), (mine.AuthorName, mine.IsMyComment));
+			Assert.Contains("Очень красиво!", Comments(GulnazPhoto));
+
+			TestApp.Run(() => comments.ListComments.NotifyDeleteRequested(mine));
+			var sheet = TestApp.Next<ActionSheetArguments>();
+			Assert.Equal("Удалить комментарий?", sheet.Title);
+			sheet.SetResult("Да");
+			TestApp.WaitFor(() => comments.ListComments.DeletedItemsIds.Contains(mine.CommentId));
+			Assert.DoesNotContain("Очень красиво!", Comments(GulnazPhoto));
+		}
+
+		[Fact]
+		public void AnotherUsersCommentOnAnotherUsersPhotoIsNotDeleted()
+		{
+			SignIn();
+			var comments = GulnazComments();
+			var vm = TestApp.Run(() => (PhotoCommentsTelerikScreenViewModel)comments.BindingContext);
+			TestApp.WaitFor(() => vm.Messages.Any(m => m.AuthorId != 1007));
+			var other = TestApp.Run(() => vm.Messages.First(m => m.AuthorId != 1007));
+			Assert.False(other.IsMyComment);
+			TestApp.Run(() => comments.ListComments.NotifyDeleteRequested(other));
+			var sheet = TestApp.Next<ActionSheetArguments>();
+			Assert.Equal("У вас нет прав для удаления данного комментария", sheet.Title);
+			sheet.SetResult("OK");
+			Assert.Contains(other.MesText, Comments(GulnazPhoto));
+		}
+
+		[Fact]
+		public void OlderCommentsLoadFromTheHeader()
+		{
+			SignIn();
+			// More than the ten that the screen loads first.
+			var added = Enumerable.Range(Comments(GulnazPhoto).Length, Math.Max(0, 11 - Comments(GulnazPhoto).Length))
+				.Select(i => (string)JObject.Parse(Call(cb => CommentDAL.SendComment(cb, "Комментарий " + i, GulnazPhoto)))["Id"]).ToList();
+			try
+			{
+				var all = Comments(GulnazPhoto);
+				var comments = GulnazComments();
+				var vm = TestApp.Run(() => (PhotoCommentsTelerikScreenViewModel)comments.BindingContext);
+				TestApp.WaitFor(() => vm.Messages.Count == 10);
+				Assert.Equal("Показать предыдущие комментарии", TestApp.Run(() => comments.ListComments.Header));
+				TestApp.Run(() => comments.ListComments.NotifyHeaderControlClicked());
+				TestApp.WaitFor(() => vm.Messages.Count == all.Length);
+				Assert.Equal(all, TestApp.Run(() => vm.Messages.Select(m => m.MesText).ToArray()));
+				Assert.Equal("", TestApp.Run(() => comments.ListComments.Header));
+			}
+			finally
+			{
+				foreach (var id in added)
+					Call(cb => CommentDAL.DeleteCommentAsync(cb, id));
+			}
+		}
+
+		[Fact]
+		public void OwnPhotoIsMadeMainAndDeletedFromTheViewerMenu()
+		{
+			SignIn();
+			if (PhotoIds(1007).Length < 3)
+				PhotoDAL.UploadPhoto(Jpeg());
+			var profile = SignIn();
+			var photos = Photos(1007);
+			TestApp.WaitFor(() => profile.ListPhotos.Items.Count() == photos.Count);
+			TestApp.Run(() => profile.ListPhotos.NotifyItemSelected2(profile.ListPhotos, EventArgs.Empty));
+			var viewer = Viewer(photos);
+			var vm = TestApp.Run(() => (PhotosScreenViewModel)viewer.BindingContext);
+			Assert.Null(TestApp.Run(() => TestApp.Find<ContentButton>(viewer.SlRating)));
+			var shown = TestApp.Run(() => vm.PhotoId);
+			Assert.Equal("Фото сделано главным", FromViewerMenu(viewer, "Сделать главной").Title);
+			Assert.Equal(shown, PhotoIds(1007)[0]);
+
+			TestApp.Run(() => (viewer.ListPhotos.IsHaveNext ? (Action)viewer.ListPhotos.FireScrollNext : viewer.ListPhotos.FireScrollPrevious)());
+			shown = TestApp.Run(() => vm.PhotoId);
+			Assert.Equal("Фото удалено", FromViewerMenu(viewer, "Удалить фото").Title);
+			Assert.DoesNotContain(shown, PhotoIds(1007));
+		}
+
+		[Fact]
+		public void PhotoPickedOrTakenIsUploadedAndShownOnTheProfile()
+		{
+			var profile = SignIn();
+			var vm = TestApp.Run(() => (MyScreenViewModel)profile.BindingContext);
+			var before = PhotoIds(1007).Length;
+			XLabs.Platform.Services.Media.MediaPicker.Photo = Plugin.Media.CrossMedia.Photo = Jpeg;
+			try
+			{
+				Upload(profile, " Выбрать фото ");
+				var added = TestApp.Next<AlertArguments>();
+				Assert.Equal(("Фото", "Фото добавлено!"), (added.Title, added.Message));
+				added.SetResult(true);
+				Assert.Equal(before + 1, PhotoIds(1007).Length);
+				TestApp.WaitFor(() => vm.Photos.Count == before + 1);
+
+				Upload(profile, "Сделать снимок");
+				added = TestApp.Next<AlertArguments>();
+				Assert.Equal(("Фото", "Фото добавлено!"), (added.Title, added.Message));
+				added.SetResult(true);
+				TestApp.WaitFor(() => vm.Photos.Count == before + 2);
+			}
+			finally
+			{
+				XLabs.Platform.Services.Media.MediaPicker.Photo = Plugin.Media.CrossMedia.Photo = null;
+			}
+		}
+
+		[Fact]
+		public void TakingAPhotoWithoutACameraSaysSo()
+		{
+			var profile = SignIn();
+			Upload(profile, "Сделать снимок");
+			var alert = TestApp.Next<AlertArguments>();
+			Assert.Equal(("Не найденакамера", "Не обнаружена доступная камера!"), (alert.Title, alert.Message));
+			alert.SetResult(true);
+		}
+
+		[Fact]
+		public void ProfileFormIsSavedAndShownOnTheProfile()
+		{
+			var profile = SignIn();
+			var about = "Архитектор, " + Guid.NewGuid().ToString("N").Substring(0, 6);
+			TestApp.Run(() => profile.btnEditDating.BtnImpl.SendClicked());
+			TestApp.Run(() =>
+			{
+				var form = TestApp.Find<DateForm1>(profile);
+				TestApp.Find<MyEditor>(form, e => e.Text == form.User.QuestAboutme).Text = about;
+				TestApp.Find<ContentButton>(form, b => b.Content == form.imgButton1).BtnImpl.SendClicked();
+			});
+			var saved = TestApp.Next<AlertArguments>();
+			Assert.Equal(("Сохранение", "данные отправлены"), (saved.Title, saved.Message));
+			saved.SetResult(true);
+			Assert.Equal(about, (string)User()["QuestAboutme"]);
+			TestApp.WaitFor(() => TestApp.Root.Detail is MyScreenPage2 page && page != profile && TestApp.Find<Label>(page, l => l.Text == about) != null);
+		}
+
+		[Fact]
+		public void AnswersArePickedWithTheCurrentOneMarkedAndLeavingEditModeSavesThem()
+		{
+			var profile = SignIn();
+			var user = User();
+			TestApp.Run(() =>
+			{
+				profile.btnEditDating.BtnImpl.SendClicked();
+				profile.CbtnTabButton2.BtnImpl.SendClicked();
+				TestApp.Find<ContentButton>(TestApp.Find<DateForm2>(profile), b => b.ClassId == "Национальность").BtnImpl.SendClicked();
+			});
+			var sheet = TestApp.Next<ActionSheetArguments>();
+			Assert.Equal("Национальность", sheet.Title);
+			Assert.Contains("✓ " + (string)user["QuestNationality"], sheet.Buttons);
+			var nationality = sheet.Buttons.First(b => !b.StartsWith("✓ "));
+			sheet.SetResult(nationality);
+			TestApp.Run(() =>
+			{
+				profile.CbtnTabButton3.BtnImpl.SendClicked();
+				TestApp.Find<ContentButton>(TestApp.Find<DateForm3>(profile), b => b.ClassId == "Цель знакомства").BtnImpl.SendClicked();
+			});
+			sheet = TestApp.Next<ActionSheetArguments>();
+			var goal = sheet.Buttons.First(b => !b.StartsWith("✓ "));
+			sheet.SetResult(goal);
+
+			TestApp.Run(() => profile.btnEditDating.BtnImpl.SendClicked());
+			var saved = TestApp.Next<AlertArguments>();
+			Assert.Equal(("Сохранение", "данные отправлены"), (saved.Title, saved.Message));
+			saved.SetResult(true);
+			// The three saves go at once and the message comes with the first answer.
+			var until = DateTime.Now.AddSeconds(15);
+			while ((string)(user = User())["QuestNationality"] != nationality || (string)user["QuestMeetingFor"] != goal)
+				Assert.True(DateTime.Now < until, "not saved");
+		}
+
+		/// <summary>
+		/// Opens the owner's menu (⋮) of the viewer, taps the item and returns the answer shown.
+		/// </summary>
+		static ActionSheetArguments FromViewerMenu(PhotosScreenPage viewer, string item)
+		{
+			TestApp.Run(() =>
+			{
+				TestApp.Find<ContentButton>(viewer, b => b.Content is StackLayout).BtnImpl.SendClicked();
+				TestApp.Find<Button>(viewer, b => b.Text == item).SendClicked();
+			});
+			var sheet = TestApp.Next<ActionSheetArguments>();
+			sheet.SetResult("OK");
+			return sheet;
+		}
+
+		static MyScreenPage2 SignIn() => TestApp.SignIn("elena@example.com", "elena123");
+
+		/// <summary>
+		/// Taps "add photo" on the own profile and answers the question with the given button.
+		/// </summary>
+		static void Upload(MyScreenPage2 profile, string button)
+		{
+			TestApp.Run(() => profile.btnAddPhoto.BtnImpl.SendClicked());
+			var question = TestApp.Next<AlertArguments>();
+			Assert.Equal("Новое фото", question.Title);
+			question.SetResult(button == question.Accept);
+		}
+
+		/// <summary>
+		/// Гульназ's photo in the viewer, reached as a user does: "Самые красивые", her tile, her photo.
+		/// </summary>
+		static PhotosScreenPage GulnazViewer()
+		{
+			TestApp.OpenFromMenu("Самые красивые");
+			var list = TestApp.WaitForPage<SearchResultScreenPage2>();
+			var grid = TestApp.Run(() => TestApp.Find<PersonGridListView>(list));
+			TestApp.WaitFor(() => grid.Items.Any(u => u.Id == 1005));
+			TestApp.Run(() => grid.NotifyItemSelected(grid.Items.First(u => u.Id == 1005)));
+			var person = TestApp.WaitForPage<PersonScreenPage2>();
+			TestApp.WaitFor(() => person.ListPhotos.Items.Any(p => p.Id == GulnazPhoto));
+			TestApp.Run(() => person.ListPhotos.NotifyItemSelected2(person.ListPhotos, EventArgs.Empty));
+			return Viewer(Photos(1005));
+		}
+
+		/// <summary>
+		/// The comments of Гульназ's photo, opened from the viewer's comment bubble.
+		/// </summary>
+		static PhotoCommentsTelerikScreenPage2 GulnazComments()
+		{
+			var viewer = GulnazViewer();
+			TestApp.Run(() => TestApp.Find<ContentButton>(viewer.SlCommentsControls).BtnImpl.SendClicked());
+			return TestApp.WaitForPage<PhotoCommentsTelerikScreenPage2>();
+		}
+
+		/// <summary>
+		/// The viewer once it shows the given photos, with the carousel's renderer as on the phone.
+		/// </summary>
+		static PhotosScreenPage Viewer(JArray photos)
+		{
+			var viewer = TestApp.WaitForPage<PhotosScreenPage>();
+			TestApp.WaitFor(() => viewer.ListPhotos.Items.Select(p => p.Id).SequenceEqual(photos.Select(p => (string)p["id"])));
+			Render(viewer.ListPhotos);
+			return viewer;
+		}
+
+		static PhotosListViewRenderer carousel;
+
+		/// <summary>
+		/// Gives the carousel a renderer as the phone does, once the page shows; the renderer of the
+		/// carousel shown before goes, as on the phone.
+		/// </summary>
+		static void Render(PhotosListView list)
+		{
+			TestApp.Run(() =>
+			{
+				carousel?.SetElement(null);
+				carousel = new PhotosListViewRenderer();
+				carousel.SetElement(list);
+			});
+		}
+
+		static Stream Jpeg() => new MemoryStream(new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
+
+		static JObject User() => JObject.Parse(Call(cb => UserDAL.GetUserByIdAsync(cb, 1007, true)));
+
+		static JArray Photos(int userId) => JArray.Parse(Call(cb => PhotoDAL.GetUserPhotosAsync(cb, userId)));
+
+		static string[] PhotoIds(int userId) => Photos(userId).Select(p => (string)p["id"]).ToArray();
+
+		static string[] Comments(string photoId) =>
+			JArray.Parse(Call(cb => CommentDAL.GetCommentsAsync(cb, photoId, 0, 100))).Select(c => (string)c["Text"]).ToArray();
+
+		/// <summary>
+		/// Runs a DAL request and returns what its callback got.
+		/// </summary>
+		static string Call(Action<Action<string>> request)
+		{
+			var reply = new TaskCompletionSource<string>();
+			request(s => reply.TrySetResult(s));
+			Assert.True(reply.Task.Wait(TimeSpan.FromSeconds(15)), "no reply");
+			return reply.Task.Result;
+		}
+	}
+}
