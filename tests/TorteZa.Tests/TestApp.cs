@@ -50,7 +50,13 @@ namespace TorteZa.Tests
 				Environment.SetEnvironmentVariable("TORTEZA_SERVER", Server);
 				main = FormsPlatform.Init();
 				MessagingCenter.Subscribe<Page, AlertArguments>(dialogs, Page.AlertSignalName, (page, alert) => dialogs.Add(alert));
-				MessagingCenter.Subscribe<Page, ActionSheetArguments>(dialogs, Page.ActionSheetSignalName, (page, sheet) => dialogs.Add(sheet));
+				// The rate-the-app prompt comes once, on whatever page is shown at the time; its own
+				// test (JobsPersonTests) keeps it, so it is not in the other tests' way.
+				MessagingCenter.Subscribe<Page, ActionSheetArguments>(dialogs, Page.ActionSheetSignalName, (page, sheet) =>
+				{
+					if (sheet.Title != "Оцените пожалуйста Татарлав")
+						dialogs.Add(sheet);
+				});
 				ActivityThread.Start<MainApplication, MainActivity>();
 			}
 			return main;
@@ -92,7 +98,7 @@ namespace TorteZa.Tests
 		}
 
 		/// <summary>
-		/// The next alert or action sheet the app shows (older ones are skipped when skipOthers).
+		/// The next dialog of type T the app shows; dialogs of the other type before it are dropped.
 		/// </summary>
 		public static T Next<T>(int seconds = 15) where T : class
 		{
