@@ -48,15 +48,20 @@ namespace TorteZa.ViewModels
 					MenuViewModel2.pushToNavigationStack(new KeyValuePair<Type, object>(returnViewModelType, returnParameter));
 				}
 				root.Detail = page;
+				bool signedIn = UserDAL.GetLoginTicket() != null;
 				// RootPage gives the menu only to a user signed in at start; it is handed on once
 				// somebody signs in.
-				if (root is RootPage rootPage && root.Master != rootPage.mp && UserDAL.GetLoginTicket() != null)
+				if (signedIn && root is RootPage rootPage && root.Master != rootPage.mp)
 				{
 					root.Master = rootPage.mp;
 				}
 				root.IsPresented = false;
 				LastModelNavigated = viewModel;
-				MenuViewModel2.getMenu().handleHighlight(viewModel);
+				// As RootPage does, the menu's refresh is for a signed-in user only.
+				if (signedIn)
+				{
+					MenuViewModel2.getMenu().handleHighlight(viewModel);
+				}
 			});
 		}
 

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using System.Windows.Input;
 using Newtonsoft.Json.Linq;
-using Plugin.Toasts;
 using TorteZa.DAL;
 using TorteZa.Helpers;
 using TorteZa.Interfaces;
@@ -211,46 +210,40 @@ namespace TorteZa.ViewModels.ChatPages
         /// </summary>
         public void MailInitialGetCallback(string callbackResult)
         {
-            try
+            if (callbackResult == "timeout")
             {
-                if (callbackResult.Equals("timeout"))
+                BaseDAL.NotifyNoConnection(false);
+            }
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                try
                 {
-                    Device.BeginInvokeOnMainThread(() =>
+                    var a = JArray.Parse(callbackResult);
+                    var tempMessages = _messages.ToList();
+                    foreach (var t in a.Where(InConversation))
                     {
-                        DependencyService.Get<IToastNotificator>().Notify(new NotificationOptions()
-                        {
-                            Title = "Предупреждение",
-                            Description = "Связь отсутствует",
-                            IsClickable = false
-                        });
-                    });
-                    return;
+                        if (MergeMessage(tempMessages, ToMessage(t))) LoadedInOld++;
+                    }
+                    Messages = tempMessages;
+                    // A first page shorter than requested holds the whole conversation.
+                    ThereAreMoreInOld = a.Count >= Constant.CountOfMessagesShownInitially;
+                    MessagesHeader = ThereAreMoreInOld ? "Показать предыдущие сообщения" : "";
+                    MessagingCenter.Send<ChatTelerikScreenViewModel, int>(this, "SetRead", _correspondentId);
                 }
-                Device.BeginInvokeOnMainThread(() =>
+                catch (Exception)
                 {
-                    try
-                    {
-                        var a = JArray.Parse(callbackResult);
-                        var tempMessages = _messages.ToList();
-                        foreach (var t in a)
-                        {
-                            if (MergeMessage(tempMessages, ToMessage(t))) LoadedInOld++;
-                        }
-                        Messages = tempMessages;
-                        // A first page shorter than requested holds the whole conversation.
-                        ThereAreMoreInOld = a.Count >= Constant.CountOfMessagesShownInitially;
-                        MessagesHeader = ThereAreMoreInOld ? "Показать предыдущие сообщения" : "";
-                        IsForbiddenLoadOnTimer = false;
-                        MessagingCenter.Send<ChatTelerikScreenViewModel, int>(this, "SetRead", _correspondentId);
-                    }
-                    catch (Exception)
-                    {
-                    }
-                });
-            }
-            catch (Exception)
-            {
-            }
+                }
+                // Cleared also after a failed load, so the poll goes on.
+                IsForbiddenLoadOnTimer = false;
+            });
+        }
+
+        /// <summary>
+        /// A reply asked for an earlier conversation may arrive after another one was opened.
+        /// </summary>
+        private bool InConversation(JToken t)
+        {
+            return (int)t["FromId"] == _correspondentId || (int)t["ToId"] == _correspondentId;
         }
 
         /// <summary>
@@ -265,7 +258,7 @@ namespace TorteZa.ViewModels.ChatPages
                     var a = JArray.Parse(callbackResult);
                     var tempMessages = _messages.ToList();
                     int i = 0;
-                    foreach (var t in a)
+                    foreach (var t in a.Where(InConversation))
                     {
                         var m = ToMessage(t);
                         if (!_dictionaryOfMessages.ContainsKey(m.id))
@@ -300,7 +293,7 @@ namespace TorteZa.ViewModels.ChatPages
                 {
                     var tempMessages = _messages.ToList();
                     int added = 0;
-                    foreach (var t in JArray.Parse(callbackResult))
+                    foreach (var t in JArray.Parse(callbackResult).Where(InConversation))
                     {
                         if (MergeMessage(tempMessages, ToMessage(t))) added++;
                     }

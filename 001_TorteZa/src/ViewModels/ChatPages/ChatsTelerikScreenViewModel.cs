@@ -281,7 +281,7 @@ namespace TorteZa.ViewModels.ChatPages
             {
                 cvm = new ChatsTelerikScreenViewModel();
             }
-            // Each call clears the shared screen parameter before returning the single instance.
+            // Each call clears the shared screen parameter before returning the member's instance.
             GetScreenParameter = null;
             return cvm;
         }

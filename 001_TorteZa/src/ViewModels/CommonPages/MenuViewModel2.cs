@@ -730,9 +730,10 @@ namespace TorteZa.ViewModels.CommonPages
         /// </summary>
         private async void EnsurePosition()
         {
-            if (LastLocationTicket != UserDAL.GetLoginTicket())
+            var ticket = UserDAL.GetLoginTicket();
+            if (LastLocationTicket != ticket)
             {
-                LastLocationTicket = UserDAL.GetLoginTicket();
+                LastLocationTicket = ticket;
                 LastLocationUpdatedTime = new DateTime(2015, 1, 1);
             }
             if ((DateTime.Now - LastLocationUpdatedTime).TotalMinutes >= 30)

@@ -612,7 +612,7 @@ namespace TorteZa.ViewModels.CommonPages
 
                     List<Comment> tempMessages = _messages.ToList();
                     // The optimistic comment has empty id and CommentId until the server copy
-                    // arrives through the reload after sending.
+                    // replaces it when CommentWasSent reports it.
                     Comment c = new Comment("",
                         (string)UserDAL.CurrentUser["Name"], UserDAL.CurrentUserId, true, currentTime, tempMessageText, "");
                     if (!_dictionaryOfMessages.ContainsKey(c.id))
