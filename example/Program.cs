@@ -9,7 +9,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
 ActivityThread.Start<MainApplication, MainActivity>();
-var shown = FormsPlatform.Init().Run(() =>
+var shown = FormsPlatform.Main.Run(() =>
 {
 	var page = ((MasterDetailPage)Xamarin.Forms.Application.Current.MainPage).Detail;
 	var user = UserDAL.GetLoginTicket() != null ? UserDAL.CurrentUser : null;

@@ -56,7 +56,8 @@ namespace Plugin.Media
         public static IMedia Current { get; } = new Camera();
 
         /// <summary>
-        /// Gives the data of each photo the camera takes; while it is null the device has no camera.
+        /// Gives the data of each photo the camera takes or the XLabs media picker picks; while it
+        /// is null the device has no camera and no photos.
         /// </summary>
         public static Func<Stream> Photo { get; set; }
 

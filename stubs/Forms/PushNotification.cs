@@ -8,10 +8,7 @@ namespace PushNotification.Plugin.Abstractions
 {
     public enum DeviceType
     {
-        Android,
-        iOS,
-        WindowsPhone,
-        Windows
+        Android
     }
 
     /// <summary>

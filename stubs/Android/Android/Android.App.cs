@@ -11,9 +11,6 @@ namespace Android.App
 {
 	public enum Result
 	{
-		Canceled = 0,
-		FirstUser = 1,
-		Ok = -1
 	}
 
 	public class Application : ContextWrapper
@@ -124,7 +121,7 @@ namespace Android.App
 			where TApplication : Application
 			where TActivity : Activity, new()
 		{
-			return Xamarin.Forms.Platform.Android.FormsPlatform.Init().Run(() =>
+			return Xamarin.Forms.Platform.Android.FormsPlatform.Main.Run(() =>
 			{
 				var application = (TApplication)Activator.CreateInstance(typeof(TApplication), IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
 				application.OnCreate();
@@ -161,19 +158,11 @@ namespace Android.App
 	[Flags]
 	public enum PendingIntentFlags
 	{
-		UpdateCurrent = 134217728
 	}
 
 	public sealed class PendingIntent : Java.Lang.Object
 	{
-		PendingIntent(Intent intent)
-		{
-			Intent = intent;
-		}
-
-		public Intent Intent { get; }
-
-		public static PendingIntent GetService(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent(intent);
+		public static PendingIntent GetService(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent();
 	}
 
 	/// <summary>

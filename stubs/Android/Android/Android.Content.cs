@@ -72,25 +72,19 @@ namespace Android.Content
 	{
 		public ContextWrapper(Context @base)
 		{
-			BaseContext = @base;
 		}
 
 		protected ContextWrapper(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
 		{
 		}
-
-		public Context BaseContext { get; }
 	}
 
 	public class Intent : Java.Lang.Object
 	{
 		public Intent(Context packageContext, Type type)
 		{
-			Context = packageContext;
 			Type = type;
 		}
-
-		public Context Context { get; }
 
 		/// <summary>
 		/// The component class the intent is for.
@@ -102,10 +96,7 @@ namespace Android.Content
 	{
 		public ComponentName(Context context, Type type)
 		{
-			ClassName = type.FullName;
 		}
-
-		public string ClassName { get; }
 	}
 }
 
@@ -126,16 +117,11 @@ namespace Android.Content.PM
 
 	public enum LaunchMode
 	{
-		Multiple = 0,
-		SingleTop = 1,
-		SingleTask = 2,
-		SingleInstance = 3
+		SingleTask = 2
 	}
 
 	public enum ScreenOrientation
 	{
-		Unspecified = -1,
-		Landscape = 0,
 		Portrait = 1
 	}
 }

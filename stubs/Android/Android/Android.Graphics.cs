@@ -65,16 +65,12 @@ namespace Android.Graphics
 
 	public class Rect : Java.Lang.Object
 	{
-		public int Left { get; set; }
 		public int Top { get; set; }
-		public int Right { get; set; }
 		public int Bottom { get; set; }
 
 		public void Set(int left, int top, int right, int bottom)
 		{
-			Left = left;
 			Top = top;
-			Right = right;
 			Bottom = bottom;
 		}
 	}
@@ -98,9 +94,7 @@ namespace Android.Graphics
 	/// </summary>
 	public class Typeface : Java.Lang.Object
 	{
-		public string AssetPath { get; private set; }
-
-		public static Typeface CreateFromAsset(AssetManager mgr, string path) => new Typeface { AssetPath = path };
+		public static Typeface CreateFromAsset(AssetManager mgr, string path) => new Typeface();
 	}
 
 	/// <summary>
@@ -141,7 +135,6 @@ namespace Android.Graphics
 		public sealed class Config : Java.Lang.Object
 		{
 			public static Config Argb4444 { get; } = new Config();
-			public static Config Argb8888 { get; } = new Config();
 		}
 	}
 

@@ -21,7 +21,6 @@ namespace Android.Media
 
 	public enum RingtoneType
 	{
-		Ringtone = 1,
 		Notification = 2
 	}
 

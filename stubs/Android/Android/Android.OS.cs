@@ -8,8 +8,6 @@ namespace Android.OS
 
 	public enum BuildVersionCodes
 	{
-		Kitkat = 19,
-		Lollipop = 21,
 		P = 28
 	}
 

@@ -29,7 +29,6 @@ namespace Android.Text
 	{
 		Java.Lang.Object[] GetSpans(int start, int end, Class type);
 		int GetSpanStart(Java.Lang.Object tag);
-		int GetSpanEnd(Java.Lang.Object tag);
 		SpanTypes GetSpanFlags(Java.Lang.Object tag);
 	}
 
@@ -63,8 +62,6 @@ namespace Android.Text
 			=> spans.Where(s => s.Start <= end && s.End >= start && (type == null || type.Type.IsInstanceOfType(s.What))).Select(s => s.What).ToArray();
 
 		public int GetSpanStart(Java.Lang.Object tag) => spans.FindIndex(s => s.What == tag) is var i && i >= 0 ? spans[i].Start : -1;
-
-		public int GetSpanEnd(Java.Lang.Object tag) => spans.FindIndex(s => s.What == tag) is var i && i >= 0 ? spans[i].End : -1;
 
 		public SpanTypes GetSpanFlags(Java.Lang.Object tag) => spans.FirstOrDefault(s => s.What == tag).Flags;
 

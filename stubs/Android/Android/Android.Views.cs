@@ -29,18 +29,15 @@ namespace Android.Views
 	[Flags]
 	public enum GravityFlags
 	{
-		NoGravity = 0,
 		Left = 3,
 		Right = 5,
 		CenterVertical = 16,
-		CenterHorizontal = 1,
 		Center = 17
 	}
 
 	public enum LayoutDirection
 	{
-		Ltr = 0,
-		Rtl = 1
+		Ltr = 0
 	}
 
 	public enum TextDirection
@@ -50,10 +47,8 @@ namespace Android.Views
 
 	public enum MotionEventActions
 	{
-		Down = 0,
 		Up = 1,
-		Move = 2,
-		Cancel = 3
+		Move = 2
 	}
 
 	[Flags]
@@ -79,8 +74,6 @@ namespace Android.Views
 
 		public MotionEventActions Action { get; private set; }
 
-		public float RawX { get; private set; }
-
 		public float RawY { get; private set; }
 
 		public float GetX() => x;
@@ -89,7 +82,7 @@ namespace Android.Views
 		/// Makes a touch event at (x, y) of the screen; the view's own coordinates are the same.
 		/// </summary>
 		public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState)
-			=> new MotionEvent { Action = action, x = x, RawX = x, RawY = y };
+			=> new MotionEvent { Action = action, x = x, RawY = y };
 	}
 
 	/// <summary>
@@ -103,11 +96,6 @@ namespace Android.Views
 	public class ViewTreeObserver : Java.Lang.Object
 	{
 		public event EventHandler GlobalLayout;
-
-		/// <summary>
-		/// Raises GlobalLayout, as Android does after a layout pass.
-		/// </summary>
-		public void DispatchOnGlobalLayout() => GlobalLayout?.Invoke(this, EventArgs.Empty);
 	}
 
 	public class View : Java.Lang.Object
@@ -374,10 +362,6 @@ namespace Android.Views
 		{
 		}
 
-		public int ChildCount => children.Count;
-
-		public View GetChildAt(int index) => index >= 0 && index < children.Count ? children[index] : null;
-
 		public void AddView(View child) => AddView(child, child.LayoutParameters ?? new LayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent));
 
 		public void AddView(View child, LayoutParams lp)
@@ -391,13 +375,6 @@ namespace Android.Views
 		{
 			if (children.Remove(child))
 				child.Parent = null;
-		}
-
-		public void RemoveAllViews()
-		{
-			foreach (var child in children)
-				child.Parent = null;
-			children.Clear();
 		}
 
 		public virtual void ChildDrawableStateChanged(View child)
@@ -420,7 +397,6 @@ namespace Android.Views
 		public class LayoutParams : Java.Lang.Object
 		{
 			public const int MatchParent = -1;
-			public const int FillParent = -1;
 			public const int WrapContent = -2;
 
 			public LayoutParams(int width, int height)

@@ -135,8 +135,6 @@ namespace Android.Widget
 
 	public class ImageView : View
 	{
-		ScaleType scaleType = ScaleType.FitCenter;
-
 		public ImageView(Context context) : base(context)
 		{
 		}
@@ -166,9 +164,12 @@ namespace Android.Widget
 
 		public void SetImageDrawable(Drawable drawable) => Drawable = drawable;
 
-		public void SetScaleType(ScaleType scaleType) => this.scaleType = scaleType;
-
-		public ScaleType GetScaleType() => scaleType;
+		/// <summary>
+		/// Nothing is drawn, so the scale type is not kept.
+		/// </summary>
+		public void SetScaleType(ScaleType scaleType)
+		{
+		}
 
 		public sealed class ScaleType : Java.Lang.Object
 		{
@@ -194,13 +195,6 @@ namespace Android.Widget
 	public class RelativeLayout : ViewGroup
 	{
 		public RelativeLayout(Context context) : base(context)
-		{
-		}
-	}
-
-	public class FrameLayout : ViewGroup
-	{
-		public FrameLayout(Context context) : base(context)
 		{
 		}
 	}
@@ -258,7 +252,6 @@ namespace Android.Widget
 
 	public enum SpinnerMode
 	{
-		Dialog = 0,
 		Dropdown = 1
 	}
 

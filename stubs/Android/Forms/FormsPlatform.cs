@@ -14,13 +14,13 @@ namespace Xamarin.Forms.Platform.Android
 	/// <summary>
 	/// The Forms platform of the stand-in phone: one main thread that runs posted actions in
 	/// order, timers on it, RuntimePlatform Android and the system resources. Alerts and action
-	/// sheets are written to the console and left unanswered. Init may be called from any thread
-	/// and its caller is not the main thread, so callers (the example, tests) run the app start,
-	/// MainActivity.OnCreate included, through Run: the shared code runs on the main thread.
+	/// sheets are written to the console and left unanswered. Main, the main thread, exists before
+	/// the application, as Android's looper does; Init (called by Forms.Init) installs the
+	/// platform on it. Other threads (the example, tests) run their work on it through Run.
 	/// </summary>
 	public sealed class FormsPlatform : SynchronizationContext, IPlatformServices, ISystemResourcesProvider
 	{
-		static FormsPlatform current;
+		static bool installed;
 		readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
 		readonly Thread thread;
 
@@ -39,23 +39,28 @@ namespace Xamarin.Forms.Platform.Android
 		}
 
 		/// <summary>
-		/// Installs the platform once per process and returns it.
+		/// The main thread of the process.
+		/// </summary>
+		public static FormsPlatform Main { get; } = new FormsPlatform();
+
+		/// <summary>
+		/// Installs the platform on Main once per process and returns it.
 		/// </summary>
 		public static FormsPlatform Init()
 		{
-			if (current == null)
+			if (!installed)
 			{
-				current = new FormsPlatform();
-				Device.PlatformServices = current;
+				installed = true;
+				Device.PlatformServices = Main;
 				Device.Info = new PhoneInfo();
 				Device.SetIdiom(TargetIdiom.Phone);
-				DependencyService.RegisterSingleton<ISystemResourcesProvider>(current);
-				MessagingCenter.Subscribe<Page, AlertArguments>(current, Page.AlertSignalName,
+				DependencyService.RegisterSingleton<ISystemResourcesProvider>(Main);
+				MessagingCenter.Subscribe<Page, AlertArguments>(Main, Page.AlertSignalName,
 					(page, args) => Console.WriteLine("alert: " + args.Title + " / " + args.Message));
-				MessagingCenter.Subscribe<Page, ActionSheetArguments>(current, Page.ActionSheetSignalName,
+				MessagingCenter.Subscribe<Page, ActionSheetArguments>(Main, Page.ActionSheetSignalName,
 					(page, args) => Console.WriteLine("action sheet: " + args.Title + " / " + string.Join(", ", args.Buttons)));
 			}
-			return current;
+			return Main;
 		}
 
 		public override void Post(SendOrPostCallback d, object state) => queue.Add(() => d(state));
@@ -174,7 +179,7 @@ namespace Xamarin.Forms.Platform.Android
 			Timer timer;
 
 			protected override void EnableTimer() =>
-				timer = new Timer(_ => current.BeginInvokeOnMainThread(() => SendSignals()), null, 0, 16);
+				timer = new Timer(_ => Main.BeginInvokeOnMainThread(() => SendSignals()), null, 0, 16);
 
 			protected override void DisableTimer() => timer?.Dispose();
 		}

@@ -21,8 +21,7 @@ namespace Xamarin.Forms
 {
 	public enum AndroidTitleBarVisibility
 	{
-		Default,
-		Never
+		Never = 1
 	}
 
 	/// <summary>

@@ -2,7 +2,6 @@
 // application activity and app, HybridWebView with its renderer, and the stand-in phone as an
 // XLabs device (screen, media picker, geolocator).
 using System;
-using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.App;
@@ -105,23 +104,19 @@ namespace XLabs.Platform.Device
 namespace XLabs.Platform.Services.Media
 {
 	/// <summary>
-	/// Picks from the gallery or takes with the camera the photo that Photo gives. While Photo is
-	/// null the phone has no camera and no photos: both calls fail with NotSupportedException.
+	/// Picks from the gallery or takes with the camera the photo that Plugin.Media.CrossMedia.Photo
+	/// gives. While it is null the phone has no camera and no photos: both calls fail with
+	/// NotSupportedException.
 	/// </summary>
 	public class MediaPicker : IMediaPicker
 	{
-		/// <summary>
-		/// Gives the data of each photo picked or taken; set by a test.
-		/// </summary>
-		public static Func<Stream> Photo { get; set; }
-
 		public Task<MediaFile> SelectPhotoAsync(CameraMediaStorageOptions options) => Pick();
 
 		public Task<MediaFile> TakePhotoAsync(CameraMediaStorageOptions options) => Pick();
 
 		static Task<MediaFile> Pick()
 		{
-			var photo = Photo;
+			var photo = global::Plugin.Media.CrossMedia.Photo;
 			return photo == null
 				? Task.FromException<MediaFile>(new NotSupportedException("No camera or photos on this device."))
 				: Task.FromResult(new MediaFile(photo()));

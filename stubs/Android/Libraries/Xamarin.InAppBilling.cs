@@ -33,10 +33,6 @@ namespace Xamarin.InAppBilling
 	public class Product
 	{
 		public string ProductId { get; set; }
-
-		public string Price { get; set; }
-
-		public string Title { get; set; }
 	}
 
 	public class Purchase

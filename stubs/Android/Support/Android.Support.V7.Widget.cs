@@ -119,11 +119,6 @@ namespace Android.Support.V7.Widget
 			{
 			}
 
-			/// <summary>
-			/// The position last asked for with ScrollToPosition, -1 before any.
-			/// </summary>
-			public int ScrolledToPosition { get; private set; } = -1;
-
 			public virtual void AssertInLayoutOrScroll(string message)
 			{
 			}
@@ -142,7 +137,9 @@ namespace Android.Support.V7.Widget
 			{
 			}
 
-			public virtual void ScrollToPosition(int position) => ScrolledToPosition = position;
+			public virtual void ScrollToPosition(int position)
+			{
+			}
 		}
 	}
 
@@ -171,14 +168,11 @@ namespace Android.Support.V7.Widget
 	{
 		public GridLayoutManager(Context context, int spanCount, int orientation, bool reverseLayout) : base(context, orientation, reverseLayout)
 		{
-			SpanCount = spanCount;
 		}
 
 		protected GridLayoutManager(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
 		{
 		}
-
-		public int SpanCount { get; }
 	}
 
 	public class SearchView : ViewGroup

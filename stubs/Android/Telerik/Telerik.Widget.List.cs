@@ -87,12 +87,6 @@ namespace Com.Telerik.Widget.List
 		public void PerformItemClick(int position, float x = 540) =>
 			ItemClick?.Invoke(this, new ItemClickEventArgs(position, MotionEvent.Obtain(0, 0, MotionEventActions.Up, x, 0, 0)));
 
-		/// <summary>
-		/// Presses the item at position long: raises ItemLongClick.
-		/// </summary>
-		public void PerformItemLongClick(int position, float x = 540) =>
-			ItemLongClick?.Invoke(this, new ItemLongClickEventArgs(position, MotionEvent.Obtain(0, 0, MotionEventActions.Up, x, 0, 0)));
-
 		public class ItemClickEventArgs : EventArgs
 		{
 			public ItemClickEventArgs(int p0, MotionEvent p1)
@@ -278,8 +272,7 @@ namespace Com.Telerik.Widget.List
 
 		public enum LoadOnDemandMode
 		{
-			Manual,
-			Automatic
+			Automatic = 1
 		}
 	}
 
