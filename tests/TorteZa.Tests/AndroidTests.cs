@@ -51,7 +51,7 @@ namespace TorteZa.Tests
 		[Fact]
 		public void MarketSellsOnlyWhatATestPutsOnSaleAndAPurchaseIsReportedAsTopupCompleted()
 		{
-			var main = TestApp.Start();
+			TestApp.Start();
 			var services = DependencyService.Get<IPlatformDependentServices>();
 			Assert.NotEqual(0, services.topupLovePackage(20, 1001));
 
@@ -62,8 +62,7 @@ namespace TorteZa.Tests
 			try
 			{
 				Assert.Equal(0, services.topupLovePackage(20, 1001));
-				for (var i = 0; i < 50 && completed == null; i++)
-					main.Run(() => Thread.Sleep(20));
+				TestApp.WaitFor(() => completed != null);
 			}
 			finally
 			{
@@ -108,9 +107,9 @@ namespace TorteZa.Tests
 			start.Environment["HOME"] = home;
 			start.Environment["TORTEZA_SERVER"] = TestApp.Server;
 			using var process = Process.Start(start);
-			var output = process.StandardOutput.ReadToEnd();
-			process.WaitForExit();
-			return output;
+			var output = process.StandardOutput.ReadToEndAsync();
+			Assert.True(process.WaitForExit(60000), "the example did not end");
+			return output.Result;
 		}
 	}
 }

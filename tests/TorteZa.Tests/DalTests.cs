@@ -25,8 +25,8 @@ namespace TorteZa.Tests
 			var upload = JObject.Parse(PhotoDAL.UploadPhoto(new MemoryStream(new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 })));
 			var id = (string)upload["ID"];
 			Assert.Contains(id, Photos(1008));
-			Assert.False(string.IsNullOrEmpty(Call(cb => PhotoDAL.MakeMainPhotoAsync(cb, id))));
-			Call(cb => PhotoDAL.DeletePhotoAsync(cb, id));
+			Assert.False(string.IsNullOrEmpty(TestApp.Call(cb => PhotoDAL.MakeMainPhotoAsync(cb, id))));
+			TestApp.Call(cb => PhotoDAL.DeletePhotoAsync(cb, id));
 			Assert.DoesNotContain(id, Photos(1008));
 		}
 
@@ -34,49 +34,38 @@ namespace TorteZa.Tests
 		public void CommentDalSendsListsAndDeletesOwnComment()
 		{
 			var photo = Photos(1001).First();
-			var sent = JObject.Parse(Call(cb => CommentDAL.SendComment(cb, "Красивое фото", photo)));
+			var sent = JObject.Parse(TestApp.Call(cb => CommentDAL.SendComment(cb, "Красивое фото", photo)));
 			Assert.Equal("Красивое фото", (string)sent["Text"]);
 			Assert.Contains("Красивое фото", Comments(photo));
-			Call(cb => CommentDAL.DeleteCommentAsync(cb, (string)sent["Id"]));
+			TestApp.Call(cb => CommentDAL.DeleteCommentAsync(cb, (string)sent["Id"]));
 			Assert.DoesNotContain("Красивое фото", Comments(photo));
 		}
 
 		[Fact]
 		public void MailDalSendsAndReadsAConversation()
 		{
-			var sent = JObject.Parse(Call(cb => MailDAL.SendMessage(cb, 1008, 1007, "Добрый вечер")));
+			var sent = JObject.Parse(TestApp.Call(cb => MailDAL.SendMessage(cb, 1008, 1007, "Добрый вечер")));
 			Assert.Equal("Добрый вечер", (string)sent["Msg"]);
-			var messages = JArray.Parse(Call(cb => MailDAL.GetMessagesAsync(cb, 1007, 0, 10)));
+			var messages = JArray.Parse(TestApp.Call(cb => MailDAL.GetMessagesAsync(cb, 1007, 0, 10)));
 			Assert.Equal("Добрый вечер", (string)messages.Last["Msg"]);
-			var inbox = JArray.Parse(Call(cb => MailDAL.InboxAsync(cb, "all", 0, 10)));
+			var inbox = JArray.Parse(TestApp.Call(cb => MailDAL.InboxAsync(cb, "all", 0, 10)));
 			Assert.Contains(inbox, chat => (int)chat["MailInfo"]["Key"]["CorrespondentID"] == 1007);
-			Assert.True(Call(cb => MailDAL.WriteUsAsync(cb, "Руслан", 1008, "Не грузятся фото", "Техническая проблема")).Length <= 30);
+			Assert.True(TestApp.Call(cb => MailDAL.WriteUsAsync(cb, "Руслан", 1008, "Не грузятся фото", "Техническая проблема")).Length <= 30);
 		}
 
 		[Fact]
 		public void PaymentDalChargesPointsAndRefusesAShortBalance()
 		{
-			Assert.StartsWith("Недостаточно средств", Call(cb => PaymentDAL.InActiveSearchAsync(cb, true, "56578", false)));
+			Assert.StartsWith("Недостаточно средств", TestApp.Call(cb => PaymentDAL.InActiveSearchAsync(cb, true, "56578", false)));
 			var photo = Photos(1001).First();
-			Assert.Contains("Списано 150 баллов", Call(cb => PaymentDAL.PhotoRateAsync(cb, false, "58810", photo)));
-			Assert.Equal(0, (int)JObject.Parse(Call(cb => UserDAL.GetUserByIdAsync(cb, 1008, true)))["MP"]);
+			Assert.Contains("Списано 150 баллов", TestApp.Call(cb => PaymentDAL.PhotoRateAsync(cb, false, "58810", photo)));
+			Assert.Equal(0, (int)JObject.Parse(TestApp.Call(cb => UserDAL.GetUserByIdAsync(cb, 1008, true)))["MP"]);
 		}
 
 		static string[] Photos(int userId) =>
-			JArray.Parse(Call(cb => PhotoDAL.GetUserPhotosAsync(cb, userId))).Select(p => (string)p["id"]).ToArray();
+			JArray.Parse(TestApp.Call(cb => PhotoDAL.GetUserPhotosAsync(cb, userId))).Select(p => (string)p["id"]).ToArray();
 
 		static string[] Comments(string photoId) =>
-			JArray.Parse(Call(cb => CommentDAL.GetCommentsAsync(cb, photoId, 0, 50))).Select(c => (string)c["Text"]).ToArray();
-
-		/// <summary>
-		/// Runs a DAL request and returns what its callback got.
-		/// </summary>
-		static string Call(Action<Action<string>> request)
-		{
-			var reply = new TaskCompletionSource<string>();
-			request(s => reply.TrySetResult(s));
-			Assert.True(reply.Task.Wait(TimeSpan.FromSeconds(15)), "no reply");
-			return reply.Task.Result;
-		}
+			JArray.Parse(TestApp.Call(cb => CommentDAL.GetCommentsAsync(cb, photoId, 0, 50))).Select(c => (string)c["Text"]).ToArray();
 	}
 }

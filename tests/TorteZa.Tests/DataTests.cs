@@ -95,21 +95,27 @@ namespace TorteZa.Tests
 		}
 
 		/// <summary>
-		/// Reads one request and sends the reply; returns the request's head.
+		/// Reads the test's request and sends the reply; returns the request's head. Requests the
+		/// running app makes meanwhile (its polls) get a 404.
 		/// </summary>
 		static async Task<string> Answer(TcpListener listener, string status, string body)
 		{
-			using var client = await listener.AcceptTcpClientAsync();
-			var stream = client.GetStream();
-			var buffer = new byte[8192];
-			var head = "";
-			while (!head.Contains("\r\n\r\n"))
-				head += System.Text.Encoding.ASCII.GetString(buffer, 0, await stream.ReadAsync(buffer));
-			var bytes = System.Text.Encoding.UTF8.GetBytes(body);
-			var answer = $"HTTP/1.1 {status}\r\nContent-Length: {bytes.Length}\r\nConnection: close\r\n\r\n";
-			await stream.WriteAsync(System.Text.Encoding.ASCII.GetBytes(answer));
-			await stream.WriteAsync(bytes);
-			return head;
+			while (true)
+			{
+				using var client = await listener.AcceptTcpClientAsync();
+				var stream = client.GetStream();
+				var buffer = new byte[8192];
+				var head = "";
+				while (!head.Contains("\r\n\r\n"))
+					head += System.Text.Encoding.ASCII.GetString(buffer, 0, await stream.ReadAsync(buffer));
+				var mine = head.StartsWith("GET /restuser/GetNewCount ");
+				var bytes = System.Text.Encoding.UTF8.GetBytes(mine ? body : "");
+				var answer = $"HTTP/1.1 {(mine ? status : "404 Not Found")}\r\nContent-Length: {bytes.Length}\r\nConnection: close\r\n\r\n";
+				await stream.WriteAsync(System.Text.Encoding.ASCII.GetBytes(answer));
+				await stream.WriteAsync(bytes);
+				if (mine)
+					return head;
+			}
 		}
 	}
 }

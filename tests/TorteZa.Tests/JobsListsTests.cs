@@ -29,10 +29,12 @@ namespace TorteZa.Tests
 			TestApp.WaitFor(() => grid.Items.Any() && strip.Items.Any());
 			Assert.DoesNotContain(TestApp.Run(() => grid.Items.ToList()), u => u.Id == 1003);
 			Assert.All(TestApp.Run(() => grid.Items.ToList()), u => Assert.True(u.IsOnline));
-			Tap(() => grid.NotifyItemSelected(grid.Items.Last()), TestApp.Run(() => grid.Items.Last().Name));
+			var last = TestApp.Run(() => grid.Items.Last());
+			Tap(() => grid.NotifyItemSelected(last), last.Name);
 
 			page = OpenOnline();
-			Tap(() => strip.NotifyItemSelected(strip.Items.First()), TestApp.Run(() => strip.Items.First().Name));
+			var first = TestApp.Run(() => strip.Items.First());
+			Tap(() => strip.NotifyItemSelected(first), first.Name);
 
 			page = OpenOnline();
 			TestApp.Run(() => page.CbtnLupaControl.BtnImpl.SendClicked());

@@ -190,7 +190,7 @@ namespace TorteZa.Tests
 		{
 			TestApp.SignIn("aliya@example.com", "aliya123");
 			SendAsIldar("Ты тут?");
-			var unread = int.Parse(Call(UserDAL.GetNewCount).Trim('"').Split('_')[0]);
+			var unread = int.Parse(TestApp.Call(UserDAL.GetNewCount).Trim('"').Split('_')[0]);
 			var menu = MenuViewModel2.getMenu();
 			// The counters are asked for at most every 3 seconds.
 			TestApp.WaitFor(() =>
@@ -249,19 +249,19 @@ namespace TorteZa.Tests
 		/// The correspondents of the signed-in user's conversations in the server's inbox.
 		/// </summary>
 		static HashSet<int> Inbox(string mode) =>
-			JArray.Parse(Call(cb => MailDAL.InboxAsync(cb, mode, 0, 100))).Select(c => (int)c["MailInfo"]["Key"]["CorrespondentID"]).ToHashSet();
+			JArray.Parse(TestApp.Call(cb => MailDAL.InboxAsync(cb, mode, 0, 100))).Select(c => (int)c["MailInfo"]["Key"]["CorrespondentID"]).ToHashSet();
 
 		static int UnreadFrom(int correspondentId) =>
-			JArray.Parse(Call(cb => MailDAL.InboxAsync(cb, "all", 0, 100))).Where(c => (int)c["MailInfo"]["Key"]["CorrespondentID"] == correspondentId).Select(c => (int)c["MailInfo"]["UCount"]).Single();
+			JArray.Parse(TestApp.Call(cb => MailDAL.InboxAsync(cb, "all", 0, 100))).Where(c => (int)c["MailInfo"]["Key"]["CorrespondentID"] == correspondentId).Select(c => (int)c["MailInfo"]["UCount"]).Single();
 
 		static List<string> Messages(int correspondentId) =>
-			JArray.Parse(Call(cb => MailDAL.GetMessagesAsync(cb, correspondentId, 0, 20))).Select(m => (string)m["Msg"]).ToList();
+			JArray.Parse(TestApp.Call(cb => MailDAL.GetMessagesAsync(cb, correspondentId, 0, 20))).Select(m => (string)m["Msg"]).ToList();
 
 		/// <summary>
 		/// The ids of the signed-in user's notifications on the server, newest first.
 		/// </summary>
 		static List<string> Notifications() =>
-			JArray.Parse(Call(cb => UserDAL.GetUserNotificationsAsync(cb, UserDAL.CurrentUserId, 1, 100))).Select(n => (string)n["ID"]).ToList();
+			JArray.Parse(TestApp.Call(cb => UserDAL.GetUserNotificationsAsync(cb, UserDAL.CurrentUserId, 1, 100))).Select(n => (string)n["ID"]).ToList();
 
 		/// <summary>
 		/// Ильдар writes to Алия from his phone; returns the text sent (made unique).
@@ -279,16 +279,5 @@ namespace TorteZa.Tests
 		static string Post(HttpClient http, string path, params (string, string)[] form) =>
 			http.PostAsync(TestApp.Server + path, new FormUrlEncodedContent(form.Select(f => new KeyValuePair<string, string>(f.Item1, f.Item2))))
 				.Result.Content.ReadAsStringAsync().Result;
-
-		/// <summary>
-		/// Runs a DAL request off the main thread and returns what its callback got.
-		/// </summary>
-		static string Call(Action<Action<string>> request)
-		{
-			var reply = new TaskCompletionSource<string>();
-			request(s => reply.TrySetResult(s));
-			Assert.True(reply.Task.Wait(TimeSpan.FromSeconds(15)), "no reply");
-			return reply.Task.Result;
-		}
 	}
 }

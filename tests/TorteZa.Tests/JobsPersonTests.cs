@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using TorteZa.DAL;
@@ -30,20 +29,6 @@ namespace TorteZa.Tests
 	{
 		const string Template = "Я считаю, что пользователь нарушает правила портала(укажите, что именно), привожу ссылку на страницу: http://www.dating-portal.example/";
 
-		/// <summary>
-		/// The rate-the-app prompt, kept from the start of the run: it shows once a process, on
-		/// whatever page is shown when it is due.
-		/// </summary>
-		static ActionSheetArguments ratePrompt;
-
-		[ModuleInitializer]
-		internal static void KeepRatePrompt() =>
-			MessagingCenter.Subscribe<Page, ActionSheetArguments>(typeof(JobsPersonTests), Page.ActionSheetSignalName, (page, sheet) =>
-			{
-				if (sheet.Title == "Оцените пожалуйста Татарлав")
-					ratePrompt = sheet;
-			});
-
 		[Fact]
 		public void DatingLikesOrSkipsEachProfileUntilNoneAreLeft()
 		{
@@ -60,7 +45,7 @@ namespace TorteZa.Tests
 					break;
 				TestApp.WaitFor(() => vm.SelectedIndex == index + 1 && page.LblTitleName.Text?.StartsWith(vm.Contents[index + 1].Name) == true);
 			}
-			WaitForServer(() => Recommended().Length == 0);
+			TestApp.WaitForServer(() => Recommended().Length == 0);
 
 			TestApp.OpenFromMenu("Знакомства");
 			TestApp.WaitFor(() => page.LblTitleName.Text == "Нет новых рекомендаций");
@@ -71,7 +56,7 @@ namespace TorteZa.Tests
 		{
 			TestApp.SignIn("andrey@example.com", "andrey123");
 			var page = OpenProfile(1003, "Мария");
-			var photos = JArray.Parse(Call(cb => PhotoDAL.GetUserPhotosAsync(cb, 1003))).Select(p => (string)p["id"]);
+			var photos = JArray.Parse(TestApp.Call(cb => PhotoDAL.GetUserPhotosAsync(cb, 1003))).Select(p => (string)p["id"]);
 			var maria = User(1003);
 			TestApp.WaitFor(() => page.ListPhotos.Items?.Select(p => p.Id).SequenceEqual(photos) == true);
 			TestApp.WaitFor(() => Find<Label>(page, "Рост: " + maria["QuestHeight"] + " см") != null && Find<Label>(page, (string)maria["QuestAboutme"]) != null);
@@ -79,7 +64,7 @@ namespace TorteZa.Tests
 
 			TestApp.Run(() => page.btnLike.BtnImpl.SendClicked());
 			TestApp.WaitFor(() => page.btnLike.Content == page.imgLike2);
-			WaitForServer(() => !Recommended().Contains(1003));
+			TestApp.WaitForServer(() => !Recommended().Contains(1003));
 
 			TestApp.Run(() => page.btnGift.BtnImpl.SendClicked());
 			var gift = TestApp.WaitForPage<GiftPickerScreenPage2>();
@@ -91,6 +76,7 @@ namespace TorteZa.Tests
 			TestApp.WaitFor(() => chat.LblTitleName.Text?.StartsWith("Мария") == true);
 
 			page = OpenProfile(1003, "Мария");
+			TestApp.WaitFor(() => page.ListPhotos.Items?.Select(p => p.Id).SequenceEqual(photos) == true);
 			TestApp.Run(() => page.ListPhotos.NotifyItemSelected2(page.ListPhotos, EventArgs.Empty));
 			TestApp.WaitForPage<PhotosScreenPage>();
 		}
@@ -114,7 +100,7 @@ namespace TorteZa.Tests
 
 			favourites = OpenFavourites();
 			TestApp.WaitFor(() => favourites.Items?.Any(u => u.Id == 1010) == false);
-			Assert.DoesNotContain(1010, JArray.Parse(Call(cb => UserDAL.GetFavoriteUsersAsync(cb, 0, 20))).Select(u => (int)u["Id"]));
+			Assert.DoesNotContain(1010, JArray.Parse(TestApp.Call(cb => UserDAL.GetFavoriteUsersAsync(cb, 0, 20))).Select(u => (int)u["Id"]));
 		}
 
 		[Fact]
@@ -172,10 +158,10 @@ namespace TorteZa.Tests
 		{
 			TestApp.SignIn("gulnaz@example.com", "gulnaz123");
 			OpenProfile(1010, "Артём");
-			TestApp.WaitFor(() => ratePrompt != null, 20);
-			Assert.Equal(new[] { "Мне нравится", "Напомнить позже", "Не напоминать", "Плохое приложение" }, ratePrompt.Buttons);
+			TestApp.WaitFor(() => TestApp.RatePrompt != null, 20);
+			Assert.Equal(new[] { "Мне нравится", "Напомнить позже", "Не напоминать", "Плохое приложение" }, TestApp.RatePrompt.Buttons);
 
-			ratePrompt.SetResult("Мне нравится");
+			TestApp.RatePrompt.SetResult("Мне нравится");
 			TestApp.WaitFor(() => FormsPlatform.OpenedUri?.OriginalString == "market://details?id=torteza.droid");
 		}
 
@@ -253,36 +239,16 @@ namespace TorteZa.Tests
 			return vm.GetType().GetProperty(name)?.GetValue(vm) ?? vm.GetType().GetField(name).GetValue(vm);
 		}
 
-		/// <summary>
-		/// Waits until the server's state, asked from the test's thread, holds.
-		/// </summary>
-		static void WaitForServer(Func<bool> condition)
-		{
-			var until = DateTime.Now.AddSeconds(15);
-			while (!condition())
-				Assert.True(DateTime.Now < until, "timed out waiting for the server");
-		}
 
 		/// <summary>
 		/// The ids the server recommends to the signed-in user now.
 		/// </summary>
 		static int[] Recommended() =>
-			JArray.Parse(Call(cb => UserDAL.GetRecomendedUsersAsync(cb, UserDAL.CurrentUserId))).Select(u => (int)u["Id"]).ToArray();
+			JArray.Parse(TestApp.Call(cb => UserDAL.GetRecomendedUsersAsync(cb, UserDAL.CurrentUserId))).Select(u => (int)u["Id"]).ToArray();
 
 		/// <summary>
 		/// The user as the server has it now, flags relative to the signed-in user.
 		/// </summary>
-		static JObject User(int id) => JObject.Parse(Call(cb => UserDAL.GetUserByIdAsync(cb, id, true)));
-
-		/// <summary>
-		/// Runs a DAL request and returns what its callback got.
-		/// </summary>
-		static string Call(Action<Action<string>> request)
-		{
-			var reply = new TaskCompletionSource<string>();
-			request(s => reply.TrySetResult(s));
-			Assert.True(reply.Task.Wait(TimeSpan.FromSeconds(15)), "no reply");
-			return reply.Task.Result;
-		}
+		static JObject User(int id) => JObject.Parse(TestApp.Call(cb => UserDAL.GetUserByIdAsync(cb, id, true)));
 	}
 }

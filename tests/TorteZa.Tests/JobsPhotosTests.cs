@@ -129,7 +129,7 @@ namespace TorteZa.Tests
 			Assert.Equal("Удалить комментарий?", sheet.Title);
 			sheet.SetResult("Да");
 			TestApp.WaitFor(() => comments.ListComments.DeletedItemsIds.Contains(mine.CommentId));
-			Assert.DoesNotContain("Очень красиво!", Comments(GulnazPhoto));
+			TestApp.WaitForServer(() => !Comments(GulnazPhoto).Contains("Очень красиво!"));
 		}
 
 		[Fact]
@@ -154,7 +154,7 @@ namespace TorteZa.Tests
 			SignIn();
 			// More than the ten that the screen loads first.
 			var added = Enumerable.Range(Comments(GulnazPhoto).Length, Math.Max(0, 11 - Comments(GulnazPhoto).Length))
-				.Select(i => (string)JObject.Parse(Call(cb => CommentDAL.SendComment(cb, "Комментарий " + i, GulnazPhoto)))["Id"]).ToList();
+				.Select(i => (string)JObject.Parse(TestApp.Call(cb => CommentDAL.SendComment(cb, "Комментарий " + i, GulnazPhoto)))["Id"]).ToList();
 			try
 			{
 				var all = Comments(GulnazPhoto);
@@ -170,7 +170,7 @@ namespace TorteZa.Tests
 			finally
 			{
 				foreach (var id in added)
-					Call(cb => CommentDAL.DeleteCommentAsync(cb, id));
+					TestApp.Call(cb => CommentDAL.DeleteCommentAsync(cb, id));
 			}
 		}
 
@@ -203,7 +203,7 @@ namespace TorteZa.Tests
 			var profile = SignIn();
 			var vm = TestApp.Run(() => (MyScreenViewModel)profile.BindingContext);
 			var before = PhotoIds(1007).Length;
-			XLabs.Platform.Services.Media.MediaPicker.Photo = Plugin.Media.CrossMedia.Photo = Jpeg;
+			Plugin.Media.CrossMedia.Photo = Jpeg;
 			try
 			{
 				Upload(profile, " Выбрать фото ");
@@ -221,7 +221,7 @@ namespace TorteZa.Tests
 			}
 			finally
 			{
-				XLabs.Platform.Services.Media.MediaPicker.Photo = Plugin.Media.CrossMedia.Photo = null;
+				Plugin.Media.CrossMedia.Photo = null;
 			}
 		}
 
@@ -284,9 +284,7 @@ namespace TorteZa.Tests
 			Assert.Equal(("Сохранение", "данные отправлены"), (saved.Title, saved.Message));
 			saved.SetResult(true);
 			// The three saves go at once and the message comes with the first answer.
-			var until = DateTime.Now.AddSeconds(15);
-			while ((string)(user = User())["QuestNationality"] != nationality || (string)user["QuestMeetingFor"] != goal)
-				Assert.True(DateTime.Now < until, "not saved");
+			TestApp.WaitForServer(() => (string)(user = User())["QuestNationality"] == nationality && (string)user["QuestMeetingFor"] == goal);
 		}
 
 		/// <summary>
@@ -372,24 +370,13 @@ namespace TorteZa.Tests
 
 		static Stream Jpeg() => new MemoryStream(new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
 
-		static JObject User() => JObject.Parse(Call(cb => UserDAL.GetUserByIdAsync(cb, 1007, true)));
+		static JObject User() => JObject.Parse(TestApp.Call(cb => UserDAL.GetUserByIdAsync(cb, 1007, true)));
 
-		static JArray Photos(int userId) => JArray.Parse(Call(cb => PhotoDAL.GetUserPhotosAsync(cb, userId)));
+		static JArray Photos(int userId) => JArray.Parse(TestApp.Call(cb => PhotoDAL.GetUserPhotosAsync(cb, userId)));
 
 		static string[] PhotoIds(int userId) => Photos(userId).Select(p => (string)p["id"]).ToArray();
 
 		static string[] Comments(string photoId) =>
-			JArray.Parse(Call(cb => CommentDAL.GetCommentsAsync(cb, photoId, 0, 100))).Select(c => (string)c["Text"]).ToArray();
-
-		/// <summary>
-		/// Runs a DAL request and returns what its callback got.
-		/// </summary>
-		static string Call(Action<Action<string>> request)
-		{
-			var reply = new TaskCompletionSource<string>();
-			request(s => reply.TrySetResult(s));
-			Assert.True(reply.Task.Wait(TimeSpan.FromSeconds(15)), "no reply");
-			return reply.Task.Result;
-		}
+			JArray.Parse(TestApp.Call(cb => CommentDAL.GetCommentsAsync(cb, photoId, 0, 100))).Select(c => (string)c["Text"]).ToArray();
 	}
 }

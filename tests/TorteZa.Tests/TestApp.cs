@@ -48,13 +48,15 @@ namespace TorteZa.Tests
 				Environment.SetEnvironmentVariable("HOME", home);
 				Server = TorteZa.Server.Program.Start("http://127.0.0.1:0").Urls.First();
 				Environment.SetEnvironmentVariable("TORTEZA_SERVER", Server);
-				main = FormsPlatform.Init();
+				main = FormsPlatform.Main;
 				MessagingCenter.Subscribe<Page, AlertArguments>(dialogs, Page.AlertSignalName, (page, alert) => dialogs.Add(alert));
-				// The rate-the-app prompt comes once, on whatever page is shown at the time; its own
-				// test (JobsPersonTests) keeps it, so it is not in the other tests' way.
+				// The rate-the-app prompt comes once, on whatever page is shown at the time: it is
+				// kept apart (RatePrompt), out of the other tests' way.
 				MessagingCenter.Subscribe<Page, ActionSheetArguments>(dialogs, Page.ActionSheetSignalName, (page, sheet) =>
 				{
-					if (sheet.Title != "Оцените пожалуйста Татарлав")
+					if (sheet.Title == "Оцените пожалуйста Татарлав")
+						RatePrompt = sheet;
+					else
 						dialogs.Add(sheet);
 				});
 				ActivityThread.Start<MainApplication, MainActivity>();
@@ -89,6 +91,35 @@ namespace TorteZa.Tests
 				Assert.True(DateTime.Now < until, "timed out waiting");
 				Thread.Sleep(20);
 			}
+		}
+
+		/// <summary>
+		/// The rate-the-app prompt, once the app has shown it.
+		/// </summary>
+		public static ActionSheetArguments RatePrompt { get; private set; }
+
+		/// <summary>
+		/// Waits until the condition, which asks the server, holds; fails after 15 seconds.
+		/// </summary>
+		public static void WaitForServer(Func<bool> condition)
+		{
+			var until = DateTime.Now.AddSeconds(15);
+			while (!condition())
+			{
+				Assert.True(DateTime.Now < until, "timed out waiting for the server");
+				Thread.Sleep(50);
+			}
+		}
+
+		/// <summary>
+		/// Runs a DAL request and returns what its callback got.
+		/// </summary>
+		public static string Call(Action<Action<string>> request)
+		{
+			var reply = new System.Threading.Tasks.TaskCompletionSource<string>();
+			request(s => reply.TrySetResult(s));
+			Assert.True(reply.Task.Wait(TimeSpan.FromSeconds(15)), "no reply");
+			return reply.Task.Result;
 		}
 
 		public static T WaitForPage<T>() where T : Page
