@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using Plugin.Geolocator;
+using TorteZa.DAL;
 using TorteZa.ViewModels;
 using TorteZa.Views.CommonPages;
 using TorteZa.Views.UserListPages;
@@ -32,7 +34,13 @@ namespace TorteZa.Tests
 			var last = TestApp.Run(() => grid.Items.Last());
 			Tap(() => grid.NotifyItemSelected(last), last.Name);
 
+			// Each visit asks the server again; the strip is its list, each person once.
+			var refreshed = false;
+			strip.PropertyChanged += (sender, e) => refreshed |= e.PropertyName == "Items";
 			page = OpenOnline();
+			TestApp.WaitFor(() => refreshed);
+			var server = JArray.Parse(TestApp.Call(cb => UserDAL.GetActiveSearchUsersAsync(cb))).Select(u => (int)u["Id"]).OrderBy(id => id);
+			Assert.Equal(server, TestApp.Run(() => strip.Items.Select(u => u.Id).OrderBy(id => id).ToList()));
 			var first = TestApp.Run(() => strip.Items.First());
 			Tap(() => strip.NotifyItemSelected(first), first.Name);
 

@@ -54,9 +54,7 @@ namespace TorteZa.Tests
 			TestApp.Run(() =>
 			{
 				Assert.Equal("Выбранный подарок будет отображен на странице пользователя.", payment.LabelPriceControl.Text.Trim());
-				var method = Radio(payment, "Лавами");
-				method.SelectedIndex = 1;
-				method.SelectedIndex = 0;
+				Assert.Equal(0, Radio(payment, "Лавами").SelectedIndex);
 				payment.CbtnSendGiftControl.BtnImpl.SendClicked();
 			});
 			var alert = TestApp.Next<AlertArguments>();
@@ -68,7 +66,7 @@ namespace TorteZa.Tests
 		}
 
 		[Fact]
-		public void WantHereTakesThePaymentInLoveAndPutsTheUserIntoTheStrip()
+		public void WantHereTakesThePaymentAsShownAndPutsTheUserIntoTheStripOfHisRegion()
 		{
 			TestApp.SignIn("artem@example.com", "artem123");
 			if (TestApp.Run(() => (int)UserDAL.CurrentUser["Cash"]) < 11)
@@ -78,26 +76,29 @@ namespace TorteZa.Tests
 			var strip = (ActiveSearchListView)page.ScrollUpperPics;
 			TestApp.WaitFor(() => strip.Items.Any(u => u.Id == 1004));
 			Assert.DoesNotContain(TestApp.Run(() => strip.Items.ToList()), u => u.Id == 1010);
+			// A choice left unpaid is not kept for the next visit.
+			TestApp.Run(() => Radio(page, "Показывать меня во всех регионах").SelectedIndex = 0);
+
+			page = OpenWantHere("Поиск");
 			TestApp.Run(() =>
 			{
-				Radio(page, "Показывать меня во всех регионах").SelectedIndex = 0;
+				Assert.Equal(1, Radio(page, "Показывать меня во всех регионах").SelectedIndex);
 				page.CbtnSendGiftControl.BtnImpl.SendClicked();
 			});
-
 			var payment = TestApp.WaitForPage<PaymentScreenPage2>();
-			TestApp.Run(() =>
-			{
-				var method = Radio(payment, "Лавами");
-				method.SelectedIndex = 1;
-				method.SelectedIndex = 0;
-				payment.CbtnSendGiftControl.BtnImpl.SendClicked();
-			});
+			TestApp.Run(() => payment.CbtnSendGiftControl.BtnImpl.SendClicked());
 			var alert = TestApp.Next<AlertArguments>();
 			Assert.Equal("Ваша анкета размещена в активном поиске. Списано 11 лав", alert.Message);
 			alert.SetResult(true);
 
 			strip = (ActiveSearchListView)OpenWantHere("Онлайн").ScrollUpperPics;
 			TestApp.WaitFor(() => strip.Items.Any(u => u.Id == 1010));
+
+			// Ильдар is in Казань, not in Артём's region.
+			TestApp.SignIn("ildar@example.com", "ildar123");
+			strip = (ActiveSearchListView)OpenWantHere("Онлайн").ScrollUpperPics;
+			TestApp.WaitFor(() => strip.Items.Any(u => u.Id == 1004));
+			Assert.DoesNotContain(TestApp.Run(() => strip.Items.ToList()), u => u.Id == 1010);
 		}
 
 		[Fact]
@@ -125,14 +126,12 @@ namespace TorteZa.Tests
 		}
 
 		[Fact]
-		public void TopUpOpensTheCardPageAndCreditsAGooglePlayPurchase()
+		public void TopUpOpensTheCardPageAndCreditsAGooglePlayPurchaseOnce()
 		{
 			TestApp.SignIn("artem@example.com", "artem123");
 			var cash = TestApp.Run(() => (int)UserDAL.CurrentUser["Cash"]);
 			var menu = MenuViewModel2.getMenu();
-			TestApp.Run(() => TestApp.Find<ContentButton>(TestApp.Root.Master, b => b.BtnImpl.Command == menu.TopupCommand).BtnImpl.SendClicked());
-
-			var page = TestApp.WaitForPage<PaymentScreenPage2>();
+			var page = OpenTopUp();
 			FormsPlatform.OpenedUri = null;
 			TestApp.Run(() =>
 			{
@@ -154,6 +153,13 @@ namespace TorteZa.Tests
 			Assert.Equal("Маркет недоступен", alert.Message);
 			alert.SetResult(true);
 
+			// The page opened again, so that an earlier one is left behind.
+			page = OpenTopUp();
+			TestApp.Run(() =>
+			{
+				Radio(page, "Кредитная карта").SelectedIndex = 1;
+				Radio(page, "5 лав").SelectedIndex = 1;
+			});
 			InAppBillingHandler.ProductsOnSale.Add("love20");
 			try
 			{
@@ -168,7 +174,20 @@ namespace TorteZa.Tests
 			Assert.Equal("Счёт успешно пополнен на 20 лав", alert.Message);
 			alert.SetResult(true);
 
-			Assert.Equal(cash + 20 + " tl", OwnBalance());
+			TestApp.WaitFor(() => menu.LoveBalance == cash + 20 + " tl");
+			Assert.True(TestApp.NoDialog(1), "more than one alert for one purchase");
+		}
+
+		/// <summary>
+		/// The top-up page, from the menu's balance button.
+		/// </summary>
+		static PaymentScreenPage2 OpenTopUp()
+		{
+			var menu = MenuViewModel2.getMenu();
+			var shown = TestApp.Shown;
+			TestApp.Run(() => TestApp.Find<ContentButton>(TestApp.Root.Master, b => b.BtnImpl.Command == menu.TopupCommand).BtnImpl.SendClicked());
+			TestApp.WaitFor(() => TestApp.Root.Detail is PaymentScreenPage2 && TestApp.Root.Detail != shown);
+			return (PaymentScreenPage2)TestApp.Shown;
 		}
 
 		/// <summary>

@@ -92,6 +92,16 @@ namespace TorteZa.Tests
 
 			var favourites = OpenFavourites();
 			TestApp.WaitFor(() => favourites.Items?.Any(u => u.Id == 1010) == true);
+
+			// Тимур's favourites are his alone.
+			TestApp.SignIn("timur@example.com", "timur123");
+			favourites = OpenFavourites();
+			TestApp.WaitFor(() => favourites.Items?.Any(u => u.Id == 1001) == true);
+			Assert.DoesNotContain(TestApp.Run(() => favourites.Items.ToList()), u => u.Id == 1010);
+
+			TestApp.SignIn("andrey@example.com", "andrey123");
+			favourites = OpenFavourites();
+			TestApp.WaitFor(() => favourites.Items?.Any(u => u.Id == 1010) == true);
 			TestApp.Run(() => favourites.NotifyItemSelected(favourites.Items.First(u => u.Id == 1010)));
 			page = TestApp.WaitForPage<PersonScreenPage2>();
 			TestApp.WaitFor(() => page.LblTitleName.Text?.StartsWith("Артём") == true && (bool)Member(page, "IsFavorite"));

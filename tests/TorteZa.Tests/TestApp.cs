@@ -143,6 +143,11 @@ namespace TorteZa.Tests
 		}
 
 		/// <summary>
+		/// True when the app shows no alert or action sheet within the given seconds.
+		/// </summary>
+		public static bool NoDialog(int seconds) => !dialogs.TryTake(out _, TimeSpan.FromSeconds(seconds));
+
+		/// <summary>
 		/// Forgets the alerts and action sheets shown so far.
 		/// </summary>
 		public static void ClearDialogs()

@@ -39,7 +39,7 @@ namespace TorteZa.ViewModels.CommonPages
 
             _menuCommand = new Command(RunMenu, () => CanRunMenu);
             _paymentCommand = new Command(RunPayment, () => CanRunPayment);
-            IndexAllRegions = 0;
+            IndexAllRegions = 1;
             _wantHereCommand = new Command(RunWantHere, () => CanRunWantHere);
 
             // Starts loading at once; the list fills when the callback fires.

@@ -98,7 +98,7 @@ namespace TorteZa.ViewModels.PaymentPages
                             {
                                 if (!arg.Silent)
                                     Navigation.MessageBox("Результат", s);
-                                UserDAL.GetUserByIdAsync(Menu.GetUserByIdCallback, UserDAL.CurrentUserId, false);
+                                UserDAL.GetUserByIdAsync(Menu.GetUserByIdCallback, UserDAL.CurrentUserId, true);
                                 DependencyService.Get<IPlatformDependentServices>().markAsConsumed(arg.OrderId);
                             }
                             else
@@ -247,7 +247,11 @@ namespace TorteZa.ViewModels.PaymentPages
             if (pvm == null)
                 pvm = new PaymentScreenViewModel(model);
             else
+            {
+                // Only the newest payment screen answers a top-up.
+                MessagingCenter.Unsubscribe<MenuViewModel2, TopupResult>(pvm, "TopupCompleted");
                 pvm = new PaymentScreenViewModel(model);
+            }
             GetScreenParameter = model;
             return pvm;
         }

@@ -60,6 +60,11 @@ namespace TorteZa.ViewModels.UserListPages
         bool IsDataLoading = false;
 
         /// <summary>
+        /// The member whose favourites this instance holds.
+        /// </summary>
+        private readonly int userId = UserDAL.CurrentUserId;
+
+        /// <summary>
         /// This is the count of loadedUsers taken at the start of the last callback. If a load
         /// leaves it unchanged, no new users arrived, so paging is treated as finished.
         /// </summary>
@@ -181,9 +186,9 @@ namespace TorteZa.ViewModels.UserListPages
 
         public static FavoritesScreenViewModel getScreen()
         {
-            // The first call builds the instance and loads it. Later calls reload only when the
-            // list is empty.
-            if (mpvm == null)
+            // The first call, and the first for another signed-in member, builds the instance and
+            // loads it. Later calls reload only when the list is empty.
+            if (mpvm == null || mpvm.userId != UserDAL.CurrentUserId)
             {
                 mpvm = new FavoritesScreenViewModel();
             }

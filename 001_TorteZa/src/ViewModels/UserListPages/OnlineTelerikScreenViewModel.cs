@@ -332,7 +332,7 @@ namespace TorteZa.ViewModels.UserListPages
                 if (_activeSearchUsers.Count > 0 && _activeSearchUsers[0].Id == 0)
                     _activeSearchUsers.RemoveAt(0);
                 var arr = Newtonsoft.Json.Linq.JArray.Parse(jsonResult);
-                var tmp = _activeSearchUsers.ToList();
+                var tmp = new List<UserV1>();
                 for (int i = 0; i < arr.Count; i++)
                 {
                     tmp.Add(new UserV1((Newtonsoft.Json.Linq.JObject)arr[i]));

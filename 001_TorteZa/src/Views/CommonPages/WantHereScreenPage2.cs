@@ -166,9 +166,8 @@ namespace TorteZa.Views.CommonPages
                     // other scaled text.
                     brg.FontSize = brg.FontSize * AppHelper.FontX;
 
-                    // Only user changes reach the view model. The initial SelectedIndex of 1 is
-                    // set before this handler is attached, so the view model keeps its own
-                    // starting value until the user picks.
+                    // The initial SelectedIndex of 1 is the view model's starting value; later
+                    // changes reach the view model.
                     brg.CheckedChanged += brgCheckedChange;
 
                     _frameCheckboxes = new Frame
@@ -335,6 +334,16 @@ namespace TorteZa.Views.CommonPages
             // Called last, so the base runs after this page's children are in
             // RelativeLayoutMainRegion.
             base.InitControls();
+        }
+
+        /// <summary>
+        /// The page is reused: the radio group shows the choice of the new view model.
+        /// </summary>
+        protected override void OnBindingContextChanged()
+        {
+            base.OnBindingContextChanged();
+            if (_frameCheckboxes != null)
+                ((BindableRadioGroup)((StackLayout)_frameCheckboxes.Content).Children[0]).SelectedIndex = ((WantHereScreenViewModel)BindingContext).IndexAllRegions;
         }
 
         private void brgCheckedChange(object sender, int e)

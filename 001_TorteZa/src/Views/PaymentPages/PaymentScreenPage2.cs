@@ -157,14 +157,14 @@ namespace TorteZa.Views.PaymentPages
 					"Лавами ("+costCash+" из "+availCash+(costCash<=availCash?"":" недостаточно!")+")", 
 					"Баллами модерации ("+ costMP+" из "+ availMP + (costMP <= availMP ? "" : " недостаточно!")+")",
 				};
+				// The handler is attached before the reset, so the selection shown reaches
+				// IsPayByLove.
+				RadioSelectPayMethod.CheckedChanged += brgCheckedChange;
 				// Setting a different index first makes the assignment of 0 a real change, so the
 				// group marks item 0 as selected even when its index already read 0.
 				RadioSelectPayMethod.SelectedIndex = 1; RadioSelectPayMethod.SelectedIndex = 0; //reset selected index to 0
 
 				
-				// The handler is attached after the reset, so the initial selection does not reach
-				// IsPayByLove through it.
-				RadioSelectPayMethod.CheckedChanged += brgCheckedChange;
 
 				var gld = new ContentView { BackgroundColor = Color.FromRgba(239, 235, 216, 50), Content = new StackLayout { Padding = new Thickness(0), 
 					Children = { RadioSelectPayMethod, }
