@@ -44,7 +44,7 @@ namespace TorteZa.Tests
 
 			// The list header offers the same filters in a sheet.
 			var online = Inbox("online");
-			TestApp.Run(() => page.ListChats.NotifyHeaderClicked());
+			TestApp.Run(() => Render("ChatListViewRenderer", page.ListChats).Control.HeaderView.PerformClick());
 			var sheet = TestApp.Next<ActionSheetArguments>();
 			Assert.Equal("Выберите фильтр", sheet.Title);
 			sheet.SetResult("Онлайн");
@@ -84,17 +84,41 @@ namespace TorteZa.Tests
 			// The list is told (SetRead) and reloads its unread counts.
 			TestApp.WaitFor(() => vm.Chats.Any(c => c.ContactId == 1002 && c.UCount == 0));
 
-			var answer = "В семь " + Guid.NewGuid().ToString("N").Substring(0, 6);
+			var answers = new[] { "В семь", "У кинотеатра", "До встречи" }.Select(a => a + " " + Guid.NewGuid().ToString("N").Substring(0, 6)).ToArray();
 			TestApp.Run(() =>
 			{
-				page.FrameInputMessage.Text = answer;
-				page.CbtnSendMessage.BtnImpl.SendClicked();
+				Send(page, answers[0]);
+				Send(page, answers[1]);
 			});
 			Assert.Equal("", TestApp.Run(() => page.FrameInputMessage.Text));
-			Assert.True(TestApp.Run(() => chat.Messages.Last().MesText == answer && chat.Messages.Last().IsMyMessage));
-			// The shown copy takes the stored message's id once the server has it.
-			TestApp.WaitFor(() => chat.Messages.Any(m => m.MesText == answer && !m.id.StartsWith("temp")));
-			Assert.Contains(answer, Messages(1002));
+			Assert.True(TestApp.Run(() => chat.Messages.Last().MesText == answers[1] && chat.Messages.Last().IsMyMessage));
+			// The shown copies take the stored messages' ids once the server has them.
+			TestApp.WaitFor(() => answers.Take(2).All(a => chat.Messages.Any(m => m.MesText == a && !m.id.StartsWith("temp"))));
+			// The third a moment later, as the user types it.
+			System.Threading.Thread.Sleep(1500);
+			TestApp.Run(() => Send(page, answers[2]));
+			TestApp.WaitFor(() => chat.Messages.Any(m => m.MesText == answers[2] && !m.id.StartsWith("temp")));
+			Assert.Equal(answers, Messages(1002).TakeLast(3));
+		}
+
+		[Fact]
+		public void ChatShowsOlderMessagesFromTheListHeader()
+		{
+			TestApp.SignIn("aliya@example.com", "aliya123");
+			while (Messages(1002).Count <= Constant.CountOfMessagesShownInitially)
+				SendAsIldar("Ещё одно");
+			var history = Messages(1002);
+
+			var vm = OpenChats();
+			TestApp.WaitFor(() => Contacts(vm).Contains(1002));
+			TestApp.Run(() => TestApp.Find<ChatListView>(TestApp.Shown).NotifyItemSelected(vm.Chats.First(c => c.ContactId == 1002)));
+			var page = TestApp.WaitForPage<ChatTelerikScreenPage2>();
+			var chat = TestApp.Run(() => (ChatTelerikScreenViewModel)page.BindingContext);
+			var list = TestApp.Run(() => Render("MessageListViewRenderer", page.ListMessages).Control);
+			TestApp.WaitFor(() => chat.Messages.Count == Constant.CountOfMessagesShownInitially && list.HeaderView != null);
+
+			TestApp.Run(() => list.HeaderView.PerformClick());
+			TestApp.WaitFor(() => chat.Messages.Select(m => m.MesText).SequenceEqual(history));
 		}
 
 		[Fact]
@@ -104,14 +128,21 @@ namespace TorteZa.Tests
 			var expected = Notifications();
 			var vm = OpenNotifications();
 			var page = (NotificationsScreenPage2)TestApp.Shown;
-			// Newest first, down to the oldest (a list loaded on an earlier visit may lack newer ones).
+			// The first page, newest first.
 			var shown = TestApp.Run(() => vm.Notifications.Select(n => n.ID).ToList());
-			Assert.Equal(expected.SkipWhile(id => id != shown[0]), shown);
+			Assert.Equal(expected.Take(shown.Count), shown);
 			Assert.False(TestApp.Run(() => page.LblErrorNotification.IsVisible));
-			// The next page is empty: the list stays as it is.
-			TestApp.Run(() => vm.RunSearchResultMore());
-			TestApp.WaitFor(() => !vm.IsLoading);
-			Assert.Equal(shown, TestApp.Run(() => vm.Notifications.Select(n => n.ID).ToList()));
+			// Scrolling to the end asks for the next page, until one adds nothing.
+			while (true)
+			{
+				TestApp.Run(() => vm.RunSearchResultMore());
+				TestApp.WaitFor(() => !vm.IsLoading);
+				var more = TestApp.Run(() => vm.Notifications.Select(n => n.ID).ToList());
+				if (more.Count == shown.Count)
+					break;
+				shown = more;
+			}
+			Assert.Equal(expected, shown);
 
 			TestApp.Run(() => page.ListNotifications.NotifyPersonClicked(vm.Notifications.First(n => n.FromId == 1002).FromId));
 			var person = TestApp.WaitForPage<PersonScreenPage2>();
@@ -124,10 +155,7 @@ namespace TorteZa.Tests
 			var photoId = TestApp.Run(() => vm.Notifications[comment].RemoveKey1);
 			TestApp.Run(() =>
 			{
-				var renderer = (ViewRenderer<NotificationsListView, RadListView>)Activator.CreateInstance(
-					typeof(MainActivity).Assembly.GetType("TorteZa.Droid.CustomRenderer.NotificationListViewRenderer"), true);
-				renderer.SetElement(page.ListNotifications);
-				renderer.Control.BindItem(comment).ItemView.FindViewById(Resource.Id.Image2).PerformClick();
+				Render("NotificationListViewRenderer", page.ListNotifications).Control.BindItem(comment).ItemView.FindViewById(Resource.Id.Image2).PerformClick();
 			});
 			var comments = TestApp.WaitForPage<PhotoCommentsTelerikScreenPage2>();
 			var commentsVm = TestApp.Run(() => (PhotoCommentsTelerikScreenViewModel)comments.BindingContext);
@@ -170,6 +198,29 @@ namespace TorteZa.Tests
 				Push("Notifications");
 				return notifications.Notifications.First().ID == newest;
 			});
+		}
+
+		[Fact]
+		public void WhatCameWhileAnotherScreenWasShownIsListedOnReturn()
+		{
+			var vm = OpenChats();
+			TestApp.WaitFor(() => Contacts(vm).Contains(1002));
+			OpenNotifications();
+			// The push finds the conversations hidden.
+			var text = SendAsIldar("Ты где?");
+			Push("Chats");
+			var newest = Notifications().First();
+
+			TestApp.OpenFromMenu("Сообщения");
+			TestApp.WaitFor(() => vm.Chats.Any(c => c.ContactId == 1002 && c.LastMsgText == text));
+			TestApp.OpenFromMenu("Уведомления");
+			var notifications = TestApp.Run(() => (NotificationsListViewModel)TestApp.WaitForPage<NotificationsScreenPage2>().BindingContext);
+			TestApp.WaitFor(() => notifications.Notifications.First().ID == newest);
+
+			text = SendAsIldar("Перезвони");
+			OpenFromPush("Chats");
+			TestApp.WaitForPage<ChatsTelerikScreenPage2>();
+			TestApp.WaitFor(() => vm.Chats.Any(c => c.ContactId == 1002 && c.LastMsgText == text));
 		}
 
 		[Fact]
@@ -227,6 +278,25 @@ namespace TorteZa.Tests
 			return vm;
 		}
 
+		/// <summary>
+		/// The Android renderer of the given name, made for the element as when the page is shown.
+		/// </summary>
+		static ViewRenderer<T, RadListView> Render<T>(string renderer, T element) where T : View
+		{
+			var made = (ViewRenderer<T, RadListView>)Activator.CreateInstance(typeof(MainActivity).Assembly.GetType("TorteZa.Droid.CustomRenderer." + renderer), true);
+			made.SetElement(element);
+			return made;
+		}
+
+		/// <summary>
+		/// Types the text into the chat and taps the send button.
+		/// </summary>
+		static void Send(ChatTelerikScreenPage2 page, string text)
+		{
+			page.FrameInputMessage.Text = text;
+			page.CbtnSendMessage.BtnImpl.SendClicked();
+		}
+
 		static HashSet<int> Contacts(ChatsTelerikScreenViewModel vm) => vm.Chats.Select(c => c.ContactId).ToHashSet();
 
 		/// <summary>
@@ -255,7 +325,7 @@ namespace TorteZa.Tests
 			JArray.Parse(TestApp.Call(cb => MailDAL.InboxAsync(cb, "all", 0, 100))).Where(c => (int)c["MailInfo"]["Key"]["CorrespondentID"] == correspondentId).Select(c => (int)c["MailInfo"]["UCount"]).Single();
 
 		static List<string> Messages(int correspondentId) =>
-			JArray.Parse(TestApp.Call(cb => MailDAL.GetMessagesAsync(cb, correspondentId, 0, 20))).Select(m => (string)m["Msg"]).ToList();
+			JArray.Parse(TestApp.Call(cb => MailDAL.GetMessagesAsync(cb, correspondentId, 0, 1000))).Select(m => (string)m["Msg"]).ToList();
 
 		/// <summary>
 		/// The ids of the signed-in user's notifications on the server, newest first.

@@ -164,15 +164,20 @@ namespace TorteZa.Tests
 		}
 
 		[Fact]
-		public void RatePromptShowsAfterTheConfiguredTimeAndOpensTheStore()
+		public void RatePromptShowsAfterTheConfiguredTimeRemindsLaterAndOpensTheStore()
 		{
 			TestApp.SignIn("gulnaz@example.com", "gulnaz123");
 			OpenProfile(1010, "Артём");
 			TestApp.WaitFor(() => TestApp.RatePrompt != null, 20);
-			Assert.Equal(new[] { "Мне нравится", "Напомнить позже", "Не напоминать", "Плохое приложение" }, TestApp.RatePrompt.Buttons);
+			var first = TestApp.RatePrompt;
+			Assert.Equal(new[] { "Мне нравится", "Напомнить позже", "Не напоминать", "Плохое приложение" }, first.Buttons);
 
+			first.SetResult("Напомнить позже");
+			TestApp.WaitFor(() => TestApp.RatePrompt != first, 20);
 			TestApp.RatePrompt.SetResult("Мне нравится");
 			TestApp.WaitFor(() => FormsPlatform.OpenedUri?.OriginalString == "market://details?id=torteza.droid");
+			// The answer is kept for the next start, which then doesn't ask.
+			Assert.NotNull(TorteZa.Data.TorteZaDatabase.GetItem("cik-rateprompt"));
 		}
 
 		/// <summary>

@@ -54,7 +54,7 @@ namespace TorteZa.Helpers
 
         /// <summary>
         /// Returns true, so the timer fires again, while a send is in flight; otherwise it sends
-        /// the head item and stops the timer.
+        /// the head item, if any, and stops the timer.
         /// </summary>
         private static bool ProcessQ()
         {
@@ -65,6 +65,11 @@ namespace TorteZa.Helpers
                 if (isWaitingCallback)
                 {
                     return true;
+                }
+                // A second timer may find the queue already sent.
+                if (q.Count == 0)
+                {
+                    return false;
                 }
 
                 isWaitingCallback = true;

@@ -89,6 +89,10 @@ namespace TorteZa.Droid.CustomRenderer
                     var lv = new RadListView(Xamarin.Forms.Forms.Context);
 
                     SetNativeControl(lv);
+                    // The list's header opens the filter sheet.
+                    var header = new Android.Widget.TextView(Xamarin.Forms.Forms.Context) { Text = "Выберите фильтр" };
+                    header.Click += headerclicked;
+                    lv.HeaderView = header;
                 }
 
                 if (e.OldElement != null)
@@ -237,6 +241,11 @@ namespace TorteZa.Droid.CustomRenderer
                     DependencyService.Get<global::Plugin.Toasts.IToastNotificator>().Notify(new Plugin.Toasts.NotificationOptions { Title = "OnElementChanged", Description = ex.Message, IsClickable = false });
                 }); 
             }
+        }
+
+        private void headerclicked(object sender, EventArgs eventArgs)
+        {
+            Element.NotifyHeaderClicked();
         }
     }
 }

@@ -38,8 +38,18 @@ namespace TorteZa.Droid.CustomRenderer
         private static Bitmap imageMoreBitmap;
         static int lastPosition = -1;
 
+        /// <summary>
+        /// While the view model offers older messages, the list's header is a button that asks
+        /// for them.
+        /// </summary>
         public void setHeader(MessageListView NewElement)
         {
+            if (NewElement == null || NewElement.Header.Equals(""))
+                return;
+            headerTextView = new Android.Widget.ImageButton(Xamarin.Forms.Forms.Context);
+            headerTextView.SetImageBitmap(ImageMoreBitmap);
+            headerTextView.Click += headerclicked;
+            Control.HeaderView = headerTextView;
         }
 
         private Android.Widget.ImageButton headerTextView;

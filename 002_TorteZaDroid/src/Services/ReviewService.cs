@@ -1,5 +1,6 @@
 using System;
 using AuditApp.Android;
+using TorteZa.Data;
 using TorteZa.Interfaces;
 using TorteZa.ViewModels;
 using Xamarin.Forms;
@@ -10,10 +11,13 @@ namespace TorteZa.Droid.Services
     /// <summary>
     /// The rate-the-app prompt that MainActivity configures through AndroidInterceptAudit. Each
     /// Review call is a use; once UsesUntilPrompt uses are counted and TimeUntilPrompt has passed
-    /// since the first, the prompt is shown on the page shown. The answers count for the process.
+    /// since the first, the prompt is shown on the page shown. "Напомнить позже" asks again after
+    /// RemindLaterTimeToWait; the other answers are kept in the local cache for later starts.
     /// </summary>
     public class ReviewService : IReviewService
     {
+        const string AnswerKey = "cik-rateprompt";
+
         static int uses;
         static DateTime promptTime;
         static bool finished;
@@ -32,7 +36,7 @@ namespace TorteZa.Droid.Services
         static void Prompt()
         {
             var audit = AndroidInterceptAudit.Instance;
-            if (finished || uses < audit.UsesUntilPrompt)
+            if (finished || uses < audit.UsesUntilPrompt || TorteZaDatabase.GetItem(AnswerKey) != null)
                 return;
             if (DateTime.Now < promptTime)
             {
@@ -48,10 +52,15 @@ namespace TorteZa.Droid.Services
                 {
                     Device.OpenUri(new Uri("market://details?id=torteza.droid"));
                 }
-                else if (answer != audit.DontRemindButtonText && answer != audit.NegativeButtonText)
+                if (answer == audit.PositiveButtonText || answer == audit.DontRemindButtonText || answer == audit.NegativeButtonText)
+                {
+                    TorteZaDatabase.AddItem(new DBCacheItem(AnswerKey, answer, "dct", 2147483646, false));
+                }
+                else
                 {
                     promptTime = DateTime.Now + audit.RemindLaterTimeToWait;
                     finished = false;
+                    Prompt();
                 }
             }, audit.PromptTitle, null, null, audit.PositiveButtonText, audit.RemindLaterButtonText, audit.DontRemindButtonText, audit.NegativeButtonText);
         }

@@ -68,7 +68,7 @@ namespace TorteZa.ViewModels.ChatPages
         private ChatsTelerikScreenViewModel()
         {
             // A new-message push triggers a quiet refresh. LoadChats ignores it while another load
-            // is pending or the page is hidden.
+            // is pending or the page is hidden; showing the page refreshes then.
             MessagingCenter.Subscribe<CrossPushNotificationListener>(this, "ChatsMessageRecieved",
                 sender => { LoadChats(); });
 
@@ -267,7 +267,22 @@ namespace TorteZa.ViewModels.ChatPages
 
         #endregion
 
-        public bool PageIsShown { get; set; }
+        private bool _pageIsShown;
+
+        /// <summary>
+        /// Showing the page reloads the list, which ignored the pushes that came while it was
+        /// hidden.
+        /// </summary>
+        public bool PageIsShown
+        {
+            get { return _pageIsShown; }
+            set
+            {
+                _pageIsShown = value;
+                if (value)
+                    LoadChats();
+            }
+        }
 
         public static ChatsTelerikScreenViewModel getCurrentScreen()
         {

@@ -47,6 +47,9 @@ namespace TorteZa.ViewModels.CommonPages
                 {
                     cvm.Mode = "all";
                     cvm.IsForbiddenLoadOnTimer = true;
+                    // Paging starts again from the first page.
+                    cvm.currentPage = 1;
+                    cvm.stop = false;
                     UserDAL.GetUserNotificationsAsync(cvm.GetNotificationsCallback, UserDAL.CurrentUserId, cvm.currentPage, cvm.pageSize);
                 }
             }
@@ -260,7 +263,7 @@ namespace TorteZa.ViewModels.CommonPages
                     // The page counter advances only when this page added at least one unseen
                     // notification, so a page made entirely of duplicates is requested again next
                     // time instead of being skipped.
-                    if (tempNotifications.Count > Notifications.Count)
+                    if (addedToDictionary > 0)
                     {
                             currentPage++; 
                     }
