@@ -3,7 +3,9 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
+using Com.Telerik.Widget.List;
 using TorteZa.DAL;
+using TorteZa.Droid;
 using TorteZa.Droid.CustomRenderer;
 using TorteZa.ViewModels.CommonPages;
 using TorteZa.ViewModels.PaymentPages;
@@ -65,8 +67,13 @@ namespace TorteZa.Tests
 			var viewer = Viewer(photos);
 			var vm = TestApp.Run(() => (PhotosScreenViewModel)viewer.BindingContext);
 			Assert.Equal(("2/" + photos.Count, (string)photos[1]["id"], (string)photos[1]["commentCount"]), TestApp.Run(() => (vm.PhotoNumber, vm.PhotoId, vm.CommentCount)));
-			TestApp.Run(() => viewer.ListPhotos.FireScrollPrevious());
+			// A swipe toward the previous photo, then two toward the next: the first photo has none
+			// before it.
+			TestApp.Run(() => carousel.Control.Fling(-3000, 0));
 			Assert.Equal(("1/" + photos.Count, (string)photos[0]["id"], (string)photos[0]["commentCount"]), TestApp.Run(() => (vm.PhotoNumber, vm.PhotoId, vm.CommentCount)));
+			Assert.False(TestApp.Run(() => carousel.Control.Fling(-3000, 0)));
+			TestApp.Run(() => carousel.Control.Fling(3000, 0));
+			Assert.Equal(("2/" + photos.Count, (string)photos[1]["id"]), TestApp.Run(() => (vm.PhotoNumber, vm.PhotoId)));
 
 			TestApp.Run(() => viewer.ListPhotos.NotifyExitRequested());
 			TestApp.WaitFor(() => TestApp.Root.Detail is MyScreenPage2 page && page != profile);
@@ -112,19 +119,21 @@ namespace TorteZa.Tests
 			var shown = Comments(GulnazPhoto).Length;
 			var comments = GulnazComments();
 			var vm = TestApp.Run(() => (PhotoCommentsTelerikScreenViewModel)comments.BindingContext);
+			var list = RenderComments(comments);
 			TestApp.WaitFor(() => vm.Messages.Count == shown);
-			TestApp.Run(() =>
-			{
-				comments.FrameInputMessage.Text = "Очень красиво!";
-				comments.CbtnSendComment.BtnImpl.SendClicked();
-			});
+			Post(comments, "Очень красиво!");
 			TestApp.WaitFor(() => vm.Messages.Any(m => m.MesText == "Очень красиво!" && m.CommentId != ""));
 			var mine = TestApp.Run(() => vm.Messages.Last());
 			Assert.Equal("Очень красиво!", mine.MesText);
 			Assert.Equal(("Елена", true), (mine.AuthorName, mine.IsMyComment));
 			Assert.Contains("Очень красиво!", Comments(GulnazPhoto));
 
-			TestApp.Run(() => comments.ListComments.NotifyDeleteRequested(mine));
+			// Swiped toward the start, as far as it goes.
+			TestApp.Run(() =>
+			{
+				var rows = ((ListViewAdapter)list.GetAdapter()).Items.Cast<CommentWrapper>().ToList();
+				list.Behaviors.OfType<SwipeExecuteBehavior>().Single().Swipe(rows.FindIndex(r => r.msg.MesText == "Очень красиво!"), -400);
+			});
 			var sheet = TestApp.Next<ActionSheetArguments>();
 			Assert.Equal("Удалить комментарий?", sheet.Title);
 			sheet.SetResult("Да");
@@ -149,28 +158,33 @@ namespace TorteZa.Tests
 		}
 
 		[Fact]
-		public void OlderCommentsLoadFromTheHeader()
+		public void OlderCommentsLoadFromTheHeaderAfterCommentsArePosted()
 		{
 			SignIn();
 			// More than the ten that the screen loads first.
-			var added = Enumerable.Range(Comments(GulnazPhoto).Length, Math.Max(0, 11 - Comments(GulnazPhoto).Length))
-				.Select(i => (string)JObject.Parse(TestApp.Call(cb => CommentDAL.SendComment(cb, "Комментарий " + i, GulnazPhoto)))["Id"]).ToList();
+			Enumerable.Range(Comments(GulnazPhoto).Length, Math.Max(0, 11 - Comments(GulnazPhoto).Length))
+				.ToList().ForEach(i => TestApp.Call(cb => CommentDAL.SendComment(cb, "Комментарий " + i, GulnazPhoto)));
 			try
 			{
-				var all = Comments(GulnazPhoto);
 				var comments = GulnazComments();
 				var vm = TestApp.Run(() => (PhotoCommentsTelerikScreenViewModel)comments.BindingContext);
+				var list = RenderComments(comments);
 				TestApp.WaitFor(() => vm.Messages.Count == 10);
+				Post(comments, "Комментарий первый");
+				Post(comments, "Комментарий второй");
+				TestApp.WaitFor(() => new[] { "Комментарий первый", "Комментарий второй" }.All(text => vm.Messages.Any(m => m.MesText == text && m.CommentId != "")));
 				Assert.Equal("Показать предыдущие комментарии", TestApp.Run(() => comments.ListComments.Header));
-				TestApp.Run(() => comments.ListComments.NotifyHeaderControlClicked());
+
+				TestApp.Run(() => list.HeaderView.FindViewById(Resource.Id.lblHeader).PerformClick());
+				var all = Comments(GulnazPhoto);
 				TestApp.WaitFor(() => vm.Messages.Count == all.Length);
 				Assert.Equal(all, TestApp.Run(() => vm.Messages.Select(m => m.MesText).ToArray()));
 				Assert.Equal("", TestApp.Run(() => comments.ListComments.Header));
 			}
 			finally
 			{
-				foreach (var id in added)
-					TestApp.Call(cb => CommentDAL.DeleteCommentAsync(cb, id));
+				foreach (var comment in CommentsJson(GulnazPhoto).Where(c => ((string)c["Text"]).StartsWith("Комментарий ")))
+					TestApp.Call(cb => CommentDAL.DeleteCommentAsync(cb, (string)comment["Id"]));
 			}
 		}
 
@@ -191,7 +205,7 @@ namespace TorteZa.Tests
 			Assert.Equal("Фото сделано главным", FromViewerMenu(viewer, "Сделать главной").Title);
 			Assert.Equal(shown, PhotoIds(1007)[0]);
 
-			TestApp.Run(() => (viewer.ListPhotos.IsHaveNext ? (Action)viewer.ListPhotos.FireScrollNext : viewer.ListPhotos.FireScrollPrevious)());
+			TestApp.Run(() => carousel.Control.Fling(viewer.ListPhotos.IsHaveNext ? 3000 : -3000, 0));
 			shown = TestApp.Run(() => vm.PhotoId);
 			Assert.Equal("Фото удалено", FromViewerMenu(viewer, "Удалить фото").Title);
 			Assert.DoesNotContain(shown, PhotoIds(1007));
@@ -239,18 +253,24 @@ namespace TorteZa.Tests
 		public void ProfileFormIsSavedAndShownOnTheProfile()
 		{
 			var profile = SignIn();
+			var before = User();
 			var about = "Архитектор, " + Guid.NewGuid().ToString("N").Substring(0, 6);
 			TestApp.Run(() => profile.btnEditDating.BtnImpl.SendClicked());
+			var form = TestApp.Run(() => TestApp.Find<DateForm1>(profile));
+			TestApp.Run(() => TestApp.Find<ContentButton>(form, b => b.Content is Label label && label.Text == "Санкт-Петербург").BtnImpl.SendClicked());
+			foreach (var place in new[] { "Россия", "Татарстан", "Казань" })
+				TestApp.Next<ActionSheetArguments>().SetResult(place);
+			TestApp.WaitFor(() => TestApp.Find<ContentButton>(form, b => b.Content is Label label && label.Text == "Казань") != null);
 			TestApp.Run(() =>
 			{
-				var form = TestApp.Find<DateForm1>(profile);
 				TestApp.Find<MyEditor>(form, e => e.Text == form.User.QuestAboutme).Text = about;
 				TestApp.Find<ContentButton>(form, b => b.Content == form.imgButton1).BtnImpl.SendClicked();
 			});
 			var saved = TestApp.Next<AlertArguments>();
 			Assert.Equal(("Сохранение", "данные отправлены"), (saved.Title, saved.Message));
 			saved.SetResult(true);
-			Assert.Equal(about, (string)User()["QuestAboutme"]);
+			var after = User();
+			Assert.Equal((about, (string)before["DateBirth"], "347_3073_37774"), ((string)after["QuestAboutme"], (string)after["DateBirth"], (string)after["Location"]));
 			TestApp.WaitFor(() => TestApp.Root.Detail is MyScreenPage2 page && page != profile && TestApp.Find<Label>(page, l => l.Text == about) != null);
 		}
 
@@ -376,7 +396,27 @@ namespace TorteZa.Tests
 
 		static string[] PhotoIds(int userId) => Photos(userId).Select(p => (string)p["id"]).ToArray();
 
-		static string[] Comments(string photoId) =>
-			JArray.Parse(TestApp.Call(cb => CommentDAL.GetCommentsAsync(cb, photoId, 0, 100))).Select(c => (string)c["Text"]).ToArray();
+		static JArray CommentsJson(string photoId) => JArray.Parse(TestApp.Call(cb => CommentDAL.GetCommentsAsync(cb, photoId, 0, 100)));
+
+		static string[] Comments(string photoId) => CommentsJson(photoId).Select(c => (string)c["Text"]).ToArray();
+
+		/// <summary>
+		/// Gives the comment list its renderer as the phone does; returns the Android list.
+		/// </summary>
+		static RadListView RenderComments(PhotoCommentsTelerikScreenPage2 comments) => TestApp.Run(() =>
+		{
+			var renderer = new CommentListViewRenderer();
+			renderer.SetElement(comments.ListComments);
+			return renderer.Control;
+		});
+
+		/// <summary>
+		/// Types the comment and taps the send button.
+		/// </summary>
+		static void Post(PhotoCommentsTelerikScreenPage2 comments, string text) => TestApp.Run(() =>
+		{
+			comments.FrameInputMessage.Text = text;
+			comments.CbtnSendComment.BtnImpl.SendClicked();
+		});
 	}
 }

@@ -54,7 +54,7 @@ namespace TorteZa.Tests
 				// kept apart (RatePrompt), out of the other tests' way.
 				MessagingCenter.Subscribe<Page, ActionSheetArguments>(dialogs, Page.ActionSheetSignalName, (page, sheet) =>
 				{
-					if (sheet.Title == "Оцените пожалуйста Татарлав")
+					if (sheet.Title == AuditApp.Android.AndroidInterceptAudit.Instance.PromptTitle)
 						RatePrompt = sheet;
 					else
 						dialogs.Add(sheet);

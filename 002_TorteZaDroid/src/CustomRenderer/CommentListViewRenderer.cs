@@ -166,14 +166,15 @@ namespace TorteZa.Droid.CustomRenderer
                     i++;
 
                     // Compares by position. An incoming item that matches by id or tempid keeps
-                    // its row and gets new data only when MesDateTime differs.
+                    // its row and gets new data when its id or MesDateTime differs (the server's
+                    // copy of a local one has its id and CommentId).
                     CommentWrapper itemCS = Control.GetAdapter().ItemCount > i ? (CommentWrapper)adapter.GetItem(i) : null;
 
                     if (itemCS != null)
                     {
                         if (existingElements.ContainsKey(item.id) || (itemCS != null && itemCS.msg.id.Equals(item.tempid)))
                         {
-                            if (item.MesDateTime != itemCS.msg.MesDateTime)
+                            if (item.MesDateTime != itemCS.msg.MesDateTime || !item.id.Equals(itemCS.msg.id))
                             {
                                 itemCS.msg = item;
                             }

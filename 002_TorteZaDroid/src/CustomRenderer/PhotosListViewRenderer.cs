@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Linq;
 using Android.App;
+using Android.Support.V7.Widget;
 using Com.Telerik.Widget.List;
 using TorteZa.Droid.Helpers;
 using TorteZa.Views._ListViews;
@@ -12,10 +13,10 @@ using Xamarin.Forms.Platform.Android;
 namespace TorteZa.Droid.CustomRenderer
 {
     /// <summary>
-    /// Renders PhotosListView, the photo carousel, as a RadListView of slides. The arrows
-    /// (FireScrollNext, FireScrollPrevious) move to the next or previous photo, a tap on a photo
-    /// raises ItemSelected and ItemSelected2, and a swipe toward the start asks to leave
-    /// (PhotosSwipeExecuteListener).
+    /// Renders PhotosListView, the photo carousel, as a RadListView of slides. A fling across the
+    /// slides, or the arrows (FireScrollNext, FireScrollPrevious), moves to the next or previous
+    /// photo; a tap on a photo raises ItemSelected and ItemSelected2, and a photo swiped toward the
+    /// start asks to leave (PhotosSwipeExecuteListener).
     /// </summary>
     public class PhotosListViewRenderer : ViewRenderer<PhotosListView, RadListView>
     {
@@ -39,6 +40,7 @@ namespace TorteZa.Droid.CustomRenderer
             {
                 var list = new RadListView(Forms.Context);
                 list.SetLayoutManager(new MySlideLayoutManager(Forms.Context));
+                list.AddOnScrollListener(new SlideSettledListener(this));
                 SetNativeControl(list);
             }
 
@@ -129,6 +131,28 @@ namespace TorteZa.Droid.CustomRenderer
         void scrollPrevious(object sender, EventArgs e)
         {
             ShowPhoto(Element.CurrentIndex - 1);
+        }
+
+        /// <summary>
+        /// Shows the photo of the slide that a swipe settles on.
+        /// </summary>
+        class SlideSettledListener : RecyclerView.OnScrollListener
+        {
+            readonly PhotosListViewRenderer renderer;
+
+            public SlideSettledListener(PhotosListViewRenderer renderer)
+            {
+                this.renderer = renderer;
+            }
+
+            public override void OnScrollStateChanged(RecyclerView recyclerView, int newState)
+            {
+                var index = ((SlideLayoutManager)recyclerView.GetLayoutManager()).CurrentPosition;
+                if (newState == RecyclerView.ScrollStateIdle && renderer.Element != null && index != renderer.Element.CurrentIndex)
+                {
+                    renderer.ShowPhoto(index);
+                }
+            }
         }
 
         void clicked(object sender, RadListView.ItemClickEventArgs e)

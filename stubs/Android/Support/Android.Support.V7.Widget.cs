@@ -1,7 +1,8 @@
 // Stand-in for Android.Support.V7.Widget (support library v7 RecyclerView): a list view that
-// keeps its adapter and layout manager; nothing is laid out, so holders are made and bound only
-// when a caller asks.
+// keeps its adapter, layout manager and scroll listeners; nothing is laid out, so holders are made
+// and bound only when a caller asks.
 using System;
+using System.Collections.Generic;
 using Android.Content;
 using Android.Runtime;
 using Android.Util;
@@ -11,8 +12,12 @@ namespace Android.Support.V7.Widget
 {
 	public class RecyclerView : ViewGroup
 	{
+		public const int ScrollStateIdle = 0;
+		public const int ScrollStateSettling = 2;
+
 		Adapter adapter;
 		LayoutManager layoutManager;
+		readonly List<OnScrollListener> scrollListeners = new List<OnScrollListener>();
 
 		public RecyclerView(Context context) : base(context)
 		{
@@ -49,6 +54,25 @@ namespace Android.Support.V7.Widget
 		/// True when the fling would start (a non-zero velocity); nothing moves.
 		/// </summary>
 		public virtual bool Fling(int velocityX, int velocityY) => velocityX != 0 || velocityY != 0;
+
+		public void AddOnScrollListener(OnScrollListener listener) => scrollListeners.Add(listener);
+
+		/// <summary>
+		/// Tells the layout manager and the scroll listeners that the scroll state changed.
+		/// </summary>
+		protected void ReportScrollState(int state)
+		{
+			layoutManager?.OnScrollStateChanged(state);
+			foreach (var listener in scrollListeners.ToArray())
+				listener.OnScrollStateChanged(this, state);
+		}
+
+		public abstract class OnScrollListener : Java.Lang.Object
+		{
+			public virtual void OnScrollStateChanged(RecyclerView recyclerView, int newState)
+			{
+			}
+		}
 
 		public abstract class Adapter : Java.Lang.Object
 		{

@@ -1,7 +1,7 @@
 // Stand-in for the Telerik UI for Xamarin Android list binding (Com.Telerik.Widget.List,
 // Com.Telerik.Android.Common) and its Forms side (Telerik.XamarinForms.Common.Android): a
-// RecyclerView that keeps its adapter and behaviours. Nothing is laid out or scrolled: items are
-// bound, clicked and loaded when a caller (a test) asks.
+// RecyclerView that keeps its adapter and behaviours. Nothing is laid out: items are bound,
+// clicked, swiped, flung and loaded when a caller (a test) asks.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -26,8 +26,12 @@ namespace Com.Telerik.Widget.List
 	{
 		readonly List<ListViewBehavior> behaviors = new List<ListViewBehavior>();
 
+		/// <summary>
+		/// A list starts with a vertical linear layout.
+		/// </summary>
 		public RadListView(Context context) : base(context)
 		{
+			SetLayoutManager(new LinearLayoutManager(context, LinearLayoutManager.Vertical, false));
 		}
 
 		public RadListView(Context context, IAttributeSet attrs) : base(context, attrs)
@@ -67,6 +71,23 @@ namespace Com.Telerik.Widget.List
 		public bool RemoveBehavior(ListViewBehavior behavior) => behaviors.Remove(behavior);
 
 		public void ScrollToEnd() => ScrollToPosition(GetAdapter().ItemCount - 1);
+
+		/// <summary>
+		/// A fling across slides moves one slide toward its side (none past the first or the last)
+		/// and settles there, as the scroll listeners hear; other layouts don't move.
+		/// </summary>
+		public override bool Fling(int velocityX, int velocityY)
+		{
+			if (!(GetLayoutManager() is SlideLayoutManager slides) || !slides.CanScrollHorizontally() || velocityX == 0)
+				return base.Fling(velocityX, velocityY);
+			var target = slides.CurrentPosition + Math.Sign(velocityX);
+			if (target < 0 || target >= GetAdapter().ItemCount)
+				return false;
+			ReportScrollState(ScrollStateSettling);
+			slides.ScrollToPosition(target);
+			ReportScrollState(ScrollStateIdle);
+			return true;
+		}
 
 		/// <summary>
 		/// Shows the item at position as scrolling to it would: the adapter creates a holder for
@@ -186,7 +207,7 @@ namespace Com.Telerik.Widget.List
 		}
 
 		/// <summary>
-		/// Nothing is swiped on the stand-in, so there is no swipe to close.
+		/// A swipe on the stand-in ends at once, so there is nothing to close.
 		/// </summary>
 		public void NotifySwipeExecuteFinished()
 		{
@@ -277,7 +298,7 @@ namespace Com.Telerik.Widget.List
 	}
 
 	/// <summary>
-	/// Lets the user swipe items; nothing is swiped on the stand-in.
+	/// Lets the user swipe items; a test swipes one through Swipe.
 	/// </summary>
 	public class SwipeExecuteBehavior : ListViewBehavior
 	{
@@ -290,6 +311,20 @@ namespace Com.Telerik.Widget.List
 		public int SwipeLimitEnd { get; set; }
 
 		public void AddListener(ISwipeExecuteListener listener) => listeners.Add(listener);
+
+		/// <summary>
+		/// Swipes the item at position by offset pixels (negative toward the start), held within
+		/// the swipe limits, and lets it go: the listeners hear the start and the end.
+		/// </summary>
+		public void Swipe(int position, int offset)
+		{
+			offset = Math.Max(SwipeLimitStart, Math.Min(SwipeLimitEnd, offset));
+			foreach (var listener in listeners.ToArray())
+			{
+				listener.OnSwipeStarted(position);
+				listener.OnSwipeEnded(position, offset);
+			}
+		}
 
 		public interface ISwipeExecuteListener
 		{
@@ -304,21 +339,33 @@ namespace Com.Telerik.Widget.List
 	}
 
 	/// <summary>
-	/// Lays items out as slides; nothing is laid out on the stand-in.
+	/// Lays items out as slides, one shown at a time; nothing is laid out on the stand-in.
 	/// </summary>
 	public class SlideLayoutManager : RecyclerView.LayoutManager
 	{
-		public SlideLayoutManager(Context context)
+		readonly int orientation;
+
+		public SlideLayoutManager(Context context) : this(context, LinearLayoutManager.Horizontal)
 		{
 		}
 
 		public SlideLayoutManager(Context context, int orientation)
 		{
+			this.orientation = orientation;
 		}
 
 		protected SlideLayoutManager(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
 		{
 		}
+
+		/// <summary>
+		/// The position of the slide shown.
+		/// </summary>
+		public int CurrentPosition { get; private set; }
+
+		public override void ScrollToPosition(int position) => CurrentPosition = position;
+
+		public override bool CanScrollHorizontally() => orientation == LinearLayoutManager.Horizontal;
 
 		protected virtual float CalculateScrollProgress() => 0;
 

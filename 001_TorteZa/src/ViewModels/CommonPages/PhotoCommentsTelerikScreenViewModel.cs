@@ -100,6 +100,9 @@ namespace TorteZa.ViewModels.CommonPages
                               }
                           }
                           Messages = tempMessages;
+                          // The sent comment is the newest on the server, so the next older page
+                          // starts one further.
+                          LoadedInOld++;
                           _photo.CommentCount = String.Format("{0}", Messages.Count);
                           MessagingCenter.Send<Photo>(_photo, "CommentsUpdated");
                       }
@@ -441,9 +444,10 @@ namespace TorteZa.ViewModels.CommonPages
                              }
                              else
                              {
-                                 if (tempMessages[_dictionaryOfMessages[c.id]].MesDateTime != c.MesDateTime)
+                                 // The i comments inserted in front moved the shown ones down.
+                                 if (tempMessages[_dictionaryOfMessages[c.id] + i].MesDateTime != c.MesDateTime)
                                  {
-                                     tempMessages[_dictionaryOfMessages[c.id]] = c;
+                                     tempMessages[_dictionaryOfMessages[c.id] + i] = c;
 
                                  }
                              }

@@ -28,7 +28,7 @@ namespace TorteZa.ViewModels.CommonPages
 
         static readonly Random r=new Random();
 
-        SearchModel Model;
+        internal SearchModel Model;
 
         List<UserV1> _activeSearchUsers = new List<UserV1>();
 

@@ -238,9 +238,9 @@ namespace TorteZa.Views._UserControls
         public void Save()
         {
             
-            // Country and region come from the user object. The city picker shown here changes
-            // only the shared model, so this call does not read it.
-            UserDAL.SaveDateForm1(SaveCallback, User.Name, User.DateBirth, User.CountryId, User.RegionId, User.CityId, User.QuestAboutme);
+            // The place is the one the city picker set in the shared model.
+            var location = dateFormSelectLocationModel.Model;
+            UserDAL.SaveDateForm1(SaveCallback, User.Name, User.DateBirth, location.SelectedCountryId, location.SelectedRegionId, location.SelectedCityId, User.QuestAboutme);
             
         } 
 
