@@ -12,6 +12,7 @@ using TorteZa.Views.UserListPages;
 using TorteZa.Views.UserPages;
 using TorteZa.Views._ListViews;
 using TorteZa.Views._Shared;
+using TorteZa.Views._UserControls;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Platform.Android;
@@ -189,9 +190,15 @@ namespace TorteZa.Tests
 			TestApp.WaitFor(() => TestApp.Root.Detail is SearchResultScreenPage2 list && list.LblNameControl.Text == "Самые красивые");
 			var grid = TestApp.Run(() => TestApp.Find<PersonGridListView>(TestApp.Root.Detail));
 			TestApp.WaitFor(() => grid.Items?.Any(u => u.Id == id) == true);
-			TestApp.Run(() => grid.NotifyItemSelected(grid.Items.First(u => u.Id == id)));
-			var page = TestApp.WaitForPage<PersonScreenPage2>();
-			TestApp.WaitFor(() => page.LblTitleName.Text?.StartsWith(name) == true);
+			// The page is reused and reloads the member on each visit: it is ready once the member
+			// loaded now is shown, not the one shown before.
+			var (page, before) = TestApp.Run(() =>
+			{
+				grid.NotifyItemSelected(grid.Items.First(u => u.Id == id));
+				var shown = (PersonScreenPage2)TestApp.Root.Detail;
+				return (shown, TestApp.Find<DateFormTabbed>(shown)?.User);
+			});
+			TestApp.WaitFor(() => page.LblTitleName.Text?.StartsWith(name) == true && TestApp.Find<DateFormTabbed>(page)?.User is TorteZa.Models.UserV1 user && user != before && user.Id == id);
 			return page;
 		}
 
