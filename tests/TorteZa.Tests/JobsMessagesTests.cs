@@ -70,11 +70,7 @@ namespace TorteZa.Tests
 			var incoming = SendAsIldar("Во сколько?");
 			Assert.True(UnreadFrom(1002) > 0);
 
-			var vm = OpenChats();
-			TestApp.WaitFor(() => Contacts(vm).Contains(1002));
-			TestApp.Run(() => TestApp.Find<ChatListView>(TestApp.Shown).NotifyItemSelected(vm.Chats.First(c => c.ContactId == 1002)));
-			var page = TestApp.WaitForPage<ChatTelerikScreenPage2>();
-			var chat = TestApp.Run(() => (ChatTelerikScreenViewModel)page.BindingContext);
+			var (vm, page, chat) = OpenChatWithIldar();
 			TestApp.WaitFor(() => chat.Messages.Any(m => m.MesText == incoming && !m.IsMyMessage));
 			Assert.Equal(0, UnreadFrom(1002));
 			// The newest page of the conversation, oldest first.
@@ -109,11 +105,7 @@ namespace TorteZa.Tests
 				SendAsIldar("Ещё одно");
 			var history = Messages(1002);
 
-			var vm = OpenChats();
-			TestApp.WaitFor(() => Contacts(vm).Contains(1002));
-			TestApp.Run(() => TestApp.Find<ChatListView>(TestApp.Shown).NotifyItemSelected(vm.Chats.First(c => c.ContactId == 1002)));
-			var page = TestApp.WaitForPage<ChatTelerikScreenPage2>();
-			var chat = TestApp.Run(() => (ChatTelerikScreenViewModel)page.BindingContext);
+			var (_, page, chat) = OpenChatWithIldar();
 			var list = TestApp.Run(() => Render("MessageListViewRenderer", page.ListMessages).Control);
 			TestApp.WaitFor(() => chat.Messages.Count == Constant.CountOfMessagesShownInitially && list.HeaderView != null);
 
@@ -263,6 +255,18 @@ namespace TorteZa.Tests
 			TestApp.OpenFromMenu("Сообщения");
 			var page = TestApp.WaitForPage<ChatsTelerikScreenPage2>();
 			return TestApp.Run(() => (ChatsTelerikScreenViewModel)page.BindingContext);
+		}
+
+		/// <summary>
+		/// Opens the conversation with Ильдар by a tap on its row in "Сообщения".
+		/// </summary>
+		static (ChatsTelerikScreenViewModel, ChatTelerikScreenPage2, ChatTelerikScreenViewModel) OpenChatWithIldar()
+		{
+			var vm = OpenChats();
+			TestApp.WaitFor(() => Contacts(vm).Contains(1002));
+			TestApp.Run(() => TestApp.Find<ChatListView>(TestApp.Shown).NotifyItemSelected(vm.Chats.First(c => c.ContactId == 1002)));
+			var page = TestApp.WaitForPage<ChatTelerikScreenPage2>();
+			return (vm, page, TestApp.Run(() => (ChatTelerikScreenViewModel)page.BindingContext));
 		}
 
 		/// <summary>

@@ -179,16 +179,21 @@ namespace TorteZa.Tests
 		}
 
 		/// <summary>
-		/// The top-up page, from the menu's balance button.
+		/// Taps the menu header's button bound to the command and waits for the new page it opens.
 		/// </summary>
-		static PaymentScreenPage2 OpenTopUp()
+		static T FromMenuHeader<T>(Func<MenuViewModel2, System.Windows.Input.ICommand> command) where T : Page
 		{
 			var menu = MenuViewModel2.getMenu();
 			var shown = TestApp.Shown;
-			TestApp.Run(() => TestApp.Find<ContentButton>(TestApp.Root.Master, b => b.BtnImpl.Command == menu.TopupCommand).BtnImpl.SendClicked());
-			TestApp.WaitFor(() => TestApp.Root.Detail is PaymentScreenPage2 && TestApp.Root.Detail != shown);
-			return (PaymentScreenPage2)TestApp.Shown;
+			TestApp.Run(() => TestApp.Find<ContentButton>(TestApp.Root.Master, b => b.BtnImpl.Command == command(menu)).BtnImpl.SendClicked());
+			TestApp.WaitFor(() => TestApp.Root.Detail is T && TestApp.Root.Detail != shown);
+			return (T)TestApp.Shown;
 		}
+
+		/// <summary>
+		/// The top-up page, from the menu's balance button.
+		/// </summary>
+		static PaymentScreenPage2 OpenTopUp() => FromMenuHeader<PaymentScreenPage2>(menu => menu.TopupCommand);
 
 		/// <summary>
 		/// The online or the search screen from the menu, then its "Хочу сюда" tile.
@@ -224,11 +229,8 @@ namespace TorteZa.Tests
 		/// </summary>
 		static string OwnBalance()
 		{
-			var menu = MenuViewModel2.getMenu();
-			var shown = TestApp.Shown;
-			TestApp.Run(() => TestApp.Find<ContentButton>(TestApp.Root.Master, b => b.BtnImpl.Command == menu.QuestionnaireCommand).BtnImpl.SendClicked());
-			TestApp.WaitFor(() => TestApp.Root.Detail is MyScreenPage2 && TestApp.Root.Detail != shown);
-			return TestApp.Run(() => menu.LoveBalance);
+			FromMenuHeader<MyScreenPage2>(menu => menu.QuestionnaireCommand);
+			return TestApp.Run(() => MenuViewModel2.getMenu().LoveBalance);
 		}
 	}
 }
