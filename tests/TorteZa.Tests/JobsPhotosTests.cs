@@ -128,15 +128,7 @@ namespace TorteZa.Tests
 			Assert.Equal(("Елена", true), (mine.AuthorName, mine.IsMyComment));
 			Assert.Contains("Очень красиво!", Comments(GulnazPhoto));
 
-			// Swiped toward the start, as far as it goes.
-			TestApp.Run(() =>
-			{
-				var rows = ((ListViewAdapter)list.GetAdapter()).Items.Cast<CommentWrapper>().ToList();
-				list.Behaviors.OfType<SwipeExecuteBehavior>().Single().Swipe(rows.FindIndex(r => r.msg.MesText == "Очень красиво!"), -400);
-			});
-			var sheet = TestApp.Next<ActionSheetArguments>();
-			Assert.Equal("Удалить комментарий?", sheet.Title);
-			sheet.SetResult("Да");
+			SwipeAway(list, "Очень красиво!");
 			TestApp.WaitFor(() => comments.ListComments.DeletedItemsIds.Contains(mine.CommentId));
 			TestApp.WaitForServer(() => !Comments(GulnazPhoto).Contains("Очень красиво!"));
 		}
@@ -174,6 +166,8 @@ namespace TorteZa.Tests
 				Post(comments, "Комментарий второй");
 				TestApp.WaitFor(() => new[] { "Комментарий первый", "Комментарий второй" }.All(text => vm.Messages.Any(m => m.MesText == text && m.CommentId != "")));
 				Assert.Equal("Показать предыдущие комментарии", TestApp.Run(() => comments.ListComments.Header));
+				SwipeAway(list, "Комментарий первый");
+				TestApp.WaitFor(() => vm.Messages.All(m => m.MesText != "Комментарий первый"));
 
 				TestApp.Run(() => list.HeaderView.FindViewById(Resource.Id.lblHeader).PerformClick());
 				var all = Comments(GulnazPhoto);
@@ -409,6 +403,21 @@ namespace TorteZa.Tests
 			renderer.SetElement(comments.ListComments);
 			return renderer.Control;
 		});
+
+		/// <summary>
+		/// Swipes the comment's row toward the start, as far as it goes, and answers "Да".
+		/// </summary>
+		static void SwipeAway(RadListView list, string text)
+		{
+			TestApp.Run(() =>
+			{
+				var rows = ((ListViewAdapter)list.GetAdapter()).Items.Cast<CommentWrapper>().ToList();
+				list.Behaviors.OfType<SwipeExecuteBehavior>().Single().Swipe(rows.FindIndex(r => r.msg.MesText == text), -400);
+			});
+			var sheet = TestApp.Next<ActionSheetArguments>();
+			Assert.Equal("Удалить комментарий?", sheet.Title);
+			sheet.SetResult("Да");
+		}
 
 		/// <summary>
 		/// Types the comment and taps the send button.

@@ -284,10 +284,11 @@ namespace TorteZa.ViewModels.CommonPages
                                     List<Comment> tempMessages = _messages.ToList();
                                     // Comments the user deleted are dropped from the list and the
                                     // id-to-index map is rebuilt after each removal, since removal
-                                    // shifts every later index.
+                                    // shifts every later index; the next older page starts one earlier.
                                     foreach (Comment c in tempMessages.Where(x => _deletedCommentsIds.Contains(x.CommentId)).ToList())
                                     {
                                         tempMessages.Remove(c);
+                                        LoadedInOld--;
                                         _dictionaryOfMessages.Clear();
                                         for (int i = 0; i < tempMessages.Count; i++)
                                         {
