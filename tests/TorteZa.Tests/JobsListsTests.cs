@@ -1,8 +1,10 @@
 using System;
 using System.Linq;
+using Com.Telerik.Widget.List;
 using Newtonsoft.Json.Linq;
 using Plugin.Geolocator;
 using TorteZa.DAL;
+using TorteZa.Droid.CustomRenderer;
 using TorteZa.ViewModels;
 using TorteZa.Views.CommonPages;
 using TorteZa.Views.UserListPages;
@@ -14,9 +16,9 @@ using Xunit;
 namespace TorteZa.Tests
 {
 	/// <summary>
-	/// J8, J9, J24-J28 and the location report: the lists of people, as Мария (1003, Москва) and
-	/// Диляра (1009, Казань, no photo, no position). Nobody here opens Диляра's profile, so she
-	/// has no visitors.
+	/// J8, J9, J24-J28 and the location report: the lists of people, as Мария (1003, Москва),
+	/// Диляра (1009, Казань, no photo, no position) and Алия (1001, Казань, with favourites, viewed
+	/// and visitors). Nobody here opens Диляра's profile, so she has no visitors.
 	/// </summary>
 	[Collection("App")]
 	public class JobsListsTests
@@ -26,7 +28,7 @@ namespace TorteZa.Tests
 		{
 			TestApp.SignIn("maria@example.com", "maria123");
 			var page = OpenOnline();
-			var grid = TestApp.Run(() => TestApp.Find<PersonGridListView>(page));
+			var grid = Grid(page);
 			var strip = TestApp.Run(() => (ActiveSearchListView)page.ScrollUpperPics);
 			TestApp.WaitFor(() => grid.Items.Any() && strip.Items.Any());
 			Assert.DoesNotContain(TestApp.Run(() => grid.Items.ToList()), u => u.Id == 1003);
@@ -174,6 +176,34 @@ namespace TorteZa.Tests
 			Tap(() => page.ScrollMainRegion2.NotifyItemSelected(users[3]), users[3].Name);
 		}
 
+		/// <summary>
+		/// The stored sign-in runs out while a list is shown, so the next page the user scrolls for
+		/// fails: the users shown stay, in every list that pages. Мария's online list has Алия in it.
+		/// </summary>
+		[Fact]
+		public void AFailedLaterPageKeepsTheUsersShown()
+		{
+			foreach (var (user, open) in new (string, Func<PersonGridListView>)[]
+			{
+				("aliya", () => OpenList("Избранные").ScrollMainRegion2),
+				("aliya", () => OpenList("Просмотренные").ScrollMainRegion2),
+				("aliya", () => OpenList("Люди рядом").ScrollMainRegion2),
+				("aliya", () => OpenList("Самые красивые").ScrollMainRegion2),
+				("aliya", () => OpenList("Самые популярные").ScrollMainRegion2),
+				("aliya", () => Search("Россия", "Москва", "Москва").ScrollMainRegion2),
+				("maria", () => Grid(OpenOnline())),
+			})
+			{
+				TestApp.SignIn(user + "@example.com", user + "123");
+				var grid = open();
+				TestApp.WaitFor(() => grid.Items.Any(u => u.Id != 0));
+				UserDAL.ClearLoginTicket();
+				ScrollForMore(grid);
+				Assert.NotEmpty(TestApp.Run(() => grid.Items.ToList()));
+				Assert.DoesNotContain(TestApp.Run(() => grid.Items.ToList()), u => u.Id == 0);
+			}
+		}
+
 		static OnlineTelerikScreenPage2 OpenOnline()
 		{
 			TestApp.OpenFromMenu("Онлайн");
@@ -219,6 +249,31 @@ namespace TorteZa.Tests
 			TestApp.WaitFor(() => TestApp.Root.Detail is SearchResultScreenPage2 page && ((BaseViewModel)page.BindingContext).Title == title);
 			return (SearchResultScreenPage2)TestApp.Shown;
 		}
+
+		static PersonGridListView Grid(OnlineTelerikScreenPage2 page) => TestApp.Run(() => TestApp.Find<PersonGridListView>(page));
+
+		static PersonGridListViewRenderer gridRenderer;
+
+		/// <summary>
+		/// Scrolls the grid of users to its end: the grid gets a renderer as the phone gives it (the
+		/// one given before goes), whose load on demand asks the list for more; waits until the
+		/// list has the answer and the grid shows it.
+		/// </summary>
+		static void ScrollForMore(PersonGridListView grid)
+		{
+			var list = TestApp.Run(() =>
+			{
+				gridRenderer?.SetElement(null);
+				gridRenderer = new PersonGridListViewRenderer();
+				gridRenderer.SetElement(grid);
+				return gridRenderer.Control;
+			});
+			var vm = TestApp.Run(() => grid.BindingContext);
+			TestApp.Run(() => ((LoadOnDemandBehavior)list.Behaviors.Single()).StartLoad());
+			TestApp.WaitFor(() => !(bool)Of(vm, "IsLoading") && grid.Items == Of(vm, "LoadedUsers"));
+		}
+
+		static object Of(object vm, string property) => vm.GetType().GetProperty(property).GetValue(vm);
 
 		static void Pick(Picker picker, string item)
 		{

@@ -350,9 +350,10 @@ namespace TorteZa.ViewModels.UserListPages
                         }
                     }
                 }
-                else
+                else if (loadedUsers.Count == 0)
                 {
-                    // A null result replaces the list with one placeholder user.
+                    // A null result keeps the users loaded so far; with none, the list gets one
+                    // placeholder user.
                     loadedUsers = new List<UserV1>() { new UserV1() };
                 }
 

@@ -388,10 +388,11 @@ namespace TorteZa.ViewModels.UserListPages
                         }
                     }
                 }
-                else
+                else if (this.loadedUsers.Count == 0)
                 {
-                    // A null result first publishes a placeholder list. The assignment after this
-                    // block then replaces it with a copy of that placeholder list.
+                    // A null result keeps the users loaded so far. With none, it first publishes a
+                    // placeholder list, and the assignment after this block then replaces it with
+                    // a copy of that placeholder list.
                     this.LoadedUsers = new List<UserV1> { new UserV1() };
                 }
 

@@ -274,8 +274,9 @@ namespace TorteZa.ViewModels.UserListPages
                         }
                     }
                 }
-                else
+                else if (this.loadedUsers.Count == 0)
                 {
+                    // A null result keeps the users loaded so far; with none, one placeholder.
                     this.LoadedUsers = new List<UserV1> { new UserV1() };
                 }
 

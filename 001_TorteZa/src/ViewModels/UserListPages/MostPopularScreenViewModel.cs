@@ -273,9 +273,10 @@ namespace TorteZa.ViewModels.UserListPages
                         }
                     }
                 }
-                else
+                else if (this.loadedUsers.Count == 0)
                 {
-                    // A null response publishes a one-placeholder list.
+                    // A null response keeps the users loaded so far; with none, it publishes a
+                    // one-placeholder list.
                     this.LoadedUsers = new List<UserV1> { new UserV1() };
                 }
 

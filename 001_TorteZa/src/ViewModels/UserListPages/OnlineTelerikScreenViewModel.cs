@@ -381,11 +381,11 @@ namespace TorteZa.ViewModels.UserListPages
                         repeatedIds.Add(tmpUser.Id);
                     }
                 }
-                else
+                else if (loadedUsers.Count == 0)
                 {
-                    // A null result, taken as a failed request, replaces the list with one
-                    // placeholder user whose Id is treated as 0, and the next successful page
-                    // removes it.
+                    // A null result, taken as a failed request, keeps the users loaded so far;
+                    // with none, the list gets one placeholder user whose Id is treated as 0, and
+                    // the next successful page removes it.
                     loadedUsers = new List<UserV1>(new[] {new UserV1(null)});
                 }
                 // A copy is assigned because the setter ignores the same reference; it also

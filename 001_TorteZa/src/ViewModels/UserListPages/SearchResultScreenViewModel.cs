@@ -194,8 +194,9 @@ namespace TorteZa.ViewModels.UserListPages
                         repeatedIds.Add(tmpUser.Id);
                     }
                 }
-                else
+                else if (loadedUsers.Count == 0)
                 {
+                    // A failed request leaves the users loaded so far; with none, one placeholder.
                     loadedUsers = new List<UserV1>(new[] {new UserV1(null)});
                 }
                 IsLoading = false;

@@ -173,10 +173,10 @@ namespace TorteZa.ViewModels.UserListPages
                         repeatedIds.Add(tmpUser.Id);
                     }
                 }
-                else
+                else if (loadedUsers.Count == 0)
                 {
-                    // A null result leaves a single placeholder user; the next successful page
-                    // removes it.
+                    // A null result keeps the users loaded so far; with none, it leaves a single
+                    // placeholder user, which the next successful page removes.
                     loadedUsers = new List<UserV1>(new[] {new UserV1(null)});
                 }
                 // A fresh copy is needed to get past the setter's same-reference check and to
