@@ -376,11 +376,11 @@ namespace TorteZa.ViewModels.ChatPages
                             
                             var mailInfo = token["MailInfo"];
                             var last = mailInfo["LastMessage"];
-                            // A LastMessage with no content yields an empty preview text instead
-                            // of reading Msg.
-                            var lastMsg = last.DefaultIfEmpty(null) == null ? "" : (string)last["Msg"];
+                            // A LastMessage that is missing, null or empty yields an empty preview
+                            // text and date instead of reading Msg.
+                            var lastMsg = last == null || !last.HasValues ? "" : (string)last["Msg"];
 
-                            var lastDate = (string)last["CreationDateString"];
+                            var lastDate = last == null || !last.HasValues ? "" : (string)last["CreationDateString"];
 
                             var m = new Chat(
                                 (string)mailInfo["Key"]["CorrespondentID"],
@@ -544,9 +544,9 @@ namespace TorteZa.ViewModels.ChatPages
                             
                             var mailInfo = token["MailInfo"];
                             var last = mailInfo["LastMessage"];
-                            var lastMsg = last.DefaultIfEmpty(null) == null ? "" : (string)last["Msg"];
+                            var lastMsg = last == null || !last.HasValues ? "" : (string)last["Msg"];
 
-                            var lastDate = (string)last["CreationDateString"];
+                            var lastDate = last == null || !last.HasValues ? "" : (string)last["CreationDateString"];
 
                             var m = new Chat(
                                 (string)mailInfo["Key"]["CorrespondentID"],
