@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Com.Telerik.Widget.List;
@@ -168,6 +170,10 @@ namespace TorteZa.Tests
 				Assert.Equal("Показать предыдущие комментарии", TestApp.Run(() => comments.ListComments.Header));
 				SwipeAway(list, "Комментарий первый");
 				TestApp.WaitFor(() => vm.Messages.All(m => m.MesText != "Комментарий первый"));
+				// The older page finds no connection: the list stays and the poll goes on.
+				Unreachable(() => TestApp.Run(() => list.HeaderView.FindViewById(Resource.Id.lblHeader).PerformClick()), "count=100");
+				TestApp.Call(cb => CommentDAL.SendComment(cb, "Комментарий с телефона", GulnazPhoto));
+				TestApp.WaitFor(() => vm.Messages.Any(m => m.MesText == "Комментарий с телефона"));
 
 				TestApp.Run(() => list.HeaderView.FindViewById(Resource.Id.lblHeader).PerformClick());
 				var all = Comments(GulnazPhoto);
@@ -417,6 +423,35 @@ namespace TorteZa.Tests
 			var sheet = TestApp.Next<ActionSheetArguments>();
 			Assert.Equal("Удалить комментарий?", sheet.Title);
 			sheet.SetResult("Да");
+		}
+
+		/// <summary>
+		/// Runs the action as on a phone that has lost its connection: the app's requests go to a
+		/// port that drops them, until one whose request line holds the given text was dropped.
+		/// </summary>
+		static void Unreachable(Action action, string request)
+		{
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			Environment.SetEnvironmentVariable("TORTEZA_SERVER", "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);
+			try
+			{
+				action();
+				var until = DateTime.Now.AddSeconds(15);
+				while (true)
+				{
+					var accept = listener.AcceptTcpClientAsync();
+					Assert.True(DateTime.Now < until && accept.Wait(until - DateTime.Now), "no request " + request);
+					using (var client = accept.Result)
+						if (new StreamReader(client.GetStream()).ReadLine()?.Contains(request) == true)
+							break;
+				}
+			}
+			finally
+			{
+				listener.Stop();
+				Environment.SetEnvironmentVariable("TORTEZA_SERVER", TestApp.Server);
+			}
 		}
 
 		/// <summary>

@@ -425,7 +425,17 @@ namespace TorteZa.ViewModels.CommonPages
             {
                 Device.BeginInvokeOnMainThread(() =>
                  {
-                     JArray a = JArray.Parse(callbackResult);
+                     JArray a;
+                     try
+                     {
+                         a = JArray.Parse(callbackResult);
+                     }
+                     catch (Exception)
+                     {
+                         // A reply that is no page ("timeout") changes nothing; the poll goes on.
+                         IsForbiddenLoadOnTimer = false;
+                         return;
+                     }
 
                      int i = 0;
                      if (a.Count > 0)
