@@ -50,6 +50,13 @@ namespace TorteZa.Tests
 
 			TestApp.OpenFromMenu("Знакомства");
 			TestApp.WaitFor(() => page.LblTitleName.Text == "Нет новых рекомендаций");
+			// With none left, the buttons have no one to act on.
+			TestApp.Run(() =>
+			{
+				foreach (var button in new[] { page.btnMessage, page.btnGift, page.btnLike, page.btnCancel })
+					button.BtnImpl.SendClicked();
+			});
+			Assert.Same(page, TestApp.Shown);
 		}
 
 		[Fact]

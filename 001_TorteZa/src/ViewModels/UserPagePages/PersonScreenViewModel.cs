@@ -41,8 +41,6 @@ namespace TorteZa.ViewModels.UserPagePages
         private ICommand _chatCommand;
         private ICommand _complainCommand;
         private ICommand _giftCommand;
-        private bool _inBlackList;
-        private bool _inFavorites;
         private bool _isShowButtons;
         private bool _isShowLike = true;
         private ICommand _likeCommand;
@@ -124,7 +122,7 @@ namespace TorteZa.ViewModels.UserPagePages
         {
             get
             {
-                if (!_inBlackList)
+                if (!IsBanned)
                     return "Добавить в черный список";
                 else
                     return "Убрать из черного списка";
@@ -159,7 +157,7 @@ namespace TorteZa.ViewModels.UserPagePages
         {
             get
             {
-                if (!_inFavorites)
+                if (!IsFavorite)
                     return "Добавить в избранные";
                 else
                     return "Убрать из избранных";
@@ -680,7 +678,7 @@ namespace TorteZa.ViewModels.UserPagePages
                         this.RunAddRemoveFavorites();
                     }
                 }
-            }, "Выберите действие", null, null, new string[] { "Сделать подарок", "Пожаловаться", _inBlackList ? "Удалить из черного списка" : "Добавить в черный список", _inFavorites ? "Убрать из избранных" : "Добавить в избранные" });
+            }, "Выберите действие", null, null, new string[] { "Сделать подарок", "Пожаловаться", IsBanned ? "Удалить из черного списка" : "Добавить в черный список", IsFavorite ? "Убрать из избранных" : "Добавить в избранные" });
         }
         
         /// <summary>

@@ -519,7 +519,7 @@ namespace TorteZa.ViewModels.UserPagePages
 
 		public void RunActionLike()
 		{
-			if (SelectedIndex >= 0 && Contents[SelectedIndex].Id > 0)
+			if (SelectedIndex >= 0 && SelectedIndex < Contents.Count && Contents[SelectedIndex].Id > 0)
 			{
 				// The true flag marks this view as a like; RunActionNext sends false for a skip.
 				// The result is ignored.
@@ -546,7 +546,7 @@ namespace TorteZa.ViewModels.UserPagePages
 
 		public void RunActionNext()
 		{
-			if (SelectedIndex >= 0 && Contents[SelectedIndex].Id > 0)
+			if (SelectedIndex >= 0 && SelectedIndex < Contents.Count && Contents[SelectedIndex].Id > 0)
 			{
 				UserDAL.ViewUserDatingAsync((callbackResult) =>
 					{
@@ -570,6 +570,9 @@ namespace TorteZa.ViewModels.UserPagePages
 
 		public void RunChat()
 		{
+			// With no profile shown (none loaded yet, or none left) there is no one to write to.
+			if (SelectedIndex < 0 || SelectedIndex >= Contents.Count)
+				return;
 			var chat = new Chat(Contents[SelectedIndex].Id.ToString(), Contents[SelectedIndex].Name + ", " + Contents[SelectedIndex].Age, ImageHelper.GetImageUri160(Contents[SelectedIndex].Image), Contents[SelectedIndex].LastVisitDate, Contents[SelectedIndex].Gender);
 			var returnScreenParameter = GetScreenParameter;
 			Navigation.NavigateTo(ChatTelerikScreenViewModel.getScreen(chat), this.GetType(), returnScreenParameter);
@@ -586,7 +589,7 @@ namespace TorteZa.ViewModels.UserPagePages
 
 		public void RunGift()
 		{				
-			if (MenuViewModel2.IsAnimationInProgress)
+			if (MenuViewModel2.IsAnimationInProgress || SelectedIndex < 0 || SelectedIndex >= Contents.Count)
 				return;
 			var returnScreenParameter = GetScreenParameter;
 			var user = new UserV1 { Id = Contents[SelectedIndex].Id, Name = Contents[SelectedIndex].Name, Image = ImageHelper.GetImageUri160(Contents[SelectedIndex].Image) };

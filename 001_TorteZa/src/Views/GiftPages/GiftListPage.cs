@@ -107,7 +107,7 @@ namespace TorteZa.Views.GiftPages {
                 CachingEnabled = true,
                 CacheValidity = new TimeSpan(5000, 0, 0, 0),
                 Uri = person != null && !String.IsNullOrEmpty(person.BigImage) ? new Uri(person.BigImage) :
-              new Uri(Constant.ImagePathNoPhoto(person.Gender))
+              new Uri(Constant.ImagePathNoPhoto(person != null && person.Gender))
             };
             Image tmp2 = new Image() {
                 Source = imageSource,
@@ -147,9 +147,10 @@ namespace TorteZa.Views.GiftPages {
                 bounds = new Rectangle(0.25 * Width, (Height - squareSizeUp) / 2 + 3 * squareSizeUp, 0.5 * Width, squareSizeUp);
                 AbsoluteLayout.SetLayoutBounds(_btnPrincipal, bounds);
                 _btnPrincipal.BtnImpl.Command = new Command(() => {
-                    // Nothing happens on tap when no current user is loaded.
+                    // Nothing happens on tap when no current user is loaded or no recipient is
+                    // held.
                     JObject user = UserDAL.CurrentUser;
-                    if (user != null) {
+                    if (user != null && person != null) {
                         // Anonymity and visibility flags are fixed here and do not read the
                         // checkbox.
                         PaymentModel model = new PaymentModel() {
