@@ -263,13 +263,12 @@ namespace TorteZa.Server
             };
         }
 
-        /// <summary>Name, birth date (written in the device culture, which is this machine's, as the
-        /// stand-in phone runs here), place and about-me.</summary>
+        /// <summary>Name, birth date (yyyy-MM-dd, whatever the phone's culture), place and about-me.</summary>
         static IResult SaveDateForm1(Call c)
         {
             var me = c.Me;
             me.Name = c.Str("name");
-            if (DateTime.TryParse(c.Str("birthDate"), CultureInfo.CurrentCulture, DateTimeStyles.None, out var birth))
+            if (DateTime.TryParse(c.Str("birthDate"), CultureInfo.InvariantCulture, DateTimeStyles.None, out var birth))
                 me.DateBirth = birth;
             me.CountryId = c.Int("countryId");
             me.RegionId = c.Int("regionId");

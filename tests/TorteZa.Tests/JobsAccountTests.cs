@@ -113,7 +113,8 @@ namespace TorteZa.Tests
 			// Choosing the gender sends the form.
 			Send(page, "Казань", "123", "Зарина", "zarina@", gender: 1);
 			Assert.Equal("Укажите корректный email.", Toast());
-			Send(page, "Казань", "123", "Зарина", "zarina@example.com");
+			// A top-level domain of four letters is a correct email.
+			Send(page, "Казань", "123", "Зарина", "zarina@example.info");
 			Assert.Equal("Выберите дату рождения", Toast());
 			Assert.IsType<RegistrationPage>(TestApp.Shown);
 		}

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -264,7 +265,17 @@ namespace TorteZa.Tests
 			TestApp.Run(() =>
 			{
 				TestApp.Find<MyEditor>(form, e => e.Text == form.User.QuestAboutme).Text = about;
-				TestApp.Find<ContentButton>(form, b => b.Content == form.imgButton1).BtnImpl.SendClicked();
+				// Saved on a phone with Russian regional settings.
+				var culture = CultureInfo.CurrentCulture;
+				CultureInfo.CurrentCulture = new CultureInfo("ru-RU");
+				try
+				{
+					TestApp.Find<ContentButton>(form, b => b.Content == form.imgButton1).BtnImpl.SendClicked();
+				}
+				finally
+				{
+					CultureInfo.CurrentCulture = culture;
+				}
 			});
 			var saved = TestApp.Next<AlertArguments>();
 			Assert.Equal(("Сохранение", "данные отправлены"), (saved.Title, saved.Message));
@@ -290,6 +301,18 @@ namespace TorteZa.Tests
 			Assert.Contains("✓ " + (string)user["QuestNationality"], sheet.Buttons);
 			var nationality = sheet.Buttons.First(b => !b.StartsWith("✓ "));
 			sheet.SetResult(nationality);
+			// The answer just picked is the one marked when the question is opened again.
+			ActionSheetArguments ReligionRelation()
+			{
+				TestApp.Run(() => TestApp.Find<ContentButton>(TestApp.Find<DateForm2>(profile), b => b.ClassId == "Отношение к религии").BtnImpl.SendClicked());
+				return TestApp.Next<ActionSheetArguments>();
+			}
+			sheet = ReligionRelation();
+			var relation = sheet.Buttons.First(b => !b.StartsWith("✓ "));
+			sheet.SetResult(relation);
+			sheet = ReligionRelation();
+			Assert.Contains("✓ " + relation, sheet.Buttons);
+			sheet.SetResult("Отмена");
 			TestApp.Run(() =>
 			{
 				profile.CbtnTabButton3.BtnImpl.SendClicked();
@@ -304,7 +327,7 @@ namespace TorteZa.Tests
 			Assert.Equal(("Сохранение", "данные отправлены"), (saved.Title, saved.Message));
 			saved.SetResult(true);
 			// The three saves go at once and the message comes with the first answer.
-			TestApp.WaitForServer(() => (string)(user = User())["QuestNationality"] == nationality && (string)user["QuestMeetingFor"] == goal);
+			TestApp.WaitForServer(() => (string)(user = User())["QuestNationality"] == nationality && (string)user["QuestReligionRelation"] == relation && (string)user["QuestMeetingFor"] == goal);
 		}
 
 		/// <summary>

@@ -147,7 +147,7 @@ namespace TorteZa.Tests
 		public async Task QuestionnaireSavesChangeTheProfile()
 		{
 			var ildar = await SignIn("ildar@example.com", "ildar123");
-			Assert.Equal("\"ok\"", await Post(ildar, "restuser/SaveDateForm1", ("name", "Ильдар Р."), ("birthDate", "3/25/1990 12:00:00 AM"),
+			Assert.Equal("\"ok\"", await Post(ildar, "restuser/SaveDateForm1", ("name", "Ильдар Р."), ("birthDate", "1990-03-25"),
 				("countryId", "347"), ("regionId", "3000"), ("cityId", "39828"), ("aboutMe", "Переехал в Москву")));
 			Assert.Equal("\"ok\"", await Post(ildar, "restuser/SaveDateForm2", ("height", "185"), ("smoke", "Не курю")));
 			Assert.Equal("\"ok\"", await Post(ildar, "restuser/SaveDateForm3", ("userQuestMeetingFor", "Дружба и общение"), ("userPartnerAgeFrom", "25")));

@@ -1390,11 +1390,11 @@ namespace TorteZa.DAL
             // goes to the server and returns the edited data. It is dropped even if the save later
             // fails.
             UserDAL.ClearUserCache(CurrentUserId);
-            // birthDate.ToString() uses the device culture, so the text the server receives
-            // depends on the phone's regional settings.
+            // The birth date goes as yyyy-MM-dd whatever the phone's regional settings, so the
+            // server reads the same day and month.
             return await BaseDAL.MakeAsyncPostRequest(String.Format(UrlBase, "SaveDateForm1"), new List<KeyValuePair<string, string>> {
                 { new KeyValuePair<string, string>("name", name) },
-                { new KeyValuePair<string, string>("birthDate", birthDate.ToString()) },
+                { new KeyValuePair<string, string>("birthDate", birthDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture)) },
                 { new KeyValuePair<string, string>("countryId", countryId.ToString()) },
                 { new KeyValuePair<string, string>("regionId", regionId.ToString()) },
                 { new KeyValuePair<string, string>("cityId", cityId.ToString()) },

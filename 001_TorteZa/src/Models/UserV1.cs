@@ -735,6 +735,7 @@ namespace TorteZa.Models
                 case "QuestNationality":return QuestNationality;
                 case "QuestProfStatus":return QuestProfStatus;
                 case "QuestReligion":return QuestReligion;
+                case "QuestReligionRelation":return QuestReligionRelation;
                 case "QuestSexExperience":return QuestSexExperience;
                 case "QuestSmoke":return QuestSmoke;
                 case "QuestTatarLanguageSkill":return QuestTatarLanguageSkill;

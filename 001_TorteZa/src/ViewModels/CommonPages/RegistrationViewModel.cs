@@ -18,7 +18,7 @@ namespace TorteZa.ViewModels.CommonPages
     {
         static RegistrationViewModel rvm;
 
-        static Regex regex = new Regex("^([\\w\\.\\-]+)@([\\w\\-]+)((\\.(\\w){2,3})+)$");
+        static Regex regex = new Regex("^([\\w\\.\\-]+)@([\\w\\-]+)((\\.(\\w){2,})+)$");
 
         public int CityId { get; set; }
         public string Email { get; set; }
@@ -104,8 +104,16 @@ namespace TorteZa.ViewModels.CommonPages
 
         public RegistrationViewModel()
         {
+            // The command checks the form as the page's button does, and sends it only when valid.
             _registerCommand = new Xamarin.Forms.Command(
-                RunRegistration,
+                () =>
+                {
+                    string validationMessage = ValidateRegistrationInput();
+                    if (validationMessage == "")
+                        RunRegistration();
+                    else
+                        Helpers.Logger.ShowError("Ошибка при регистрации", validationMessage);
+                },
                 () => true
                 );
         }

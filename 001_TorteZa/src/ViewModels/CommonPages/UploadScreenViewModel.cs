@@ -225,9 +225,9 @@ namespace TorteZa.ViewModels.CommonPages
                 {
                     if (t.IsFaulted)
                     {
-                        // The cast assumes the fault is a GeolocationException; any other
-                        // exception type throws inside the continuation.
-                        PositionStatus = ((GeolocationException)t.Exception.InnerException).Error.ToString();
+                        // A GeolocationException shows its error code; any other fault shows
+                        // its message.
+                        PositionStatus = (t.Exception.InnerException as GeolocationException)?.Error.ToString() ?? t.Exception.InnerException.Message;
                     }
                     else if (t.IsCanceled)
                     {

@@ -442,14 +442,15 @@ namespace TorteZa.ViewModels.UserPagePages
 			if (file == null)
 				return;
 
-			// The same stream object feeds both the preview and the upload.
+			// GetStream opens a new stream on each call, so the preview and the upload each read
+			// their own.
 			var str = file.GetStream();
 
 			ImageSource = ImageSource.FromStream(() => str);
 
 			try
 			{
-				if (((string)JObject.Parse(PhotoDAL.UploadPhoto(str))["ID"]).Length > 0)
+				if (((string)JObject.Parse(PhotoDAL.UploadPhoto(file.GetStream()))["ID"]).Length > 0)
 				{
 					Navigation.MessageBox("Фото", "Фото добавлено!");
 					PhotoDAL.GetUserPhotosAsync(GetUserPhotosCallback, person.Id);
