@@ -330,6 +330,35 @@ namespace TorteZa.Tests
 			TestApp.WaitForServer(() => (string)(user = User())["QuestNationality"] == nationality && (string)user["QuestReligionRelation"] == relation && (string)user["QuestMeetingFor"] == goal);
 		}
 
+		[Fact]
+		public void ASaveWithoutConnectionSaysTheDataIsNotSaved()
+		{
+			var profile = SignIn();
+			TestApp.Run(() => profile.btnEditDating.BtnImpl.SendClicked());
+			var server = Environment.GetEnvironmentVariable("TORTEZA_SERVER");
+			Environment.SetEnvironmentVariable("TORTEZA_SERVER", "http://127.0.0.1:9");
+			try
+			{
+				// The save button of the profile form, then the one of the answers tab.
+				foreach (var tab in new[] { profile.CbtnTabButton1, profile.CbtnTabButton2 })
+				{
+					TestApp.Run(() =>
+					{
+						tab.BtnImpl.SendClicked();
+						var image = tab == profile.CbtnTabButton1 ? TestApp.Find<DateForm1>(profile).imgButton1 : TestApp.Find<DateForm2>(profile).imgButton1;
+						TestApp.Find<ContentButton>(profile, b => b.Content == image).BtnImpl.SendClicked();
+					});
+					var alert = TestApp.Next<AlertArguments>();
+					Assert.Equal(("Сохранение", "данные не сохранены"), (alert.Title, alert.Message));
+					alert.SetResult(true);
+				}
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("TORTEZA_SERVER", server);
+			}
+		}
+
 		/// <summary>
 		/// Opens the owner's menu (⋮) of the viewer, taps the item and returns the answer shown.
 		/// </summary>

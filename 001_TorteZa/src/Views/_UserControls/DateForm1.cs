@@ -294,6 +294,10 @@ namespace TorteZa.Views._UserControls
                 BaseViewModel.Navigation.MessageBox("Сохранение", "данные отправлены");
                 MenuViewModel2.getMenu().UpdateCurrentUser();
             }
+            else
+            {
+                BaseViewModel.Navigation.MessageBox("Сохранение", "данные не сохранены");
+            }
         }
 
         void CbtnCity_Clicked(object sender, EventArgs e)

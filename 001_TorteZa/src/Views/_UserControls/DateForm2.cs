@@ -579,12 +579,16 @@ namespace TorteZa.Views._UserControls
 			}
 			DateForm.LastResultSaveId = DateForm.LastSaveID;
 			// The server answers with a JSON string, so success arrives as the text "ok" including
-			// its quotes. Any other reply is silently ignored.
+			// its quotes. Any other reply, a refusal or a failed request, is reported as not saved.
 			if (result == "\"ok\"")
 			{
 				BaseViewModel.Navigation.MessageBox("Сохранение", "данные отправлены");
 				// The current profile is reloaded so other screens show the saved answers.
 				MenuViewModel2.getMenu().UpdateCurrentUser();
+			}
+			else
+			{
+				BaseViewModel.Navigation.MessageBox("Сохранение", "данные не сохранены");
 			}
 		}
 	}
