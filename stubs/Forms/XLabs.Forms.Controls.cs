@@ -127,5 +127,6 @@ namespace XLabs.Forms.Controls
     public class CheckBox : View
     {
         public string DefaultText { get; set; }
+        public bool Checked { get; set; }
     }
 }

@@ -339,13 +339,13 @@ namespace TorteZa.Tests
 			Environment.SetEnvironmentVariable("TORTEZA_SERVER", "http://127.0.0.1:9");
 			try
 			{
-				// The save button of the profile form, then the one of the answers tab.
-				foreach (var tab in new[] { profile.CbtnTabButton1, profile.CbtnTabButton2 })
+				// The save button of the profile form, then the ones of the answers and partner tabs.
+				foreach (var tab in new[] { profile.CbtnTabButton1, profile.CbtnTabButton2, profile.CbtnTabButton3 })
 				{
 					TestApp.Run(() =>
 					{
 						tab.BtnImpl.SendClicked();
-						var image = tab == profile.CbtnTabButton1 ? TestApp.Find<DateForm1>(profile).imgButton1 : TestApp.Find<DateForm2>(profile).imgButton1;
+						var image = tab == profile.CbtnTabButton1 ? TestApp.Find<DateForm1>(profile).imgButton1 : tab == profile.CbtnTabButton2 ? TestApp.Find<DateForm2>(profile).imgButton1 : TestApp.Find<DateForm3>(profile).imgButton1;
 						TestApp.Find<ContentButton>(profile, b => b.Content == image).BtnImpl.SendClicked();
 					});
 					var alert = TestApp.Next<AlertArguments>();

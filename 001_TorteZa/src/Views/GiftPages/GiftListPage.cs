@@ -118,6 +118,9 @@ namespace TorteZa.Views.GiftPages {
             abs.Children.Add(tmp2);
             AbsoluteLayout.SetLayoutBounds(tmp2, bounds1);
 
+            XLabs.Forms.Controls.CheckBox cbAnonim = new XLabs.Forms.Controls.CheckBox() {
+                DefaultText = "Показывать только получателю"
+            };
 
             {
                 MyEntry _entText = new MyEntry() {
@@ -151,8 +154,8 @@ namespace TorteZa.Views.GiftPages {
                     // held.
                     JObject user = UserDAL.CurrentUser;
                     if (user != null && person != null) {
-                        // Anonymity and visibility flags are fixed here and do not read the
-                        // checkbox.
+                        // Anonymity is fixed here; the checkbox decides whether all may see
+                        // the gift.
                         PaymentModel model = new PaymentModel() {
                             code = "56777",
                             toUserId = person.Id,
@@ -160,7 +163,7 @@ namespace TorteZa.Views.GiftPages {
                             fromUserMP = (int)user.GetValue("MP"),
                             text = _entText.Text, //type your text message
                             isAnonym = false,
-                            isShowAll = true,
+                            isShowAll = !cbAnonim.Checked,
                             giftId = id
                         };
                         BaseViewModel.Navigation.NavigateTo(PaymentScreenViewModel.getScreen(model), this.GetType(), null);
@@ -168,9 +171,6 @@ namespace TorteZa.Views.GiftPages {
                 });
             }
 
-            XLabs.Forms.Controls.CheckBox cbAnonim = new XLabs.Forms.Controls.CheckBox() {
-                DefaultText = "Показывать только получателю"
-            };
             abs.Children.Add(cbAnonim);
             // Returned bounds are those of the checkbox, the bottom-most control.
             bounds = new Rectangle(0.25 * Width, (Height - squareSizeUp) / 2 + 4 * squareSizeUp, 0.5 * Width, squareSizeUp);

@@ -392,6 +392,10 @@ namespace TorteZa.Views._UserControls
                 // Reloads the current user so other screens see the saved data.
                 MenuViewModel2.getMenu().UpdateCurrentUser();
             }
+            else
+            {
+                BaseViewModel.Navigation.MessageBox("Сохранение", "данные не сохранены");
+            }
         }
     }
 }
