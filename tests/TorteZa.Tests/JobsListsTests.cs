@@ -106,6 +106,18 @@ namespace TorteZa.Tests
 			TestApp.WaitFor(() => visitors.LblErrorNotification.IsVisible);
 			Assert.StartsWith("Вашу страницу пока никто не посещал", TestApp.Run(() => visitors.LblErrorNotification.Text));
 			Assert.Empty(TestApp.Run(() => visitors.ScrollMainRegion2.Items.ToList()));
+
+			// Мария's stored sign-in has run out, so her visitors can't be had: that is not "nobody
+			// visited". Signed in again, she opens them once more and scrolls, and there they are.
+			TestApp.SignIn("maria@example.com", "maria123");
+			UserDAL.ClearLoginTicket();
+			visitors = OpenList("Посетители");
+			TestApp.WaitFor(() => visitors.ScrollMainRegion2.Items.Any() && !visitors.LblErrorNotification.IsVisible);
+			TestApp.SignIn("maria@example.com", "maria123");
+			visitors = OpenList("Посетители");
+			TestApp.WaitFor(() => visitors.ScrollMainRegion2.Items.Any());
+			ScrollForMore(visitors.ScrollMainRegion2);
+			Assert.Contains(TestApp.Run(() => visitors.ScrollMainRegion2.Items.ToList()), u => u.Id == 1001);
 		}
 
 		/// <summary>
@@ -187,6 +199,7 @@ namespace TorteZa.Tests
 			{
 				("aliya", () => OpenList("Избранные").ScrollMainRegion2),
 				("aliya", () => OpenList("Просмотренные").ScrollMainRegion2),
+				("aliya", () => OpenList("Посетители").ScrollMainRegion2),
 				("aliya", () => OpenList("Люди рядом").ScrollMainRegion2),
 				("aliya", () => OpenList("Самые красивые").ScrollMainRegion2),
 				("aliya", () => OpenList("Самые популярные").ScrollMainRegion2),
@@ -201,6 +214,49 @@ namespace TorteZa.Tests
 				ScrollForMore(grid);
 				Assert.NotEmpty(TestApp.Run(() => grid.Items.ToList()));
 				Assert.DoesNotContain(TestApp.Run(() => grid.Items.ToList()), u => u.Id == 0);
+			}
+		}
+
+		/// <summary>
+		/// A list left and opened again shows the users it had; scrolled for more, it shows each
+		/// of them once.
+		/// </summary>
+		[Fact]
+		public void AReopenedListScrolledForMoreShowsEachUserOnce()
+		{
+			TestApp.SignIn("aliya@example.com", "aliya123");
+			foreach (var title in new[] { "Просмотренные", "Посетители", "Самые популярные" })
+			{
+				var grid = OpenList(title).ScrollMainRegion2;
+				TestApp.WaitFor(() => grid.Items.Any(u => u.Id != 0));
+				TestApp.OpenFromMenu("Поиск");
+				TestApp.WaitForPage<SearchScreenPage2>();
+				grid = OpenList(title).ScrollMainRegion2;
+				TestApp.WaitFor(() => grid.Items.Any(u => u.Id != 0));
+				ScrollForMore(grid);
+				var ids = TestApp.Run(() => grid.Items.Select(u => u.Id).ToList());
+				Assert.Equal(ids.Distinct(), ids);
+			}
+		}
+
+		/// <summary>
+		/// On the prime meridian the phone's longitude reads as zero: people nearby are shown, but
+		/// no further page is asked for, and scrolling for one ends without leaving the list loading.
+		/// </summary>
+		[Fact]
+		public void PeopleNearbyOnThePrimeMeridianEndTheScrollForMore()
+		{
+			try
+			{
+				CrossGeolocator.DeviceLocation = (51.4779, 0);
+				TestApp.SignIn("aliya@example.com", "aliya123");
+				var near = OpenList("Люди рядом");
+				TestApp.WaitFor(() => near.ScrollMainRegion2.Items.Any(u => u.Id != 0));
+				ScrollForMore(near.ScrollMainRegion2);
+			}
+			finally
+			{
+				CrossGeolocator.DeviceLocation = (55.7961, 49.1064);
 			}
 		}
 

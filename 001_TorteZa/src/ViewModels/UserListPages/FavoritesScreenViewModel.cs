@@ -271,10 +271,13 @@ namespace TorteZa.ViewModels.UserListPages
             if (UserDAL.CurrentUserId > 0)
             {
 
-                // A cached list is shown as it is, and no request is sent.
+                // A cached list is shown as it is, and no request is sent. Paging goes on after
+                // its full pages, and its ids are known, so none of its users is added twice.
                 if (AppDataContext.Instatce.FavoriteUsers != null)
                 {
                     this.LoadedUsers = AppDataContext.Instatce.FavoriteUsers;
+                    this.repeatedIds.UnionWith(this.loadedUsers.Select(u => u.Id));
+                    this.currentPage = this.loadedUsers.Count / 20;
                     return;
                 }
 

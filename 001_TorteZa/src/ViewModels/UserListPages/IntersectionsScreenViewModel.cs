@@ -240,6 +240,13 @@ namespace TorteZa.ViewModels.UserListPages
                             // users.
                             UserDAL.GetNearUsersAsync(this.SearchUsersCallback, UserDAL.CurrentUserId, posLatitude, posLongitude, this.currentPage++, 20);
                         }
+                        else
+                        {
+                            // No request is made, so no callback clears the flags.
+                            IsDataLoading = false;
+
+                            IsLoading = false;
+                        }
                     }
                 }
             }

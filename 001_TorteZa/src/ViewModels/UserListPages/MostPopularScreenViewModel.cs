@@ -189,6 +189,10 @@ namespace TorteZa.ViewModels.UserListPages
                 if (AppDataContext.Instatce.PopularUsers != null)
                 {
                     this.LoadedUsers = AppDataContext.Instatce.PopularUsers;
+                    // Paging goes on after the cached pages, of up to 10 guys and 10 girls each,
+                    // and their ids are known, so none of their users is added twice.
+                    this.repeatedIds.UnionWith(this.loadedUsers.Select(u => u.Id));
+                    this.currentPage = Math.Max(this.loadedUsers.Count(u => u.Gender), this.loadedUsers.Count(u => !u.Gender)) / 10;
                     return;
                 }
 

@@ -110,6 +110,10 @@ namespace TorteZa.ViewModels.UserListPages
                 if (AppDataContext.Instatce.SeenUsers != null)
                 {
                     LoadedUsers = AppDataContext.Instatce.SeenUsers;
+                    // Paging goes on after the cached full pages; their ids are known, so none is
+                    // added twice.
+                    repeatedIds.UnionWith(loadedUsers.Select(u => u.Id));
+                    currentPage = loadedUsers.Count / PageSize;
                     return;
                 }
 
@@ -208,6 +212,10 @@ namespace TorteZa.ViewModels.UserListPages
                 if (AppDataContext.Instatce.SeenUsers != null)
                 {
                     LoadedUsers = AppDataContext.Instatce.SeenUsers;
+                    // Paging goes on after the cached full pages; their ids are known, so none is
+                    // added twice.
+                    repeatedIds.UnionWith(loadedUsers.Select(u => u.Id));
+                    currentPage = loadedUsers.Count / PageSize;
                     return;
                 }
 

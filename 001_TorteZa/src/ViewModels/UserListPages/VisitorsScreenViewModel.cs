@@ -48,6 +48,10 @@ namespace TorteZa.ViewModels.UserListPages
                 if (AppDataContext.Instatce.VisitorUsers != null)
                 {
                     LoadedUsers = AppDataContext.Instatce.VisitorUsers;
+                    // Paging goes on after the cached full pages; their ids are known, so none is
+                    // added twice.
+                    repeatedIds.UnionWith(loadedUsers.Select(u => u.Id));
+                    currentPage = loadedUsers.Count / 20;
                     return;
                 }
                 currentPage = 0;
@@ -155,6 +159,10 @@ namespace TorteZa.ViewModels.UserListPages
                 if (AppDataContext.Instatce.VisitorUsers != null)
                 {
                     LoadedUsers = AppDataContext.Instatce.VisitorUsers;
+                    // Paging goes on after the cached full pages; their ids are known, so none is
+                    // added twice.
+                    repeatedIds.UnionWith(loadedUsers.Select(u => u.Id));
+                    currentPage = loadedUsers.Count / 20;
                     return;
                 }
                 currentPage = 0;
@@ -207,9 +215,11 @@ namespace TorteZa.ViewModels.UserListPages
                         repeatedIds.Add(userV1.Id);
                     }
                 }
-                else
+                else if (loadedUsers.Count == 0)
                 {
-                    LoadedUsers = new List<UserV1>();
+                    // A failed request keeps the visitors loaded so far; with none, one placeholder,
+                    // so that neither the list nor its cache reads as "nobody visited".
+                    loadedUsers = new List<UserV1> { new UserV1() };
                 }
                 LoadedUsers = loadedUsers.ToList();
                 if (loadedUsers.Count == 0)
