@@ -124,17 +124,7 @@ namespace TorteZa.Tests
 			var shown = TestApp.Run(() => vm.Notifications.Select(n => n.ID).ToList());
 			Assert.Equal(expected.Take(shown.Count), shown);
 			Assert.False(TestApp.Run(() => page.LblErrorNotification.IsVisible));
-			// Scrolling to the end asks for the next page, until one adds nothing.
-			while (true)
-			{
-				TestApp.Run(() => vm.RunSearchResultMore());
-				TestApp.WaitFor(() => !vm.IsLoading);
-				var more = TestApp.Run(() => vm.Notifications.Select(n => n.ID).ToList());
-				if (more.Count == shown.Count)
-					break;
-				shown = more;
-			}
-			Assert.Equal(expected, shown);
+			Assert.Equal(expected, ScrollToTheEnd(vm));
 
 			TestApp.Run(() => page.ListNotifications.NotifyPersonClicked(vm.Notifications.First(n => n.FromId == 1002).FromId));
 			var person = TestApp.WaitForPage<PersonScreenPage2>();
@@ -179,7 +169,11 @@ namespace TorteZa.Tests
 			Push("Chats");
 			TestApp.WaitFor(() => vm.Chats.Any(c => c.ContactId == 1002 && c.LastMsgText == text));
 
+			// More than a page (20) of notifications, listed down to the end.
+			while (Notifications().Count <= 20)
+				SendAsIldar("Ещё одно");
 			var notifications = OpenNotifications();
+			ScrollToTheEnd(notifications);
 			// A push that brings nothing new doesn't stop the list from taking later ones.
 			Push("Notifications");
 			SendAsIldar("Ответь, пожалуйста");
@@ -189,6 +183,13 @@ namespace TorteZa.Tests
 			{
 				Push("Notifications");
 				return notifications.Notifications.First().ID == newest;
+			});
+			// The refresh lists the first page again; scrolling loads the later ones anew.
+			var all = Notifications();
+			TestApp.WaitFor(() =>
+			{
+				notifications.RunSearchResultMore();
+				return notifications.Notifications.Select(n => n.ID).SequenceEqual(all);
 			});
 		}
 
@@ -280,6 +281,24 @@ namespace TorteZa.Tests
 			var vm = TestApp.Run(() => (NotificationsListViewModel)page.BindingContext);
 			TestApp.WaitFor(() => vm.Notifications != before && vm.Notifications.Any());
 			return vm;
+		}
+
+		/// <summary>
+		/// Scrolls the notifications to the end, a page at a time, until a page adds nothing;
+		/// returns the ids listed.
+		/// </summary>
+		static List<string> ScrollToTheEnd(NotificationsListViewModel vm)
+		{
+			var shown = TestApp.Run(() => vm.Notifications.Select(n => n.ID).ToList());
+			while (true)
+			{
+				TestApp.Run(() => vm.RunSearchResultMore());
+				TestApp.WaitFor(() => !vm.IsLoading);
+				var more = TestApp.Run(() => vm.Notifications.Select(n => n.ID).ToList());
+				if (more.Count == shown.Count)
+					return more;
+				shown = more;
+			}
 		}
 
 		/// <summary>

@@ -438,6 +438,9 @@ namespace TorteZa.ViewModels.ChatPages
             catch (Exception ex)
             {
                 Logger.ShowError("MailInboxCallback", ex.Message);
+                IsDataLoading = false;
+                IsLoading = false;
+                IsForbiddenLoadOnTimer = false;
             }
         }
 

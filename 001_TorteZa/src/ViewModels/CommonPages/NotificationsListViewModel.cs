@@ -275,7 +275,7 @@ namespace TorteZa.ViewModels.CommonPages
                 else
                 {
                     // An empty page means the end of the data; RunSearchResultMore stops
-                    // requesting pages once this is set.
+                    // requesting pages once this is set, until a reload from the first page.
                     stop = true;
                     var tempNotifications = new List<Notification>();
                     if (currentPage > 1)
@@ -286,8 +286,8 @@ namespace TorteZa.ViewModels.CommonPages
                 }
 
                 
-                // The loading flags are cleared here in the success path only; if parsing throws,
-                // they stay set and block further loads through this callback.
+                // The loading flags are cleared here, and in the catch below when the reply can't
+                // be read, so a failed page doesn't block later loads.
                 IsDataLoading = false;
                 IsLoading = false;
                 IsForbiddenLoadOnTimer = false;
@@ -304,6 +304,9 @@ namespace TorteZa.ViewModels.CommonPages
             catch (Exception err)
             {
                 Logger.ShowError("GetNotificationsCallback", err.Message);
+                IsDataLoading = false;
+                IsLoading = false;
+                IsForbiddenLoadOnTimer = false;
             }
             
         }
@@ -335,9 +338,10 @@ namespace TorteZa.ViewModels.CommonPages
                         }
                     }
                     // A non-empty refresh replaces the list with the first server page, so the
-                    // dedup set and paging restart from page 1.
+                    // dedup set, paging and the end flag restart from page 1.
                     _dictionaryOfNotifications.Clear();
                     currentPage = 1;
+                    stop = false;
                     var addedToDictionary = 0;
                     foreach (var jToken in JsonResult)
                     {
@@ -381,6 +385,9 @@ namespace TorteZa.ViewModels.CommonPages
             catch (Exception err)
             {
                 Logger.ShowError("GetNotificationsCallback", err.Message);
+                IsDataLoading = false;
+                IsLoading = false;
+                IsForbiddenLoadOnTimer = false;
             }
             
         }
@@ -444,6 +451,7 @@ namespace TorteZa.ViewModels.CommonPages
                             { 
                                 Notifications = tempData;
                                 currentPage = 1;
+                                stop = false;
                             }
                         );
                         }
