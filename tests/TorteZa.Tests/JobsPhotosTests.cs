@@ -153,6 +153,40 @@ namespace TorteZa.Tests
 		}
 
 		[Fact]
+		public void CommentsOpenedWithoutAConnectionComeWithALaterPoll()
+		{
+			SignIn();
+			var viewer = GulnazViewer();
+			var newest = Comments(GulnazPhoto).Reverse().Take(5).Reverse().ToArray();
+			// The first load and then the first poll find no connection.
+			Unreachable(() => TestApp.Run(() => TestApp.Find<ContentButton>(viewer.SlCommentsControls).BtnImpl.SendClicked()), "count=5");
+			var comments = TestApp.WaitForPage<PhotoCommentsTelerikScreenPage2>();
+			var vm = TestApp.Run(() => (PhotoCommentsTelerikScreenViewModel)comments.BindingContext);
+			TestApp.WaitFor(() => vm.Messages.Select(m => m.MesText).SequenceEqual(newest));
+		}
+
+		[Fact]
+		public void ACommentTheServerRefusesLetsTheNextOnesGo()
+		{
+			SignIn();
+			var photo = (string)JObject.Parse(PhotoDAL.UploadPhoto(Jpeg()))["ID"];
+			var own = OwnComments();
+			Assert.Contains(photo, TestApp.Run(() => ((PhotoCommentsTelerikScreenViewModel)own.BindingContext).PhotoUri.ToString()));
+			// Елена deletes the photo on her other phone before she comments on it here.
+			TestApp.Call(cb => PhotoDAL.DeletePhotoAsync(cb, photo));
+			Post(own, "Комментарий к удалённому фото");
+			Post(GulnazComments(), "Комментарий после отказа");
+			try
+			{
+				TestApp.WaitForServer(() => Comments(GulnazPhoto).Contains("Комментарий после отказа"));
+			}
+			finally
+			{
+				DeleteComments();
+			}
+		}
+
+		[Fact]
 		public void OlderCommentsLoadFromTheHeaderAfterCommentsArePosted()
 		{
 			SignIn();
@@ -184,8 +218,7 @@ namespace TorteZa.Tests
 			}
 			finally
 			{
-				foreach (var comment in CommentsJson(GulnazPhoto).Where(c => ((string)c["Text"]).StartsWith("Комментарий ")))
-					TestApp.Call(cb => CommentDAL.DeleteCommentAsync(cb, (string)comment["Id"]));
+				DeleteComments();
 			}
 		}
 
@@ -414,6 +447,30 @@ namespace TorteZa.Tests
 		}
 
 		/// <summary>
+		/// The comments of Елена's last photo, opened from her profile (the menu's avatar) through
+		/// the viewer.
+		/// </summary>
+		static PhotoCommentsTelerikScreenPage2 OwnComments()
+		{
+			var shown = TestApp.Shown;
+			TestApp.Run(() => TestApp.Find<ContentButton>(TestApp.Root.Master, b => b.Content is Image image && image.AutomationId == "Avatar").BtnImpl.SendClicked());
+			TestApp.WaitFor(() => TestApp.Root.Detail is MyScreenPage2 && TestApp.Root.Detail != shown);
+			var profile = (MyScreenPage2)TestApp.Shown;
+			var photos = Photos(1007);
+			TestApp.WaitFor(() => profile.ListPhotos.Items.Select(p => p.Id).SequenceEqual(photos.Select(p => (string)p["id"])));
+			Render(profile.ListPhotos);
+			TestApp.Run(() =>
+			{
+				while (profile.ListPhotos.IsHaveNext)
+					profile.btnRight.BtnImpl.SendClicked();
+				profile.ListPhotos.NotifyItemSelected2(profile.ListPhotos, EventArgs.Empty);
+			});
+			var viewer = Viewer(photos);
+			TestApp.Run(() => TestApp.Find<ContentButton>(viewer.SlCommentsControls).BtnImpl.SendClicked());
+			return TestApp.WaitForPage<PhotoCommentsTelerikScreenPage2>();
+		}
+
+		/// <summary>
 		/// The viewer once it shows the given photos, with the carousel's renderer as on the phone.
 		/// </summary>
 		static PhotosScreenPage Viewer(JArray photos)
@@ -451,6 +508,15 @@ namespace TorteZa.Tests
 		static JArray CommentsJson(string photoId) => JArray.Parse(TestApp.Call(cb => CommentDAL.GetCommentsAsync(cb, photoId, 0, 100)));
 
 		static string[] Comments(string photoId) => CommentsJson(photoId).Select(c => (string)c["Text"]).ToArray();
+
+		/// <summary>
+		/// Deletes the comments that the tests wrote on Гульназ's photo, all starting "Комментарий ".
+		/// </summary>
+		static void DeleteComments()
+		{
+			foreach (var comment in CommentsJson(GulnazPhoto).Where(c => ((string)c["Text"]).StartsWith("Комментарий ")))
+				TestApp.Call(cb => CommentDAL.DeleteCommentAsync(cb, (string)comment["Id"]));
+		}
 
 		/// <summary>
 		/// Gives the comment list its renderer as the phone does; returns the Android list.

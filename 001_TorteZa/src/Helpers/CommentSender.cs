@@ -52,7 +52,7 @@ namespace TorteZa.Helpers
                     return true;
                 }
 
-                // The head stays queued until a reply parses, so a timeout resends the same
+                // The head stays queued until the server answers, so a timeout resends the same
                 // comment.
                 CommentInQueue itemToProcess = q.Peek();
                 isWaitingCallback = true;
@@ -68,7 +68,7 @@ namespace TorteZa.Helpers
                 isWaitingCallback = false;
 
                 // On timeout, warns and retries after 10 seconds.
-                if (callbackResult.Equals("timeout"))
+                if (callbackResult == "timeout")
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {
@@ -86,14 +86,26 @@ namespace TorteZa.Helpers
                     return;
                 }
 
-                JObject callbackResultPrepared = JObject.Parse(callbackResult);
+                // Any other reply that is not the stored comment (an error text, an error status)
+                // is the server's refusal: the head is dropped too, so the comments after it go.
+                JObject callbackResultPrepared = null;
+                try
+                {
+                    callbackResultPrepared = JObject.Parse(callbackResult);
+                }
+                catch (Exception)
+                {
+                }
 
                 CommentInQueue itemProcessed = q.Dequeue();
-                // The key is the reply's Text plus Date, which Comment uses to rebuild the local
-                // temp id.
-                new2old[(string)callbackResultPrepared["Text"] + (string)callbackResultPrepared["Date"]] = itemProcessed.msg + itemProcessed.dt;
+                if (callbackResultPrepared != null)
+                {
+                    // The key is the reply's Text plus Date, which Comment uses to rebuild the local
+                    // temp id.
+                    new2old[(string)callbackResultPrepared["Text"] + (string)callbackResultPrepared["Date"]] = itemProcessed.msg + itemProcessed.dt;
 
-                MessagingCenter.Send(ViewModels.CommonPages.MenuViewModel2.getMenu(), "CommentWasSent", callbackResultPrepared);
+                    MessagingCenter.Send(ViewModels.CommonPages.MenuViewModel2.getMenu(), "CommentWasSent", callbackResultPrepared);
+                }
 
 
                 if (q.Count > 0)

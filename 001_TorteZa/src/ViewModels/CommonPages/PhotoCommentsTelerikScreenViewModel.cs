@@ -179,6 +179,8 @@ namespace TorteZa.ViewModels.CommonPages
         {
             lock (lockObject)
             {
+                // Cleared first, so a reply that is no list ("timeout") doesn't stop the poll.
+                IsForbiddenLoadOnTimer = false;
                 JArray a = JArray.Parse(callbackResult);
                 int nCountOfAdded=0;
                 int nCountOfUpdated = 0;
@@ -232,10 +234,6 @@ namespace TorteZa.ViewModels.CommonPages
                         });
                     }
                 }
-
-                // Cleared in all cases, including an empty result, so the next tick may poll
-                // again; a parse exception above leaves it set and stops polling.
-                IsForbiddenLoadOnTimer = false;
             }
         }
 
@@ -249,7 +247,7 @@ namespace TorteZa.ViewModels.CommonPages
             {
                 lock (lockObject)
                 {
-                    if (callbackResult.Equals("timeout"))
+                    if (callbackResult == "timeout")
                     {
                         Device.BeginInvokeOnMainThread(() =>
                         {
@@ -260,6 +258,7 @@ namespace TorteZa.ViewModels.CommonPages
                                 IsClickable = false
                             });
                         });
+                        IsForbiddenLoadOnTimer = false;
                     }
                     else
                     {
@@ -346,12 +345,13 @@ namespace TorteZa.ViewModels.CommonPages
                                     ThereAreMoreInOld = false;
                                     MessagesHeader = ""; 
                                 }
-                                // Only reached on success; an exception in the delegate is
-                                // swallowed and leaves the timer guard set.
+                                // Cleared here, or in the catch below after a reply that is no
+                                // list, so the poll goes on.
                                 IsForbiddenLoadOnTimer = false;
                             }
                             catch (Exception e)
                             {
+                                IsForbiddenLoadOnTimer = false;
                             }
                         });
                     }
