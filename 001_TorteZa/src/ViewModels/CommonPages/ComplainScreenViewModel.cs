@@ -38,16 +38,14 @@ namespace TorteZa.ViewModels.CommonPages
     private static ComplainScreenViewModel pvm;
 
     /// <summary>
-    /// Photos are requested before reparent runs, so person must already be non-null. The callback
-    /// may arrive before the fields are filled.
+    /// person must be non-null: reparent requests its photos and pre-fills the form from it.
     /// </summary>
     private ComplainScreenViewModel(UserV1 person)
     {
       _menuCommand = new Command(RunMenu, () => CanRunMenu);
       _complainSendCommand = new Command(RunLink, () => CanRunLink);
-      PhotoDAL.GetUserPhotosAsync(GetUserPhotosCallback, person.Id);
-      // Pre-fills the form for this person; reparent also runs on every later reuse of the
-      // instance.
+      // Pre-fills the form for this person and requests its photos; reparent also runs on every
+      // later reuse of the instance.
       reparent(person);
     }
 
@@ -318,6 +316,10 @@ namespace TorteZa.ViewModels.CommonPages
     public void reparent(UserV1 person)
     {
       this.person = person;
+      // The previous member's photos go; the new member's come with the reply.
+      lock (photoUriMap)
+        photoUriMap.Clear();
+      PhotoDAL.GetUserPhotosAsync(GetUserPhotosCallback, person.Id);
       // Writes the backing fields directly, so no change notices are raised and the send command's
       // enabled state is not refreshed here.
       _complainText = person.Id == 0 ? "" : string.Format("Я считаю, что пользователь нарушает правила портала(укажите, что именно), привожу ссылку на страницу: http://www.dating-portal.example/{0}", person.Id);
