@@ -579,10 +579,10 @@ namespace TorteZa.DAL
                     try
                     {
                         // Only profiles with AccountStatus "1" are cached, for 15 units of
-                        // CacheHelper time. Other statuses are passed to the callback but fetched
-                        // again next time. If the body is not JSON or lacks AccountStatus, this
-                        // throws and the callback is not called.
-                        if (!string.IsNullOrEmpty(t.Result) && JObject.Parse(t.Result)["AccountStatus"].ToString() == "1")
+                        // CacheHelper time. Other statuses, or none, are passed to the callback but
+                        // fetched again next time. If the body is not JSON, this throws and the
+                        // callback, which would parse it as JSON too, is not called.
+                        if (!string.IsNullOrEmpty(t.Result) && (string)JObject.Parse(t.Result)["AccountStatus"] == "1")
                         {
                             CacheHelper.Add(cacheContainerName, id.ToString(), t.Result, 15);
                         }
@@ -664,7 +664,7 @@ namespace TorteZa.DAL
             LoginJSON(email, password).ContinueWith((t) =>
             {
                 // The task has already finished inside ContinueWith. If it faulted, Wait() throws
-                // here; nothing in this lambda catches it, so the callback is not called.
+                // here, and the continuation at the end hands the callback null.
                 t.Wait();
                 // "timeout" is the text the request returns when there is no connection. In that
                 // case only a toast is shown and the callback is never called.
@@ -683,8 +683,8 @@ namespace TorteZa.DAL
                 }
                 else
                 {
-                    // Unlike RegistrationAsync, a body that is not JSON is not caught here, and
-                    // the callback is not called.
+                    // A body that is not JSON throws here, as none (an HTTP error) does at the
+                    // check above; the continuation at the end then hands the callback null.
                     var result = JObject.Parse(t.Result);
                     // Any status other than "1" is a failed login. The callback receives just the
                     // status text, and nothing is stored.
@@ -740,6 +740,20 @@ namespace TorteZa.DAL
                         catch (Exception)
                         {
                         }
+                    }
+                }
+            }).ContinueWith((t) =>
+            {
+                // The steps above threw (a faulted request, no body or one that is not JSON):
+                // the callback gets null, which the caller takes as a failed login.
+                if (t.IsFaulted && callback != null)
+                {
+                    try
+                    {
+                        callback(null);
+                    }
+                    catch (Exception)
+                    {
                     }
                 }
             });
@@ -842,6 +856,20 @@ namespace TorteZa.DAL
                             {
                             }
                         }
+                    }
+                }
+            }).ContinueWith((t) =>
+            {
+                // The timeout check above threw (a faulted request, or no body on an HTTP
+                // error): the callback gets null, which the caller shows as a failed registration.
+                if (t.IsFaulted && callback != null)
+                {
+                    try
+                    {
+                        callback(null);
+                    }
+                    catch (Exception)
+                    {
                     }
                 }
             });

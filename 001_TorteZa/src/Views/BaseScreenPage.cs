@@ -409,9 +409,9 @@ namespace TorteZa.Views
 
 
                     imgIsOnline.SetBinding(IsVisibleProperty, "IsOnline");
-                    // Assumes TitleName is not null when the header is built; the value only picks
+                    // TitleName may still be null when the header is built; the value only picks
                     // a flag and does not change the layout here.
-                    var isWithTitleCity = ((IPageTitleNameAndCityViewModel) BindingContext).TitleName.Length > 0;
+                    var isWithTitleCity = !string.IsNullOrEmpty(((IPageTitleNameAndCityViewModel) BindingContext).TitleName);
                     var slTitleName = new StackLayout {Orientation = StackOrientation.Horizontal, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Start
           };
                     slTitleName.Children.Add(imgIsOnline);
@@ -442,13 +442,13 @@ namespace TorteZa.Views
                 }
                 else
                 {
-                    // PageTitle must not be null here: its Length centres the label, roughly a
-                    // quarter square per character. Example: width 360, square 44, title of 8
-                    // characters gives an X of 180 - 44 = 136.
+                    // PageTitle's length centres the label, roughly a quarter square per
+                    // character; a null title counts as empty. Example: width 360, square 44,
+                    // title of 8 characters gives an X of 180 - 44 = 136.
                     if ((BindingContext != null) && (BindingContext is ITitle))
                         PageTitle = ((ITitle) BindingContext).Title;
                     rl.Children.Add(LblNameControl, //Меняющийся заголовок (небольшой)
-                        Constraint.Constant(Width/2 - (SquareSizeUp*PageTitle.Length)/8.0), Constraint.Constant(RowHeight/3),
+                        Constraint.Constant(Width/2 - (SquareSizeUp*(PageTitle?.Length ?? 0))/8.0), Constraint.Constant(RowHeight/3),
                         Constraint.Constant(5*SquareSizeUp),
                         Constraint.Constant(SquareSizeUp));
                     LblNameControl.Text = PageTitle;
@@ -546,6 +546,7 @@ namespace TorteZa.Views
             }
             catch (Exception e)
             {
+                Logger.ShowError("InitPage", e.Message);
             }
         }
 

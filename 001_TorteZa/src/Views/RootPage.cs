@@ -65,7 +65,7 @@ namespace TorteZa.Views
             }
             catch (Exception ex)
             {
-                String s = ex.Message;
+                Helpers.Logger.ShowError("RootPage", ex.Message);
             }
         }
 

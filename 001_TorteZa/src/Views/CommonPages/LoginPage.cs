@@ -284,7 +284,8 @@ namespace TorteZa.Views.CommonPages
         #region Protected Methods
 
         /// <summary>
-        /// Recreates the background image if OnDisappearing released it.
+        /// Recreates the background image if OnDisappearing released it. A page shown again after
+        /// OnDisappearing gets its view model back and its controls built and placed anew.
         /// </summary>
         protected override void OnAppearing()
         {
@@ -293,6 +294,11 @@ namespace TorteZa.Views.CommonPages
             {
                 _is = ImageSource.FromResource("TorteZa.Images.LoginBackground.png");
                 _imgBackground = new Image() { Source = _is, Aspect = Aspect.AspectFill };
+            }
+            if (BindingContext == null)
+            {
+                BindingContext = LoginViewModel.getScreen();
+                HandleSizeChanged();
             }
         }
 
@@ -316,8 +322,9 @@ namespace TorteZa.Views.CommonPages
         /// <summary>
         /// Drops the cached controls and image sources so the lazy getters build new instances the
         /// next time they are read. Clearing BindingContext detaches the command and text bindings
-        /// from the view model. The list is cleared in place rather than set to null, so the
-        /// PageControls getter returns the same, now empty, list afterwards.
+        /// from the view model. The list goes too, so the PageControls getter lists the new
+        /// controls, and the flags are reset so that they are built and placed again when the page
+        /// is shown again.
         /// </summary>
         protected override void OnDisappearing()
         {
@@ -333,7 +340,9 @@ namespace TorteZa.Views.CommonPages
             _framePassword = null;
             _cbtnEnter = null;
             _cbtnForgottenPassword = null;
-            _pageControls.Clear();
+            _pageControls = null;
+            IsFirstInit = true;
+            isFirstChange = true;
             base.OnDisappearing();
         }
 

@@ -311,6 +311,12 @@ namespace TorteZa.Views.CommonPages
         protected override async void OnAppearing()
         {
             base.OnAppearing();
+            // Shown again after OnDisappearing: the view model and the built layout come back.
+            if (BindingContext == null && MainGrid != null)
+            {
+                BindingContext = RegistrationViewModel.getScreen();
+                Content = MainGrid;
+            }
             // Cities are loaded only after a 3-second delay, so suggestions are empty until then;
             // a city typed before that still validates through City.NameToIdDictionary, not
             // through the suggestion list.
@@ -326,8 +332,8 @@ namespace TorteZa.Views.CommonPages
         protected override void OnDisappearing()
         {
             // Content and BindingContext are dropped when the page leaves; since HandleSizeChanged
-            // runs only once per page instance, a page shown again keeps no content, and the back
-            // button or Send would then find no RegistrationViewModel.
+            // runs only once per page instance, OnAppearing puts them back when the page is shown
+            // again.
             this.Content = null;
             this.BindingContext = null;
             base.OnDisappearing();
@@ -335,9 +341,13 @@ namespace TorteZa.Views.CommonPages
 
         private void HandleSizeChanged()
         {
-            // The layout is built once. The first SizeChanged clears IsFirstInit even when Width
-            // or Height is still 0, so with both flags set that way, a first call with zero size
-            // builds the layout from zero sizes and no later call rebuilds it.
+            // The layout is built once, by the first SizeChanged that brings a positive width and
+            // height; a call with a zero size waits for the next one.
+            if (Width <= 0 || Height <= 0)
+            {
+                return;
+            }
+
             if(isFirstChange == false)
             {
                 return;
