@@ -74,6 +74,21 @@ namespace TorteZa.Tests
 			TestApp.WaitFor(() => results.LblErrorNotification.IsVisible);
 			Assert.Equal("Никого не удалось найти по заданым критериям поиска.", TestApp.Run(() => results.LblErrorNotification.Text));
 			Assert.Empty(TestApp.Run(() => results.ScrollMainRegion2.Items.ToList()));
+
+			// Россия picked and left without a search: the next visit shows Беларусь as searched;
+			// Россия picked again offers its own regions, each once, the capital's first.
+			TestApp.OpenFromMenu("Поиск");
+			var page = TestApp.WaitForPage<SearchScreenPage2>();
+			TestApp.Run(() => Pick(page.PickerCountryControl, "Россия"));
+			OpenOnline();
+			TestApp.OpenFromMenu("Поиск");
+			TestApp.WaitForPage<SearchScreenPage2>();
+			TestApp.Run(() =>
+			{
+				Assert.Equal("Беларусь", page.PickerCountryControl.SelectedItem);
+				Pick(page.PickerCountryControl, "Россия");
+				Assert.Equal(new[] { "Москва", "Московская область", "Башкортостан", "Санкт-Петербург", "Татарстан" }, page.PickerRegionControl.Items);
+			});
 		}
 
 		[Fact]

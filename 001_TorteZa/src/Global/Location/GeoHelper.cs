@@ -30,10 +30,10 @@ namespace TorteZa.Global.Location
             var russia = GetCountryById(347);
             var moscow = russia.Regions[0];
             var mosregion = russia.Regions[1];
-            // Sorting alone would bury the two captured regions alphabetically, so they are
-            // removed by the sort's order and re-inserted at the top; inserting moscow last puts
+            // Sorting alone would bury the two captured regions alphabetically, so only the
+            // others are sorted and the two are re-inserted at the top; inserting moscow last puts
             // it at index 0 and mosregion at index 1.
-            russia.Regions = russia.Regions.OrderBy(x => x.Name).ToList();
+            russia.Regions = russia.Regions.Skip(2).OrderBy(x => x.Name).ToList();
             russia.Regions.Insert(0, mosregion);
             russia.Regions.Insert(0, moscow);
             // The first city of the capital region is kept before sorting so it can be pinned back

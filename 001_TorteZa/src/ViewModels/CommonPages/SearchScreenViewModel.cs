@@ -422,9 +422,11 @@ namespace TorteZa.ViewModels.CommonPages
             set
             {
                 // Throws if value is out of range for CountrySelector.
-                this.Model.SetSelectedCountryId(this.CountrySelector[value]);
+                var countryChanged = this.Model.SetSelectedCountryId(this.CountrySelector[value]);
 
-                if (_selectedCountryIndex != value)
+                // The stored index may belong to an earlier model (one re-read from the cache), so
+                // a change of the model's country cascades too.
+                if (countryChanged || _selectedCountryIndex != value)
                 {
                     OnPropertyChanged("SelectedCountryIndex");
 
@@ -463,11 +465,11 @@ namespace TorteZa.ViewModels.CommonPages
             get { return this.RegionSelector.IndexOf(this.Model.GetSelectedRegion()); }
             set
             {
-                this.Model.SetSelectedRegionId(this.RegionSelector[value]);
+                var regionChanged = this.Model.SetSelectedRegionId(this.RegionSelector[value]);
 
                 // Index 0 always cascades, so selecting the first region again still resets the
-                // city list.
-                if (value == 0 || _selectedRegionIndex != value)
+                // city list; so does a change of the model's region.
+                if (regionChanged || value == 0 || _selectedRegionIndex != value)
                 {
                     OnPropertyChanged("SelectedRegionIndex");
 
