@@ -7,6 +7,9 @@ namespace TorteZa.Server
 {
     public static class Program
     {
+        /// <summary>A test may hold a request until the task returned for it ends; null holds none.</summary>
+        public static Func<HttpRequest, Task> Hold;
+
         /// <summary>Methods that need no signed-in caller.</summary>
         static readonly HashSet<string> Anonymous = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { "login", "Registration", "LogMobileError" };
 
@@ -54,6 +57,7 @@ namespace TorteZa.Server
             {
                 if (!methods.TryGetValue(method, out var handler))
                     return Results.NotFound();
+                await (Hold?.Invoke(http.Request) ?? Task.CompletedTask);
                 var call = new Call { Http = http, Store = store };
                 if (http.Request.HasFormContentType)
                     call.Form = await http.Request.ReadFormAsync();

@@ -98,6 +98,35 @@ namespace TorteZa.Tests
 		}
 
 		[Fact]
+		public void AMessageTheServerRefusesLetsTheNextOnesGo()
+		{
+			TestApp.SignIn("aliya@example.com", "aliya123");
+			var (_, page, _) = OpenChatWithIldar();
+			// Алия's stored sign-in runs out as she sends; signed in again, she sends the next one.
+			var refused = new System.Threading.ManualResetEventSlim();
+			TorteZa.Server.Program.Hold = request =>
+			{
+				if (request.Path.Value.EndsWith("SendMessage"))
+					refused.Set();
+				return Task.CompletedTask;
+			};
+			try
+			{
+				UserDAL.ClearLoginTicket();
+				TestApp.Run(() => Send(page, "Не дошло"));
+				Assert.True(refused.Wait(15000));
+			}
+			finally
+			{
+				TorteZa.Server.Program.Hold = null;
+			}
+			TestApp.Call(cb => UserDAL.LoginAsync(cb, "aliya@example.com", "aliya123"));
+			var next = "После отказа " + Guid.NewGuid().ToString("N").Substring(0, 6);
+			TestApp.Run(() => Send(page, next));
+			TestApp.WaitForServer(() => Messages(1002).Contains(next));
+		}
+
+		[Fact]
 		public void ChatShowsOlderMessagesFromTheListHeader()
 		{
 			TestApp.SignIn("aliya@example.com", "aliya123");

@@ -74,8 +74,8 @@ namespace TorteZa.Helpers
 
                 isWaitingCallback = true;
 
-                // Peek, not Dequeue: the item stays at the head until success, so a timeout
-                // retries the same message.
+                // Peek, not Dequeue: the item stays at the head until the server answers, so a
+                // timeout retries the same message.
                 MessageInQueue itemToProcess = q.Peek();
                 DAL.MailDAL.SendMessage(SendMessageCallback, itemToProcess.fromId, itemToProcess.toId, itemToProcess.msg);
 
@@ -90,7 +90,7 @@ namespace TorteZa.Helpers
                 isWaitingCallback = false;
 
                 // On timeout, shows a warning and retries the same head item after 10 seconds.
-                if (callbackResult.Equals("timeout"))
+                if (callbackResult == "timeout")
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {
@@ -113,14 +113,26 @@ namespace TorteZa.Helpers
                     return;
                 }
 
-                JObject callbackResultPrepared = JObject.Parse(callbackResult);
+                // Any other reply that is not the stored message (an error text, an error status)
+                // is the server's refusal: the head is dropped too, so the messages after it go.
+                JObject callbackResultPrepared = null;
+                try
+                {
+                    callbackResultPrepared = JObject.Parse(callbackResult);
+                }
+                catch (Exception)
+                {
+                }
 
-                // Only a parsed reply removes the head item; its key is the reply's Msg plus
+                // A reply removes the head item; a parsed one is keyed by its Msg plus
                 // CreationDateString.
                 MessageInQueue itemProcessed = q.Dequeue();
-                new2old[(string)callbackResultPrepared["Msg"] + (string)callbackResultPrepared["CreationDateString"]] = itemProcessed.msg + itemProcessed.dt;
+                if (callbackResultPrepared != null)
+                {
+                    new2old[(string)callbackResultPrepared["Msg"] + (string)callbackResultPrepared["CreationDateString"]] = itemProcessed.msg + itemProcessed.dt;
 
-                MessagingCenter.Send(ViewModels.CommonPages.MenuViewModel2.getMenu(), "MessageWasSent", callbackResultPrepared);               
+                    MessagingCenter.Send(ViewModels.CommonPages.MenuViewModel2.getMenu(), "MessageWasSent", callbackResultPrepared);               
+                }
 
                 // The next item is sent 100 ms later, so only one request is ever in flight.
                 if (q.Count > 0)
