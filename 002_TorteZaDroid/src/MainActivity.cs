@@ -66,33 +66,36 @@ namespace TorteZa.Droid
 			AuditApp.Android.AndroidInterceptAudit.Instance.RemindLaterButtonText = "Напомнить позже";
 			AuditApp.Android.AndroidInterceptAudit.Instance.NegativeButtonText = "Плохое приложение";
 
-            // theApp is static, so it outlives this activity. A later OnCreate in the same process
-            // skips all one-time setup and reloads the same App instance.
+            // theApp is static, so it outlives this activity. Every OnCreate binds billing, the plugins
+            // and Forms to this activity; a later OnCreate in the same process then skips the one-time
+            // setup and reloads the same App instance.
+            SetupInAppBilling();
+
+            Xamarin.Forms.DependencyService.Register<Plugin.Toasts.ToastNotification>();
+            Plugin.Toasts.ToastNotification.Init(this);
+
+            var app = new XLabs.Forms.XFormsAppDroid();
+            app.Init(this, true);
+
+            // Keeps an existing resolver rather than replacing it.
+            if (!Resolver.IsSet)
+            {
+                var resolverContainer = new SimpleContainer();
+                resolverContainer
+                    .Register<XLabs.Platform.Device.IDevice>(t => XLabs.Platform.Device.AndroidDevice.CurrentDevice)
+                    .Register<XLabs.Platform.Services.Media.IMediaPicker>(t => t.Resolve<XLabs.Platform.Services.Media.MediaPicker>())
+                    .Register<XLabs.Platform.Mvvm.IXFormsApp>(app);
+
+                XLabs.Ioc.Resolver.SetResolver(resolverContainer.GetResolver());
+            }
+
+            Xamarin.Forms.Forms.Init(this, bundle);
+            Xamarin.Forms.Forms.SetTitleBarVisibility(AndroidTitleBarVisibility.Never);
+
+            CurrentMainActivity = this;
+
             if (theApp == null)
             {
-                SetupInAppBilling();
-
-                Xamarin.Forms.DependencyService.Register<Plugin.Toasts.ToastNotification>();
-                Plugin.Toasts.ToastNotification.Init(this);
-
-                var app = new XLabs.Forms.XFormsAppDroid();
-                app.Init(this, true);
-
-                // Keeps an existing resolver rather than replacing it.
-                if (!Resolver.IsSet)
-                {
-                    var resolverContainer = new SimpleContainer();
-                    resolverContainer
-                        .Register<XLabs.Platform.Device.IDevice>(t => XLabs.Platform.Device.AndroidDevice.CurrentDevice)
-                        .Register<XLabs.Platform.Services.Media.IMediaPicker>(t => t.Resolve<XLabs.Platform.Services.Media.MediaPicker>())
-                        .Register<XLabs.Platform.Mvvm.IXFormsApp>(app);
-
-                    XLabs.Ioc.Resolver.SetResolver(resolverContainer.GetResolver());
-                }
-
-                Xamarin.Forms.Forms.Init(this, bundle);
-                Xamarin.Forms.Forms.SetTitleBarVisibility(AndroidTitleBarVisibility.Never);
-
                 App.SetDatabaseConnection(new SQLiteConnection(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "torteza.db"), true));
 
                 var MetricsRet = Resources.DisplayMetrics;
@@ -119,8 +122,6 @@ namespace TorteZa.Droid
 
                 TelerikForms.Init();
 
-                CurrentMainActivity = this;
-
                 UserDAL.LogMobileError(null, "Запущена тестовая мобилка " + UserDAL.CurrentUserId);
 
                 // Created last, after the database connection, screen metrics and Telerik init are
@@ -146,8 +147,8 @@ namespace TorteZa.Droid
 		// Some in-app billing methods
         protected override void OnActivityResult(int requestCode, Result resultCode, Intent data) {
             base.OnActivityResult(requestCode, resultCode, data);
-            // Uses the connection made in SetupInAppBilling, which runs only once per process,
-            // inside the theApp guard.
+            // Uses the connection made in SetupInAppBilling, which every OnCreate makes anew for its
+            // activity.
             PlatformDependentServicesImpl._serviceConnection.BillingHandler.HandleActivityResult(requestCode, resultCode, data);
         }
         public void SetupInAppBilling() {

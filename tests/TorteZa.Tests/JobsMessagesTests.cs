@@ -9,6 +9,7 @@ using PushNotification.Plugin;
 using PushNotification.Plugin.Abstractions;
 using TorteZa.DAL;
 using TorteZa.Droid;
+using TorteZa.Models.ElraTor;
 using TorteZa.ViewModels.ChatPages;
 using TorteZa.ViewModels.CommonPages;
 using TorteZa.Views._ListViews;
@@ -279,6 +280,68 @@ namespace TorteZa.Tests
 			});
 		}
 
+		/// <summary>
+		/// Among the new conversations Ильдар's is the newest; once Алия reads it, the others are
+		/// listed once each.
+		/// </summary>
+		[Fact]
+		public void ReadingTheNewestUnreadConversationLeavesEachOtherListedOnce()
+		{
+			var vm = OpenChats();
+			var page = (ChatsTelerikScreenPage2)TestApp.Shown;
+			SendAsIldar("Ты тут?");
+			var list = TestApp.Run(() => Render("ChatListViewRenderer", page.ListChats).Control);
+			TestApp.Run(() => page.CbtnNewChats.BtnImpl.SendClicked());
+			TestApp.WaitFor(() => vm.Mode == "unread" && vm.Chats.Count > 1 && vm.Chats[0].ContactId == 1002 && Rows(list).SequenceEqual(vm.Chats.Select(c => c.ContactId)));
+
+			TestApp.Run(() => list.PerformItemClick(0));
+			TestApp.WaitForPage<ChatTelerikScreenPage2>();
+			TestApp.WaitFor(() => !vm.Chats.Any(c => c.ContactId == 1002) && Rows(list).SequenceEqual(vm.Chats.Select(c => c.ContactId)));
+
+			TestApp.Run(() => page.CbtnAllChats.BtnImpl.SendClicked());
+			TestApp.WaitFor(() => vm.Mode == "all" && Contacts(vm).Contains(1002));
+		}
+
+		/// <summary>
+		/// A row shown for one notification and then for another, as rows are reused while the
+		/// list scrolls, and the list when an earlier notification leaves it.
+		/// </summary>
+		[Fact]
+		public void NotificationRowsShowTheirOwnTextsAndSizesAndFollowTheList()
+		{
+			TestApp.SignIn("aliya@example.com", "aliya123");
+			var gift = new Notification { ID = "n1", OwnerId = 1001, FromId = 1002, Description = "Ильдар подарил вам подарок", BottomDescription = "С праздником!", CreatedDate = DateTime.Now };
+			// What the list shows when there is nothing.
+			var none = new Notification() { Description = "Нет уведомлений" };
+			var list = new NotificationsListView { Items = new[] { gift, none } };
+			var (control, row) = TestApp.Run(() =>
+			{
+				var rendered = Render("NotificationListViewRenderer", list).Control;
+				return (rendered, rendered.BindItem(0));
+			});
+			var description = row.ItemView.FindViewById<Android.Widget.TextView>(Resource.Id.DescText1);
+			var second = row.ItemView.FindViewById<Android.Widget.TextView>(Resource.Id.DescText2);
+			var time = row.ItemView.FindViewById<Android.Widget.TextView>(Resource.Id.NotificationTimeText);
+			// The layout's 14 and 12 sp, each scaled once by the same factor.
+			Assert.Equal(14.0 / 12.0, description.TextSize / time.TextSize, 3);
+			Assert.Equal("С праздником!", TestApp.Run(() => second.Text));
+			TestApp.Run(() => control.GetAdapter().BindViewHolder(row, 1));
+			Assert.Equal(("Нет уведомлений", ""), TestApp.Run(() => (description.Text, second.Text)));
+
+			var shown = new[] { "n1", "n2", "n3" }.Select(id => new Notification { ID = id, OwnerId = 1001, FromId = 1002, Description = id, CreatedDate = DateTime.Now }).ToList();
+			list = new NotificationsListView { BindingContext = TestApp.Run(() => NotificationsListViewModel.getScreen()), Items = shown };
+			var tapped = new List<string>();
+			list.ItemSelected += (sender, e) => tapped.Add(((Notification)e.SelectedItem).ID);
+			TestApp.Run(() =>
+			{
+				control = Render("NotificationListViewRenderer", list).Control;
+				list.Items = shown.Skip(1).ToList();
+				for (var position = 0; position < control.GetAdapter().ItemCount; position++)
+					control.PerformItemClick(position);
+			});
+			Assert.Equal(new[] { "n2", "n3" }, tapped);
+		}
+
 		static ChatsTelerikScreenViewModel OpenChats()
 		{
 			TestApp.SignIn("aliya@example.com", "aliya123");
@@ -350,6 +413,11 @@ namespace TorteZa.Tests
 		}
 
 		static HashSet<int> Contacts(ChatsTelerikScreenViewModel vm) => vm.Chats.Select(c => c.ContactId).ToHashSet();
+
+		/// <summary>
+		/// The contacts of the conversations list's rows, top to bottom.
+		/// </summary>
+		static List<int> Rows(RadListView list) => Enumerable.Range(0, list.GetAdapter().ItemCount).Select(p => (int)list.GetAdapter().GetItemId(p)).ToList();
 
 		/// <summary>
 		/// A push as the plugin hands it to the app's listener.

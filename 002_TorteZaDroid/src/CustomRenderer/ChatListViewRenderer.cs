@@ -167,8 +167,12 @@ namespace TorteZa.Droid.CustomRenderer
                         i++;
                         if (old.Contains(msg.ContactId))
                         {
-                            // Reads the adapter at the same index as the incoming item, which
-                            // relies on both lists holding each contact at the same position.
+                            // The contact's row may sit further down (a contact before it left
+                            // the list, or it moved up): it is moved to index i, so no other
+                            // contact's row is overwritten.
+                            int k = i;
+                            while (((ChatWrapper)adap.GetItem(k)).chat.ContactId != msg.ContactId) k++;
+                            if (k != i) adap.Add(i, adap.Remove(k));
                             Chat csOld = ((ChatWrapper)adap.GetItem(i)).chat;
                             if (msg.LastMsgText != csOld.LastMsgText || msg.LastMsgHtml != csOld.LastMsgHtml || msg.Sticker != csOld.Sticker || msg.ContactOnline!=csOld.ContactOnline)
                             {

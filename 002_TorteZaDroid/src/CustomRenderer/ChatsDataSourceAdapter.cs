@@ -109,10 +109,8 @@ namespace TorteZa.Droid.CustomRenderer
         {
             try {
                 Chat cs = ((ChatWrapper)p0).chat;
-                bool hasLastMsg = cs.LastMsgHtml.Length > 0;
-                // hasLastMsg is forced to false, so only types 0, 2, 3 and 5 are produced. The
-                // Length read above still throws when LastMsgHtml is null, and that row then falls
-                // back to type 0.
+                bool hasLastMsg = !string.IsNullOrEmpty(cs.LastMsgHtml);
+                // hasLastMsg is forced to false, so only types 0, 2, 3 and 5 are produced.
                 hasLastMsg = false;
                 if (cs.ContactOnline)
                 {

@@ -174,6 +174,19 @@ namespace TorteZa.Droid.CustomRenderer
                     {
                         if (existingElements.ContainsKey(item.id) || (itemCS != null && itemCS.msg.id.Equals(item.tempid)))
                         {
+                            // The row at i may be another comment's (one before this left the
+                            // list): this comment's own row further down is then moved here
+                            // rather than that one being overwritten.
+                            if (!itemCS.msg.id.Equals(item.id) && !itemCS.msg.id.Equals(item.tempid))
+                            {
+                                CommentWrapper own = adapter.Items.Cast<CommentWrapper>().Skip(i).FirstOrDefault(w => w.msg.id.Equals(item.id));
+                                if (own != null)
+                                {
+                                    adapter.Remove(own);
+                                    adapter.Add(i, own);
+                                    itemCS = own;
+                                }
+                            }
                             if (item.MesDateTime != itemCS.msg.MesDateTime || !item.id.Equals(itemCS.msg.id))
                             {
                                 itemCS.msg = item;

@@ -75,14 +75,16 @@ namespace TorteZa.Droid.CustomRenderer
         /// <summary>
         /// The gift number selects the embedded picture. For example, 5 loads
         /// "TorteZa.Images.Gifts.g5.png". The bitmap is set only after the asynchronous decode
-        /// finishes.
+        /// finishes, and only while the holder still shows that gift.
         /// </summary>
         public override async void OnBindItemViewHolder(ListViewHolder holder, Java.Lang.Object entity)
         {
             GiftGridViewHolder viewHolder = (GiftGridViewHolder)holder;
+            viewHolder.imageView.Tag = entity;
 
             Bitmap image = await global::Android.Graphics.BitmapFactory.DecodeStreamAsync(RenderHelper.GetEmbeddedResourceStream("TorteZa.Images.Gifts.g" + ((Java.Lang.Number)entity).IntValue() + ".png"));
-            viewHolder.imageView.SetImageBitmap(image);
+            if (viewHolder.imageView.Tag == entity)
+                viewHolder.imageView.SetImageBitmap(image);
          }
 
         public override int GetItemViewType(Java.Lang.Object p0)

@@ -20,6 +20,11 @@ namespace TorteZa.Droid.CustomRenderer
     /// </summary>
     public class MyEditorRenderer : EditorRenderer
     {
+        /// <summary>
+        /// The keyboard watcher added to the window's layouts; Dispose removes it.
+        /// </summary>
+        EventHandler layoutHandler;
+
         protected override void OnElementPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             base.OnElementPropertyChanged(sender, e);
@@ -115,7 +120,7 @@ namespace TorteZa.Droid.CustomRenderer
                 EditorRenderer parenView = (EditorRenderer)parent;
 
 
-                parenView.ViewTreeObserver.GlobalLayout += (object ssender, EventArgs args)=>
+                parenView.ViewTreeObserver.GlobalLayout += layoutHandler = (object ssender, EventArgs args)=>
                 {
                     try
                     {
@@ -170,6 +175,17 @@ namespace TorteZa.Droid.CustomRenderer
                     ed.CountedHeightPrev = ed.CountedHeight;
                 ed.CountedHeight = Control.MeasuredHeight;
             }
+        }
+
+        /// <summary>
+        /// The keyboard watcher goes with the renderer, so a closed page no longer keeps it or
+        /// hears layouts.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && layoutHandler != null)
+                ViewTreeObserver.GlobalLayout -= layoutHandler;
+            base.Dispose(disposing);
         }
 
     }

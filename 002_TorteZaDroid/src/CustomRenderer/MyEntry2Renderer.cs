@@ -36,13 +36,17 @@ namespace TorteZa.Droid.CustomRenderer
             this.SetBackgroundResource(Resource.Drawable.RoundBlackWhiteBack);
             // Element must be a MyEntry2, otherwise this cast throws.
             var myE = (MyEntry2) Element;
-            Control.SetBackgroundColor(new Android.Graphics.Color((int) (Element.BackgroundColor.R * 255), (int) (Element.BackgroundColor.G * 255), (int) (Element.BackgroundColor.B * 255)));
+            // An unset colour (R of -1) gives white, as in the editor.
+            if (Element.BackgroundColor.R > -1)
+                Control.SetBackgroundColor(new Android.Graphics.Color((int) (Element.BackgroundColor.R * 255), (int) (Element.BackgroundColor.G * 255), (int) (Element.BackgroundColor.B * 255)));
+            else
+                Control.SetBackgroundColor(new Android.Graphics.Color(255, 255, 255));
             Control.SetTextColor(new Android.Graphics.Color((int) (myE.TextColor.R * 255), (int) (myE.TextColor.G * 255), (int) (myE.TextColor.B * 255)));
             Control.TextSize = (float)myE.FontSize;
             Control.SetHintTextColor(Android.Graphics.Color.Gray);
             Control.SetPadding(12,0,0,0);
-            // The layout listener is only added when the control sits inside an EditorRenderer.
-            var myEditorRender = Control.Parent as EditorRenderer;
+            // The layout listener is added to the renderer, the control's parent.
+            var myEditorRender = Control.Parent as EntryRenderer;
             if( myEditorRender != null ) myEditorRender.ViewTreeObserver.GlobalLayout += myEditorRender_LayoutChange;
         }
 
@@ -55,7 +59,7 @@ namespace TorteZa.Droid.CustomRenderer
         private void myEditorRender_LayoutChange(object sender, System.EventArgs e) {
             try {
                 Android.Graphics.Rect r = new Android.Graphics.Rect();
-                var myEditorRender = Control.Parent as EditorRenderer;
+                var myEditorRender = Control.Parent as EntryRenderer;
                 if (myEditorRender == null) {
                     return;
                 }
@@ -85,6 +89,16 @@ namespace TorteZa.Droid.CustomRenderer
             }
             catch {
             }
+        }
+
+        /// <summary>
+        /// The layout listener goes with the renderer, so a closed page no longer hears layouts.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                ViewTreeObserver.GlobalLayout -= myEditorRender_LayoutChange;
+            base.Dispose(disposing);
         }
     }
 }

@@ -166,11 +166,14 @@ namespace TorteZa.Droid.CustomRenderer
                         notifSetIDsElem.Add(notif.ID);
                         i++;
                         if (notifSetIDsAdapter.Contains(notif.ID)) {
-                            // When an ID is already in the adapter, the item at the same index is
-                            // swapped for the element's object if IDs differ.
+                            // When an ID is already in the adapter but the item at the same index
+                            // is another one (a stale one before it), the ID's own item is moved
+                            // to this index; the removal below then finds the stale one.
                             Notification aN = ((NotificationWrapper) dsAdapter.GetItem(i)).Notification;
                             if (notif.ID != aN.ID) {
-                                ((NotificationWrapper) dsAdapter.GetItem(i)).Notification = notif;
+                                int k = i;
+                                while (((NotificationWrapper) dsAdapter.GetItem(k)).Notification.ID != notif.ID) k++;
+                                dsAdapter.Add(i, dsAdapter.Remove(k));
                             }
                             continue;
                         }

@@ -132,8 +132,8 @@ namespace TorteZa.Droid.CustomRenderer
             }
             /// <summary>
             /// Rows are recycled, so any field not set here keeps the value from the previous
-            /// entry. DescText2 is left as it was when BottomDescription is null, and so is Image1
-            /// when Image1 is null.
+            /// entry. DescText2 is emptied when BottomDescription is null, and Image1 cleared when
+            /// Image1 is null.
             /// </summary>
             public override void OnBindItemViewHolder(ListViewHolder holder, Object entity)
             {
@@ -174,6 +174,10 @@ namespace TorteZa.Droid.CustomRenderer
                         }
                     
                     }
+                    else
+                    {
+                        myHolder.DescText2.Text = "";
+                    }
                     
 
                     // "g" is the short date and time pattern of the current culture.
@@ -182,10 +186,7 @@ namespace TorteZa.Droid.CustomRenderer
                     // clicked2 reads this Tag back to find the sender of the notification.
                     myHolder.Image1.Tag = entity;
 
-                    if (notification.Image1 != null)
-                    {
-                        RenderHelper.assignImage(myHolder.Image1, context, new System.Uri(notification.Image1));
-                    }
+                    RenderHelper.assignImage(myHolder.Image1, context, notification.Image1 != null ? new System.Uri(notification.Image1) : null);
 
                     if (!string.IsNullOrEmpty(notification.Image2))
                     {
@@ -277,11 +278,7 @@ namespace TorteZa.Droid.CustomRenderer
                     descr2.Ellipsize = TextUtils.TruncateAt.End;
                     descr2.MovementMethod = LinkMovementMethod.Instance;
 
-                    // This scales the text a second time. Together with the first scaling the size
-                    // becomes TextSize times x squared, so 14 px at x equal to 1.2 gives about
-                    // 20.2 px.
-                    descr1.SetTextSize(Android.Util.ComplexUnitType.Px, descr1.TextSize * x);
-                    descr2.SetTextSize(Android.Util.ComplexUnitType.Px, descr2.TextSize * x);
+                    // The time text is scaled by x as well, once like the descriptions.
                     notificationTimeText.SetTextSize(Android.Util.ComplexUnitType.Px, notificationTimeText.TextSize * x);
 
                     return new NotificationViewHolder(view);

@@ -197,11 +197,19 @@ namespace TorteZa.Droid.CustomRenderer
                     if (item != null && item.Id != 0)
                     {
                         pos++;
-                        // An id that is already shown is compared with the adapter entry at the
-                        // same position. That entry is replaced only when the online state
-                        // differs. Any other item is inserted at pos.
+                        // An id that is already shown has its tile moved to pos when it sits
+                        // further down (someone before it left the list, or it moved up), and is
+                        // compared with it there. That entry is replaced only when the online
+                        // state differs. Any other item is inserted at pos.
                         if (dataSourceAdapter.ItemCount > pos && dicId2Pos.ContainsKey(item.Id))
                         {
+                            var shown = dataSourceAdapter.Items.Cast<UserWrapper>().Skip(pos).FirstOrDefault(w => w.msg.Id == item.Id);
+                            if (shown != null && shown != dataSourceAdapter.GetItem(pos))
+                            {
+                                dataSourceAdapter.Remove(shown);
+                                ((ListViewAdapter)dataSourceAdapter).Add(pos, shown);
+                                bHave = true;
+                            }
                             if (item.IsOnline != ((UserWrapper)dataSourceAdapter.GetItem(pos)).msg.IsOnline)
                             {
                                 ((UserWrapper)dataSourceAdapter.GetItem(pos)).msg = item;
@@ -212,6 +220,19 @@ namespace TorteZa.Droid.CustomRenderer
                             ((ListViewAdapter)dataSourceAdapter).Add(pos, new UserWrapper(item));
                             bHave = true;
                         }
+                    }
+                }
+
+                // Removes the people no longer in Element.Items, whose tiles are now after the
+                // others; j is stepped back after Remove so the tile that moves into slot j is
+                // checked as well.
+                for (var j = 0; j < dataSourceAdapter.ItemCount; j++)
+                {
+                    var shownId = ((UserWrapper)dataSourceAdapter.GetItem(j)).msg.Id;
+                    if (shownId != 0 && !Element.Items.Any(item => item != null && item.Id == shownId))
+                    {
+                        dataSourceAdapter.Remove(j); j--;
+                        bHave = true;
                     }
                 }
 

@@ -55,7 +55,9 @@ namespace TorteZa.Droid.CustomRenderer
         {
             try
             {
-                if (uri == null) return;
+                // No picture clears the view, and drops its pending download, so a reused view does
+                // not keep the picture of the row it showed before.
+                if (uri == null) { ImageQueueDictionary.TryRemove(imageView.Handle, out string P); imageView.SetImageDrawable(null); return; }
                 // Protocol-relative addresses ("//host/path") get https.
                 if (uri.OriginalString.StartsWith("//"))
                     uri = new Uri("https:" + uri.OriginalString);
@@ -246,8 +248,8 @@ namespace TorteZa.Droid.CustomRenderer
             var exif = new Android.Media.ExifInterface(fileName);
 
             var orientation = exif.GetAttribute(Android.Media.ExifInterface.TagOrientation);
-            // "6" rotates 90 and "8" rotates -90. "1" and "3" are kept as they are. Any other
-            // value, including a missing tag, rotates 90.
+            // "6" rotates 90 and "8" rotates -90. "1", "3", "0" (undefined) and a missing tag are
+            // kept as they are. Any other value rotates 90.
             switch (orientation)
             {
                 case "6":
@@ -264,6 +266,8 @@ namespace TorteZa.Droid.CustomRenderer
                     matrix = null;
 
                     break;
+                case null:
+                case "0":
                 case "1":
                     break;
                 case "3":

@@ -131,6 +131,22 @@ namespace Android.App
 				return activity;
 			});
 		}
+
+		/// <summary>
+		/// What Android does when the app is opened again after its activity was finished (the back
+		/// key) while the process lives on: it creates the launcher activity anew, calls its
+		/// OnCreate and tells the lifecycle callbacks that it started and resumed.
+		/// </summary>
+		public static TActivity Relaunch<TActivity>(Bundle savedInstanceState = null) where TActivity : Activity, new()
+		{
+			return Xamarin.Forms.Platform.Android.FormsPlatform.Main.Run(() =>
+			{
+				var activity = new TActivity();
+				activity.OnCreate(savedInstanceState);
+				Application.Current.DispatchActivityStartedAndResumed(activity);
+				return activity;
+			});
+		}
 	}
 
 	/// <summary>

@@ -96,6 +96,11 @@ namespace Android.Views
 	public class ViewTreeObserver : Java.Lang.Object
 	{
 		public event EventHandler GlobalLayout;
+
+		/// <summary>
+		/// Tells the listeners that a layout pass ended, as Android does after each one.
+		/// </summary>
+		public void DispatchOnGlobalLayout() => GlobalLayout?.Invoke(this, EventArgs.Empty);
 	}
 
 	public class View : Java.Lang.Object
@@ -242,12 +247,17 @@ namespace Android.Views
 		public void SetX(float x) => X = x;
 
 		/// <summary>
-		/// The visible part of the window: the whole stand-in screen.
+		/// The height in pixels of the on-screen keyboard the stand-in phone shows; 0 while hidden.
+		/// </summary>
+		public static int KeyboardHeight { get; set; }
+
+		/// <summary>
+		/// The visible part of the window: the stand-in screen above the keyboard.
 		/// </summary>
 		public void GetWindowVisibleDisplayFrame(Rect outRect)
 		{
 			var metrics = Resources.DisplayMetrics;
-			outRect.Set(0, 0, metrics.WidthPixels, metrics.HeightPixels);
+			outRect.Set(0, 0, metrics.WidthPixels, metrics.HeightPixels - KeyboardHeight);
 		}
 
 		public void GetDrawingRect(Rect outRect) => outRect.Set(0, 0, Width, Height);
