@@ -224,7 +224,7 @@ namespace TorteZa.Tests
 			{
 				TestApp.SignIn(user + "@example.com", user + "123");
 				var grid = open();
-				TestApp.WaitFor(() => grid.Items.Any(u => u.Id != 0));
+				TestApp.WaitFor(() => grid.Items.Any());
 				UserDAL.ClearLoginTicket();
 				ScrollForMore(grid);
 				Assert.NotEmpty(TestApp.Run(() => grid.Items.ToList()));
@@ -234,23 +234,53 @@ namespace TorteZa.Tests
 
 		/// <summary>
 		/// A list left and opened again shows the users it had; scrolled for more, it shows each
-		/// of them once.
+		/// of them once. Мария's online list has Алия in it.
 		/// </summary>
 		[Fact]
 		public void AReopenedListScrolledForMoreShowsEachUserOnce()
 		{
-			TestApp.SignIn("aliya@example.com", "aliya123");
-			foreach (var title in new[] { "Просмотренные", "Посетители", "Самые популярные" })
+			void Reopen(Func<PersonGridListView> open)
 			{
-				var grid = OpenList(title).ScrollMainRegion2;
-				TestApp.WaitFor(() => grid.Items.Any(u => u.Id != 0));
+				var grid = open();
+				TestApp.WaitFor(() => grid.Items.Any());
 				TestApp.OpenFromMenu("Поиск");
 				TestApp.WaitForPage<SearchScreenPage2>();
-				grid = OpenList(title).ScrollMainRegion2;
-				TestApp.WaitFor(() => grid.Items.Any(u => u.Id != 0));
+				grid = open();
+				TestApp.WaitFor(() => grid.Items.Any());
 				ScrollForMore(grid);
 				var ids = TestApp.Run(() => grid.Items.Select(u => u.Id).ToList());
 				Assert.Equal(ids.Distinct(), ids);
+			}
+
+			TestApp.SignIn("aliya@example.com", "aliya123");
+			foreach (var title in new[] { "Просмотренные", "Посетители", "Люди рядом", "Самые популярные" })
+				Reopen(() => OpenList(title).ScrollMainRegion2);
+			TestApp.SignIn("maria@example.com", "maria123");
+			Reopen(() => Grid(OpenOnline()));
+		}
+
+		/// <summary>
+		/// The most beautiful and the most popular show every girl and guy of the server's first
+		/// page, however many of each there are. Диляра uses the phone before, so Мария's lists are
+		/// fetched anew.
+		/// </summary>
+		[Fact]
+		public void TheTopListsShowEveryGirlAndGuyRanked()
+		{
+			TestApp.SignIn("dilyara@example.com", "dilyara123");
+			OpenList("Самые популярные");
+			TestApp.SignIn("maria@example.com", "maria123");
+			foreach (var (title, top) in new (string, Action<Action<string>>)[]
+			{
+				("Самые красивые", cb => UserDAL.GetBeautyUsersAsync(cb, false, false, 0)),
+				("Самые популярные", cb => UserDAL.GetPopularUsersAsync(cb, false, false, 0)),
+			})
+			{
+				var grid = OpenList(title).ScrollMainRegion2;
+				var ranked = JObject.Parse(TestApp.Call(top));
+				var ids = ranked["Girls"].Concat(ranked["Guys"]).Select(u => (int)u["Id"]).OrderBy(id => id).ToList();
+				TestApp.WaitFor(() => grid.Items.Count() >= ids.Count);
+				Assert.Equal(ids, TestApp.Run(() => grid.Items.Select(u => u.Id).OrderBy(id => id).ToList()));
 			}
 		}
 
@@ -266,7 +296,7 @@ namespace TorteZa.Tests
 				CrossGeolocator.DeviceLocation = (51.4779, 0);
 				TestApp.SignIn("aliya@example.com", "aliya123");
 				var near = OpenList("Люди рядом");
-				TestApp.WaitFor(() => near.ScrollMainRegion2.Items.Any(u => u.Id != 0));
+				TestApp.WaitFor(() => near.ScrollMainRegion2.Items.Any());
 				ScrollForMore(near.ScrollMainRegion2);
 			}
 			finally

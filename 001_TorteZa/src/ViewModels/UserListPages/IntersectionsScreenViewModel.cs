@@ -345,10 +345,15 @@ namespace TorteZa.ViewModels.UserListPages
                         this.NotificationError = null;
 
                         // When a cached list exists, it is shown and no request is made, even
-                        // though load just cleared the list.
+                        // though load just cleared the list. Paging goes on after its full pages,
+                        // and its ids are known, so none of its users is added twice.
                         if (AppDataContext.Instatce.IntersectionsUsers != null)
                         {
                             this.LoadedUsers = AppDataContext.Instatce.IntersectionsUsers;
+
+                            this.repeatedIds.UnionWith(this.loadedUsers.Select(u => u.Id));
+
+                            this.currentPage = this.loadedUsers.Count / 20;
 
                             return;
                         }

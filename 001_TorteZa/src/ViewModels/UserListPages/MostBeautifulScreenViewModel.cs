@@ -67,6 +67,10 @@ namespace TorteZa.ViewModels.UserListPages
                 if (AppDataContext.Instatce.BeautifulUsers != null)
                 {
                     LoadedUsers = AppDataContext.Instatce.BeautifulUsers;
+                    // Paging goes on after the cached pages, of up to 10 guys and 10 girls each,
+                    // and their ids are known, so none of their users is added twice.
+                    this.repeatedIds.UnionWith(this.loadedUsers.Select(u => u.Id));
+                    this.currentPage = Math.Max(this.loadedUsers.Count(u => u.Gender), this.loadedUsers.Count(u => !u.Gender)) / 10;
                     return;
                 }
 
@@ -181,7 +185,8 @@ namespace TorteZa.ViewModels.UserListPages
 
         void reparent()
         {
-            // currentPage is not reset here, only when a fresh request is made below.
+            // currentPage is not reset here: a cached list sets it, and a fresh request below
+            // starts it at 0.
             this.loadedUsers.Clear();
             this.repeatedIds.Clear();
 
@@ -190,6 +195,10 @@ namespace TorteZa.ViewModels.UserListPages
                 if (AppDataContext.Instatce.BeautifulUsers != null)
                 {
                     LoadedUsers = AppDataContext.Instatce.BeautifulUsers;
+                    // Paging goes on after the cached pages, of up to 10 guys and 10 girls each,
+                    // and their ids are known, so none of their users is added twice.
+                    this.repeatedIds.UnionWith(this.loadedUsers.Select(u => u.Id));
+                    this.currentPage = Math.Max(this.loadedUsers.Count(u => u.Gender), this.loadedUsers.Count(u => !u.Gender)) / 10;
                     return;
                 }
 
@@ -247,9 +256,10 @@ namespace TorteZa.ViewModels.UserListPages
 
                     // The lists are interleaved two at a time, Girls first. Index is (i/4)*2 +
                     // i%2, so i = 0..7 gives Girls 0, Girls 1, Guys 0, Guys 1, Girls 2, Girls 3,
-                    // Guys 2, Guys 3. The loop runs twice the shorter length. With 3 girls and 5
-                    // guys it runs 6 steps, so guys 2 to 4 are never shown.
-                    for (int i = 0; i < Math.Min(respons_g.Count, respons_p.Count) * 2; i++)
+                    // Guys 2, Guys 3. The loop runs four steps for every two entries of the
+                    // longer array. With 3 girls and 5 guys it runs 12 steps and shows Girls 0,
+                    // Girls 1, Guys 0, Guys 1, Girls 2, Guys 2, Guys 3, Guys 4.
+                    for (int i = 0; i < (Math.Max(respons_g.Count, respons_p.Count) + 1) / 2 * 4; i++)
                     {
                         var respons = i % 4 < 2 ? respons_p : respons_g;
 

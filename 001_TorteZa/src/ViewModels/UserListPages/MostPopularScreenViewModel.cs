@@ -67,6 +67,10 @@ namespace TorteZa.ViewModels.UserListPages
                 if (AppDataContext.Instatce.PopularUsers != null)
                 {
                     LoadedUsers = AppDataContext.Instatce.PopularUsers;
+                    // Paging goes on after the cached pages, of up to 10 guys and 10 girls each,
+                    // and their ids are known, so none of their users is added twice.
+                    this.repeatedIds.UnionWith(this.loadedUsers.Select(u => u.Id));
+                    this.currentPage = Math.Max(this.loadedUsers.Count(u => u.Gender), this.loadedUsers.Count(u => !u.Gender)) / 10;
                     return;
                 }
 
@@ -252,8 +256,9 @@ namespace TorteZa.ViewModels.UserListPages
                     var respons_p = (JArray)JObject.Parse(jsonResult)["Girls"];
                     // Girls and Guys are interleaved in pairs, girls first. With 4 girls and 4
                     // guys the 8 steps give Girls 0, Girls 1, Guys 0, Guys 1, Girls 2, Girls 3,
-                    // Guys 2, Guys 3. The loop length is twice the shorter array.
-                    for (int i = 0; i < Math.Min(respons_g.Count, respons_p.Count) * 2; i++)
+                    // Guys 2, Guys 3. The loop runs four steps for every two entries of the longer
+                    // array, so the rest of the longer one follows when the shorter runs out.
+                    for (int i = 0; i < (Math.Max(respons_g.Count, respons_p.Count) + 1) / 2 * 4; i++)
                     {
                         var respons = i % 4 < 2 ? respons_p : respons_g;
 

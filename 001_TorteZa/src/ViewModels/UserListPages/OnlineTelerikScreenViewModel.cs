@@ -230,12 +230,13 @@ namespace TorteZa.ViewModels.UserListPages
                 return;
             }
             UserDAL.GetActiveSearchUsersAsync(ActiveSearchUsersCallback);
-            // A cached list is shown as is; paging then restarts at page 0, and ids already on
-            // screen are not in repeatedIds, so the first pages can repeat until the callback
-            // checks them.
+            // A cached list is shown as is; paging goes on after its full pages, and its ids are
+            // in repeatedIds, so none of its users is added twice.
             if (AppDataContext.Instatce.OnlineUsers != null)
             {
                 LoadedUsers = AppDataContext.Instatce.OnlineUsers;
+                repeatedIds.UnionWith(loadedUsers.Select(u => u.Id));
+                currentPage = loadedUsers.Count / PageSize;
             }
             else
             {
@@ -277,6 +278,8 @@ namespace TorteZa.ViewModels.UserListPages
             if (AppDataContext.Instatce.OnlineUsers != null)
             {
                 LoadedUsers = AppDataContext.Instatce.OnlineUsers;
+                repeatedIds.UnionWith(loadedUsers.Select(u => u.Id));
+                currentPage = loadedUsers.Count / PageSize;
             }
             else
             {

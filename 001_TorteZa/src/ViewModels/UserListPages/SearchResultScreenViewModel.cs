@@ -153,6 +153,9 @@ namespace TorteZa.ViewModels.UserListPages
             if (AppDataContext.Instatce.SearchUsers != null)
             {
                 LoadedUsers = AppDataContext.Instatce.SearchUsers;
+                // Paging goes on after the cached full pages of 20; their ids are known.
+                repeatedIds.UnionWith(loadedUsers.Select(u => u.Id));
+                currentPage = loadedUsers.Count / 20;
                 return;
             }
             currentPage = 0;
@@ -237,6 +240,9 @@ namespace TorteZa.ViewModels.UserListPages
                 if (AppDataContext.Instatce.SearchUsers != null)
                 {
                     LoadedUsers = AppDataContext.Instatce.SearchUsers;
+                    // Paging goes on after the cached full pages of 20; their ids are known.
+                    repeatedIds.UnionWith(loadedUsers.Select(u => u.Id));
+                    currentPage = loadedUsers.Count / 20;
                     return;
                 }
 
