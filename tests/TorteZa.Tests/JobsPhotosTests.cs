@@ -182,7 +182,36 @@ namespace TorteZa.Tests
 			}
 			finally
 			{
-				DeleteComments();
+				DeleteComments(GulnazPhoto);
+			}
+		}
+
+		[Fact]
+		public void ACommentGoesOnlyToTheListOfItsPhotoOnTheScreenShown()
+		{
+			SignIn();
+			var shown = Comments(GulnazPhoto);
+			var first = GulnazComments();
+			var earlier = TestApp.Run(() => (PhotoCommentsTelerikScreenViewModel)first.BindingContext);
+			TestApp.WaitFor(() => earlier.Messages.Count == shown.Length);
+			var comments = GulnazComments();
+			try
+			{
+				// Sent without a connection, the comment goes with the retry, once Елена is on the
+				// comments of her own photo.
+				Unreachable(() => Post(comments, "Комментарий без связи"), "SendComment");
+				var own = OwnComments();
+				var vm = TestApp.Run(() => (PhotoCommentsTelerikScreenViewModel)own.BindingContext);
+				TestApp.WaitForServer(() => Comments(GulnazPhoto).Contains("Комментарий без связи"));
+				Post(own, "Комментарий к своему фото");
+				TestApp.WaitFor(() => vm.Messages.Any(m => m.MesText == "Комментарий к своему фото" && m.CommentId != ""));
+				Assert.DoesNotContain(TestApp.Run(() => vm.Messages.ToList()), m => m.MesText == "Комментарий без связи");
+				Assert.Equal(shown, TestApp.Run(() => earlier.Messages.Select(m => m.MesText).ToArray()));
+			}
+			finally
+			{
+				DeleteComments(GulnazPhoto);
+				DeleteComments(PhotoIds(1007).Last());
 			}
 		}
 
@@ -190,8 +219,8 @@ namespace TorteZa.Tests
 		public void OlderCommentsLoadFromTheHeaderAfterCommentsArePosted()
 		{
 			SignIn();
-			// More than the ten that the screen loads first.
-			Enumerable.Range(Comments(GulnazPhoto).Length, Math.Max(0, 11 - Comments(GulnazPhoto).Length))
+			// More than the ten that the screen loads first and a full older page of a hundred.
+			Enumerable.Range(Comments(GulnazPhoto).Length, Math.Max(0, 112 - Comments(GulnazPhoto).Length))
 				.ToList().ForEach(i => TestApp.Call(cb => CommentDAL.SendComment(cb, "Комментарий " + i, GulnazPhoto)));
 			try
 			{
@@ -210,6 +239,12 @@ namespace TorteZa.Tests
 				TestApp.Call(cb => CommentDAL.SendComment(cb, "Комментарий с телефона", GulnazPhoto));
 				TestApp.WaitFor(() => vm.Messages.Any(m => m.MesText == "Комментарий с телефона"));
 
+				// One more from the phone, not polled yet, moves the older page by one: it brings one
+				// comment already shown and is still a full page.
+				TestApp.Call(cb => CommentDAL.SendComment(cb, "Комментарий с телефона ещё", GulnazPhoto));
+				TestApp.Run(() => list.HeaderView.FindViewById(Resource.Id.lblHeader).PerformClick());
+				TestApp.WaitFor(() => vm.Messages.Count >= 111);
+				Assert.Equal("Показать предыдущие комментарии", TestApp.Run(() => comments.ListComments.Header));
 				TestApp.Run(() => list.HeaderView.FindViewById(Resource.Id.lblHeader).PerformClick());
 				var all = Comments(GulnazPhoto);
 				TestApp.WaitFor(() => vm.Messages.Count == all.Length);
@@ -218,7 +253,7 @@ namespace TorteZa.Tests
 			}
 			finally
 			{
-				DeleteComments();
+				DeleteComments(GulnazPhoto);
 			}
 		}
 
@@ -505,16 +540,16 @@ namespace TorteZa.Tests
 
 		static string[] PhotoIds(int userId) => Photos(userId).Select(p => (string)p["id"]).ToArray();
 
-		static JArray CommentsJson(string photoId) => JArray.Parse(TestApp.Call(cb => CommentDAL.GetCommentsAsync(cb, photoId, 0, 100)));
+		static JArray CommentsJson(string photoId) => JArray.Parse(TestApp.Call(cb => CommentDAL.GetCommentsAsync(cb, photoId, 0, 1000)));
 
 		static string[] Comments(string photoId) => CommentsJson(photoId).Select(c => (string)c["Text"]).ToArray();
 
 		/// <summary>
-		/// Deletes the comments that the tests wrote on Гульназ's photo, all starting "Комментарий ".
+		/// Deletes the comments that the tests wrote on the photo, all starting "Комментарий ".
 		/// </summary>
-		static void DeleteComments()
+		static void DeleteComments(string photoId)
 		{
-			foreach (var comment in CommentsJson(GulnazPhoto).Where(c => ((string)c["Text"]).StartsWith("Комментарий ")))
+			foreach (var comment in CommentsJson(photoId).Where(c => ((string)c["Text"]).StartsWith("Комментарий ")))
 				TestApp.Call(cb => CommentDAL.DeleteCommentAsync(cb, (string)comment["Id"]));
 		}
 

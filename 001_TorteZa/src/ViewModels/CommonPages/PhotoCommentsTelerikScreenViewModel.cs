@@ -61,6 +61,11 @@ namespace TorteZa.ViewModels.CommonPages
             MessagingCenter.Subscribe<MenuViewModel2, JObject>(this,
               "CommentWasSent", (sender, t) =>
               {
+                  // A comment on another photo, sent from an earlier screen, is not this list's.
+                  if ((string)t["PhotoId"] != _photo.Id)
+                  {
+                      return;
+                  }
                   lock (lockObject)
                   {
                       // Mutations run on the main thread; the lock only covers scheduling the
@@ -128,9 +133,8 @@ namespace TorteZa.ViewModels.CommonPages
 
             if (UserDAL.CurrentUserId > 0)
             {
-                // The timer keeps running for as long as the callback returns true, which it
-                // always does, so polling continues even after the page is hidden; PageIsShown
-                // only suppresses the request.
+                // The timer ticks until getScreen replaces this screen; while the page is hidden,
+                // PageIsShown suppresses the request.
                 Device.StartTimer(TimeSpan.FromSeconds(10), () =>
                 {
                     if (!IsForbiddenLoadOnTimer && PageIsShown)
@@ -146,7 +150,7 @@ namespace TorteZa.ViewModels.CommonPages
                             }
                         }
                     }
-                    return true;
+                    return cvm == this;
                 });
             }
             else
@@ -164,8 +168,13 @@ namespace TorteZa.ViewModels.CommonPages
 
         public static PhotoCommentsTelerikScreenViewModel getScreen(PhotoCommentsModel model)
         {
-            // Each call replaces the shared instance returned by getCurrentScreen, but the earlier
-            // instance keeps its timer and MessagingCenter subscriptions.
+            // Each call replaces the shared instance returned by getCurrentScreen; the earlier
+            // instance's page is gone for good, so it leaves MessagingCenter and its timer ends.
+            if (cvm != null)
+            {
+                MessagingCenter.Unsubscribe<PhotoCommentsTelerikScreenPage2>(cvm, "MoreMessagesWasTapped");
+                MessagingCenter.Unsubscribe<MenuViewModel2, JObject>(cvm, "CommentWasSent");
+            }
             cvm = new PhotoCommentsTelerikScreenViewModel(model);
             GetScreenParameter = model;
             return cvm;
@@ -482,7 +491,7 @@ namespace TorteZa.ViewModels.CommonPages
                      }
                      // A page shorter than the 100 requested means the oldest comment was reached,
                      // so paging stops and the header is hidden.
-                     if (i < 100 && ThereAreMoreInOld)
+                     if (a.Count < 100 && ThereAreMoreInOld)
                      {
                          ThereAreMoreInOld = false;
                          MessagesHeader = "";
