@@ -38,6 +38,7 @@ namespace TorteZa.Tests
 			var page = TestApp.WaitForPage<RecomendationScreenPage2>();
 			var vm = TestApp.Run(() => (RecomendationScreenViewModel)page.BindingContext);
 			TestApp.WaitFor(() => vm.Contents.Count > 0 && page.LblTitleName.Text?.StartsWith(vm.Contents[vm.SelectedIndex].Name) == true);
+			TestApp.Run(() => Assert.Equal(((int)page.Width, (int)page.Height), (page.ListPhotos.DisplayWidth, page.ListPhotos.DisplayHeight)));
 			while (true)
 			{
 				var (index, last, id) = TestApp.Run(() => (vm.SelectedIndex, vm.SelectedIndex == vm.Contents.Count - 1, vm.Contents[vm.SelectedIndex].Id));
@@ -67,6 +68,7 @@ namespace TorteZa.Tests
 			var photos = JArray.Parse(TestApp.Call(cb => PhotoDAL.GetUserPhotosAsync(cb, 1003))).Select(p => (string)p["id"]);
 			var maria = User(1003);
 			TestApp.WaitFor(() => page.ListPhotos.Items?.Select(p => p.Id).SequenceEqual(photos) == true);
+			TestApp.Run(() => Assert.Equal(((int)page.Width, (int)page.Height), (page.ListPhotos.DisplayWidth, page.ListPhotos.DisplayHeight)));
 			TestApp.WaitFor(() => Find<Label>(page, "Рост: " + maria["QuestHeight"] + " см") != null && Find<Label>(page, (string)maria["QuestAboutme"]) != null);
 			Assert.Equal("Москва", TestApp.Run(() => page.LblTitleCity.Text));
 
@@ -87,6 +89,31 @@ namespace TorteZa.Tests
 			TestApp.WaitFor(() => page.ListPhotos.Items?.Select(p => p.Id).SequenceEqual(photos) == true);
 			TestApp.Run(() => page.ListPhotos.NotifyItemSelected2(page.ListPhotos, EventArgs.Empty));
 			TestApp.WaitForPage<PhotosScreenPage>();
+		}
+
+		[Fact]
+		public void RepliesForAnEarlierProfileLeaveTheProfileOpenedAfterIt()
+		{
+			TestApp.SignIn("andrey@example.com", "andrey123");
+			// Елена's photos and record come only once Мария, opened after her, is shown.
+			var late = new TaskCompletionSource<bool>();
+			UserDAL.ClearUserCache(1007);
+			TorteZa.Server.Program.Hold = request => request.Query.Any(q => q.Value == "1007") ? late.Task : Task.CompletedTask;
+			try
+			{
+				OpenProfile(1007, "Елена", false);
+				var page = OpenProfile(1003, "Мария");
+				var photos = JArray.Parse(TestApp.Call(cb => PhotoDAL.GetUserPhotosAsync(cb, 1003))).Select(p => (string)p["id"]).ToList();
+				TestApp.WaitFor(() => page.ListPhotos.Items?.Select(p => p.Id).SequenceEqual(photos) == true);
+				late.SetResult(true);
+				for (var until = DateTime.Now.AddSeconds(2); DateTime.Now < until; System.Threading.Thread.Sleep(50))
+					Assert.True(TestApp.Run(() => page.ListPhotos.Items.Select(p => p.Id).SequenceEqual(photos) && TestApp.Find<DateFormTabbed>(page).User.Id == 1003), "Елена's reply changed Мария's profile");
+			}
+			finally
+			{
+				TorteZa.Server.Program.Hold = null;
+				late.TrySetResult(true);
+			}
 		}
 
 		[Fact]
@@ -189,9 +216,10 @@ namespace TorteZa.Tests
 		}
 
 		/// <summary>
-		/// Opens the person's profile by a tap in "Самые красивые".
+		/// Opens the person's profile by a tap in "Самые красивые"; unless loaded is false, waits
+		/// for the questionnaire too.
 		/// </summary>
-		static PersonScreenPage2 OpenProfile(int id, string name)
+		static PersonScreenPage2 OpenProfile(int id, string name, bool loaded = true)
 		{
 			TestApp.OpenFromMenu("Самые красивые");
 			TestApp.WaitFor(() => TestApp.Root.Detail is SearchResultScreenPage2 list && list.LblNameControl.Text == "Самые красивые");
@@ -205,7 +233,7 @@ namespace TorteZa.Tests
 				var shown = (PersonScreenPage2)TestApp.Root.Detail;
 				return (shown, TestApp.Find<DateFormTabbed>(shown)?.User);
 			});
-			TestApp.WaitFor(() => page.LblTitleName.Text?.StartsWith(name) == true && TestApp.Find<DateFormTabbed>(page)?.User is TorteZa.Models.UserV1 user && user != before && user.Id == id);
+			TestApp.WaitFor(() => page.LblTitleName.Text?.StartsWith(name) == true && (!loaded || TestApp.Find<DateFormTabbed>(page)?.User is TorteZa.Models.UserV1 user && user != before && user.Id == id));
 			return page;
 		}
 

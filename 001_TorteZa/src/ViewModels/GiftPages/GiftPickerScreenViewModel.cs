@@ -210,6 +210,10 @@ namespace TorteZa.ViewModels.GiftPages
         {
             this.person = person;
             GetScreenParameter = person;
+            // The previous member's photos go; the new member's come with the reply.
+            lock (photoUriMap)
+                photoUriMap.Clear();
+            PhotoDAL.GetUserPhotosAsync(GetUserPhotosCallback, person.Id);
         }
 
         public void RunLink(int id)

@@ -287,8 +287,7 @@ namespace TorteZa.ViewModels.GiftPages
 
     /// <summary>
     /// Returns the shared screen model. If re-pointing the old one throws, a fresh instance
-    /// replaces it. Only the first construction requests photos, so a reused instance keeps the
-    /// previous member's photos.
+    /// replaces it.
     /// </summary>
     public static GiftSendScreenViewModel getScreen(GiftSendModel model)
     {
@@ -320,8 +319,8 @@ namespace TorteZa.ViewModels.GiftPages
     }
 
     /// <summary>
-    /// Takes a JSON array of photo objects. Keys are added to the existing map and never removed,
-    /// so a repeated URL is counted once.
+    /// Takes a JSON array of photo objects. Keys are added to the existing map, which only
+    /// reparent empties, so a repeated URL is counted once.
     /// </summary>
     public void GetUserPhotosCallback(string callbackResult)
     {
@@ -361,13 +360,16 @@ namespace TorteZa.ViewModels.GiftPages
 
 
     /// <summary>
-    /// Changes only the gift and the recipient. Message, IsAnonymous and IsPrivate keep their
-    /// values from the previous use.
+    /// Changes only the gift and the recipient, whose photos replace the previous ones. Message,
+    /// IsAnonymous and IsPrivate keep their values from the previous use.
     /// </summary>
     public void reparent(GiftSendModel model)
     {
       GiftId = model.GiftId;
       person = model.User;
+      lock (photoUriMap)
+        photoUriMap.Clear();
+      PhotoDAL.GetUserPhotosAsync(GetUserPhotosCallback, person.Id);
     }
 
     public void RunAvatar()

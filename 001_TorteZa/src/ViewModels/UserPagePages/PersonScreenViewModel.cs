@@ -791,8 +791,10 @@ namespace TorteZa.ViewModels.UserPagePages
             else
             {
                 // Photos arrive later through GetUserPhotosCallback; until then the list is the
-                // one cleared in reparent or the initial empty list.
-                PhotoDAL.GetUserPhotosAsync(GetUserPhotosCallback, person.Id);
+                // one cleared in reparent or the initial empty list. A reply that comes after
+                // another member was opened is dropped.
+                var member = person;
+                PhotoDAL.GetUserPhotosAsync((callbackResult) => { if (person == member) GetUserPhotosCallback(callbackResult); }, person.Id);
             }
 
             // The profile view is reported on every load, so each reparent counts as another view;

@@ -457,29 +457,34 @@ namespace TorteZa.ViewModels.UserPagePages
 		public void GetRecomendedUsersCallback(string callbackResult)
 		{
 			var json = JArray.Parse(callbackResult);
-			if (json.Count > 0)
-			{
-				for (var i = 0; i < json.Count; i++)
+			// The reply comes on another thread; the list and the selection that the page binds
+			// change on the main thread.
+			Device.BeginInvokeOnMainThread(() =>
 				{
-					_contents.Add(new UserV1((JObject)json[i]));
-				}
+					if (json.Count > 0)
+					{
+						for (var i = 0; i < json.Count; i++)
+						{
+							_contents.Add(new UserV1((JObject)json[i]));
+						}
 
-				// Only the first batch resets the selection; when more profiles are appended the
-				// user stays on the current one and RunNext moves onto the new ones.
-				if (SelectedIndex < 0 || SelectedIndex >= Contents.Count)
-				{
-					SelectedIndex = 0;
-					// первый просмотр анкеты, не выводим никаких ошибок если плохо прошло.
-					UserDAL.ViewUserAsync ((callbackResult2) => {
-					}, Contents [SelectedIndex].Id);
-				}
-			}
+						// Only the first batch resets the selection; when more profiles are appended the
+						// user stays on the current one and RunNext moves onto the new ones.
+						if (SelectedIndex < 0 || SelectedIndex >= Contents.Count)
+						{
+							SelectedIndex = 0;
+							// первый просмотр анкеты, не выводим никаких ошибок если плохо прошло.
+							UserDAL.ViewUserAsync ((callbackResult2) => {
+							}, Contents [SelectedIndex].Id);
+						}
+					}
 
-			// обновляем страницу
-			if (Contents.Count > 0)
-			{
-				CurrentDateScreenUser = Contents[SelectedIndex];
-			}
+					// обновляем страницу
+					if (Contents.Count > 0)
+					{
+						CurrentDateScreenUser = Contents[SelectedIndex];
+					}
+				});
 		}
 
 		public void GetUserPhotosCallback(string callbackResult)
@@ -528,13 +533,13 @@ namespace TorteZa.ViewModels.UserPagePages
 					}, Contents[SelectedIndex].Id, (true));
 				if (SelectedIndex == Contents.Count - 1)
 				{
-					// On the last profile the next batch is fetched first and RunNext runs in the
-					// callback; calling RunNext here would do nothing, since there is no next item
-					// yet.
+					// On the last profile the next batch is fetched first and RunNext runs on the
+					// main thread after the batch is added there; calling RunNext here would do
+					// nothing, since there is no next item yet.
 					UserDAL.GetRecomendedUsersAsync((string callbackResult) =>
 						{
 							GetRecomendedUsersCallback(callbackResult);
-							RunNext();
+							Device.BeginInvokeOnMainThread(RunNext);
 						}, UserDAL.CurrentUserId, 0, 0, 0, 0);
 				}
 				else
@@ -558,7 +563,7 @@ namespace TorteZa.ViewModels.UserPagePages
 					UserDAL.GetRecomendedUsersAsync((string callbackResult) =>
 						{
 							GetRecomendedUsersCallback(callbackResult);
-							RunNext();
+							Device.BeginInvokeOnMainThread(RunNext);
 						}, UserDAL.CurrentUserId, 0, 0, 0, 0);
 				}
 				else

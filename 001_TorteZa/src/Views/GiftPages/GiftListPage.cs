@@ -28,8 +28,8 @@ namespace TorteZa.Views.GiftPages {
         };
 
         /// <summary>
-        /// Single shared instance handed out by getPage; the grid is built once per instance, so a
-        /// reused page keeps its current layout and only the recipient changes.
+        /// Single shared instance handed out by getPage; a reused page gets the new recipient and
+        /// builds the gift grid again.
         /// </summary>
         private static GiftListPage dsp;
         private UserV1 person;
@@ -65,6 +65,9 @@ namespace TorteZa.Views.GiftPages {
 
         public void reparent(UserV1 person) {
             init(person);
+            // The detail view of a gift tapped for the previous recipient gives way to the grid.
+            IsFirstLoad = true;
+            HandleSizeChanged();
         }
 
         /// <summary>
@@ -188,7 +191,8 @@ namespace TorteZa.Views.GiftPages {
         }
 
         void InitControls() {
-            // Builds once; later size changes (e.g. rotation) keep the first layout's sizes.
+            // Builds once per recipient; later size changes (e.g. rotation) keep that layout's
+            // sizes.
             if (!IsFirstLoad)
                 return;
             IsFirstLoad = false;

@@ -58,12 +58,9 @@ namespace TorteZa.Views.UserPages
                 ((ViewModels.UserPagePages.PersonScreenViewModel)BindingContext).IsShowLike = false;
             });
 
+            // The sizes are set in InitControls, once the page has its size.
             ListPhotos = new Views._ListViews.PhotosListView
             {
-                SquareWidthMiddle = (int)Width,
-                SquareHeightMiddle = (int)Height,
-                DisplayWidth = (int)Width,
-                DisplayHeight = (int)Height,
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 IsFit = true
             };
@@ -120,6 +117,10 @@ namespace TorteZa.Views.UserPages
         {
             Device.BeginInvokeOnMainThread(() =>
             {
+                // A reply asked for an earlier member, coming after another one was opened, is
+                // dropped.
+                if (user.Id != ((Interfaces.IDateFormContainer)BindingContext).User.Id)
+                    return;
                 ListPhotos.SetBinding(Views._ListViews.PhotosListView.ItemsProperty, "Photos");
                 ListPhotos.SetBinding(Views._ListViews.PhotosListView.CurrentPhotoIndexTextProperty, "PhotoNumber");
                 // The index text is reset after the photos are rebound, so the counter does not
@@ -183,6 +184,10 @@ namespace TorteZa.Views.UserPages
                                      Constraint.RelativeToView(CbtnSettingsControl, (p, x) => x.Y + x.Height)
                                        );
 
+            ListPhotos.SquareWidthMiddle = (int)Width;
+            ListPhotos.SquareHeightMiddle = (int)Height;
+            ListPhotos.DisplayWidth = (int)Width;
+            ListPhotos.DisplayHeight = (int)Height;
             // The photo carousel is a Width by Width square at the top of rlDateForm. Every other
             // control is placed relative to it.
             rlDateForm.Children.Add(ListPhotos, Constraint.Constant(0), Constraint.Constant(0), Constraint.Constant(Width), Constraint.Constant(Width));

@@ -92,15 +92,11 @@ namespace TorteZa.Views.UserPages
 			};
 
 			IsPageTitleNameAndCity = true;
-			// Width and Height are read at construction, before any layout. The actual size comes
-			// from the constraints in InitControls.
+			// The sizes are set in InitControls, once the page has its size; the constraints there
+			// place it.
 			ListPhotos =
 				new PhotosListView
 				{
-					SquareWidthMiddle = (int)Width,
-					SquareHeightMiddle = (int)Height,
-					DisplayWidth = (int)Width,
-					DisplayHeight = (int)Height,
 					VerticalOptions = LayoutOptions.FillAndExpand,
 					IsFit = true,
 				};
@@ -152,6 +148,10 @@ namespace TorteZa.Views.UserPages
 			// created in OnBindingContextChanged, so adding it below depends on that having run
 			// first.
 			dateForm = new DateFormTabbed(((IDateFormContainer)BindingContext).User, RowHeight);
+			ListPhotos.SquareWidthMiddle = (int)Width;
+			ListPhotos.SquareHeightMiddle = (int)Height;
+			ListPhotos.DisplayWidth = (int)Width;
+			ListPhotos.DisplayHeight = (int)Height;
 			// The carousel is a Width × Width square placed directly below the settings control.
 			RelativeLayoutMainRegion.Children.Add(ListPhotos,
 				Constraint.Constant(0),
@@ -269,7 +269,7 @@ namespace TorteZa.Views.UserPages
 		{
 			// btnCancel is rebuilt on every binding-context change and bound to ActionNextCommand.
 			// Layout places whichever instance exists when InitControls runs.
-			btnCancel = new ContentButton { Content = ((RecomendationScreenViewModel)BindingContext).User.Gender ? imgCancelW : imgCancelM };
+			btnCancel = new ContentButton { Content = ((RecomendationScreenViewModel)BindingContext).User.Gender ? imgCancelM : imgCancelW };
 
 			btnCancel.BtnImpl.SetBinding(Button.CommandProperty, "ActionNextCommand");
 
