@@ -76,7 +76,8 @@ namespace TorteZa.Tests
 			Assert.Empty(TestApp.Run(() => results.ScrollMainRegion2.Items.ToList()));
 
 			// Россия picked and left without a search: the next visit shows Беларусь as searched;
-			// Россия picked again offers its own regions, each once, the capital's first.
+			// Россия picked again offers its own regions, each once, the capital's first, and the
+			// capital its cities, each once.
 			TestApp.OpenFromMenu("Поиск");
 			var page = TestApp.WaitForPage<SearchScreenPage2>();
 			TestApp.Run(() => Pick(page.PickerCountryControl, "Россия"));
@@ -88,6 +89,8 @@ namespace TorteZa.Tests
 				Assert.Equal("Беларусь", page.PickerCountryControl.SelectedItem);
 				Pick(page.PickerCountryControl, "Россия");
 				Assert.Equal(new[] { "Москва", "Московская область", "Башкортостан", "Санкт-Петербург", "Татарстан" }, page.PickerRegionControl.Items);
+				Pick(page.PickerRegionControl, "Москва");
+				Assert.Equal(new[] { "Любой город", "Москва", "Зеленоград" }, page.PickerCityControl.Items);
 			});
 		}
 

@@ -39,7 +39,7 @@ namespace TorteZa.Global.Location
             // The first city of the capital region is kept before sorting so it can be pinned back
             // at the top.
             var moscity = moscow.Cities[0];
-            moscow.Cities = moscow.Cities.OrderBy(x => x.Name).ToList();
+            moscow.Cities = moscow.Cities.Skip(1).OrderBy(x => x.Name).ToList();
             moscow.Cities.Insert(0, moscity);
             // This city is looked up from the dictionary rather than taken from mosregion.Cities,
             // so it ends up at the top even though it also stays in its sorted position, appearing

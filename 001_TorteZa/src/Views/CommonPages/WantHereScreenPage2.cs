@@ -326,9 +326,11 @@ namespace TorteZa.Views.CommonPages
                 Constraint.Constant(Width - 2*LeftMargin), // widthConstraint
                 Constraint.Constant(SquareSizeUp) // heightConstraint
                 );
-            // Reads CbtnSendGiftControl.Y just after it is added, before layout has run, so the
-            // value may still be its default. Height keeps the region at least one screen tall.
+            // CbtnSendGiftControl.Y is still its default until layout has placed the button, so
+            // the height is set again after each layout. Height keeps the region at least one
+            // screen tall.
             rl.HeightRequest = Math.Max(CbtnSendGiftControl.Y + SquareSizeUp*1.5, Height);
+            rl.LayoutChanged += (sender, e) => rl.HeightRequest = Math.Max(CbtnSendGiftControl.Y + SquareSizeUp*1.5, Height);
 
 
             // Called last, so the base runs after this page's children are in

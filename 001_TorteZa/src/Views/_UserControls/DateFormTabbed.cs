@@ -236,12 +236,12 @@ namespace TorteZa.Views._UserControls
                 }
 
                 // A single column, fixed to the screen width reported by AppHelper.
-                ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(AppHelper.ScreenSizePixels.Width, GridUnitType.Absolute) });
+                ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(AppHelper.ScreenSize.Width, GridUnitType.Absolute) });
                 HeightSum = (int)GetHeight();
                 
             }
 
-            HeightSum = 100;
+            HeightSum = (int)GetHeight();
 
 
             // Row heights are derived from the rowHeight given to the constructor. A rowHeight of
