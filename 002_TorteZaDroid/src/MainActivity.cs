@@ -66,10 +66,11 @@ namespace TorteZa.Droid
 			AuditApp.Android.AndroidInterceptAudit.Instance.RemindLaterButtonText = "Напомнить позже";
 			AuditApp.Android.AndroidInterceptAudit.Instance.NegativeButtonText = "Плохое приложение";
 
-            // theApp is static, so it outlives this activity. Every OnCreate binds billing, the plugins
-            // and Forms to this activity; a later OnCreate in the same process then skips the one-time
-            // setup and reloads the same App instance.
-            SetupInAppBilling();
+            // theApp is static, so it outlives this activity. Every OnCreate binds the plugins and
+            // Forms to this activity; a later OnCreate in the same process then skips the one-time
+            // setup, billing included, and reloads the same App instance.
+            if (theApp == null)
+                SetupInAppBilling();
 
             Xamarin.Forms.DependencyService.Register<Plugin.Toasts.ToastNotification>();
             Plugin.Toasts.ToastNotification.Init(this);
@@ -147,8 +148,8 @@ namespace TorteZa.Droid
 		// Some in-app billing methods
         protected override void OnActivityResult(int requestCode, Result resultCode, Intent data) {
             base.OnActivityResult(requestCode, resultCode, data);
-            // Uses the connection made in SetupInAppBilling, which every OnCreate makes anew for its
-            // activity.
+            // Uses the connection made in SetupInAppBilling, which runs only once per process,
+            // inside the theApp guard.
             PlatformDependentServicesImpl._serviceConnection.BillingHandler.HandleActivityResult(requestCode, resultCode, data);
         }
         public void SetupInAppBilling() {
