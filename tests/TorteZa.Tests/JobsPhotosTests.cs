@@ -48,6 +48,7 @@ namespace TorteZa.Tests
 			var photos = PhotoIds(1007);
 			TestApp.WaitFor(() => vm.Photos.Select(p => p.Id).SequenceEqual(photos));
 			Assert.Equal(photos.Length + " фото", TestApp.Run(() => vm.PhotosText));
+			TestApp.Run(() => Assert.Equal(((int)page.Width, (int)page.Height), (page.ListPhotos.DisplayWidth, page.ListPhotos.DisplayHeight)));
 			Assert.True(TestApp.Run(() => TestApp.Find<Label>(page, l => l.Text == (string)server["QuestAboutme"]) != null));
 		}
 

@@ -229,12 +229,9 @@ namespace TorteZa.Views.UserPages
             btnSearch = new ContentButton{Content = imgButton1};
 
 	        btnSearch.BtnImpl.Clicked += BtnSearch_Clicked;
+            // The sizes are set in InitControls, once the page has its size.
             ListPhotos = new PhotosListView
             {
-                SquareWidthMiddle = (int)Width,
-                SquareHeightMiddle = (int)Height,
-                DisplayWidth = (int)Width,
-                DisplayHeight = (int)Height,
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 IsFit = true
             };
@@ -460,6 +457,10 @@ namespace TorteZa.Views.UserPages
 		        Constraint.Constant(SquareSizeUp / 2)
 		        );
 			
+            ListPhotos.SquareWidthMiddle = (int)Width;
+            ListPhotos.SquareHeightMiddle = (int)Height;
+            ListPhotos.DisplayWidth = (int)Width;
+            ListPhotos.DisplayHeight = (int)Height;
 			// The photo area is a Width by Width square placed directly below the settings
 			// control. The controls that follow are positioned relative to it.
 			RelativeLayoutMainRegion.Children.Add(
