@@ -404,27 +404,18 @@ namespace TorteZa.Tests
 		{
 			var profile = SignIn();
 			TestApp.Run(() => profile.btnEditDating.BtnImpl.SendClicked());
-			var server = Environment.GetEnvironmentVariable("TORTEZA_SERVER");
-			Environment.SetEnvironmentVariable("TORTEZA_SERVER", "http://127.0.0.1:9");
-			try
+			// The save button of the profile form, then the ones of the answers and partner tabs.
+			foreach (var tab in new[] { profile.CbtnTabButton1, profile.CbtnTabButton2, profile.CbtnTabButton3 })
 			{
-				// The save button of the profile form, then the ones of the answers and partner tabs.
-				foreach (var tab in new[] { profile.CbtnTabButton1, profile.CbtnTabButton2, profile.CbtnTabButton3 })
+				Unreachable(() => TestApp.Run(() =>
 				{
-					TestApp.Run(() =>
-					{
-						tab.BtnImpl.SendClicked();
-						var image = tab == profile.CbtnTabButton1 ? TestApp.Find<DateForm1>(profile).imgButton1 : tab == profile.CbtnTabButton2 ? TestApp.Find<DateForm2>(profile).imgButton1 : TestApp.Find<DateForm3>(profile).imgButton1;
-						TestApp.Find<ContentButton>(profile, b => b.Content == image).BtnImpl.SendClicked();
-					});
-					var alert = TestApp.Next<AlertArguments>();
-					Assert.Equal(("Сохранение", "данные не сохранены"), (alert.Title, alert.Message));
-					alert.SetResult(true);
-				}
-			}
-			finally
-			{
-				Environment.SetEnvironmentVariable("TORTEZA_SERVER", server);
+					tab.BtnImpl.SendClicked();
+					var image = tab == profile.CbtnTabButton1 ? TestApp.Find<DateForm1>(profile).imgButton1 : tab == profile.CbtnTabButton2 ? TestApp.Find<DateForm2>(profile).imgButton1 : TestApp.Find<DateForm3>(profile).imgButton1;
+					TestApp.Find<ContentButton>(profile, b => b.Content == image).BtnImpl.SendClicked();
+				}), "SaveDateForm");
+				var alert = TestApp.Next<AlertArguments>();
+				Assert.Equal(("Сохранение", "данные не сохранены"), (alert.Title, alert.Message));
+				alert.SetResult(true);
 			}
 		}
 

@@ -121,21 +121,15 @@ namespace Android.App
 			where TApplication : Application
 			where TActivity : Activity, new()
 		{
-			return Xamarin.Forms.Platform.Android.FormsPlatform.Main.Run(() =>
-			{
-				var application = (TApplication)Activator.CreateInstance(typeof(TApplication), IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
-				application.OnCreate();
-				var activity = new TActivity();
-				activity.OnCreate(savedInstanceState);
-				application.DispatchActivityStartedAndResumed(activity);
-				return activity;
-			});
+			Xamarin.Forms.Platform.Android.FormsPlatform.Main.Run(() =>
+				((TApplication)Activator.CreateInstance(typeof(TApplication), IntPtr.Zero, JniHandleOwnership.DoNotTransfer)).OnCreate());
+			return Relaunch<TActivity>(savedInstanceState);
 		}
 
 		/// <summary>
-		/// What Android does when the app is opened again after its activity was finished (the back
-		/// key) while the process lives on: it creates the launcher activity anew, calls its
-		/// OnCreate and tells the lifecycle callbacks that it started and resumed.
+		/// Creates the launcher activity, calls its OnCreate and tells the lifecycle callbacks that
+		/// it started and resumed: the end of a start, and what Android does when the app is opened
+		/// again after its activity was finished (the back key) while the process lives on.
 		/// </summary>
 		public static TActivity Relaunch<TActivity>(Bundle savedInstanceState = null) where TActivity : Activity, new()
 		{
