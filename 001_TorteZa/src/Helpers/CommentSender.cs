@@ -15,7 +15,7 @@ namespace TorteZa.Helpers
 
         public static Dictionary<string, string> new2old = new Dictionary<string, string>();
 
-        private static readonly Queue<CommentInQueue> q = new Queue<CommentInQueue>();
+        private static readonly Queue<CommentInQueue> queue = new Queue<CommentInQueue>();
 
         public static void Send(string photoId, string msg, string dt)
         {
@@ -23,11 +23,11 @@ namespace TorteZa.Helpers
 
             lock (lockObject)
             {
-                if (q.Count == 0)
+                if (queue.Count == 0)
                 {
                     isProcessRequired = true;
                 }
-                q.Enqueue(new CommentInQueue() { photoId = photoId, msg = msg, dt = dt });
+                queue.Enqueue(new CommentInQueue() { photoId = photoId, msg = msg, dt = dt });
             }
 
             // Only an empty-to-nonempty change starts the chain; there is no idle restart here,
@@ -36,14 +36,14 @@ namespace TorteZa.Helpers
             {
                 Device.StartTimer(new TimeSpan(0, 0, 0, 0, 100), () =>
                 {
-                    return ProcessQ();
+                    return ProcessQueue();
                 });
             }
         }
 
         private static bool isWaitingCallback = false;
 
-        private static bool ProcessQ()
+        private static bool ProcessQueue()
         {
             lock (lockObject)
             {
@@ -54,7 +54,7 @@ namespace TorteZa.Helpers
 
                 // The head stays queued until the server answers, so a timeout resends the same
                 // comment.
-                CommentInQueue itemToProcess = q.Peek();
+                CommentInQueue itemToProcess = queue.Peek();
                 isWaitingCallback = true;
                 CommentDAL.SendComment(SendCommentCallback, itemToProcess.msg, itemToProcess.photoId);
                 return false;
@@ -75,11 +75,11 @@ namespace TorteZa.Helpers
                         DependencyService.Get<Plugin.Toasts.IToastNotificator>().Notify(new Plugin.Toasts.NotificationOptions { Title = "Предупреждение", Description = "Связь отсутствует", IsClickable = false });
                     });
 
-                    if (q.Count > 0)
+                    if (queue.Count > 0)
                     {
                         Device.StartTimer(new TimeSpan(0, 0, 10), () =>
                         {
-                            return ProcessQ();
+                            return ProcessQueue();
                         });
                     }
 
@@ -97,7 +97,7 @@ namespace TorteZa.Helpers
                 {
                 }
 
-                CommentInQueue itemProcessed = q.Dequeue();
+                CommentInQueue itemProcessed = queue.Dequeue();
                 if (callbackResultPrepared != null)
                 {
                     // The key is the reply's Text plus Date, which Comment uses to rebuild the local
@@ -108,11 +108,11 @@ namespace TorteZa.Helpers
                 }
 
 
-                if (q.Count > 0)
+                if (queue.Count > 0)
                 {
                     Device.StartTimer(new TimeSpan(0, 0, 0, 0, 100), () =>
                     {
-                        return ProcessQ();
+                        return ProcessQueue();
                     });
                 }
             }

@@ -20,7 +20,7 @@ namespace TorteZa.Helpers
         /// </summary>
         public static Dictionary<string, string> new2old = new Dictionary<string, string>();
 
-        private static readonly Queue<MessageInQueue> q = new Queue<MessageInQueue>();
+        private static readonly Queue<MessageInQueue> queue = new Queue<MessageInQueue>();
 
         private static DateTime lastProcessTime = DateTime.MinValue;
 
@@ -32,11 +32,11 @@ namespace TorteZa.Helpers
             {
                 // Only the first item in an empty queue starts processing; later items are picked
                 // up in the callback chain.
-                if (q.Count == 0)
+                if (queue.Count == 0)
                 {
                     isProcessRequired = true;
                 }
-                q.Enqueue(new MessageInQueue() { fromId = fromId, toId = toId, msg = msg, dt = dt });
+                queue.Enqueue(new MessageInQueue() { fromId = fromId, toId = toId, msg = msg, dt = dt });
             }
 
             // Also restarts if no processing has run for over 5 seconds; a duplicate timer just
@@ -45,7 +45,7 @@ namespace TorteZa.Helpers
             {
                 Device.StartTimer(new TimeSpan(0, 0, 0, 0, 1000), () =>
                 {
-                    return ProcessQ();
+                    return ProcessQueue();
                 });
             }
         }
@@ -56,7 +56,7 @@ namespace TorteZa.Helpers
         /// Returns true, so the timer fires again, while a send is in flight; otherwise it sends
         /// the head item, if any, and stops the timer.
         /// </summary>
-        private static bool ProcessQ()
+        private static bool ProcessQueue()
         {
             lastProcessTime = DateTime.Now;
 
@@ -67,7 +67,7 @@ namespace TorteZa.Helpers
                     return true;
                 }
                 // A second timer may find the queue already sent.
-                if (q.Count == 0)
+                if (queue.Count == 0)
                 {
                     return false;
                 }
@@ -76,7 +76,7 @@ namespace TorteZa.Helpers
 
                 // Peek, not Dequeue: the item stays at the head until the server answers, so a
                 // timeout retries the same message.
-                MessageInQueue itemToProcess = q.Peek();
+                MessageInQueue itemToProcess = queue.Peek();
                 DAL.MailDAL.SendMessage(SendMessageCallback, itemToProcess.fromId, itemToProcess.toId, itemToProcess.msg);
 
                 return false;
@@ -102,11 +102,11 @@ namespace TorteZa.Helpers
                         });
                     });
 
-                    if (q.Count > 0)
+                    if (queue.Count > 0)
                     {
                         Device.StartTimer(new TimeSpan(0, 0, 10), () =>
                         {
-                            return ProcessQ();
+                            return ProcessQueue();
                         });
                     }
 
@@ -126,7 +126,7 @@ namespace TorteZa.Helpers
 
                 // A reply removes the head item; a parsed one is keyed by its Msg plus
                 // CreationDateString.
-                MessageInQueue itemProcessed = q.Dequeue();
+                MessageInQueue itemProcessed = queue.Dequeue();
                 if (callbackResultPrepared != null)
                 {
                     new2old[(string)callbackResultPrepared["Msg"] + (string)callbackResultPrepared["CreationDateString"]] = itemProcessed.msg + itemProcessed.dt;
@@ -135,11 +135,11 @@ namespace TorteZa.Helpers
                 }
 
                 // The next item is sent 100 ms later, so only one request is ever in flight.
-                if (q.Count > 0)
+                if (queue.Count > 0)
                 {
                     Device.StartTimer(new TimeSpan(0, 0, 0, 0, 100), () =>
                     {
-                        return ProcessQ();
+                        return ProcessQueue();
                     });
                 }
             }
