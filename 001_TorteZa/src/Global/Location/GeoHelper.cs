@@ -126,21 +126,21 @@ namespace TorteZa.Global.Location
         /// </summary>
         public static void InitDictionaries()
         {
-            foreach (var count in GeoInfoSingletone.Countries)
+            foreach (var country in GeoInfoSingletone.Countries)
             {
-                if (!Country.IdToLocationDictionary.ContainsKey(count.Id))
+                if (!Country.IdToLocationDictionary.ContainsKey(country.Id))
                 {
-                    Country.IdToLocationDictionary.Add(count.Id, count);
+                    Country.IdToLocationDictionary.Add(country.Id, country);
                 }
-                if (!Country.NameToIdDictionary.ContainsKey(count.Name))
+                if (!Country.NameToIdDictionary.ContainsKey(country.Name))
                 {
-                    Country.NameToIdDictionary.Add(count.Name, count.Id);
+                    Country.NameToIdDictionary.Add(country.Name, country.Id);
                 }
-                if (!Country.IdToNameDictionary.ContainsKey(count.Id))
+                if (!Country.IdToNameDictionary.ContainsKey(country.Id))
                 {
-                    Country.IdToNameDictionary.Add(count.Id, count.Name);
+                    Country.IdToNameDictionary.Add(country.Id, country.Name);
                 }
-                foreach (var reg in count.Regions)
+                foreach (var reg in country.Regions)
                 {
                     if (!Region.IdToLocationDictionary.ContainsKey(reg.Id))
                     {
