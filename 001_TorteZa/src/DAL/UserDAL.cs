@@ -192,13 +192,13 @@ namespace TorteZa.DAL
                 // the process.
                 if (_currentUserId == 0)
                 {
-                    var ticketCacheItem = TorteZaDatabase.GetItem(DBCacheItem.GetKey("cik-userid", "dct", false));
-                    if (ticketCacheItem != null && ticketCacheItem.IsValid)
+                    var userIdCacheItem = TorteZaDatabase.GetItem(DBCacheItem.GetKey("cik-userid", "dct", false));
+                    if (userIdCacheItem != null && userIdCacheItem.IsValid)
                     {
                         // The stored value is written at login or registration from the user's Id,
                         // so it is expected to be an integer string. Anything else makes int.Parse
                         // throw.
-                        _currentUserId = int.Parse(ticketCacheItem.Item);
+                        _currentUserId = int.Parse(userIdCacheItem.Item);
                     }
                 }
                 // Returns 0 when nobody is signed in or the stored entry has expired.
@@ -326,9 +326,9 @@ namespace TorteZa.DAL
         /// Возвращает список самых красивых рандомных пользователей..
         /// </summary>
         /// <param name="callback">Метод обратного вызова</param>
-        public static void GetBeautyUsersAsync(Action<string> callback, bool inMyRegion, bool inMyAgeCategory, int p10 = 0)
+        public static void GetBeautyUsersAsync(Action<string> callback, bool inMyRegion, bool inMyAgeCategory, int p = 0)
         {
-            GetBeautyUsersJSON(inMyRegion, inMyAgeCategory, p10).ContinueWith((t) =>
+            GetBeautyUsersJSON(inMyRegion, inMyAgeCategory, p).ContinueWith((t) =>
             {
                 try
                 {
@@ -473,9 +473,9 @@ namespace TorteZa.DAL
         /// Возвращает список самых популярных пользователей
         /// </summary>
         /// <param name="callback">Метод обратного вызова</param>
-        public static void GetPopularUsersAsync(Action<string> callback, bool inMyRegion, bool inMyAgeCategory, int p10 = 0)
+        public static void GetPopularUsersAsync(Action<string> callback, bool inMyRegion, bool inMyAgeCategory, int p = 0)
         {
-            GetPopularUsersJSON(inMyRegion, inMyAgeCategory, p10).ContinueWith((t) =>
+            GetPopularUsersJSON(inMyRegion, inMyAgeCategory, p).ContinueWith((t) =>
             {
                 try
                 {
