@@ -36,8 +36,7 @@ namespace TorteZa
 		{
 			// GetMainPage registers all view types first, so the root page can only be built after
 			// that registration has run.
-			var mp = this.GetMainPage();
-			this.MainPage = mp;
+			this.MainPage = this.GetMainPage();
 		}
 
 		/// <summary>

@@ -61,12 +61,9 @@ namespace TorteZa.Models
             // Location must be "country_region_city" with three integer parts; fewer parts or
             // non-numeric text throws here.
             string[] loc = ((string)user["Location"]).Split('_');
-            int CountryId = int.Parse(loc[0]);
-            int RegionId = int.Parse(loc[1]);
-            int CityId = int.Parse(loc[2]);
-            this.SelectedCountryId = CountryId;
-            this.SelectedRegionId = RegionId;
-            this.SelectedCityId = CityId;
+            this.SelectedCountryId = int.Parse(loc[0]);
+            this.SelectedRegionId = int.Parse(loc[1]);
+            this.SelectedCityId = int.Parse(loc[2]);
         }
 
         public int SelectedCityId { get; set; }
