@@ -90,7 +90,7 @@ namespace TorteZa.Models
                                            select x.Name).ToList<string>();
                     // Puts "any city" at index 0, so picker indexes are offset by one from the
                     // region's city list.
-                    source.Insert(0, "Любой город");
+                    source.Insert(0, AnyCityCaption);
                     this._citySelector = new ObservableCollection<string>(source);
                 }
                 return this._citySelector;
@@ -103,7 +103,7 @@ namespace TorteZa.Models
                 {
                     this._citySelector = new ObservableCollection<string>();
                     Region regionById = GeoHelper.GetRegionById(this.SelectedRegionId);
-                    this._citySelector.Add("Любой город");
+                    this._citySelector.Add(AnyCityCaption);
                     foreach (City city in regionById.Cities)
                     {
                         this._citySelector.Add(city.Name);
@@ -184,7 +184,7 @@ namespace TorteZa.Models
         {
             if (this.SelectedCityId == 0)
             {
-                return "Любой город";
+                return AnyCityCaption;
             }
             return GeoHelper.GetCityNameById(this.SelectedCityId);
         }
@@ -205,7 +205,7 @@ namespace TorteZa.Models
         /// </summary>
         public bool SetSelectedCityId(string cityName)
         {
-            int num = (cityName == "Любой город") ? 0 : GeoHelper.GetCityIdByName(cityName);
+            int num = (cityName == AnyCityCaption) ? 0 : GeoHelper.GetCityIdByName(cityName);
             if (num != this.SelectedCityId)
             {
                 this.SelectedCityId = num;
