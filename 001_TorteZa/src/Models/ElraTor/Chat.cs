@@ -47,7 +47,7 @@ namespace TorteZa.Models.ElraTor
             if (string.IsNullOrEmpty(LastMsgContactAva))
                 this.LastMsgContactAva = new Uri(Constant.ImagePathNoPhoto(isCorrMan));
             else if (LastMsgContactAva.StartsWith("//"))
-                this.LastMsgContactAva = new Uri("https:" + LastMsgContactAva);
+                this.LastMsgContactAva = new Uri(Constant.HttpsHttp + LastMsgContactAva);
             else
                 this.LastMsgContactAva = new Uri(LastMsgContactAva.StartsWith("/") ? "https://portal.example" + LastMsgContactAva : LastMsgContactAva);
 
