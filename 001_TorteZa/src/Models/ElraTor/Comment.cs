@@ -33,24 +33,24 @@ namespace TorteZa.Models.ElraTor
             private set;
         }
 
-        public Comment(string id, string AuthorName, int AuthorId, bool canDel, string MesDateTime, string MesText1, string CommentId)
+        public Comment(string id, string AuthorName, int AuthorId, bool canDel, string MesDateTime, string mesText, string CommentId)
         {
             this.CommentId = CommentId;
             // Matches the key written by CommentSender from the reply's Text and Date, so a sent
             // comment keeps the temp id of its local copy.
-            this.tempid = CommentSender.new2old.ContainsKey(MesText1 + MesDateTime) ? "temp" + CommentSender.new2old[MesText1 + MesDateTime] : "temp" + MesText1 + MesDateTime;
+            this.tempid = CommentSender.new2old.ContainsKey(mesText + MesDateTime) ? "temp" + CommentSender.new2old[mesText + MesDateTime] : "temp" + mesText + MesDateTime;
             // An empty id falls back to the temp id until the server assigns one.
             this.id = id.Length > 0 ? id : tempid;
             this.AuthorName = AuthorName;
             this.MesDateTime = MesDateTime;
 
-            if (MesText1.StartsWith("<a href=\"javascript:void(0);\"><img"))
+            if (mesText.StartsWith("<a href=\"javascript:void(0);\"><img"))
             {
                 // Missing "src='" gives st of 4 and an empty src, so MesImage and the html src
                 // both end up empty.
-                int st = MesText1.IndexOf("src='") + 5;
-                int end = MesText1.IndexOf("'", st);
-                string src = end > st ? MesText1.Substring(st, end - st) : "";
+                int st = mesText.IndexOf("src='") + 5;
+                int end = mesText.IndexOf("'", st);
+                string src = end > st ? mesText.Substring(st, end - st) : "";
 
                 MesImage = src.Substring(src.LastIndexOf("/") + 1);
                 MesHtml = "<img src='" + src + "'/>";
@@ -59,7 +59,7 @@ namespace TorteZa.Models.ElraTor
             }
             else
             {
-                MesText = MesText1;
+                MesText = mesText;
                 MesHtml = "";
                 MesImage = null;
             }

@@ -30,24 +30,24 @@ namespace TorteZa.Models.ElraTor
             private set;
         }
 
-        public Message(string id, string AuthorName, string MesDateTime, string MesText1, bool IsMyMessage, bool IsRead, DateTime creationDate)
+        public Message(string id, string AuthorName, string MesDateTime, string mesText, bool IsMyMessage, bool IsRead, DateTime creationDate)
         {
             // The key is text plus date string; if the sender mapped a server reply to the text
             // and date typed locally, the temp id matches the one the optimistic copy got.
-            tempid = Helpers.MessageSender.new2old.ContainsKey(MesText1 + MesDateTime) ? "temp" + Helpers.MessageSender.new2old[MesText1 + MesDateTime] : "temp" + MesText1 + MesDateTime;
+            tempid = Helpers.MessageSender.new2old.ContainsKey(mesText + MesDateTime) ? "temp" + Helpers.MessageSender.new2old[mesText + MesDateTime] : "temp" + mesText + MesDateTime;
             // An empty id means the message is not stored yet, so the temp id stands in until the
             // server reply arrives.
             this.id = id.Length > 0 ? id : tempid;
             this.AuthorName = AuthorName;
             this.MesDateTime = creationDate;
 
-            if (MesText1.StartsWith("<a href=\"javascript:void(0);\"><img"))
+            if (mesText.StartsWith("<a href=\"javascript:void(0);\"><img"))
             {
                 // If "src='" is missing, IndexOf gives -1 and st becomes 4; end then is not past
                 // st and src stays empty.
-                int st = MesText1.IndexOf("src='") + 5;
-                int end = MesText1.IndexOf("'", st);
-                string src = end > st ? MesText1.Substring(st, end - st) : "";
+                int st = mesText.IndexOf("src='") + 5;
+                int end = mesText.IndexOf("'", st);
+                string src = end > st ? mesText.Substring(st, end - st) : "";
 
                 // With no slash, LastIndexOf gives -1 and the whole src is kept, so an empty src
                 // gives an empty MesImage.
@@ -58,7 +58,7 @@ namespace TorteZa.Models.ElraTor
             }
             else
             {
-                MesText = MesText1;
+                MesText = mesText;
                 MesHtml = "";
                 MesImage = null;
             }
