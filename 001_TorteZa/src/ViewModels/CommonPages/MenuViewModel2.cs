@@ -24,10 +24,8 @@ using Plugin.Geolocator.Abstractions;
 
 namespace TorteZa.ViewModels.CommonPages
 {
-	///////////////////////////////////////////////////////////////////////
 	public class MenuViewModel2 : BaseViewModel
 	{
-		///////////////////////////////////// Private
 		private static MenuViewModel2 menuViewModel;
         /// <summary>
         /// Captured from the thread that constructs the singleton.

@@ -172,8 +172,6 @@ namespace TorteZa.ViewModels.CommonPages
             }
         }
 
-        //--------------------------end Properties
-
         public static PhotosScreenViewModel getScreen(PhotosModel model)
         {
             UserV1 owner = model.User;
