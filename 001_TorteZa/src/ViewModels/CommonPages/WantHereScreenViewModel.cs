@@ -74,26 +74,26 @@ namespace TorteZa.ViewModels.CommonPages
         {
             get 
             {
-                // false - Male
-                // true - Female
+                // false - Female
+                // true - Male
                 string link;
-                // Without a current user, falls back to the male "no photo" image; Gender 1
-                // selects the female images.
+                // Without a current user, falls back to the female "no photo" image; Gender 1
+                // selects the male images.
                 if (Menu.Me != null)
                 {
-                    bool isFemale = ((int)Menu.Me["Gender"] == 1);
+                    bool isMale = ((int)Menu.Me["Gender"] == 1);
                     if (!string.IsNullOrEmpty((string)Menu.Me["Photo"]))
                     {
                         string photo = (string)Menu.Me["Photo"];
                         // A photo still in moderation shows the moderation placeholder instead of
                         // the stored image.
                         if (photo.Contains("no_photo_moderation.png"))
-                            link = TorteZa.Constant.ImagePathNoPhotoModeration(isFemale);
+                            link = TorteZa.Constant.ImagePathNoPhotoModeration(isMale);
                         else
                             link = ImageHelper.GetImageUri160(photo);
                     }
                     else
-                        link = TorteZa.Constant.ImagePathNoPhoto(isFemale);
+                        link = TorteZa.Constant.ImagePathNoPhoto(isMale);
                 }
                 else
                 {
