@@ -296,7 +296,7 @@ namespace TorteZa.ViewModels.CommonPages
         {
           var photoUrl = (string) photo["FullSizeUrl"];
           // This value is read but never used; only the URL goes into the map.
-          var photoComment = (string) photo["id"];
+          var photoId = (string) photo["id"];
           newMap[new Uri(photoUrl)] = "";
         }
 

@@ -52,8 +52,8 @@ namespace TorteZa.ViewModels.CommonPages
         private MenuViewModel2()
 		{
             _runPageCommand = new Command<KeyValuePair<Type, Object>>(
-                   (Type) => RunPage(Type),
-                   (Type) => { return true; }
+                   (pair) => RunPage(pair),
+                   (pair) => { return true; }
                );
 
             _questionnaireCommand = new Command(
@@ -434,7 +434,7 @@ namespace TorteZa.ViewModels.CommonPages
         {
             try
             {
-                var isConnectionExist = IsGpsEnabled();
+                var isGpsEnabled = IsGpsEnabled();
 
                 // получение доступности и настроек GPS на устройстве
                 IsAvailableGPS = geolocator.IsGeolocationAvailable;
@@ -449,7 +449,7 @@ namespace TorteZa.ViewModels.CommonPages
                 PositionLongitude = string.Empty;
                 if (!IsFirstGeoCheck)
                 {
-                    if (!isConnectionExist)
+                    if (!isGpsEnabled)
                     {
                         return;
                     }
@@ -476,13 +476,13 @@ namespace TorteZa.ViewModels.CommonPages
                 // Coordinates are rounded to four decimals as text and parsed back, so the server
                 // and La/Lo get the rounded value. For example, 55.751234 becomes "55.7512" and
                 // then 55.7512.
-                var l = position.Latitude.ToString("N4");
-                var l0 = position.Longitude.ToString("N4");
-                PositionLatitude = "La: " + l;
-                PositionLongitude = "Lo: " + l0;
+                var latitudeText = position.Latitude.ToString("N4");
+                var longitudeText = position.Longitude.ToString("N4");
+                PositionLatitude = "La: " + latitudeText;
+                PositionLongitude = "Lo: " + longitudeText;
 
-                var la = double.Parse(l);
-                var lo = double.Parse(l0);
+                var la = double.Parse(latitudeText);
+                var lo = double.Parse(longitudeText);
 
                 // The result is not awaited, and the callback does nothing with the response.
                 UserDAL.UpdateUserLocationAsync(UpdateUserLocationCallback, UserDAL.CurrentUserId, la, lo);

@@ -72,11 +72,11 @@ namespace TorteZa.ViewModels.CommonPages
             // raise the same message are ignored.
             MessagingCenter.Subscribe<NotificationsScreenPage2, int>(this, 
                 "PersonWasTapped", 
-                (sender, x) =>
+                (sender, personId) =>
                 {
                     if (sender.BindingContext == this)
                     {
-                        UserDAL.GetUserByIdAsync(GetPersonByIdCallback, x, false);
+                        UserDAL.GetUserByIdAsync(GetPersonByIdCallback, personId, false);
                     }
                 });
 

@@ -199,11 +199,11 @@ namespace TorteZa.ViewModels.CommonPages
                     // tempMessages is filled while the dictionary is updated right away, so
                     // indices added here point into tempMessages before it becomes Messages.
                     tempMessages = _messages.ToList();
-                    foreach (JToken i in a)
+                    foreach (JToken token in a)
                     {
-                        bool amiAuthor = ((int)i["AuthorId"] == UserDAL.CurrentUserId || _correspondentId == UserDAL.CurrentUserId);
-                        Comment c = new Comment((string)i["PhotoId"] + (string)i["Date"] + (string)i["Text"],
-                             (string)i["Name"], (int)i["AuthorId"], amiAuthor, (string)i["Date"], (string)i["Text"], (string)i["Id"]);
+                        bool amiAuthor = ((int)token["AuthorId"] == UserDAL.CurrentUserId || _correspondentId == UserDAL.CurrentUserId);
+                        Comment c = new Comment((string)token["PhotoId"] + (string)token["Date"] + (string)token["Text"],
+                             (string)token["Name"], (int)token["AuthorId"], amiAuthor, (string)token["Date"], (string)token["Text"], (string)token["Id"]);
                         if (!_dictionaryOfMessages.ContainsKey(c.id))
                         {
                             tempMessages.Add(c);
@@ -312,12 +312,12 @@ namespace TorteZa.ViewModels.CommonPages
 
                                     }
 
-                                    foreach (JToken i in a)
+                                    foreach (JToken token in a)
                                     {
-                                        bool amiAuthor = ((int)i["AuthorId"] == UserDAL.CurrentUserId || _correspondentId == UserDAL.CurrentUserId);
-                                        string clientCommentId = (string)i["PhotoId"] + (string)i["Date"] + (string)i["Text"];
+                                        bool amiAuthor = ((int)token["AuthorId"] == UserDAL.CurrentUserId || _correspondentId == UserDAL.CurrentUserId);
+                                        string clientCommentId = (string)token["PhotoId"] + (string)token["Date"] + (string)token["Text"];
                                         Comment c = new Comment(clientCommentId,
-                                            (string)i["Name"], (int)i["AuthorId"], amiAuthor, (string)i["Date"], (string)i["Text"], (string)i["Id"]);
+                                            (string)token["Name"], (int)token["AuthorId"], amiAuthor, (string)token["Date"], (string)token["Text"], (string)token["Id"]);
                                         if (_dictionaryOfMessages.ContainsKey(c.tempid))
                                         {
                                             int k = _dictionaryOfMessages[c.tempid];
@@ -376,8 +376,8 @@ namespace TorteZa.ViewModels.CommonPages
         public void GetUserByIdCallback(string callbackResult)
         {
             JObject obj = JObject.Parse(callbackResult);
-            UserV1 uv1 = new UserV1(obj);
-            pushDetailScreen(uv1);
+            UserV1 user = new UserV1(obj);
+            pushDetailScreen(user);
         }
 
         public void pushDetailScreen(UserV1 person)

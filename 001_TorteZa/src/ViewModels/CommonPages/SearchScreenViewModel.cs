@@ -26,7 +26,7 @@ namespace TorteZa.ViewModels.CommonPages
     {
         static SearchScreenViewModel svm;
 
-        static readonly Random r=new Random();
+        static readonly Random random=new Random();
 
         internal SearchModel Model;
 
@@ -176,7 +176,7 @@ namespace TorteZa.ViewModels.CommonPages
                 for (int i = 0; i < jArrayResult.Count; i++)
                     list.Add(new UserV1((JObject)jArrayResult[i]));
                 // Random ordering through a shared static Random.
-                _activeSearchUsers = list.OrderBy(x => r.Next()).ToList();
+                _activeSearchUsers = list.OrderBy(x => random.Next()).ToList();
             }
 
             // A fresh copy is assigned so the setter's reference check always raises the change.

@@ -197,7 +197,7 @@ namespace TorteZa.ViewModels.CommonPages
         /// Static so all instances share a single generator; separate instances created close
         /// together could otherwise repeat the same order.
         /// </summary>
-        private static readonly System.Random r = new System.Random();
+        private static readonly System.Random random = new System.Random();
         /// <summary>
         /// A null result keeps the current list, but still republishes a copy of it.
         /// </summary>
@@ -213,7 +213,7 @@ namespace TorteZa.ViewModels.CommonPages
                 for (int i = 0; i < peoples.Count; i++)
                     temp.Add(new UserV1((JObject)peoples[i]));
                 // Ordering by a random key shuffles the combined list on each callback.
-                _activeSearchUsers = temp.OrderBy(x => r.Next()).ToList<UserV1>();
+                _activeSearchUsers = temp.OrderBy(x => random.Next()).ToList<UserV1>();
             }
             // A new list instance is assigned because the setter skips notification when the
             // reference is unchanged.
