@@ -126,7 +126,7 @@ namespace TorteZa.ViewModels.CommonPages
                     if (!IsForbiddenLoadOnTimer)
                     {
                         IsForbiddenLoadOnTimer = true;
-                        CommentDAL.GetCommentsAsync(MailInitialGetCallback, _photo.Id, 0, 10);
+                        CommentDAL.GetCommentsAsync(CommentsInitialGetCallback, _photo.Id, 0, 10);
                     }
                 }
             }
@@ -146,7 +146,7 @@ namespace TorteZa.ViewModels.CommonPages
                                 IsForbiddenLoadOnTimer = true;
                                 // The poll asks only for the 5 newest comments, so a burst of more
                                 // than 5 between polls leaves the rest to the next initial load.
-                                CommentDAL.GetCommentsAsync(ScheduledMailGetCallback, _photo.Id, 0, 5);
+                                CommentDAL.GetCommentsAsync(ScheduledCommentsGetCallback, _photo.Id, 0, 5);
                             }
                         }
                     }
@@ -184,7 +184,7 @@ namespace TorteZa.ViewModels.CommonPages
         /// Handles the periodic poll; it merges on the calling thread under the lock and then hands
         /// only the assignment to the main thread.
         /// </summary>
-        public void ScheduledMailGetCallback(string callbackResult)
+        public void ScheduledCommentsGetCallback(string callbackResult)
         {
             lock (lockObject)
             {
@@ -250,7 +250,7 @@ namespace TorteZa.ViewModels.CommonPages
         /// Handles the first page of 10 and every reload after a send or delete; "timeout" is the
         /// failure marker from the data layer and shows a toast instead.
         /// </summary>
-        public void MailInitialGetCallback(string callbackResult)
+        public void CommentsInitialGetCallback(string callbackResult)
         {
             try
             {
@@ -417,7 +417,7 @@ namespace TorteZa.ViewModels.CommonPages
                 {
                     // After a successful delete the first page is reloaded, which is where the
                     // deleted id is filtered out of the list.
-                    CommentDAL.GetCommentsAsync(MailInitialGetCallback, _photo.Id, 0, 10);
+                    CommentDAL.GetCommentsAsync(CommentsInitialGetCallback, _photo.Id, 0, 10);
                 });
             }
         }
@@ -428,7 +428,7 @@ namespace TorteZa.ViewModels.CommonPages
         /// Handles a page of up to 100 older comments; new ones are inserted at the front in server
         /// order, so the page must arrive oldest first to stay in order.
         /// </summary>
-        public void MailGetCallback(string callbackResult)
+        public void OlderCommentsGetCallback(string callbackResult)
         {
             lock (lockObject)
             {
@@ -524,7 +524,7 @@ namespace TorteZa.ViewModels.CommonPages
                      {
                          // A successful send reloads the first page so the server copy replaces
                          // the optimistic local one.
-                         CommentDAL.GetCommentsAsync(MailInitialGetCallback, _photo.Id, 0, 10);
+                         CommentDAL.GetCommentsAsync(CommentsInitialGetCallback, _photo.Id, 0, 10);
                      }
                     );
             }
@@ -683,7 +683,7 @@ namespace TorteZa.ViewModels.CommonPages
                 IsForbiddenLoadOnTimer = true;
                 // Starts at LoadedInOld so the page skips every comment already shown, newest
                 // first on the server side.
-                CommentDAL.GetCommentsAsync(MailGetCallback, _photo.Id, LoadedInOld, 100);
+                CommentDAL.GetCommentsAsync(OlderCommentsGetCallback, _photo.Id, LoadedInOld, 100);
             }
         }
 
@@ -794,7 +794,7 @@ namespace TorteZa.ViewModels.CommonPages
             if (UserDAL.CurrentUserId > 0)
             {
                 IsForbiddenLoadOnTimer = true;
-                CommentDAL.GetCommentsAsync(MailInitialGetCallback, _photo.Id, 0, 10);
+                CommentDAL.GetCommentsAsync(CommentsInitialGetCallback, _photo.Id, 0, 10);
             }
         }
     }
