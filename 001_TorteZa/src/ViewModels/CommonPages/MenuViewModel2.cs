@@ -520,9 +520,7 @@ namespace TorteZa.ViewModels.CommonPages
         /// </summary>
         public void GetUserByIdUpdateCallback(string callbackResult)
         {
-            var jObject = JObject.Parse(callbackResult);
-
-            Me = jObject;
+            Me = JObject.Parse(callbackResult);
             var user = new UserV1(Me);
 
             Device.BeginInvokeOnMainThread(() =>
@@ -533,16 +531,12 @@ namespace TorteZa.ViewModels.CommonPages
 
         public void GetUserByIdCallback(string callbackResult)
         {
-            var jObject = JObject.Parse(callbackResult);
-
-            Me = jObject;
+            Me = JObject.Parse(callbackResult);
         }
 
         public void GetUserByIdAndOpenMyPageCallback(string callbackResult)
         {
-            var jObject = JObject.Parse(callbackResult);
-
-            Me = jObject;
+            Me = JObject.Parse(callbackResult);
             var user = new UserV1(Me);
 
             // Installs a new default synchronization context on the calling thread before

@@ -262,8 +262,7 @@ namespace TorteZa.ViewModels.CommonPages
                 // to the upload, so both use the same source.
                 ImageSource = ImageSource.FromStream(() =>
                 {
-                    var stream = file.Source;
-                    return stream;
+                    return file.Source;
                 });
 
                 try
@@ -288,8 +287,7 @@ namespace TorteZa.ViewModels.CommonPages
                 // Runs whether or not the upload succeeded, then returns to the profile screen
                 // with the parameter set by getScreen.
                 qvm.reparent(qvm.person);
-                object obj = GetScreenParameter;
-                Navigation.NavigateTo(qvm, this.GetType(), obj);
+                Navigation.NavigateTo(qvm, this.GetType(), GetScreenParameter);
             }
             catch (Exception)
             {
@@ -323,7 +321,6 @@ namespace TorteZa.ViewModels.CommonPages
 
             ImageSource = null;
 
-            IMediaPicker mp = _mediaPicker;
             CameraMediaStorageOptions cmso = new CameraMediaStorageOptions
             {
                 DefaultCamera = CameraDevice.Front,
@@ -331,7 +328,7 @@ namespace TorteZa.ViewModels.CommonPages
             };
             // The continuation runs on the UI thread via _scheduler; a fault is read into a local
             // and dropped, and cancellation returns null without navigating.
-            await mp.TakePhotoAsync(cmso)
+            await _mediaPicker.TakePhotoAsync(cmso)
                 .ContinueWith(t =>
                 {
                     if (t.IsFaulted)
@@ -344,8 +341,7 @@ namespace TorteZa.ViewModels.CommonPages
 
                         ImageSource = ImageSource.FromStream(() =>
                         {
-                            var stream = file.Source;
-                            return stream;
+                            return file.Source;
                         });
 
                         try
@@ -367,8 +363,7 @@ namespace TorteZa.ViewModels.CommonPages
                         
                         qvm.reparent(qvm.person);
 
-                        object obj = GetScreenParameter;
-                        Navigation.NavigateTo(qvm, this.GetType(), obj);
+                        Navigation.NavigateTo(qvm, this.GetType(), GetScreenParameter);
                         return file;
                     }
                     return null;
