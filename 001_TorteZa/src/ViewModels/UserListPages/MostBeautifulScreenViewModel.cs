@@ -251,29 +251,29 @@ namespace TorteZa.ViewModels.UserListPages
 
                     // Both arrays are read from the same response object, under the "Guys" and
                     // "Girls" keys.
-                    var respons_g = (JArray)JObject.Parse(jsonResult)["Guys"];
-                    var respons_p = (JArray)JObject.Parse(jsonResult)["Girls"];
+                    var guys = (JArray)JObject.Parse(jsonResult)["Guys"];
+                    var girls = (JArray)JObject.Parse(jsonResult)["Girls"];
 
                     // The lists are interleaved two at a time, Girls first. Index is (i/4)*2 +
                     // i%2, so i = 0..7 gives Girls 0, Girls 1, Guys 0, Guys 1, Girls 2, Girls 3,
                     // Guys 2, Guys 3. The loop runs four steps for every two entries of the
                     // longer array. With 3 girls and 5 guys it runs 12 steps and shows Girls 0,
                     // Girls 1, Guys 0, Guys 1, Girls 2, Guys 2, Guys 3, Guys 4.
-                    for (int i = 0; i < (Math.Max(respons_g.Count, respons_p.Count) + 1) / 2 * 4; i++)
+                    for (int i = 0; i < (Math.Max(guys.Count, girls.Count) + 1) / 2 * 4; i++)
                     {
-                        var respons = i % 4 < 2 ? respons_p : respons_g;
+                        var source = i % 4 < 2 ? girls : guys;
 
-                        int iii = i / 4;
+                        int pair = i / 4;
 
-                        int jjj = i % 2;
+                        int inPair = i % 2;
 
-                        int iiii = iii * 2 + jjj;
+                        int index = pair * 2 + inPair;
 
                         // The index can pass the end of the shorter array. For example, with 3
                         // girls, i = 5 asks for Girls 3, which is skipped here.
-                        if (iiii < respons.Count)
+                        if (index < source.Count)
                         {
-                            var person = new UserV1((JObject)respons[iiii]);
+                            var person = new UserV1((JObject)source[index]);
 
                             // Ids already shown are skipped, across pages and across both arrays.
                             if (!this.repeatedIds.Contains(person.Id))

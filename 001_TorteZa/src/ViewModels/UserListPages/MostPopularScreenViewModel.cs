@@ -252,27 +252,27 @@ namespace TorteZa.ViewModels.UserListPages
                         this.loadedUsers.RemoveAt(0);
                     }
 
-                    var respons_g = (JArray)JObject.Parse(jsonResult)["Guys"];
-                    var respons_p = (JArray)JObject.Parse(jsonResult)["Girls"];
+                    var guys = (JArray)JObject.Parse(jsonResult)["Guys"];
+                    var girls = (JArray)JObject.Parse(jsonResult)["Girls"];
                     // Girls and Guys are interleaved in pairs, girls first. With 4 girls and 4
                     // guys the 8 steps give Girls 0, Girls 1, Guys 0, Guys 1, Girls 2, Girls 3,
                     // Guys 2, Guys 3. The loop runs four steps for every two entries of the longer
                     // array, so the rest of the longer one follows when the shorter runs out.
-                    for (int i = 0; i < (Math.Max(respons_g.Count, respons_p.Count) + 1) / 2 * 4; i++)
+                    for (int i = 0; i < (Math.Max(guys.Count, girls.Count) + 1) / 2 * 4; i++)
                     {
-                        var respons = i % 4 < 2 ? respons_p : respons_g;
+                        var source = i % 4 < 2 ? girls : guys;
 
-                        int iii = i / 4;
+                        int pair = i / 4;
 
-                        int jjj = i % 2;
+                        int inPair = i % 2;
 
-                        int iiii = iii * 2 + jjj;
+                        int index = pair * 2 + inPair;
 
                         // This skips indexes past the end of the chosen array, which happens when
                         // the two arrays differ in length.
-                        if (iiii < respons.Count)
+                        if (index < source.Count)
                         {
-                            var person = new UserV1((JObject)respons[iiii]);
+                            var person = new UserV1((JObject)source[index]);
 
                             if (!this.repeatedIds.Contains(person.Id))
                             {

@@ -24,7 +24,7 @@ namespace TorteZa.ViewModels.UserListPages
         /// into loadedUsers, because callbacks may arrive on another thread.
         /// </summary>
         private static readonly object lockObject = new object();
-        private static readonly Random r = new Random();
+        private static readonly Random random = new Random();
         #region Коммандные свойства
         private ICommand _menuCommand;
         private bool _isLoading;
@@ -335,14 +335,14 @@ namespace TorteZa.ViewModels.UserListPages
                 if (_activeSearchUsers.Count > 0 && _activeSearchUsers[0].Id == 0)
                     _activeSearchUsers.RemoveAt(0);
                 var arr = Newtonsoft.Json.Linq.JArray.Parse(jsonResult);
-                var tmp = new List<UserV1>();
+                var users = new List<UserV1>();
                 for (int i = 0; i < arr.Count; i++)
                 {
-                    tmp.Add(new UserV1((Newtonsoft.Json.Linq.JObject)arr[i]));
+                    users.Add(new UserV1((Newtonsoft.Json.Linq.JObject)arr[i]));
                 }
                 // Results are shown in random order on each callback, ordered by a random key per
                 // item.
-                _activeSearchUsers = tmp.OrderBy(x => r.Next()).ToList();
+                _activeSearchUsers = users.OrderBy(x => random.Next()).ToList();
             }
             // A new list instance is assigned so the setter's reference check sees a change and
             // raises the notification.
@@ -352,12 +352,12 @@ namespace TorteZa.ViewModels.UserListPages
         private void NearUsersCallback(string jsonResult)
         {
             var arr = Newtonsoft.Json.Linq.JArray.Parse(jsonResult);
-            var tmp = new List<UserV1>();
+            var users = new List<UserV1>();
             for (int i = 0; i < arr.Count; i++)
             {
-                tmp.Add(new UserV1((Newtonsoft.Json.Linq.JObject)arr[i]));
+                users.Add(new UserV1((Newtonsoft.Json.Linq.JObject)arr[i]));
             }
-            NearUsers = tmp;
+            NearUsers = users;
         }
 
         private void SearchUsersCallback(string jsonResult)
@@ -375,13 +375,13 @@ namespace TorteZa.ViewModels.UserListPages
                     var arr = Newtonsoft.Json.Linq.JArray.Parse(jsonResult);
                     for (int i = 0; i < arr.Count; i++)
                     {
-                        var tmpUser = new UserV1((Newtonsoft.Json.Linq.JObject) arr[i]);
-                        if (repeatedIds.Contains(tmpUser.Id))
+                        var user = new UserV1((Newtonsoft.Json.Linq.JObject) arr[i]);
+                        if (repeatedIds.Contains(user.Id))
                         {
                             continue;
                         }
-                        loadedUsers.Add(tmpUser);
-                        repeatedIds.Add(tmpUser.Id);
+                        loadedUsers.Add(user);
+                        repeatedIds.Add(user.Id);
                     }
                 }
                 else if (loadedUsers.Count == 0)

@@ -59,14 +59,14 @@ namespace TorteZa.ViewModels.UserListPages
                 // Any list assigned here is deduplicated by Id; for example the Ids 5, 7, 5 become
                 // 5, 7, keeping the first occurrence.
                 loadedUsers = new List<UserV1>();
-                var hs = new HashSet<int>();
+                var ids = new HashSet<int>();
                 foreach (var userV1 in value)
                 {
-                    if (hs.Contains(userV1.Id))
+                    if (ids.Contains(userV1.Id))
                     {
                         continue;
                     }
-                    hs.Add(userV1.Id);
+                    ids.Add(userV1.Id);
                     loadedUsers.Add(userV1);
                 }
                 AppDataContext.Instatce.SearchUsers = loadedUsers.ToList();
@@ -188,13 +188,13 @@ namespace TorteZa.ViewModels.UserListPages
                     var arr = Newtonsoft.Json.Linq.JArray.Parse(jsonResult);
                     for (int i = 0; i < arr.Count; i++)
                     {
-                        var tmpUser = new UserV1((Newtonsoft.Json.Linq.JObject) arr[i]);
-                        if (repeatedIds.Contains(tmpUser.Id))
+                        var user = new UserV1((Newtonsoft.Json.Linq.JObject) arr[i]);
+                        if (repeatedIds.Contains(user.Id))
                         {
                             continue;
                         }
-                        loadedUsers.Add(tmpUser);
-                        repeatedIds.Add(tmpUser.Id);
+                        loadedUsers.Add(user);
+                        repeatedIds.Add(user.Id);
                     }
                 }
                 else if (loadedUsers.Count == 0)

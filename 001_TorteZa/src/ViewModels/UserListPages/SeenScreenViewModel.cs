@@ -168,13 +168,13 @@ namespace TorteZa.ViewModels.UserListPages
                     var arr = Newtonsoft.Json.Linq.JArray.Parse(jsonResult);
                     for (int i = 0; i < arr.Count; i++)
                     {
-                        var tmpUser = new UserV1((Newtonsoft.Json.Linq.JObject) arr[i]);
-                        if (repeatedIds.Contains(tmpUser.Id))
+                        var user = new UserV1((Newtonsoft.Json.Linq.JObject) arr[i]);
+                        if (repeatedIds.Contains(user.Id))
                         {
                             continue;
                         }
-                        loadedUsers.Add(tmpUser);
-                        repeatedIds.Add(tmpUser.Id);
+                        loadedUsers.Add(user);
+                        repeatedIds.Add(user.Id);
                     }
                 }
                 else if (loadedUsers.Count == 0)
