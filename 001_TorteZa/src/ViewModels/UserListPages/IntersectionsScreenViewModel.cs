@@ -272,7 +272,6 @@ namespace TorteZa.ViewModels.UserListPages
                 // Paging restarts from page 0, and the old list and ids are dropped before the
                 // nearby search runs.
                 this.currentPage = 0;
-                this.currentPage = 0;
 
                 this.loadedUsers.Clear();
 

@@ -155,8 +155,7 @@ namespace TorteZa.Views.UserPages
 
                 // The main region must be tall enough to scroll over the whole date form. For
                 // example, 50 + 360 + 810 gives 1220.
-                var rlMainHeightRequest = 50 + Width + rlDateForm.HeightRequest;
-                RelativeLayoutMainRegion.HeightRequest = rlMainHeightRequest;
+                RelativeLayoutMainRegion.HeightRequest = 50 + Width + rlDateForm.HeightRequest;
                 
                 // Each loaded profile starts with the unused like icon and the like enabled. A
                 // later "LikeClicked" message switches both back.
