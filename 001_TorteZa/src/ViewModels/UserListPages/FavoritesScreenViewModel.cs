@@ -93,8 +93,6 @@ namespace TorteZa.ViewModels.UserListPages
             this.load();
         }
 
-        //---------Свойства------------
-
         public bool CanRunMenu
         {
             get
@@ -179,10 +177,6 @@ namespace TorteZa.ViewModels.UserListPages
                 this.OnPropertyChanged();
             }
         }
-        //---------Свойства------------
-
-
-        //--------Методы-----------
 
         public static FavoritesScreenViewModel getScreen()
         {

@@ -71,8 +71,6 @@ namespace TorteZa.ViewModels.UserListPages
             this.load();
         }
 
-        //---------Свойства------------
-
         public bool CanRunMenu
         {
             get
@@ -190,10 +188,6 @@ namespace TorteZa.ViewModels.UserListPages
                 this.OnPropertyChanged();
             }
         }
-        //---------Свойства------------
-
-
-        //--------Методы-----------
 
         public static IntersectionsScreenViewModel getScreen()
         {
@@ -413,8 +407,6 @@ namespace TorteZa.ViewModels.UserListPages
                 this.IsDataLoading = false;
             }
         }
-
-        //--------Методы-----------
 
         public bool PageIsShown { get; set; }
         public override string Title
