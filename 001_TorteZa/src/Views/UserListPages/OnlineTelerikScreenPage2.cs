@@ -116,13 +116,13 @@ namespace TorteZa.Views.UserListPages
                 if (_scrollUpperPics == null)
                 {
                     // Uses the shorter side, so the sizing holds in either orientation. Example:
-                    // 360x640 gives width 356, fTemp 114, lTemp 158 (integer division).
-                    var width = (int)Math.Min(Width, Height) - thr;
-                    var fTemp = width / 3 - thr;
-                    var lTemp = fTemp * 118 / 85;
+                    // 360x640 gives width 356, thirdWidth 114, thirdHeight 158 (integer division).
+                    var width = (int)Math.Min(Width, Height) - gap;
+                    var thirdWidth = width / 3 - gap;
+                    var thirdHeight = thirdWidth * 118 / 85;
                     // Width and Height are read on first access only, so a later size change does
                     // not resize the strip.
-                    var activeSearchList = new ActiveSearchListView() { SquareWidthMiddle = fTemp, SquareHeightMiddle = lTemp, DisplayWidth = (int)Width, DisplayHeight = (int)Height };
+                    var activeSearchList = new ActiveSearchListView() { SquareWidthMiddle = thirdWidth, SquareHeightMiddle = thirdHeight, DisplayWidth = (int)Width, DisplayHeight = (int)Height };
                     activeSearchList.SetBinding(ActiveSearchListView.ItemsProperty, "ActiveSearchUsers");
                     activeSearchList.ItemSelected += (sender, e) =>
                     {
@@ -139,12 +139,12 @@ namespace TorteZa.Views.UserListPages
         /// <summary>
         /// Gap in pixels between tiles; the width and height sums below subtract it once per gap.
         /// </summary>
-        private readonly int thr = 4;
+        private readonly int gap = 4;
         protected override void InitControls()
         {
             // Same numbers as ScrollUpperPics: a 360-wide page gives thirdWidth 114 and
             // thirdHeight 158, keeping the 85:118 tile ratio.
-            var thirdWidth = ((int)Math.Min(Width, Height) - thr) / 3 - thr;
+            var thirdWidth = ((int)Math.Min(Width, Height) - gap) / 3 - gap;
             var thirdHeight = thirdWidth * 118 / 85;
             var proportion = 1.07f;
             listPersonGrid.DisplayWidth = (int)Width;
@@ -164,8 +164,8 @@ namespace TorteZa.Views.UserListPages
             // The strip starts right after the tile plus one gap and fills the remaining width
             // less two gaps.
             layout.Children.Add(ScrollUpperPics,
-                Constraint.Constant(thirdWidth + thr), Constraint.Constant(SquareSizeUp),
-                Constraint.Constant(Width - 2 * thr - thirdWidth), Constraint.Constant(thirdHeight + thr));
+                Constraint.Constant(thirdWidth + gap), Constraint.Constant(SquareSizeUp),
+                Constraint.Constant(Width - 2 * gap - thirdWidth), Constraint.Constant(thirdHeight + gap));
 
             layout.Children.Add(CbtnWantHereControl,
                 Constraint.Constant(0), Constraint.Constant(SquareSizeUp), Constraint.Constant(thirdWidth), Constraint.Constant(thirdHeight));

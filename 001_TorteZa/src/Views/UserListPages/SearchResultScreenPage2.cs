@@ -29,7 +29,7 @@ namespace TorteZa.Views.UserListPages
             set { _ai = value; }
         }
 
-        private readonly int thr = 4;
+        private readonly int gap = 4;
         private PersonGridListView _scrollMainRegion;
         public PersonGridListView ScrollMainRegion2
         {
@@ -40,10 +40,10 @@ namespace TorteZa.Views.UserListPages
                     // Height from a width one third of the page, plus 2 when Width divides by 3
                     // exactly and plus 3 otherwise, scaled by 118/85 minus 2. Example: Width 360
                     // gives (122)*118/85-2 = 167.
-                    var intNum = ((Width % 3 == 0) ? (int) (Width/3 + 2) : ((int)(Width / 3))+3)*118/85-2;
+                    var squareHeight = ((Width % 3 == 0) ? (int) (Width/3 + 2) : ((int)(Width / 3))+3)*118/85-2;
                     // Ranges are shown only when the binding context is an
                     // IntersectionsScreenViewModel at first access.
-                    _scrollMainRegion = new PersonGridListView() { SquareWidthMiddle = (int)(Width / 3), SquareHeightMiddle = intNum, DisplayWidth = (int)Width, DisplayHeight = (int)Height, VerticalOptions = LayoutOptions.FillAndExpand, ShowRange = BindingContext is IntersectionsScreenViewModel};
+                    _scrollMainRegion = new PersonGridListView() { SquareWidthMiddle = (int)(Width / 3), SquareHeightMiddle = squareHeight, DisplayWidth = (int)Width, DisplayHeight = (int)Height, VerticalOptions = LayoutOptions.FillAndExpand, ShowRange = BindingContext is IntersectionsScreenViewModel};
                     _scrollMainRegion.SetBinding(PersonGridListView.ItemsProperty, "LoadedUsers");
                     _scrollMainRegion.ItemSelected += (sender, e) =>
                     {

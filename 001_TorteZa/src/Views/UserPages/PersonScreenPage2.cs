@@ -34,8 +34,8 @@ namespace TorteZa.Views.UserPages
         public PersonScreenPage2()
         {
             // The review service is asked for a review every time this page is constructed.
-            var carouselService = Xamarin.Forms.DependencyService.Get<Interfaces.IReviewService>();
-            carouselService.Review();
+            var reviewService = Xamarin.Forms.DependencyService.Get<Interfaces.IReviewService>();
+            reviewService.Review();
             IsPageTitleNameAndCity = true;
 
             MessagingCenter.Subscribe<ViewModels.UserPagePages.PersonScreenViewModel>(this, "PersonWasReparented", s =>
@@ -172,7 +172,7 @@ namespace TorteZa.Views.UserPages
         {
             // Two buttons share one row with three margins: left, between and right. For example,
             // Width 360 and LeftMargin 10 give (360 - 30) / 2 = 165 each.
-            var ll = (int)((Width - LeftMargin * 3) / 2);
+            var buttonWidth = (int)((Width - LeftMargin * 3) / 2);
 
             rlDateForm = new RelativeLayout
             {
@@ -250,13 +250,13 @@ namespace TorteZa.Views.UserPages
             rlDateForm.Children.Add(btnGift,
                                 Constraint.Constant(LeftMargin),
                                 Constraint.RelativeToView(ListPhotos, (p, x) => x.Y + x.Height + TopMarginSmall),
-                                Constraint.Constant(ll),
+                                Constraint.Constant(buttonWidth),
                                 Constraint.Constant(SquareSizeUp)
                                 );
             rlDateForm.Children.Add(btnMessage,
-                                Constraint.Constant(2 * LeftMargin + ll),
+                                Constraint.Constant(2 * LeftMargin + buttonWidth),
                                 Constraint.RelativeToView(ListPhotos, (p, x) => x.Y + x.Height + TopMarginSmall),
-                                Constraint.Constant(ll),
+                                Constraint.Constant(buttonWidth),
                                 Constraint.Constant(SquareSizeUp)
                                 );
             

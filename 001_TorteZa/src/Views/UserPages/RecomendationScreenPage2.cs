@@ -141,7 +141,7 @@ namespace TorteZa.Views.UserPages
 			// Three margins (left, middle and right) are subtracted and the rest is split between
 			// the two lower buttons. For example, Width 360 and LeftMargin 10 give (360 - 30) / 2
 			// = 165.
-			int halfWidth2 = (int)((Width - LeftMargin * 3) / 2);
+			int buttonWidth = (int)((Width - LeftMargin * 3) / 2);
 
 			// BindingContext must already be set, because it must implement IDateFormContainer
 			// here and be a RecomendationScreenViewModel further down. btnCancel is also only
@@ -217,15 +217,15 @@ namespace TorteZa.Views.UserPages
 				Constraint.Constant(LeftMargin),
 				Constraint.RelativeToView(ListPhotos,
 							(p, x) => x.Y + x.Height + TopMarginSmall),
-							Constraint.Constant(halfWidth2),
+							Constraint.Constant(buttonWidth),
 							Constraint.Constant(SquareSizeUp)
 				);
 
 			RelativeLayoutMainRegion.Children.Add(btnMessage,
-				Constraint.Constant(2 * LeftMargin + halfWidth2),
+				Constraint.Constant(2 * LeftMargin + buttonWidth),
 				Constraint.RelativeToView(ListPhotos,
 							(p, x) => x.Y + x.Height + TopMarginSmall),
-							Constraint.Constant(halfWidth2),
+							Constraint.Constant(buttonWidth),
 							Constraint.Constant(SquareSizeUp));
 			// Only x, y and width are given, so the form's own height applies.
 			RelativeLayoutMainRegion.Children.Add(dateForm,
@@ -263,7 +263,7 @@ namespace TorteZa.Views.UserPages
 			// margins above the form.
 			RelativeLayoutMainRegion.HeightRequest = 100 + Width + dateForm.GetHeight();
 			base.InitControls();
-			((RecomendationScreenViewModel)BindingContext).CurrentChanged += DateScreenPage_CurrentChanged;
+			((RecomendationScreenViewModel)BindingContext).CurrentChanged += ViewModel_CurrentChanged;
 		}
 		protected override void OnBindingContextChanged()
 		{
@@ -339,7 +339,7 @@ namespace TorteZa.Views.UserPages
 		/// sender must be a UserV1. The indicator shown here is hidden again by the "UpdatePhotos"
 		/// message or by a photo index change.
 		/// </summary>
-		void DateScreenPage_CurrentChanged(object sender, EventArgs e)
+		void ViewModel_CurrentChanged(object sender, EventArgs e)
 		{
 			if (dateForm == null)
 				return;
