@@ -93,7 +93,7 @@ namespace TorteZa.Views.GiftPages {
             int squareSizeUp = (int)Math.Min(Width, Height) / 8;
             Rectangle bounds;
 
-            Image tmp = new Image() {
+            Image giftImage = new Image() {
                 Source = img.Source,
                 HeightRequest = widthRequest - 10,
                 WidthRequest = widthRequest - 10
@@ -101,9 +101,9 @@ namespace TorteZa.Views.GiftPages {
             // i stays 0, so both pictures sit in the top row: gift in the left column, recipient
             // in the right.
             int i = 0;
-            Rectangle bounds2 = new Rectangle(5, i / 3 + 5, widthRequest - 10, widthRequest - 10);
-            abs.Children.Add(tmp);
-            AbsoluteLayout.SetLayoutBounds(tmp, bounds2);
+            Rectangle giftBounds = new Rectangle(5, i / 3 + 5, widthRequest - 10, widthRequest - 10);
+            abs.Children.Add(giftImage);
+            AbsoluteLayout.SetLayoutBounds(giftImage, giftBounds);
 
             UriImageSource imageSource = new UriImageSource
             {
@@ -112,33 +112,33 @@ namespace TorteZa.Views.GiftPages {
                 Uri = person != null && !String.IsNullOrEmpty(person.BigImage) ? new Uri(person.BigImage) :
               new Uri(Constant.ImagePathNoPhoto(person != null && person.Gender))
             };
-            Image tmp2 = new Image() {
+            Image recipientImage = new Image() {
                 Source = imageSource,
                 HeightRequest = widthRequest - 10,
                 WidthRequest = widthRequest - 10
             };
-            Rectangle bounds1 = new Rectangle(widthRequest * 2 + 5, i / 3 + 5, widthRequest - 10, widthRequest - 10);
-            abs.Children.Add(tmp2);
-            AbsoluteLayout.SetLayoutBounds(tmp2, bounds1);
+            Rectangle recipientBounds = new Rectangle(widthRequest * 2 + 5, i / 3 + 5, widthRequest - 10, widthRequest - 10);
+            abs.Children.Add(recipientImage);
+            AbsoluteLayout.SetLayoutBounds(recipientImage, recipientBounds);
 
             XLabs.Forms.Controls.CheckBox cbAnonim = new XLabs.Forms.Controls.CheckBox() {
                 DefaultText = "Показывать только получателю"
             };
 
             {
-                MyEntry _entText = new MyEntry() {
+                MyEntry entWish = new MyEntry() {
                     FontSize = 12,
                     FontAssetName = "8422.otf",
                     Placeholder = "Ваше пожелание",
                     BackgroundColor = Color.White,
                     TextColor = Color.FromRgb(67, 71, 47)
                 };
-                abs.Children.Add(_entText);
+                abs.Children.Add(entWish);
                 // Wish field is 4 rows tall, centred horizontally at 83% of the width.
                 bounds = new Rectangle(0.083 * Width, (Height - squareSizeUp) / 2 - squareSizeUp, 0.83 * Width, squareSizeUp * 4);
-                AbsoluteLayout.SetLayoutBounds(_entText, bounds);
+                AbsoluteLayout.SetLayoutBounds(entWish, bounds);
 
-                ContentButton _btnPrincipal = new ContentButton() {
+                ContentButton btnSend = new ContentButton() {
                     Content = new MyLabel() {
                         FontAssetName = "8423.otf",
                         HorizontalTextAlignment = TextAlignment.Center,
@@ -147,12 +147,12 @@ namespace TorteZa.Views.GiftPages {
                         BackgroundColor = Color.FromRgb(39, 43, 51)
                     }
                 };
-                abs.Children.Add(_btnPrincipal);
+                abs.Children.Add(btnSend);
                 // Button starts 3 rows below the vertical centre line, directly under the wish
                 // field that begins one row above it.
                 bounds = new Rectangle(0.25 * Width, (Height - squareSizeUp) / 2 + 3 * squareSizeUp, 0.5 * Width, squareSizeUp);
-                AbsoluteLayout.SetLayoutBounds(_btnPrincipal, bounds);
-                _btnPrincipal.BtnImpl.Command = new Command(() => {
+                AbsoluteLayout.SetLayoutBounds(btnSend, bounds);
+                btnSend.BtnImpl.Command = new Command(() => {
                     // Nothing happens on tap when no current user is loaded or no recipient is
                     // held.
                     JObject user = UserDAL.CurrentUser;
@@ -164,7 +164,7 @@ namespace TorteZa.Views.GiftPages {
                             toUserId = person.Id,
                             fromUserCash = (int)user.GetValue("Cash"),
                             fromUserMP = (int)user.GetValue("MP"),
-                            text = _entText.Text, //type your text message
+                            text = entWish.Text, //type your text message
                             isAnonym = false,
                             isShowAll = !cbAnonim.Checked,
                             giftId = id
@@ -205,7 +205,7 @@ namespace TorteZa.Views.GiftPages {
             for (i = 0; i < vGiftId.Length; i += 3) {
                 for (int j = 0; j <= 2 && (i + j) < vGiftId.Length; j++) {
                     int id = vGiftId[i + j];
-                    Image tmp = new Image() {
+                    Image giftImage = new Image() {
                         Source = ImageSource.FromResource("TorteZa.Images.Gifts.g" + id + ".png"),
                         HeightRequest = widthRequest - 10,
                         WidthRequest = widthRequest - 10
@@ -213,16 +213,16 @@ namespace TorteZa.Views.GiftPages {
                     // Three per row: column j, row i/3, e.g. the 5th gift (i=3, j=1) at 125,125
                     // with 120 cells.
                     Rectangle bounds1 = new Rectangle(widthRequest * j + 5, widthRequest * i / 3 + 5, widthRequest - 10, widthRequest - 10);
-                    abs.Children.Add(tmp);
-                    AbsoluteLayout.SetLayoutBounds(tmp, bounds1);
+                    abs.Children.Add(giftImage);
+                    AbsoluteLayout.SetLayoutBounds(giftImage, bounds1);
                     
                     #region TapGestureRecognizer
                     TapGestureRecognizer gesture = new TapGestureRecognizer((view1, o) => {
                         // Assigns to the captured bounds only; the on-screen layout comes from
                         // GestureInnerLogic itself.
-                        bounds1 = GestureInnerLogic(abs, tmp, id);
+                        bounds1 = GestureInnerLogic(abs, giftImage, id);
                     });
-                    tmp.GestureRecognizers.Add(gesture);
+                    giftImage.GestureRecognizers.Add(gesture);
                     #endregion
                 }
             }

@@ -27,9 +27,9 @@ namespace TorteZa.Views.GiftPages {
         public ContentButton CbtnSendControl {
             get {
                 if (_cbtnSend == null) {
-                    var gld = new Grid { VerticalOptions = LayoutOptions.FillAndExpand, HorizontalOptions = LayoutOptions.FillAndExpand };
-                    gld.Children.Add(new Image { Source = ImageSource.FromResource("TorteZa.Images.icons.button.png"), Aspect = Aspect.Fill });
-                    gld.Children.Add(new MyLabel {
+                    var grid = new Grid { VerticalOptions = LayoutOptions.FillAndExpand, HorizontalOptions = LayoutOptions.FillAndExpand };
+                    grid.Children.Add(new Image { Source = ImageSource.FromResource("TorteZa.Images.icons.button.png"), Aspect = Aspect.Fill });
+                    grid.Children.Add(new MyLabel {
                         FontAssetName = "8422.otf",
                         Text = "Отправить",
                         HorizontalTextAlignment = TextAlignment.Center,
@@ -37,7 +37,7 @@ namespace TorteZa.Views.GiftPages {
                         TextColor = Color.FromRgb(251, 251, 252)
                     });
 
-                    _cbtnSend = new ContentButton { Content = new ContentView { Content = gld } };
+                    _cbtnSend = new ContentButton { Content = new ContentView { Content = grid } };
                     _cbtnSend.BtnImpl.SetBinding(Button.CommandProperty, "GiftSendCommand");
                 }
                 return _cbtnSend;
