@@ -19,7 +19,7 @@ namespace TorteZa.Views.PaymentPages
 		/// </summary>
 		private static DateTime LastNavigatedBack = DateTime.MinValue;
 		private Button _btnPayByLoves;
-		private Button _btnPayByLovesModerationPoints;
+		private Button _btnPayByModerationPoints;
 		private ContentButton _cbtnSettings;
 		private int _countOfBackPressToIgnore;
 		private Image _imgNavigation;
@@ -58,16 +58,16 @@ namespace TorteZa.Views.PaymentPages
 		{
 			get
 			{
-				if (_btnPayByLovesModerationPoints == null)
+				if (_btnPayByModerationPoints == null)
 				{
-					_btnPayByLovesModerationPoints = new Button
+					_btnPayByModerationPoints = new Button
 					{
 						Text = "Оплата баллами"
 					};
 
-					_btnPayByLovesModerationPoints.SetBinding(Button.CommandProperty, "PayByMPCommand");
+					_btnPayByModerationPoints.SetBinding(Button.CommandProperty, "PayByMPCommand");
 				}
-				return _btnPayByLovesModerationPoints;
+				return _btnPayByModerationPoints;
 			}
 		}
 
