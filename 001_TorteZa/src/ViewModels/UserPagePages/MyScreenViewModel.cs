@@ -55,13 +55,13 @@ namespace TorteZa.ViewModels.UserPagePages
         {
             this.person = person;
             this.User = person;
-            this._menuCommand = new Command(new Action(this.RunMenu), () => this.CanRunMenu);
-            this._linkCommand = new Command(new Action(this.RunLink), () => this.CanRunLink);
+            this._menuCommand = new Command(this.RunMenu, () => this.CanRunMenu);
+            this._linkCommand = new Command(this.RunLink, () => this.CanRunLink);
 
-            this._uploadCommand = new Command(new Action(this.RunUpload), () => this.CanRunUpload);
-            this._photosCommand = new Command(new Action(this.RunPhotos), () => this.CanRunPhotos);
-            this._selectCommand = new Command(new Action(this.RunSelect), () => true);
-            this._takeCommand = new Command(new Action(this.RunTake), () => true);
+            this._uploadCommand = new Command(this.RunUpload, () => this.CanRunUpload);
+            this._photosCommand = new Command(this.RunPhotos, () => this.CanRunPhotos);
+            this._selectCommand = new Command(this.RunSelect, () => true);
+            this._takeCommand = new Command(this.RunTake, () => true);
             // Loading is asynchronous. Photos keeps its initial empty list until
             // GetUserPhotosCallback runs.
             PhotoDAL.GetUserPhotosAsync(GetUserPhotosCallback, person.Id);
@@ -481,8 +481,8 @@ namespace TorteZa.ViewModels.UserPagePages
 				   {
 					   if (t.IsFaulted)
 					   {
-						   var s = ((AggregateException) t.Exception).InnerException;
-						   ((Exception) s).ToString();
+						   var s = t.Exception.InnerException;
+						   s.ToString();
 					   }
 					   else if (t.IsCanceled)
 					   {
