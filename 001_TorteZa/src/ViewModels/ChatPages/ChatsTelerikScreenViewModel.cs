@@ -370,7 +370,6 @@ namespace TorteZa.ViewModels.ChatPages
                         {
                             _dictionaryOfMessages.Clear();
                         }
-                        var numNew = 0;
                         foreach (var token in jRes)
                         {
                             
@@ -401,7 +400,6 @@ namespace TorteZa.ViewModels.ChatPages
                             {
                                 tempChats.Add(m);
                                 _dictionaryOfMessages.Add(m.ContactId, tempChats.Count-1);
-                                numNew++;
                             }
                         }
 

@@ -768,8 +768,7 @@ namespace TorteZa.ViewModels.UserPagePages
 
             // An empty StringBuilder travels with the message, so receivers can write into it;
             // nothing here reads it afterwards.
-            StringBuilder sb = new StringBuilder();
-            MessagingCenter.Send(this, "MenuWasRun", sb);
+            MessagingCenter.Send(this, "MenuWasRun", new StringBuilder());
         }
 
         /// <summary>

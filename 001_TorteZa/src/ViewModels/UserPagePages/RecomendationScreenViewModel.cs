@@ -267,8 +267,7 @@ namespace TorteZa.ViewModels.UserPagePages
 				// is returned.
 				if (SelectedIndex >= 0 && SelectedIndex < Contents.Count && Contents[SelectedIndex].Id > 0)
 				{
-					var url = "https://dating.example/Profile/datingformmobile/" + Contents[SelectedIndex].Id;
-					return new Uri(url);
+					return new Uri("https://dating.example/Profile/datingformmobile/" + Contents[SelectedIndex].Id);
 				}
 				else
 				{
