@@ -316,7 +316,7 @@ namespace TorteZa.ViewModels.ChatPages
             }
             try
             {
-                if ((UserDAL.CurrentUserId > 0)  && !IsDataLoading && !IsDataLoading)
+                if ((UserDAL.CurrentUserId > 0)  && !IsDataLoading)
                 {
                     // IsDataLoading stays set until MailInboxCallback clears it, so overlapping
                     // scroll requests are not sent.
