@@ -22,7 +22,7 @@ namespace TorteZa.ViewModels.ChatPages
     /// </summary>
     public class ChatsTelerikScreenViewModel : BaseViewModel
     {
-        private Dictionary<int, int> _dictionaryOfMessages = new Dictionary<int, int>();
+        private Dictionary<int, int> _dictionaryOfChats = new Dictionary<int, int>();
         private readonly int pageSize = 20;
         private static ChatsTelerikScreenViewModel cvm;
         /// <summary>
@@ -368,7 +368,7 @@ namespace TorteZa.ViewModels.ChatPages
                         }
                         else
                         {
-                            _dictionaryOfMessages.Clear();
+                            _dictionaryOfChats.Clear();
                         }
                         foreach (var token in jRes)
                         {
@@ -396,10 +396,10 @@ namespace TorteZa.ViewModels.ChatPages
                             // A contact already listed is skipped, so overlapping pages never
                             // duplicate a conversation. The index maps ContactId to its position
                             // in the list.
-                            if (!_dictionaryOfMessages.ContainsKey(m.ContactId))
+                            if (!_dictionaryOfChats.ContainsKey(m.ContactId))
                             {
                                 tempChats.Add(m);
-                                _dictionaryOfMessages.Add(m.ContactId, tempChats.Count-1);
+                                _dictionaryOfChats.Add(m.ContactId, tempChats.Count-1);
                             }
                         }
 
@@ -417,7 +417,7 @@ namespace TorteZa.ViewModels.ChatPages
                         }
                         else
                         {
-                            _dictionaryOfMessages.Clear();
+                            _dictionaryOfChats.Clear();
                         }
                         if (newChats.Count == 0)
                         {
@@ -538,7 +538,7 @@ namespace TorteZa.ViewModels.ChatPages
                         var tempChats = new List<Chat>();
                         // The contact index is rebuilt because this result replaces the whole list
                         // rather than extending it.
-                        _dictionaryOfMessages.Clear();
+                        _dictionaryOfChats.Clear();
                         var numNew = 0;
                         foreach (var token in jRes)
                         {
@@ -561,10 +561,10 @@ namespace TorteZa.ViewModels.ChatPages
                                 (DateTime)mailInfo["Key"]["LastVisitCorrespondent"],
                                 (bool)mailInfo["Key"]["IsCorrespondentMan"]
                                 );
-                            if (!_dictionaryOfMessages.ContainsKey(m.ContactId))
+                            if (!_dictionaryOfChats.ContainsKey(m.ContactId))
                             {
                                 tempChats.Add(m);
-                                _dictionaryOfMessages.Add(m.ContactId, tempChats.Count - 1);
+                                _dictionaryOfChats.Add(m.ContactId, tempChats.Count - 1);
                                 numNew++;
                             }
                         }
