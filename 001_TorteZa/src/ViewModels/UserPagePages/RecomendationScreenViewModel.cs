@@ -417,7 +417,7 @@ namespace TorteZa.ViewModels.UserPagePages
 			{
 				dvm = new RecomendationScreenViewModel();
 				// Запрашиваем список
-				UserDAL.GetRecomendedUsersAsync(GetRecomendedUsersCallback2, UserDAL.CurrentUserId, 0, 0, 0, 0);
+				UserDAL.GetRecomendedUsersAsync(ReloadRecomendedUsersCallback, UserDAL.CurrentUserId, 0, 0, 0, 0);
 			}
 			else
 			{
@@ -429,7 +429,7 @@ namespace TorteZa.ViewModels.UserPagePages
 			return dvm;
 		}
 
-		private static void GetRecomendedUsersCallback2(string callbackResult)
+		private static void ReloadRecomendedUsersCallback(string callbackResult)
 		{
 			var list = new List<UserV1>();
 			var json = JArray.Parse(callbackResult);
@@ -653,7 +653,7 @@ namespace TorteZa.ViewModels.UserPagePages
 				if (UserDAL.CurrentUserId > 0)
 				{
 					// Запрашиваем список
-					UserDAL.GetRecomendedUsersAsync(GetRecomendedUsersCallback2, UserDAL.CurrentUserId, 0, 0, 0, 0);
+					UserDAL.GetRecomendedUsersAsync(ReloadRecomendedUsersCallback, UserDAL.CurrentUserId, 0, 0, 0, 0);
 				}
 				else
 				{
@@ -664,7 +664,7 @@ namespace TorteZa.ViewModels.UserPagePages
 			{
 				// For the same user the list is fetched again on every reopen, and Contents is
 				// replaced in the main-thread callback.
-				UserDAL.GetRecomendedUsersAsync(GetRecomendedUsersCallback2, UserDAL.CurrentUserId, 0, 0, 0, 0);
+				UserDAL.GetRecomendedUsersAsync(ReloadRecomendedUsersCallback, UserDAL.CurrentUserId, 0, 0, 0, 0);
 			}
 		}
 
