@@ -218,15 +218,15 @@ namespace TorteZa.ViewModels.ChatPages
             {
                 try
                 {
-                    var a = JArray.Parse(callbackResult);
+                    var page = JArray.Parse(callbackResult);
                     var tempMessages = _messages.ToList();
-                    foreach (var t in a.Where(InConversation))
+                    foreach (var t in page.Where(InConversation))
                     {
                         if (MergeMessage(tempMessages, ToMessage(t))) LoadedInOld++;
                     }
                     Messages = tempMessages;
                     // A first page shorter than requested holds the whole conversation.
-                    ThereAreMoreInOld = a.Count >= Constant.CountOfMessagesShownInitially;
+                    ThereAreMoreInOld = page.Count >= Constant.CountOfMessagesShownInitially;
                     MessagesHeader = ThereAreMoreInOld ? "Показать предыдущие сообщения" : "";
                     MessagingCenter.Send<ChatTelerikScreenViewModel, int>(this, "SetRead", _correspondentId);
                 }
@@ -255,10 +255,10 @@ namespace TorteZa.ViewModels.ChatPages
             {
                 try
                 {
-                    var a = JArray.Parse(callbackResult);
+                    var page = JArray.Parse(callbackResult);
                     var tempMessages = _messages.ToList();
                     int i = 0;
-                    foreach (var t in a.Where(InConversation))
+                    foreach (var t in page.Where(InConversation))
                     {
                         var m = ToMessage(t);
                         if (!_dictionaryOfMessages.ContainsKey(m.id))
@@ -267,7 +267,7 @@ namespace TorteZa.ViewModels.ChatPages
                         }
                     }
                     LoadedInOld += i;
-                    if (a.Count < Constant.CountOfMessagesToLoadMore)
+                    if (page.Count < Constant.CountOfMessagesToLoadMore)
                     {
                         ThereAreMoreInOld = false;
                         MessagesHeader = "";

@@ -240,11 +240,11 @@ namespace TorteZa.ViewModels.GiftPages
         var priceMP = priceCash*modPoints;
         // The casts throw if CurrentUser is null or lacks "Cash" or "MP"; unlike LoveBalance, this
         // getter has no null check.
-        var cashMP = (int) UserDAL.CurrentUser["Cash"];
+        var cash = (int) UserDAL.CurrentUser["Cash"];
         var mps = (int) UserDAL.CurrentUser["MP"];
         // sklonChislo picks the noun form that matches the count, so "балл", "балла" and "баллов"
         // follow the number.
-        return priceCash + " лав или " + priceMP + Util.sklonChislo(priceMP, " балл", " балла", " баллов") + " модерации  / доступно " + cashMP + " лав и " + mps +
+        return priceCash + " лав или " + priceMP + Util.sklonChislo(priceMP, " балл", " балла", " баллов") + " модерации  / доступно " + cash + " лав и " + mps +
                Util.sklonChislo(mps, " балл", " балла", " баллов") + " модерации" ;
       }
     }

@@ -286,8 +286,8 @@ namespace TorteZa.ViewModels.UserPagePages
                 {
                     string img = (string)photo["FullSizeUrl"];
                     string id = (string)photo["id"];
-                    string cc = (string)photo["commentCount"];
-                    res.Add(new Photo { Id = id, Url = new Uri(img), CommentCount = cc});
+                    string commentCount = (string)photo["commentCount"];
+                    res.Add(new Photo { Id = id, Url = new Uri(img), CommentCount = commentCount});
                 }
             }
 
@@ -318,8 +318,8 @@ namespace TorteZa.ViewModels.UserPagePages
 
         public void RunLink()	
         {
-			var ssc = TorteZa.Data.TorteZaDatabase.GetItem(DBCacheItem.GetKey("cik-ticket", "dct", false));
-            Navigation.MyDebug(ssc + "");
+			var item = TorteZa.Data.TorteZaDatabase.GetItem(DBCacheItem.GetKey("cik-ticket", "dct", false));
+            Navigation.MyDebug(item + "");
         }
 
         public void RunMenu()
@@ -481,8 +481,8 @@ namespace TorteZa.ViewModels.UserPagePages
 				   {
 					   if (t.IsFaulted)
 					   {
-						   var s = t.Exception.InnerException;
-						   s.ToString();
+						   var innerException = t.Exception.InnerException;
+						   innerException.ToString();
 					   }
 					   else if (t.IsCanceled)
 					   {
@@ -495,8 +495,8 @@ namespace TorteZa.ViewModels.UserPagePages
 
 						   try
 						   {
-							   var sss = DependencyService.Get<IPlatformDependentServices>().rotate(mediaFile);
-							   if (((string)JObject.Parse(PhotoDAL.UploadPhoto(sss))["ID"]).Length > 0)
+							   var rotatedStream = DependencyService.Get<IPlatformDependentServices>().rotate(mediaFile);
+							   if (((string)JObject.Parse(PhotoDAL.UploadPhoto(rotatedStream))["ID"]).Length > 0)
 							   {
 								   Navigation.MessageBox("Фото", "Фото добавлено!");
 								   PhotoDAL.GetUserPhotosAsync(GetUserPhotosCallback, person.Id);

@@ -607,8 +607,8 @@ namespace TorteZa.ViewModels.UserPagePages
 		public void RunLink()
 		{
 			// тест для логов
-			var r = TorteZaDatabase.GetItem (DBCacheItem.GetKey ("cik-ticket", "dct", false));
-			Navigation.MyDebug ("" + r);
+			var item = TorteZaDatabase.GetItem (DBCacheItem.GetKey ("cik-ticket", "dct", false));
+			Navigation.MyDebug ("" + item);
 		}
 
 		public void RunMenu()
