@@ -301,7 +301,7 @@ namespace TorteZa.ViewModels.GiftPages
         {
           pvm.reparent(model);
         }
-        catch (Exception e)
+        catch (Exception)
         {
           pvm = new GiftSendScreenViewModel(model);
         }
