@@ -416,7 +416,7 @@ namespace TorteZa.Views
           };
                     slTitleName.Children.Add(imgIsOnline);
                     slTitleName.Children.Add(LblTitleName);
-                    imgIsOnline.HeightRequest = (int) SquareSizeUp/6/AppHelper.FontX;
+                    imgIsOnline.HeightRequest = SquareSizeUp/6/AppHelper.FontX;
                     var offset = SquareSizeUp;
                     var iChatPageOffset = (isChatPage)? LeftMargin : 0;
                     rl.Children.Add(slTitleName, //заголовок - ник

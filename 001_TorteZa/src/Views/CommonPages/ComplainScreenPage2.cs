@@ -131,7 +131,7 @@ namespace TorteZa.Views.CommonPages
 					PopUp = new AbsoluteLayout {
 						BackgroundColor = new Color (0, 0, 0, 0.5),//fade
 							WidthRequest = Width,
-						HeightRequest = Height - (int)menuButtonHeight,
+						HeightRequest = Height - menuButtonHeight,
 						Padding = new Thickness (0, 0, 0, 0),
 						HorizontalOptions = LayoutOptions.FillAndExpand,
 						VerticalOptions = LayoutOptions.Fill,

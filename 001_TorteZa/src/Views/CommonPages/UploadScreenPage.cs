@@ -223,7 +223,7 @@ namespace TorteZa.Views.CommonPages
         protected override bool OnBackButtonPressed()
         {
             // нажатие кнопки выхода дважды подряд приведет к сворачиванию приложения
-            if (((TimeSpan) (DateTime.Now - LastNavigatedBack)).TotalMilliseconds < 300)
+            if ((DateTime.Now - LastNavigatedBack).TotalMilliseconds < 300)
             {
                 DependencyService.Get<TorteZa.Interfaces.Services.IMinimizeService>().Minimize();
                 return true;
