@@ -289,15 +289,11 @@ namespace TorteZa.Views.CommonPages
                     ((ContentButton)child).HeightRequest = Width / 8 - SlRating.Spacing;
                 }
             // Layout bounds for photolist
-            var pr0 = new Rectangle(0.0, 0.0, Width, Height);
-            AbsoluteLayout.SetLayoutBounds(ListPhotos, pr0);
+            AbsoluteLayout.SetLayoutBounds(ListPhotos, new Rectangle(0.0, 0.0, Width, Height));
             // Layout for control panel
-            var pr1 = new Rectangle(0.0, Height - Width / 8, Width, Width / 8);
-            AbsoluteLayout.SetLayoutBounds(SlRating, pr1);
+            AbsoluteLayout.SetLayoutBounds(SlRating, new Rectangle(0.0, Height - Width / 8, Width, Width / 8));
             // Layout bounds for photo indexer
-            var pr2 = new Rectangle(squareSizeSmall * 1, squareSizeSmall / 2, squareSizeBig * 2, squareSizeBig * 0.7
-            );
-            AbsoluteLayout.SetLayoutBounds(SlPhotoIndexer, pr2);
+            AbsoluteLayout.SetLayoutBounds(SlPhotoIndexer, new Rectangle(squareSizeSmall * 1, squareSizeSmall / 2, squareSizeBig * 2, squareSizeBig * 0.7));
             // Layout bounds for comment indexer
             var yPos = ((PhotosScreenViewModel)BindingContext).personId != (int)(MenuViewModel2.getMenu().Me["Id"]) ? Height - squareSizeSmall / 2 - squareSizeBig * 1.8 : Height - squareSizeSmall / 2 - squareSizeBig * 0.7;
             var prCommentIndexer = new Rectangle(Width - squareSizeSmall - squareSizeBig, yPos, squareSizeBig * 0.7, squareSizeBig * 0.7);
@@ -319,8 +315,7 @@ namespace TorteZa.Views.CommonPages
             _lblCommentCount.IsVisible = false;
             // Needs for fix bug about not reset(?) binding when page pushes in stack
             _lblCommentCount.IsVisible = true;
-            var buyMenuContent = new ContentButton { Content = new StackLayout { Children = { new Image { Source = ImageSource.FromResource("TorteZa.Images.icons.more_point.png"), WidthRequest = squareSizeSmall * 1.5, HeightRequest = squareSizeSmall * 1.5 }, }, }, };
-            ContentButton buyMenu = buyMenuContent;
+            var buyMenu = new ContentButton { Content = new StackLayout { Children = { new Image { Source = ImageSource.FromResource("TorteZa.Images.icons.more_point.png"), WidthRequest = squareSizeSmall * 1.5, HeightRequest = squareSizeSmall * 1.5 }, }, }, };
             // The options menu is shown only to the owner, because delete and make-main apply only
             // to one's own photos.
             buyMenu.IsVisible = ((PhotosScreenViewModel)BindingContext).personId == (int)(MenuViewModel2.getMenu().Me["Id"]);

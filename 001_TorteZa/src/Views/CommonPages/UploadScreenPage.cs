@@ -156,10 +156,9 @@ namespace TorteZa.Views.CommonPages
             {
                 if (_imgNavigation == null)
                 {
-                    var isu = ImageSource.FromResource("TorteZa.Images.NavLine.png");
                     _imgNavigation = new Image
                     {
-                        Source = isu,
+                        Source = ImageSource.FromResource("TorteZa.Images.NavLine.png"),
                         Aspect = Aspect.Fill
                     };
                 }
