@@ -152,12 +152,6 @@ namespace TorteZa.Views.CommonPages
                             HeightRequest = squareSize - 5 ,
                             Padding = new Thickness (0.0, 0.0, 0.0, 0.0),
                         };
-                        ContentButton btnRating5 = new ContentButton 
-                        { 
-                            Content = new Image (){ Aspect = Aspect.AspectFill, HeightRequest = squareSize - 5 }, 
-                            HeightRequest = squareSize - 5 ,
-                            Padding = new Thickness (0.0, 0.0, 0.0, 0.0),
-                        };
                         ContentButton btnRating3 = new ContentButton 
                         { 
                             Content = new Image (){ Aspect = Aspect.AspectFill, HeightRequest = squareSize - 5 }, 
@@ -170,19 +164,25 @@ namespace TorteZa.Views.CommonPages
                             HeightRequest = squareSize - 5 ,
                             Padding = new Thickness (0.0, 0.0, 0.0, 0.0),
                         };
-                        ContentButton btnRating51 = new ContentButton 
+                        ContentButton btnRating5 = new ContentButton 
                         { 
                             Content = new Image (){ Aspect = Aspect.AspectFill, HeightRequest = squareSize - 5 }, 
                             HeightRequest = squareSize - 5 ,
                             Padding = new Thickness (0.0, 0.0, 0.0, 0.0),
                         };
-                        ContentButton btnRating5001 = new ContentButton 
+                        ContentButton btnRating10 = new ContentButton 
+                        { 
+                            Content = new Image (){ Aspect = Aspect.AspectFill, HeightRequest = squareSize - 5 }, 
+                            HeightRequest = squareSize - 5 ,
+                            Padding = new Thickness (0.0, 0.0, 0.0, 0.0),
+                        };
+                        ContentButton btnRating100 = new ContentButton 
                         { 
                             Content = new Image (){ Aspect = Aspect.AspectFit, HeightRequest = squareSize - 5 }, 
                             HeightRequest = squareSize - 5 ,
                             Padding = new Thickness (0.0, 0.0, 0.0, 0.0),
                         };
-                        ContentButton btnRating51000 = new ContentButton 
+                        ContentButton btnRating500 = new ContentButton 
                         { 
                             Content = new Image (){ Aspect = Aspect.AspectFit, HeightRequest = squareSize - 5 }, 
                             HeightRequest = squareSize - 5 ,
@@ -192,21 +192,21 @@ namespace TorteZa.Views.CommonPages
                         ((Image)btnRating1.Content).HeightRequest = squareSize - 5;
                         ((Image)btnRating2.Content).Source = ImageSource.FromResource("TorteZa.Images.r2.png");
                         ((Image)btnRating2.Content).HeightRequest = squareSize - 5;
-                        ((Image)btnRating5.Content).Source = ImageSource.FromResource("TorteZa.Images.r3.png");
-                        ((Image)btnRating5.Content).HeightRequest = squareSize - 5;
-                        ((Image)btnRating3.Content).Source = ImageSource.FromResource("TorteZa.Images.r4.png");
+                        ((Image)btnRating3.Content).Source = ImageSource.FromResource("TorteZa.Images.r3.png");
                         ((Image)btnRating3.Content).HeightRequest = squareSize - 5;
-                        ((Image)btnRating4.Content).Source = ImageSource.FromResource("TorteZa.Images.r5.png");
+                        ((Image)btnRating4.Content).Source = ImageSource.FromResource("TorteZa.Images.r4.png");
                         ((Image)btnRating4.Content).HeightRequest = squareSize - 5;
-                        ((Image)btnRating51.Content).Source = ImageSource.FromResource("TorteZa.Images.r10.png");
-                        ((Image)btnRating51.Content).HeightRequest = squareSize - 5;
-                        ((Image)btnRating5001.Content).Source = ImageSource.FromResource("TorteZa.Images.r100.png");
-                        ((Image)btnRating5001.Content).HeightRequest = squareSize - 5;
-                        ((Image)btnRating51000.Content).Source = ImageSource.FromResource("TorteZa.Images.r500.png");
-                        ((Image)btnRating51000.Content).HeightRequest = squareSize - 5;
+                        ((Image)btnRating5.Content).Source = ImageSource.FromResource("TorteZa.Images.r5.png");
+                        ((Image)btnRating5.Content).HeightRequest = squareSize - 5;
+                        ((Image)btnRating10.Content).Source = ImageSource.FromResource("TorteZa.Images.r10.png");
+                        ((Image)btnRating10.Content).HeightRequest = squareSize - 5;
+                        ((Image)btnRating100.Content).Source = ImageSource.FromResource("TorteZa.Images.r100.png");
+                        ((Image)btnRating100.Content).HeightRequest = squareSize - 5;
+                        ((Image)btnRating500.Content).Source = ImageSource.FromResource("TorteZa.Images.r500.png");
+                        ((Image)btnRating500.Content).HeightRequest = squareSize - 5;
                         var slRating = new StackLayout
                         {
-                            Children = { btnRating1, btnRating2, btnRating5, btnRating3, btnRating4, btnRating51, btnRating5001, btnRating51000 } ,
+                            Children = { btnRating1, btnRating2, btnRating3, btnRating4, btnRating5, btnRating10, btnRating100, btnRating500 } ,
                             Orientation = StackOrientation.Horizontal,
                             HorizontalOptions = LayoutOptions.CenterAndExpand,
                             VerticalOptions = LayoutOptions.End,
@@ -216,8 +216,7 @@ namespace TorteZa.Views.CommonPages
                         };
                         // The bindings follow the order of the children, so the Nth button is
                         // bound to RateCommand[N]. Reordering Children changes which rate each
-                        // image sends, even though the variable names do not match the image
-                        // order.
+                        // image sends.
                         var index = 0;
                         // This is assigned before the loop, but the loop walks the local slRating,
                         // so either reference works here.
@@ -315,16 +314,16 @@ namespace TorteZa.Views.CommonPages
             _lblCommentCount.IsVisible = false;
             // Needs for fix bug about not reset(?) binding when page pushes in stack
             _lblCommentCount.IsVisible = true;
-            var buyMenu = new ContentButton { Content = new StackLayout { Children = { new Image { Source = ImageSource.FromResource("TorteZa.Images.icons.more_point.png"), WidthRequest = squareSizeSmall * 1.5, HeightRequest = squareSizeSmall * 1.5 }, }, }, };
+            var optionsMenu = new ContentButton { Content = new StackLayout { Children = { new Image { Source = ImageSource.FromResource("TorteZa.Images.icons.more_point.png"), WidthRequest = squareSizeSmall * 1.5, HeightRequest = squareSizeSmall * 1.5 }, }, }, };
             // The options menu is shown only to the owner, because delete and make-main apply only
             // to one's own photos.
-            buyMenu.IsVisible = ((PhotosScreenViewModel)BindingContext).personId == (int)(MenuViewModel2.getMenu().Me["Id"]);
-            buyMenu.Clicked += (object sender, EventArgs args) => processPopup();
-            slAll.Children.Add(buyMenu);
+            optionsMenu.IsVisible = ((PhotosScreenViewModel)BindingContext).personId == (int)(MenuViewModel2.getMenu().Me["Id"]);
+            optionsMenu.Clicked += (object sender, EventArgs args) => processPopup();
+            slAll.Children.Add(optionsMenu);
             // For 480 width this gives x = 480 - 15 - 30 = 435, with a 30 by 30 button near the
             // top-right corner.
-            var prBuyMenu = new Rectangle(Width - squareSizeSmall - squareSizeBig / 2, squareSizeSmall, squareSizeSmall * 2, squareSizeSmall * 2);
-            AbsoluteLayout.SetLayoutBounds(buyMenu, prBuyMenu);
+            var prOptionsMenu = new Rectangle(Width - squareSizeSmall - squareSizeBig / 2, squareSizeSmall, squareSizeSmall * 2, squareSizeSmall * 2);
+            AbsoluteLayout.SetLayoutBounds(optionsMenu, prOptionsMenu);
             // Popup
             var btnPopupDelete = new Button
             {
@@ -354,8 +353,8 @@ namespace TorteZa.Views.CommonPages
                };
             // The two buttons occupy the right half of the screen, stacked one big square apart
             // with a 0.1 gap: y = 60 and y = 126 for a big square of 60.
-            var popupSize = new Rectangle(Width / 2, squareSizeBig, Width / 2, squareSizeBig);
-            AbsoluteLayout.SetLayoutBounds(btnPopupDelete, popupSize);
+            var popupDeleteBounds = new Rectangle(Width / 2, squareSizeBig, Width / 2, squareSizeBig);
+            AbsoluteLayout.SetLayoutBounds(btnPopupDelete, popupDeleteBounds);
             var popupMakeMainPhotoBounds = new Rectangle(Width / 2, 2.1 * squareSizeBig, Width / 2, squareSizeBig);
             AbsoluteLayout.SetLayoutBounds(btnPopupMakeMainPhoto, popupMakeMainPhotoBounds);
             var popupContetntFram = new Frame
