@@ -173,14 +173,14 @@ namespace TorteZa.Views
                 _rltBan = new RelativeLayout {BackgroundColor = Color.White, IsVisible = false};
 
                 var isBanned = ((IFavoriteContainer) BindingContext).IsBanned;
-                var imgBanuserIcon = new Image {Source = ImageSource.FromResource("TorteZa.Images.icons.user_complain.png")};
+                var imgComplainIcon = new Image {Source = ImageSource.FromResource("TorteZa.Images.icons.user_complain.png")};
                 imgBanuser = new Image
                 {
                     Source = isBanned
                         ? ImageSource.FromResource("TorteZa.Images.icons.user_unban.png")
                         : ImageSource.FromResource("TorteZa.Images.icons.user_ban.png")
                 };
-                var btn2Lbl = new MyLabel {TextColor = Color.Black, Text = "Пожаловаться"};
+                var lblComplain = new MyLabel {TextColor = Color.Black, Text = "Пожаловаться"};
                 lblBanuser = new MyLabel
                 {
                     TextColor = Color.Black,
@@ -190,31 +190,31 @@ namespace TorteZa.Views
                     new IsBannedToTextConverter());
                 imgBanuser.SetBinding(Image.SourceProperty, "IsBanned", BindingMode.OneWay,
                     new IsBannedToImageConverter());
-                var btn1RelativeLayout = new RelativeLayout();
-                btn1RelativeLayout.Children.Add(imgBanuserIcon,
+                var rlComplain = new RelativeLayout();
+                rlComplain.Children.Add(imgComplainIcon,
                     Constraint.Constant(0), Constraint.Constant(0), Constraint.Constant(SquareSizeUp / 2),
                     Constraint.Constant(SquareSizeUp / 2));
-                btn1RelativeLayout.Children.Add(btn2Lbl,
-                    Constraint.RelativeToView(imgBanuserIcon, (p, x) => x.X + x.Width + LeftMargin),
-                    Constraint.RelativeToView(imgBanuserIcon, (p, x) => x.Y),
-                    Constraint.RelativeToView(imgBanuserIcon, (p, x) => Width - x.X - 2 * SquareSizeUp));
-                var btn2RelativeLayout = new RelativeLayout();
-                btn2RelativeLayout.Children.Add(imgBanuser,
+                rlComplain.Children.Add(lblComplain,
+                    Constraint.RelativeToView(imgComplainIcon, (p, x) => x.X + x.Width + LeftMargin),
+                    Constraint.RelativeToView(imgComplainIcon, (p, x) => x.Y),
+                    Constraint.RelativeToView(imgComplainIcon, (p, x) => Width - x.X - 2 * SquareSizeUp));
+                var rlBan = new RelativeLayout();
+                rlBan.Children.Add(imgBanuser,
                     Constraint.Constant(0), Constraint.Constant(0), Constraint.Constant(SquareSizeUp / 2),
                     Constraint.Constant(SquareSizeUp / 2));
-                btn2RelativeLayout.Children.Add(lblBanuser,
+                rlBan.Children.Add(lblBanuser,
                     Constraint.RelativeToView(imgBanuser, (p, x) => x.X + x.Width + LeftMargin),
                     Constraint.RelativeToView(imgBanuser, (p, x) => x.Y),
                     Constraint.RelativeToView(imgBanuser, (p, x) => Width - x.X - 2 * SquareSizeUp));
-                var btn1 = new ContentButton {Content = btn1RelativeLayout};
-                var btn2 = new ContentButton {Content = btn2RelativeLayout};
-                btn2.BtnImpl.SetBinding(Button.CommandProperty, "BanCommand");
-                btn1.BtnImpl.SetBinding(Button.CommandProperty, "ComplainCommand");
-                _rltBan.Children.Add(btn1, Constraint.Constant(2 * LeftMargin),
+                var btnComplain = new ContentButton {Content = rlComplain};
+                var btnBan = new ContentButton {Content = rlBan};
+                btnBan.BtnImpl.SetBinding(Button.CommandProperty, "BanCommand");
+                btnComplain.BtnImpl.SetBinding(Button.CommandProperty, "ComplainCommand");
+                _rltBan.Children.Add(btnComplain, Constraint.Constant(2 * LeftMargin),
                     Constraint.Constant(TopMargin));
 
-                _rltBan.Children.Add(btn2, Constraint.Constant(2 * LeftMargin),
-                    Constraint.RelativeToView(btn1, (p, x) => x.Y + SquareSizeUp / 2 + TopMargin));
+                _rltBan.Children.Add(btnBan, Constraint.Constant(2 * LeftMargin),
+                    Constraint.RelativeToView(btnComplain, (p, x) => x.Y + SquareSizeUp / 2 + TopMargin));
                 _rltBan.HeightRequest = 3 * TopMargin + SquareSizeUp;
                 return _rltBan;
             }
@@ -580,9 +580,9 @@ namespace TorteZa.Views
         {
             // The flag is read before the toggle, so the icon shows the state after it: a page
             // that was not a favourite gets the active icon.
-            var f = ((IFavoriteContainer) BindingContext).IsFavorite;
+            var wasFavorite = ((IFavoriteContainer) BindingContext).IsFavorite;
             ((IFavoriteContainer) BindingContext).RunAddRemoveFavorites();
-            imgFavorite.Source = (!f)
+            imgFavorite.Source = (!wasFavorite)
                 ? ImageSource.FromResource("TorteZa.Images.icons.favorite.png")
                 : ImageSource.FromResource("TorteZa.Images.icons.FavoriteNotActive.png");
         }
