@@ -70,7 +70,7 @@ namespace TorteZa.Views.CommonPages
 					// reads Width and Height only once, because the button is cached, so the page
 					// must already have its size on first access.
 					int menuButtonHeight = (int)Math.Min (Width, Height) / 8;
-					var _JobChoiceHeader = new ContentView {
+					var _TopicChoiceHeader = new ContentView {
 						Content = new MyLabel {
 							FontAssetName = "8423.otf",
 							HorizontalTextAlignment = TextAlignment.Start,
@@ -80,8 +80,8 @@ namespace TorteZa.Views.CommonPages
 							TextColor = Color.White
 						}
 					};
-					var _JobChoice1Tab = new Button () { Text = "    Предложения и пожелания", BackgroundColor = Color.White, TextColor = Color.Black, FontSize = 14 * AppHelper.FontX };
-					_JobChoice1Tab.Clicked += (sender, args) => {
+					var _TopicChoice1Tab = new Button () { Text = "    Предложения и пожелания", BackgroundColor = Color.White, TextColor = Color.Black, FontSize = 14 * AppHelper.FontX };
+					_TopicChoice1Tab.Clicked += (sender, args) => {
 						var vm = (ComplainScreenViewModel)BindingContext;
 						vm.ComplainTopic = SupportMessageTypes.Predlozhenia;
 						// Switching away from a complaint clears the text only while it still
@@ -95,8 +95,8 @@ namespace TorteZa.Views.CommonPages
 						// after the topic is chosen.
 						processPopup ();
 					};
-					var _JobChoice2Tab = new Button () { Text = "    Проблемы с использованием приложения", BackgroundColor = Color.White, TextColor = Color.Black, FontSize = 14 * AppHelper.FontX };
-					_JobChoice2Tab.Clicked += (sender, args) => {
+					var _TopicChoice2Tab = new Button () { Text = "    Проблемы с использованием приложения", BackgroundColor = Color.White, TextColor = Color.Black, FontSize = 14 * AppHelper.FontX };
+					_TopicChoice2Tab.Clicked += (sender, args) => {
 						var vm = (ComplainScreenViewModel)BindingContext;
 						vm.ComplainTopic = SupportMessageTypes.ProblemiUI;
 						if (vm.ComplainText.Contains (string.Format (SupportMessageTypes.ComplainTextForm, vm.person.Id))) {
@@ -104,8 +104,8 @@ namespace TorteZa.Views.CommonPages
 						}
 						processPopup ();
 					};
-					var _JobChoice3Tab = new Button () { Text = "    Жалоба на пользователя", BackgroundColor = Color.White, TextColor = Color.Black, FontSize = 14 * AppHelper.FontX };
-					_JobChoice3Tab.Clicked += (sender, args) => {
+					var _TopicChoice3Tab = new Button () { Text = "    Жалоба на пользователя", BackgroundColor = Color.White, TextColor = Color.Black, FontSize = 14 * AppHelper.FontX };
+					_TopicChoice3Tab.Clicked += (sender, args) => {
 						var vm = (ComplainScreenViewModel)BindingContext;
 						vm.ComplainTopic = SupportMessageTypes.Zhaloba;
 						if (String.IsNullOrEmpty (vm.ComplainText)) {
@@ -114,9 +114,9 @@ namespace TorteZa.Views.CommonPages
 						}
 						processPopup ();
 					};
-					var _JobChoice4Tab = new Button () { Text = "    Технические проблемы с приложением", BackgroundColor = Color.White,
+					var _TopicChoice4Tab = new Button () { Text = "    Технические проблемы с приложением", BackgroundColor = Color.White,
 						TextColor = Color.Black, FontSize = 14 * AppHelper.FontX };
-					_JobChoice4Tab.Clicked += (sender, args) => {
+					_TopicChoice4Tab.Clicked += (sender, args) => {
 						var vm = (ComplainScreenViewModel)BindingContext;
 						vm.ComplainTopic = SupportMessageTypes.ProblemiTech;
 						if (vm.ComplainText.Contains (string.Format (SupportMessageTypes.ComplainTextForm, vm.person.Id))) {
@@ -136,40 +136,40 @@ namespace TorteZa.Views.CommonPages
 						HorizontalOptions = LayoutOptions.FillAndExpand,
 						VerticalOptions = LayoutOptions.Fill,
 						Children = {
-							_popupArea, _JobChoiceHeader,
-							_JobChoice1Tab, _JobChoice2Tab, _JobChoice3Tab, _JobChoice4Tab,
+							_popupArea, _TopicChoiceHeader,
+							_TopicChoice1Tab, _TopicChoice2Tab, _TopicChoice3Tab, _TopicChoice4Tab,
 						}
 					};
 					// Each row is 1.3 menu-button heights tall. With 45 that is 58.5. The header
 					// sits at y = 90 and tab k at 90 + k * 58.5, so the fourth tab ends at 382.5.
-					double jobTabHeight = 1.3;
+					double topicTabHeight = 1.3;
 					int bottomOffset = 2 * menuButtonHeight;
-					double jobTabHeightScaled = jobTabHeight * menuButtonHeight;
-					AbsoluteLayout.SetLayoutBounds (_JobChoiceHeader, new Rectangle (
+					double topicTabHeightScaled = topicTabHeight * menuButtonHeight;
+					AbsoluteLayout.SetLayoutBounds (_TopicChoiceHeader, new Rectangle (
 						15, 
 						bottomOffset, 
 						Width - 2 * 15, 
-						jobTabHeightScaled));
-					AbsoluteLayout.SetLayoutBounds (_JobChoice1Tab, new Rectangle (
+						topicTabHeightScaled));
+					AbsoluteLayout.SetLayoutBounds (_TopicChoice1Tab, new Rectangle (
 						15, 
-						bottomOffset + jobTabHeightScaled, 
+						bottomOffset + topicTabHeightScaled, 
 						Width - 2 * 15, 
-						jobTabHeightScaled));
-					AbsoluteLayout.SetLayoutBounds (_JobChoice2Tab, new Rectangle (
+						topicTabHeightScaled));
+					AbsoluteLayout.SetLayoutBounds (_TopicChoice2Tab, new Rectangle (
 						15, 
-						bottomOffset + 2 * jobTabHeightScaled, 
+						bottomOffset + 2 * topicTabHeightScaled, 
 						Width - 2 * 15, 
-						jobTabHeightScaled));
-					AbsoluteLayout.SetLayoutBounds (_JobChoice3Tab, new Rectangle (
+						topicTabHeightScaled));
+					AbsoluteLayout.SetLayoutBounds (_TopicChoice3Tab, new Rectangle (
 						15, 
-						bottomOffset + 3 * jobTabHeightScaled, 
+						bottomOffset + 3 * topicTabHeightScaled, 
 						Width - 2 * 15, 
-						jobTabHeightScaled));
-					AbsoluteLayout.SetLayoutBounds (_JobChoice4Tab, new Rectangle (
+						topicTabHeightScaled));
+					AbsoluteLayout.SetLayoutBounds (_TopicChoice4Tab, new Rectangle (
 						15, 
-						bottomOffset + 4 * jobTabHeightScaled, 
+						bottomOffset + 4 * topicTabHeightScaled, 
 						Width - 2 * 15, 
-						jobTabHeightScaled));
+						topicTabHeightScaled));
 					AbsoluteLayout.SetLayoutBounds (_popupArea, new Rectangle (0, menuButtonHeight, Width, Height - menuButtonHeight));
 					_popupArea.GestureRecognizers.Add (new TapGestureRecognizer (view1 => {
 						if (_PopUpLayout.IsPopupActive) {
