@@ -26,7 +26,7 @@ namespace TorteZa.Views.CommonPages
             Aspect = Aspect.AspectFill
         };
 
-        private Image imgButtonControl1 = new Image
+        private Image imgNameBorder = new Image
         {
             Source = ImageSource.FromResource("TorteZa.Images.Registration.textborder.png"),
             Aspect = Aspect.Fill
@@ -35,31 +35,31 @@ namespace TorteZa.Views.CommonPages
 
 
 
-        private Image imgButtonControl2 = new Image
+        private Image imgEmailBorder = new Image
         {
             Source = ImageSource.FromResource("TorteZa.Images.Registration.textborder.png"),
             Aspect = Aspect.Fill
         };
 
-        private Image imgButtonControl3 = new Image
+        private Image imgPasswordBorder = new Image
         {
             Source = ImageSource.FromResource("TorteZa.Images.Registration.textborder.png"),
             Aspect = Aspect.Fill
         };
 
-        private Image imgButtonControl4 = new Image
+        private Image imgBirthDateBorder = new Image
         {
             Source = ImageSource.FromResource("TorteZa.Images.Registration.textborder.png"),
             Aspect = Aspect.Fill
         };
 
-        private Image imgButtonControl5 = new Image
+        private Image imgCityBorder = new Image
         {
             Source = ImageSource.FromResource("TorteZa.Images.Registration.textborder.png"),
             Aspect = Aspect.Fill
         };
 
-        private Image imgButtonControl6 = new Image
+        private Image imgGenderBorder = new Image
         {
             Source = ImageSource.FromResource("TorteZa.Images.Registration.textborder.png"),
             Aspect = Aspect.Fill
@@ -378,8 +378,8 @@ namespace TorteZa.Views.CommonPages
             double entryBorderDelta = 3.0;
             // Each input sits inside its border image, inset by entryBorderDelta on every side, so
             // its size is the border size minus twice the inset.
-            double controlFruitWidth = controlEntrySize - 2 * entryBorderDelta;
-            double controlFruitHeight = controlbuttonSize - 2 * entryBorderDelta;
+            double entryWidth = controlEntrySize - 2 * entryBorderDelta;
+            double entryHeight = controlbuttonSize - 2 * entryBorderDelta;
 
             // Main region
             RelativeLayout mainLayout = new RelativeLayout();
@@ -470,77 +470,77 @@ namespace TorteZa.Views.CommonPages
             );
 
             // for Control images
-            mainLayout.Children.Add(imgButtonControl1,
+            mainLayout.Children.Add(imgNameBorder,
                 Constraint.RelativeToView(lblName, (p, x) => x.X + p.Width / 4),
                 Constraint.RelativeToView(lblName, (p, x) => x.Y - cellHeight / 5),
                 Constraint.Constant(controlEntrySize),
                 Constraint.Constant(controlbuttonSize));
 
-            mainLayout.Children.Add(imgButtonControl2,
+            mainLayout.Children.Add(imgEmailBorder,
                 Constraint.RelativeToView(lblEmail, (p, x) => x.X + p.Width / 4),
                 Constraint.RelativeToView(lblEmail, (p, x) => x.Y - cellHeight / 5),
                 Constraint.Constant(controlEntrySize),
                 Constraint.Constant(controlbuttonSize));
 
-            mainLayout.Children.Add(imgButtonControl3,
+            mainLayout.Children.Add(imgPasswordBorder,
                 Constraint.RelativeToView(lblPassword, (p, x) => x.X + p.Width / 4),
                 Constraint.RelativeToView(lblPassword, (p, x) => x.Y - cellHeight / 5),
                 Constraint.Constant(controlEntrySize),
                 Constraint.Constant(controlbuttonSize));
 
-            mainLayout.Children.Add(imgButtonControl4,
+            mainLayout.Children.Add(imgBirthDateBorder,
                 Constraint.RelativeToView(lblBirthDate, (p, x) => x.X + p.Width / 4),
                 Constraint.RelativeToView(lblBirthDate, (p, x) => x.Y - cellHeight / 5),
                 Constraint.Constant(controlEntrySize),
                 Constraint.Constant(controlbuttonSize));
 
-            mainLayout.Children.Add(imgButtonControl5,
+            mainLayout.Children.Add(imgCityBorder,
                 Constraint.RelativeToView(lblCity, (p, x) => x.X + p.Width / 4),
                 Constraint.RelativeToView(lblCity, (p, x) => x.Y - cellHeight / 5),
                 Constraint.Constant(controlEntrySize),
                 Constraint.Constant(controlbuttonSize));
 
-            mainLayout.Children.Add(imgButtonControl6,
+            mainLayout.Children.Add(imgGenderBorder,
                 Constraint.RelativeToView(lblGender, (p, x) => x.X + p.Width / 4),
                 Constraint.RelativeToView(lblGender, (p, x) => x.Y - cellHeight / 5),
                 Constraint.Constant(controlEntrySize),
                 Constraint.Constant(controlbuttonSize));
 
             mainLayout.Children.Add(entName,
-                Constraint.RelativeToView(imgButtonControl1, (p, x) => x.X + entryBorderDelta),
-                Constraint.RelativeToView(imgButtonControl1, (p, x) => x.Y + entryBorderDelta),
-                Constraint.Constant(controlFruitWidth),
-                Constraint.Constant(controlFruitHeight));
+                Constraint.RelativeToView(imgNameBorder, (p, x) => x.X + entryBorderDelta),
+                Constraint.RelativeToView(imgNameBorder, (p, x) => x.Y + entryBorderDelta),
+                Constraint.Constant(entryWidth),
+                Constraint.Constant(entryHeight));
 
             mainLayout.Children.Add(entEmail,
-                Constraint.RelativeToView(imgButtonControl2, (p, x) => x.X + entryBorderDelta),
-                Constraint.RelativeToView(imgButtonControl2, (p, x) => x.Y + entryBorderDelta),
-                Constraint.Constant(controlFruitWidth),
-                Constraint.Constant(controlFruitHeight));
+                Constraint.RelativeToView(imgEmailBorder, (p, x) => x.X + entryBorderDelta),
+                Constraint.RelativeToView(imgEmailBorder, (p, x) => x.Y + entryBorderDelta),
+                Constraint.Constant(entryWidth),
+                Constraint.Constant(entryHeight));
 
             mainLayout.Children.Add(entPassword,
-                Constraint.RelativeToView(imgButtonControl3, (p, x) => x.X + entryBorderDelta),
-                Constraint.RelativeToView(imgButtonControl3, (p, x) => x.Y + entryBorderDelta),
-                Constraint.Constant(controlFruitWidth),
-                Constraint.Constant(controlFruitHeight));
+                Constraint.RelativeToView(imgPasswordBorder, (p, x) => x.X + entryBorderDelta),
+                Constraint.RelativeToView(imgPasswordBorder, (p, x) => x.Y + entryBorderDelta),
+                Constraint.Constant(entryWidth),
+                Constraint.Constant(entryHeight));
 
             mainLayout.Children.Add(dtpBirtdate,
-                Constraint.RelativeToView(imgButtonControl4, (p, x) => x.X + entryBorderDelta),
-                Constraint.RelativeToView(imgButtonControl4, (p, x) => x.Y + entryBorderDelta),
-                Constraint.Constant(controlFruitWidth),
-                Constraint.Constant(controlFruitHeight));
+                Constraint.RelativeToView(imgBirthDateBorder, (p, x) => x.X + entryBorderDelta),
+                Constraint.RelativeToView(imgBirthDateBorder, (p, x) => x.Y + entryBorderDelta),
+                Constraint.Constant(entryWidth),
+                Constraint.Constant(entryHeight));
 
             mainLayout.Children.Add(entCity,
-                Constraint.RelativeToView(imgButtonControl5, (p, x) => x.X + entryBorderDelta),
-                Constraint.RelativeToView(imgButtonControl5, (p, x) => x.Y + entryBorderDelta),
-                Constraint.Constant(controlFruitWidth),
-                Constraint.Constant(controlFruitHeight));
+                Constraint.RelativeToView(imgCityBorder, (p, x) => x.X + entryBorderDelta),
+                Constraint.RelativeToView(imgCityBorder, (p, x) => x.Y + entryBorderDelta),
+                Constraint.Constant(entryWidth),
+                Constraint.Constant(entryHeight));
 
             mainLayout.Children.Add(pckGender,
-                Constraint.RelativeToView(imgButtonControl6, (p, x) => x.X + entryBorderDelta),
-                Constraint.RelativeToView(imgButtonControl6, (p, x) => x.Y + entryBorderDelta),
-                Constraint.Constant(controlFruitWidth),
-                Constraint.Constant(controlFruitHeight)
+                Constraint.RelativeToView(imgGenderBorder, (p, x) => x.X + entryBorderDelta),
+                Constraint.RelativeToView(imgGenderBorder, (p, x) => x.Y + entryBorderDelta),
+                Constraint.Constant(entryWidth),
+                Constraint.Constant(entryHeight)
                 );
 
             // Unfocus before Focus so the focus request fires even if the entry already reports
