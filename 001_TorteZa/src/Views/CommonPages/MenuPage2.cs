@@ -18,7 +18,7 @@ namespace TorteZa.Views.CommonPages
 {
 	public class MenuPage2 : ContentPage
         {
-	    Image _imgName;
+	    Image _imgAvatar;
 	    /// <summary>
 	    /// Built once on first access and reused; the constructor adds this block at the top of the
 	    /// menu.
@@ -42,7 +42,7 @@ namespace TorteZa.Views.CommonPages
 			// exit and top-up commands below.
 			avatarSource.SetBinding(UriImageSource.UriProperty, "ImgFilePath");
 
-			_imgName = new Image {
+			_imgAvatar = new Image {
 				Source = avatarSource
 				, WidthRequest = 85*AppHelper.FontX
 				, HeightRequest = 118*AppHelper.FontX
@@ -50,7 +50,7 @@ namespace TorteZa.Views.CommonPages
 				, AutomationId = "Avatar"
 			};
 			var btnAvatar = new ContentButton {
-				Content = _imgName
+				Content = _imgAvatar
 				, HeightRequest = 118*AppHelper.FontX
 			};
 			btnAvatar.BtnImpl.SetBinding(Button.CommandProperty, "QuestionnaireCommand");
@@ -282,8 +282,8 @@ namespace TorteZa.Views.CommonPages
 				}
 			};
 
-			foreach(var rl1 in rls)
-			    foreach(var v in rl1)
+			foreach(var row in rls)
+			    foreach(var v in row)
 				stackContainer.Children.Add(v);
 			
 			var content1 = new ScrollView() {
@@ -492,7 +492,7 @@ namespace TorteZa.Views.CommonPages
 	    /// highlighted at a time. For a ContentButton the colour goes on its Content, otherwise on
 	    /// the view itself.
 	    /// </summary>
-	    void highlight(View[] rr, View[][] rls) {
+	    void highlight(View[] selectedRow, View[][] rls) {
 
 		// The casts assume slots 0 and 1 of every row are BoxView; any other view there throws
 		// InvalidCastException.
@@ -504,13 +504,13 @@ namespace TorteZa.Views.CommonPages
 		    } else
 			rl[2].BackgroundColor = Color.White;
 		}
-		if(rr != null) {
-		    ((BoxView) rr[0]).Color = Constant.UnreadColor;
-		    ((BoxView) rr[1]).Color = Constant.UnreadColor;
-		    if(rr[2] is ContentButton) {
-			((ContentButton) rr[2]).Content.BackgroundColor = Constant.UnreadColor;
+		if(selectedRow != null) {
+		    ((BoxView) selectedRow[0]).Color = Constant.UnreadColor;
+		    ((BoxView) selectedRow[1]).Color = Constant.UnreadColor;
+		    if(selectedRow[2] is ContentButton) {
+			((ContentButton) selectedRow[2]).Content.BackgroundColor = Constant.UnreadColor;
 		    } else
-			rr[2].BackgroundColor = Constant.UnreadColor;
+			selectedRow[2].BackgroundColor = Constant.UnreadColor;
 		}
 	    }
 	}
