@@ -127,7 +127,7 @@ namespace TorteZa.Views.CommonPages
             {
                 if (_cbtnForgottenPassword == null)
                 {
-                    var grid1 = new MyLabel
+                    var lblForgottenPassword = new MyLabel
                     {
                                 FontSize = 12,
                                 Text = "Забыли пароль?",
@@ -138,7 +138,7 @@ namespace TorteZa.Views.CommonPages
 
                     _cbtnForgottenPassword = new ContentButton
                     {
-                        Content = grid1
+                        Content = lblForgottenPassword
                     };
                     // The underlined label acts as a link bound to RemindPasswordCommand.
                     _cbtnForgottenPassword.BtnImpl.SetBinding(Button.CommandProperty, "RemindPasswordCommand");

@@ -124,13 +124,13 @@ namespace TorteZa.Views.CommonPages
                     _listComments.HeaderAvatarClicked += (sender, args) => { ((PhotoCommentsTelerikScreenViewModel)BindingContext).RunAvatar(0); };
                     _listComments.HeaderPhotoClicked += (sender, args) =>
                                                         {
-                                                            var c = (PhotoCommentsTelerikScreenViewModel) BindingContext;
+                                                            var vm = (PhotoCommentsTelerikScreenViewModel) BindingContext;
                                                             // Opens the photos screen for the owner of the photo
                                                             // and records this view model type as the return
                                                             // target.
                                                             var Model = new PhotosModel()
                                                                         {
-                                                                            User = c.UserPhotoOwner,
+                                                                            User = vm.UserPhotoOwner,
                                                                             CurrentPhotoText = ""
                                                                         };
                                                             var screen = ViewModels.CommonPages.PhotosScreenViewModel.getScreen(Model);

@@ -173,17 +173,17 @@ namespace TorteZa.Views.CommonPages
             {
                 if (_lblMessages == null)
                 {
-                    var label1 = new TorteZa.Views._Shared.MyLabel
+                    var lblTitle = new TorteZa.Views._Shared.MyLabel
                     {
                        HorizontalTextAlignment = TextAlignment.Start,
                         VerticalTextAlignment = TextAlignment.Center,
                         FontAssetName = "8423.otf"
                     };
-                    label1.SetBinding(Label.TextProperty, "PageTitle");
+                    lblTitle.SetBinding(Label.TextProperty, "PageTitle");
 
                     _lblMessages = new Frame
                     {
-                        Content = label1,
+                        Content = lblTitle,
                         Padding = new Thickness(0, 0, 2, 0)
                     };
                 }

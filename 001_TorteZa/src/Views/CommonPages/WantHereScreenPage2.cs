@@ -250,21 +250,21 @@ namespace TorteZa.Views.CommonPages
 
                     // Width and Height are cast to int, so this must run after the page has a
                     // size.
-                    var lvSpecForScreenPage2 = new ActiveSearchListView
+                    var lvActiveSearch = new ActiveSearchListView
                     {
                         SquareWidthMiddle = squareWidth,
                         SquareHeightMiddle = squareWidth*118/85,
                         DisplayWidth = (int) Width,
                         DisplayHeight = (int) Height
                     };
-                    lvSpecForScreenPage2.SetBinding(ActiveSearchListView.ItemsProperty, "ActiveSearchUsers");
+                    lvActiveSearch.SetBinding(ActiveSearchListView.ItemsProperty, "ActiveSearchUsers");
 
                     // The sender of the message is this page, so subscribers must subscribe on
                     // WantHereScreenPage2 to receive the tapped user.
-                    lvSpecForScreenPage2.ItemSelected +=
+                    lvActiveSearch.ItemSelected +=
                         (sender, e) => MessagingCenter.Send(this, "PersonWasTapped", (UserV1) e.SelectedItem);
 
-                    _scrollUpperPics = lvSpecForScreenPage2;
+                    _scrollUpperPics = lvActiveSearch;
                 }
 
                 return _scrollUpperPics;
