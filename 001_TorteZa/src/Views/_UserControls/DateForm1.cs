@@ -21,7 +21,7 @@ namespace TorteZa.Views._UserControls
         public int HeightSum = 0;
         public Image imgButton1;
         ContentButton btnSave;
-        readonly MyLabel lblSearch;
+        readonly MyLabel lblSave;
         UserV1 _user;
 
         public int BaseHeight = 80;
@@ -30,7 +30,7 @@ namespace TorteZa.Views._UserControls
         readonly MyEditor txtAnwerAboutMe;        
         readonly MyEditor txtName;
         readonly MyLabel lblCity;
-        readonly MyDatePicker lblDate;
+        readonly MyDatePicker pickerDateBirth;
 
         public BaseScreenPage parentPage;
         readonly MyLabelBold lblTitleName;
@@ -109,7 +109,7 @@ namespace TorteZa.Views._UserControls
             parentPage = parent;
 
             BackgroundColor = Color.White;
-            lblSearch = new MyLabel
+            lblSave = new MyLabel
                 {
                     HorizontalTextAlignment = TextAlignment.Center,
                     VerticalTextAlignment = TextAlignment.Center,
@@ -184,7 +184,7 @@ namespace TorteZa.Views._UserControls
                 VerticalTextAlignment = TextAlignment.Center,
                 IsNeedToMeasure = true
             };
-            lblDate = new MyDatePicker
+            pickerDateBirth = new MyDatePicker
             {                
                 Format = "dd/MM/yyyy",
                 TextColor = Color.Black,                
@@ -192,8 +192,8 @@ namespace TorteZa.Views._UserControls
                 FontSize = (float)(14f * AppHelper.FontX)
             };
 
-            lblDate.BindingContext = user;
-            lblDate.SetBinding(DatePicker.DateProperty, "DateBirth");
+            pickerDateBirth.BindingContext = user;
+            pickerDateBirth.SetBinding(DatePicker.DateProperty, "DateBirth");
 
 
             txtName = new MyEditor
@@ -256,13 +256,13 @@ namespace TorteZa.Views._UserControls
                 Children.Add(lblTitleName, 0, rowIndex++);
                 Children.Add(txtName, 0, rowIndex++);
                 Children.Add(lblTitleDateBirth, 0, rowIndex++);
-                Children.Add(lblDate, 0, rowIndex++);
+                Children.Add(pickerDateBirth, 0, rowIndex++);
                 Children.Add(lblTitleCity, 0, rowIndex++);
                 Children.Add(cbtnCity, 0, rowIndex++); 
                 Children.Add(lblTitleAbout, 0, rowIndex++);
                 Children.Add(txtAnwerAboutMe, 0, rowIndex++);
                 Children.Add(btnSave, 0, rowIndex);                
-                Children.Add(new ContentView() { Content = lblSearch, Padding = new Thickness(0,10,0,0)}, 0, rowIndex++);
+                Children.Add(new ContentView() { Content = lblSave, Padding = new Thickness(0,10,0,0)}, 0, rowIndex++);
                 RowDefinitions = new RowDefinitionCollection();
                 // Inclusive bound: one extra row definition.
                 for (int i = 0; i <= rowIndex; i++)

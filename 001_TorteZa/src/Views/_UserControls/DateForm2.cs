@@ -147,7 +147,7 @@ namespace TorteZa.Views._UserControls
 
 			_user = user;
 
-			lblSearch = new MyLabel()
+			lblSave = new MyLabel()
 			{
 				HorizontalTextAlignment = TextAlignment.Center,
 				VerticalTextAlignment = TextAlignment.Center,
@@ -346,7 +346,7 @@ namespace TorteZa.Views._UserControls
 		private MyLabelBold lblTitleHairColor;
 		private MyLabelBold lblTitleEyeColor;
 		private ContentButton btnSave;
-		private readonly MyLabel lblSearch;
+		private readonly MyLabel lblSave;
 		private MyLabelBold lblTitleAboutMeNationality;
 		private ContentButton cbtnAnswerAboutMeNationality;
 		private ContentButton cbtnAppearanceBody;
@@ -417,7 +417,7 @@ namespace TorteZa.Views._UserControls
 				Children.Add(btnSave, 0, nextIndex);
 				Children.Add(new ContentView()
 				{
-					Content = lblSearch,
+					Content = lblSave,
 					Padding = new Thickness(0, 10, 0, 0)
 				}, 0, nextIndex++);
 				UpdateControls();

@@ -23,7 +23,7 @@ namespace TorteZa.Views._UserControls
         public int HeightSum = 0;
         public Image imgButton1;
         ContentButton btnSave;
-        readonly MyLabel lblSearch;
+        readonly MyLabel lblSave;
        
         UserV1 _user;
 
@@ -123,7 +123,7 @@ namespace TorteZa.Views._UserControls
             imgButton1 = new Image() { Source = ImageSource.FromResource("TorteZa.Images.icons.button.png") };
             imgButton1.WidthRequest = AppHelper.ScreenSize.Width / 4;
             imgButton1.HeightRequest = AppHelper.ScreenSize.Width / 10;
-                lblSearch = new MyLabel
+                lblSave = new MyLabel
                 {
                     HorizontalTextAlignment = TextAlignment.Center,
                     VerticalTextAlignment = TextAlignment.Center,
@@ -267,7 +267,7 @@ namespace TorteZa.Views._UserControls
                 // The button and its caption share one row so the caption is drawn over the image;
                 // rowIndex advances only after the second add.
                 Children.Add(btnSave, 0, rowIndex);
-                Children.Add(new ContentView() { Content = lblSearch, Padding = new Thickness(0,10,0,0)}, 0, rowIndex++);
+                Children.Add(new ContentView() { Content = lblSave, Padding = new Thickness(0,10,0,0)}, 0, rowIndex++);
                 RowDefinitions = new RowDefinitionCollection();
                 // The bound is inclusive, so one more row is defined than is used.
                 for (int i = 0; i <= rowIndex; i++)
