@@ -339,7 +339,7 @@ namespace TorteZa.Tests
 				CultureInfo.CurrentCulture = new CultureInfo("ru-RU");
 				try
 				{
-					TestApp.Find<ContentButton>(form, b => b.Content == form.imgButton1).BtnImpl.SendClicked();
+					TestApp.Find<ContentButton>(form, b => b.Content == form.imgSave).BtnImpl.SendClicked();
 				}
 				finally
 				{
@@ -410,7 +410,7 @@ namespace TorteZa.Tests
 				Unreachable(() => TestApp.Run(() =>
 				{
 					tab.BtnImpl.SendClicked();
-					var image = tab == profile.CbtnTabButton1 ? TestApp.Find<DateForm1>(profile).imgButton1 : tab == profile.CbtnTabButton2 ? TestApp.Find<DateForm2>(profile).imgButton1 : TestApp.Find<DateForm3>(profile).imgButton1;
+					var image = tab == profile.CbtnTabButton1 ? TestApp.Find<DateForm1>(profile).imgSave : tab == profile.CbtnTabButton2 ? TestApp.Find<DateForm2>(profile).imgSave : TestApp.Find<DateForm3>(profile).imgSave;
 					TestApp.Find<ContentButton>(profile, b => b.Content == image).BtnImpl.SendClicked();
 				}), "SaveDateForm");
 				var alert = TestApp.Next<AlertArguments>();

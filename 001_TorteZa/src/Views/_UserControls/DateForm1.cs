@@ -19,7 +19,7 @@ namespace TorteZa.Views._UserControls
     public class DateForm1 : Grid
     {
         public int HeightSum = 0;
-        public Image imgButton1;
+        public Image imgSave;
         ContentButton btnSave;
         readonly MyLabel lblSave;
         UserV1 _user;
@@ -102,9 +102,9 @@ namespace TorteZa.Views._UserControls
 
         public DateForm1(UserV1 user, int rowHeight,BaseScreenPage parent)
         {
-            imgButton1 = new Image() { Source = ImageSource.FromResource("TorteZa.Images.icons.button.png") };
-            imgButton1.WidthRequest = AppHelper.ScreenSize.Width / 4;
-            imgButton1.HeightRequest = AppHelper.ScreenSize.Width / 10;
+            imgSave = new Image() { Source = ImageSource.FromResource("TorteZa.Images.icons.button.png") };
+            imgSave.WidthRequest = AppHelper.ScreenSize.Width / 4;
+            imgSave.HeightRequest = AppHelper.ScreenSize.Width / 10;
             RowHeight = rowHeight;            
             parentPage = parent;
 
@@ -250,7 +250,7 @@ namespace TorteZa.Views._UserControls
             {
                 var rowIndex = 0;
                 ContentButton cbtnCity = new ContentButton() { Content = lblCity };
-                btnSave = new ContentButton() { Content = imgButton1, Padding = new Thickness(0, 10, 0, 0) };
+                btnSave = new ContentButton() { Content = imgSave, Padding = new Thickness(0, 10, 0, 0) };
                 btnSave.BtnImpl.Clicked += BtnSave_Clicked;
                 cbtnCity.Clicked += CbtnCity_Clicked;             
                 Children.Add(lblTitleName, 0, rowIndex++);

@@ -125,7 +125,7 @@ namespace TorteZa.Views._UserControls
 			return res + minHeight * elementsCount + Children.Count * TopMarginSmall + 2 * minButtonHeight;
 		}
 
-		public Image imgButton1 = new Image()
+		public Image imgSave = new Image()
 		{
 			Source = ImageSource.FromResource("TorteZa.Images.icons.button.png")
 		};
@@ -134,8 +134,8 @@ namespace TorteZa.Views._UserControls
 		{
 			// The save image is sized from the screen width: a quarter of it wide and a tenth of
 			// it high.
-			imgButton1.WidthRequest = AppHelper.ScreenSize.Width / 4;
-			imgButton1.HeightRequest = AppHelper.ScreenSize.Width / 10;
+			imgSave.WidthRequest = AppHelper.ScreenSize.Width / 4;
+			imgSave.HeightRequest = AppHelper.ScreenSize.Width / 10;
 			RowHeight = rowHeight;
 
 			BackgroundColor = Color.White;
@@ -385,7 +385,7 @@ namespace TorteZa.Views._UserControls
 
 				btnSave = new ContentButton()
 				{
-					Content = imgButton1,
+					Content = imgSave,
 					Padding = new Thickness(0, 10, 0, 0)
 				};
 				btnSave.BtnImpl.Clicked += BtnSave_Clicked;

@@ -21,7 +21,7 @@ namespace TorteZa.Views._UserControls
     public class DateForm3 : Grid
     {
         public int HeightSum = 0;
-        public Image imgButton1;
+        public Image imgSave;
         ContentButton btnSave;
         readonly MyLabel lblSave;
        
@@ -120,9 +120,9 @@ namespace TorteZa.Views._UserControls
 
         public DateForm3(UserV1 user, int rowHeight, BaseScreenPage parent)
         {
-            imgButton1 = new Image() { Source = ImageSource.FromResource("TorteZa.Images.icons.button.png") };
-            imgButton1.WidthRequest = AppHelper.ScreenSize.Width / 4;
-            imgButton1.HeightRequest = AppHelper.ScreenSize.Width / 10;
+            imgSave = new Image() { Source = ImageSource.FromResource("TorteZa.Images.icons.button.png") };
+            imgSave.WidthRequest = AppHelper.ScreenSize.Width / 4;
+            imgSave.HeightRequest = AppHelper.ScreenSize.Width / 10;
                 lblSave = new MyLabel
                 {
                     HorizontalTextAlignment = TextAlignment.Center,
@@ -248,7 +248,7 @@ namespace TorteZa.Views._UserControls
             if (Children.Count == 0)
             {
                 var rowIndex = 0;
-                btnSave = new ContentButton() { Content = imgButton1 };
+                btnSave = new ContentButton() { Content = imgSave };
                 btnSave.BtnImpl.Clicked += BtnSave_Clicked;
                 cbtnMeetingFor = CreateContentButtonRadio(DatingFormConstants.MeetingFor, "QuestMeetingFor", "Цель знакомства");
                 Children.Add(lblTitleGoal, 0, rowIndex++);
