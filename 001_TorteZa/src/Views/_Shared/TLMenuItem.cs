@@ -20,10 +20,10 @@ namespace TorteZa.Views._Shared
         /// <param name="commandName">The command of the menu view model that the button binds.</param>
         /// <param name="hasCounter">Whether the row shows a count badge.</param>
         /// <param name="screenParameter">Passed with the view model type as the command parameter.</param>
-        /// <param name="n">The icon's margin inside its square, so icons drawn larger look the same size.</param>
+        /// <param name="iconMargin">The icon's margin inside its square, so icons drawn larger look the same size.</param>
         /// <param name="countBinding">The menu view model property with the count.</param>
         /// <param name="countVisibleBinding">The menu view model property telling whether the badge shows.</param>
-        public TLMenuItem(string title, string iconResource, Type viewModelType, string commandName, bool hasCounter, object screenParameter, int n = 0, string countBinding = null, string countVisibleBinding = null)
+        public TLMenuItem(string title, string iconResource, Type viewModelType, string commandName, bool hasCounter, object screenParameter, int iconMargin = 0, string countBinding = null, string countVisibleBinding = null)
         {
             var rowHeight = 40 * AppHelper.FontX;
             var grid = new Grid
@@ -39,7 +39,7 @@ namespace TorteZa.Views._Shared
                     new ColumnDefinition { Width = GridLength.Auto },
                 },
             };
-            grid.Children.Add(new Image { Source = ImageSource.FromResource(iconResource), Margin = new Thickness(n * AppHelper.FontX) }, 0, 0);
+            grid.Children.Add(new Image { Source = ImageSource.FromResource(iconResource), Margin = new Thickness(iconMargin * AppHelper.FontX) }, 0, 0);
             grid.Children.Add(new MyLabel { Text = title, TextColor = Color.Black, FontSize = 14 * AppHelper.FontX, VerticalTextAlignment = TextAlignment.Center }, 1, 0);
             if (hasCounter)
             {

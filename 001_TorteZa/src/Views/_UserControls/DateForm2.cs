@@ -494,7 +494,7 @@ namespace TorteZa.Views._UserControls
 
 		private ContentButton CreateContentButtonRadio(List<string> choices, string bindableName, string title)
 		{
-			var tfAboutMeNationality = new MyLabel()
+			var lblAnswer = new MyLabel()
 			{
 				TextColor = Color.Black
 				,
@@ -504,22 +504,22 @@ namespace TorteZa.Views._UserControls
 				MinimumWidthRequest = Width * 0.9
 			};
 
-			tfAboutMeNationality.BindingContext = _user;
+			lblAnswer.BindingContext = _user;
 
 
-			tfAboutMeNationality.SetBinding(Label.TextProperty, bindableName);
+			lblAnswer.SetBinding(Label.TextProperty, bindableName);
 
-			var click = new ContentButton
+			var cbtnAnswer = new ContentButton
 			{
-				Content = tfAboutMeNationality,
+				Content = lblAnswer,
 				Padding = new Thickness(7, 2, 2, 2),
 				BackgroundColor = Color.FromRgb(230, 250, 230),
 			};
-			click.Clicked += (sender, args) =>
+			cbtnAnswer.Clicked += (sender, args) =>
 			{
 				SelectRadio(choices, bindableName, title);
 			};
-			click.ClassId = title;
+			cbtnAnswer.ClassId = title;
 			// If two questions share a title, they also share one title label and one ClassId.
 			if (!radioTitlesDictionary.ContainsKey(title))
 			{
@@ -533,7 +533,7 @@ namespace TorteZa.Views._UserControls
 				});
 			}
 
-			return click;
+			return cbtnAnswer;
 		}
 
 		private void SelectRadio(List<string> choises, string bindablePropertyName, string title)

@@ -21,44 +21,44 @@ namespace TorteZa.Views._UserControls
         public double GetHeight()
         {
             double sum = 0.0f;
-            double widthTiny = double.MaxValue;
+            double minHeight = double.MaxValue;
             int sumCount = 0;
             double tempHeight = 0;
             for (int i = 0; i < Children.Count; i++)
             {
-                var row = Children[i];
+                var child = Children[i];
                 // Only Absolute rows are measured. Every row in this grid is created as Absolute.
                 if (RowDefinitions[i].Height.GridUnitType == GridUnitType.Absolute)
                 {
                     sumCount++;
-                    var lb = row as MyLabel;
+                    var lb = child as MyLabel;
                     if (lb != null)
                     {
                         tempHeight = lb.CountedHeight/ AppHelper.Density;
                         sum += tempHeight;
-                        if (widthTiny > tempHeight)
+                        if (minHeight > tempHeight)
                         {
-                            widthTiny = tempHeight;
+                            minHeight = tempHeight;
                         }
                     }
                     else
                     {
-                        var lbb = row as MyLabelBold;
+                        var lbb = child as MyLabelBold;
                         if (lbb != null)
                         {
                             tempHeight = lbb.CountedHeight/ AppHelper.Density;
                             sum += tempHeight;
-                            if (widthTiny > tempHeight)
+                            if (minHeight > tempHeight)
                             {
-                                widthTiny = tempHeight;
+                                minHeight = tempHeight;
                             }
                         }
                     }
 
                 }
             }
-            // If no row holds a MyLabel or MyLabelBold, widthTiny stays at double.MaxValue.
-            return sum + widthTiny*sumCount;
+            // If no row holds a MyLabel or MyLabelBold, minHeight stays at double.MaxValue.
+            return sum + minHeight*sumCount;
         }
 
 
