@@ -209,13 +209,10 @@ namespace TorteZa.Views._ListViews
 
         public bool getIsLoading()
         {
-            bool state;
             lock (locker)
             {
-                state = this.IsLoading;
+                return this.IsLoading;
             }
-
-            return state;
         }
 
         public void NotifyExitRequested()

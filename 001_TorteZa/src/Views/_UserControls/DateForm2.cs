@@ -557,8 +557,6 @@ namespace TorteZa.Views._UserControls
 			// InitControls. The layout is built only on the first call.
 			if (lblAnwerPlace == null)
 				InitControls();
-
-			var dummy = lblAnwerPlace;
 		}
 
 		private void BtnSave_Clicked(object sender, EventArgs e)
