@@ -128,7 +128,7 @@ namespace TorteZa.Views._ListViews
             // задаем источник картинки в большом размере
             BigImageView.Source = new UriImageSource
             {
-                Uri = new Uri(uri.AbsoluteUri.Replace("160x222xC", "690x590xR")),
+                Uri = new Uri(uri.AbsoluteUri.Replace(Constant.ImageSizeStandart, "690x590xR")),
             };
             // делаем закрывающую кнопку видимой
             CbtnBigImageControl.IsVisible = true;
