@@ -69,7 +69,7 @@ namespace TorteZa.Droid.CustomRenderer
 
             public ActiveSearchViewHolder(View itemView) : base(itemView)
             {
-                this.stickerView = (ImageView)itemView.FindViewById(2131558541);
+                this.stickerView = (ImageView)itemView.FindViewById(Resource.Id.stickerView);
                 this.imageOnlineView = (ImageView)itemView.FindViewById(Resource.Id.imageOnlineView);
             }
         }
@@ -121,7 +121,7 @@ namespace TorteZa.Droid.CustomRenderer
 
             int NewWidth2 = this.SquareWidthMiddle * AndroidDevice.CurrentDevice.Display.Width / this.DisplayWidth;
             int NewHeight2 = this.SquareHeightMiddle * AndroidDevice.CurrentDevice.Display.Height / this.DisplayHeight;
-            ImageView imageview = ((ImageView)itemView.FindViewById(2131558541));
+            ImageView imageview = ((ImageView)itemView.FindViewById(Resource.Id.stickerView));
             imageview.LayoutParameters.Width = NewWidth2;
             imageview.LayoutParameters.Height = NewHeight2;
 

@@ -416,7 +416,7 @@ namespace TorteZa.Droid.CustomRenderer
             }
             else
             {
-                var messageStickerView = (LinearLayout)itemView.FindViewById(2131558617);
+                var messageStickerView = (LinearLayout)itemView.FindViewById(Resource.Id.messageStickerLayout);
                 if (viewType < 6)
                 {
                     if (viewType == 4)
