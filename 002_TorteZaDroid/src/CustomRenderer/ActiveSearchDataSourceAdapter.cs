@@ -22,7 +22,7 @@ namespace TorteZa.Droid.CustomRenderer
         private readonly Activity context;
         public IList<UserWrapper> tableItems = new List<UserWrapper>();
         public RadListView lv;
-        private ActiveSearchListView nlw2;
+        private ActiveSearchListView element;
 
         private readonly int DisplayHeight;
         private readonly int DisplayWidth;
@@ -40,7 +40,7 @@ namespace TorteZa.Droid.CustomRenderer
             this.DisplayWidth = view.DisplayWidth;
             this.DisplayHeight = view.DisplayHeight;
 
-            nlw2 = view;
+            element = view;
 
             this.lv = lv;
         }

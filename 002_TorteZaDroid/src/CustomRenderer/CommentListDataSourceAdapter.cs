@@ -25,13 +25,13 @@ namespace TorteZa.Droid.CustomRenderer
     public class CommentListDataSourceAdapter : ListViewDataSourceAdapter
     {
         public RadListView lv;
-        public CommentListView nlw2;
+        public CommentListView element;
 
         public CommentListDataSourceAdapter(Activity context, CommentListView view, RadListView lv, CommentListView element)
             : base(wrap(view.Items.ToList()))
         {
             this.lv = lv;
-            this.nlw2 = element;
+            this.element = element;
         }
 
         public static IList wrap(IList<Comment> c)
@@ -99,7 +99,7 @@ namespace TorteZa.Droid.CustomRenderer
 
         private void authorClicked(object sender, EventArgs e)
         {
-            nlw2.NotifyPersonClicked(((CommentWrapper)((View)sender).Tag).msg.AuthorId);
+            element.NotifyPersonClicked(((CommentWrapper)((View)sender).Tag).msg.AuthorId);
         }
     }
 }

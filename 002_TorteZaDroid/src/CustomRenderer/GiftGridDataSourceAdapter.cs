@@ -38,7 +38,7 @@ namespace TorteZa.Droid.CustomRenderer
         //Ссылка на компонент раздела
         public RadListView lv;
 
-        private GiftGridListView nlw2;
+        private GiftGridListView element;
 
         // ошибка или нет загрузки фоток
         public static Dictionary<ImageView, EventHandler> dicImage2Handler = new Dictionary<ImageView, EventHandler>();
@@ -55,7 +55,7 @@ namespace TorteZa.Droid.CustomRenderer
             this.SquareHeightMiddle = view.SquareHeightMiddle;
             this.DisplayWidth = view.DisplayWidth;
             this.DisplayHeight = view.DisplayHeight;
-            this.nlw2 = view;
+            this.element = view;
             this.lv = lv;
         }
 

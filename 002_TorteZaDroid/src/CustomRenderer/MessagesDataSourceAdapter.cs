@@ -27,7 +27,7 @@ namespace TorteZa.Droid.CustomRenderer
         private readonly Android.App.Activity context;
         public IList<MessageWrapper> tableItems = new List<MessageWrapper>();
         public RadListView lv;
-        private MessageListView nlw2;
+        private MessageListView element;
         static int lastMsgId = 1;
 
         private int DisplayHeight;
@@ -46,7 +46,7 @@ namespace TorteZa.Droid.CustomRenderer
             this.DisplayWidth = view.DisplayWidth;
             this.DisplayHeight = view.DisplayHeight;
 
-            nlw2 = view;
+            element = view;
 
             this.lv = lv;
         }

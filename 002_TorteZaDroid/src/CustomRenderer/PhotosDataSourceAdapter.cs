@@ -19,13 +19,13 @@ namespace TorteZa.Droid.CustomRenderer
     {
         private readonly Activity context;
         public RadListView lv;
-        private readonly PhotosListView nlw2;
+        private readonly PhotosListView element;
 
         public PhotosDataSourceAdapter(Activity context, PhotosListView view, RadListView lv)
             : base(wrap(view.Items.ToList()))
         {
             this.context = context;
-            this.nlw2 = view;
+            this.element = view;
             this.lv = lv;
         }
 
@@ -43,7 +43,7 @@ namespace TorteZa.Droid.CustomRenderer
         {
             var imageView = new ImageView(parent.Context);
             imageView.LayoutParameters = new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
-            imageView.SetScaleType(nlw2.IsFit ? ImageView.ScaleType.FitCenter : ImageView.ScaleType.CenterCrop);
+            imageView.SetScaleType(element.IsFit ? ImageView.ScaleType.FitCenter : ImageView.ScaleType.CenterCrop);
             return new ListViewHolder(imageView);
         }
 
