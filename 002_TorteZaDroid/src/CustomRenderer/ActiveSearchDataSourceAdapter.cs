@@ -76,18 +76,18 @@ namespace TorteZa.Droid.CustomRenderer
 
         public override void OnBindItemViewHolder(ListViewHolder holder, Java.Lang.Object entity)
         {
-            var homektViewHolder = (ActiveSearchViewHolder)holder;
+            var viewHolder = (ActiveSearchViewHolder)holder;
             var item = ((UserWrapper)entity).msg;
 
 
-            RenderHelper.assignImage(homektViewHolder.stickerView, context, item.Uri);
+            RenderHelper.assignImage(viewHolder.stickerView, context, item.Uri);
             if (!item.IsOnline)
             {
-                homektViewHolder.imageOnlineView.Visibility = ViewStates.Invisible;
+                viewHolder.imageOnlineView.Visibility = ViewStates.Invisible;
             }
             else
             {
-                homektViewHolder.imageOnlineView.Visibility = ViewStates.Visible;
+                viewHolder.imageOnlineView.Visibility = ViewStates.Visible;
             }
         }
 

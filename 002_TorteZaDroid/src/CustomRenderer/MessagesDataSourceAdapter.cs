@@ -416,27 +416,27 @@ namespace TorteZa.Droid.CustomRenderer
             }
             else
             {
-                var messageStickerView = (LinearLayout)itemView.FindViewById(Resource.Id.messageStickerLayout);
+                var messageStickerLayout = (LinearLayout)itemView.FindViewById(Resource.Id.messageStickerLayout);
                 if (viewType < 6)
                 {
                     if (viewType == 4)
                     {
-                        messageStickerView.SetBackgroundColor(UnreadColor);
+                        messageStickerLayout.SetBackgroundColor(UnreadColor);
                     }
                     else // 5
                     {
-                        messageStickerView.SetBackgroundColor(FromMeColor);
+                        messageStickerLayout.SetBackgroundColor(FromMeColor);
                     }
-                    messageStickerView.SetPadding(msgxpad, 10, msgxpad1, 10);
+                    messageStickerLayout.SetPadding(msgxpad, 10, msgxpad1, 10);
                 }
                 else
                 {
                     if (viewType == 6)
                     {
-                        messageStickerView.SetBackgroundColor(UnreadColor);
+                        messageStickerLayout.SetBackgroundColor(UnreadColor);
                     }
 
-                    messageStickerView.SetPadding(msgxpad1, 10, msgxpad, 10);
+                    messageStickerLayout.SetPadding(msgxpad1, 10, msgxpad, 10);
                 }
             }
 

@@ -235,11 +235,11 @@ namespace TorteZa.Droid.CustomRenderer
                     itemView = inflater.Inflate(Resource.Layout.person_grid_item, parent, false);
                 }
 
-                View p1 = (View)itemView.FindViewById<RelativeLayout>(Resource.Id.rel);
+                View container = (View)itemView.FindViewById<RelativeLayout>(Resource.Id.rel);
 
-                p1.LayoutParameters.Width = w;
+                container.LayoutParameters.Width = w;
                 // The container is 2 pixels shorter than the larger of h and h2.
-                p1.LayoutParameters.Height = System.Math.Max(h, h2)-2;
+                container.LayoutParameters.Height = System.Math.Max(h, h2)-2;
 
                 ImageView imageView = (ImageView)itemView.FindViewById(Resource.Id.imageView);
 

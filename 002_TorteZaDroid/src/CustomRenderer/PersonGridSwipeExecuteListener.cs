@@ -33,7 +33,7 @@ namespace TorteZa.Droid.CustomRenderer
             listViewAdapter.NotifySwipeExecuteFinished();
         }
 
-        public void OnSwipeProgressChanged(int p0, int p1, Android.Views.View p2)
+        public void OnSwipeProgressChanged(int position, int offset, Android.Views.View swipeContent)
         {
         }
 
