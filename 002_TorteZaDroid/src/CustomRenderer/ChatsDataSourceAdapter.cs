@@ -179,11 +179,11 @@ namespace TorteZa.Droid.CustomRenderer
                 // A negative ContactAge gets no avatar image; those rows also ignore taps.
                 RenderHelper.assignImage(viewHolder.contactAvaView, context, chat.ContactAge >= 0 ? chat.LastMsgContactAva : null);
                 // The wrapper is stored in Tag so a view can be traced back to its chat.
-                viewHolder.contactAvaView.Tag = (ChatWrapper)entity;
+                viewHolder.contactAvaView.Tag = entity;
 
                 if (viewHolder.lastMsgTextView != null)
                 {
-                    viewHolder.lastMsgTextView.Tag = (ChatWrapper)entity;
+                    viewHolder.lastMsgTextView.Tag = entity;
                 }
 
             }

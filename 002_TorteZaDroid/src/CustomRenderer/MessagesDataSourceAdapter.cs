@@ -454,7 +454,7 @@ namespace TorteZa.Droid.CustomRenderer
                 {
                     msgIdDictionary.Add(id, lastMsgId++);
                 }
-                return (long)msgIdDictionary[id];
+                return msgIdDictionary[id];
             }
             else
                 return -100;

@@ -143,7 +143,7 @@ namespace TorteZa.Droid.CustomRenderer
                 // with 30 items this happens at position 26. It fires only if the list has grown
                 // past the length recorded at the last load, so the same length does not trigger
                 // again on every bind.
-                if (((RecyclerView.ViewHolder)viewHolder).LayoutPosition == posOnScreen - 4 && posOnScreen > lastLoadCount)
+                if (viewHolder.LayoutPosition == posOnScreen - 4 && posOnScreen > lastLoadCount)
                 {
                     if (DateTime.Now.Subtract(lastLoadTime).TotalSeconds > 3 || lastLoadCount != posOnScreen)
                     {
@@ -176,7 +176,7 @@ namespace TorteZa.Droid.CustomRenderer
                     if (ShowRange)
                     {
                         // Показываем дистанцию в метрах или кел метрах
-                        viewHolder.txtRange.Text = distance > 1000 ? ((double)distance / 1000).ToString("F1") + " км" : (int)distance + " м";
+                        viewHolder.txtRange.Text = distance > 1000 ? ((double)distance / 1000).ToString("F1") + " км" : distance + " м";
                         viewHolder.txtRange.SetBackgroundColor(Android.Graphics.Color.ParseColor("#669933"));
                     }
 
@@ -235,7 +235,7 @@ namespace TorteZa.Droid.CustomRenderer
                     itemView = inflater.Inflate(Resource.Layout.person_grid_item, parent, false);
                 }
 
-                View container = (View)itemView.FindViewById<RelativeLayout>(Resource.Id.rel);
+                View container = itemView.FindViewById<RelativeLayout>(Resource.Id.rel);
 
                 container.LayoutParameters.Width = w;
                 // The container is 2 pixels shorter than the larger of h and h2.
