@@ -58,8 +58,7 @@ namespace TorteZa.Droid.CustomRenderer
         public override int GetItemViewType(Java.Lang.Object p0)
         {
             var item1 = ((UserWrapper)p0).msg;
-            int type1 = 0;
-            return type1;
+            return 0;
         }
 
         public class ActiveSearchViewHolder : ListViewHolder
@@ -125,9 +124,7 @@ namespace TorteZa.Droid.CustomRenderer
             imageview.LayoutParameters.Width = NewWidth2;
             imageview.LayoutParameters.Height = NewHeight2;
 
-            var viewHolder = new ActiveSearchViewHolder(itemView);
-
-            return viewHolder;
+            return new ActiveSearchViewHolder(itemView);
         }
         void longclicked(object sender, View.LongClickEventArgs longClickEventArgs)
         {

@@ -152,8 +152,7 @@ namespace TorteZa.Droid.CustomRenderer
 
         private bool IsMessageImgLike(string msgMesText)
         {
-            var r = msgMesText.Contains("Мне понравилась твоя фотография\r\n<a") || msgMesText.Contains("Мне понравилась твоя фотография <pca_");
-            return r;
+            return msgMesText.Contains("Мне понравилась твоя фотография\r\n<a") || msgMesText.Contains("Мне понравилась твоя фотография <pca_");
         }
 
         public override void OnBindItemViewHolder(ListViewHolder holder, Java.Lang.Object entity)
@@ -316,8 +315,7 @@ namespace TorteZa.Droid.CustomRenderer
         
         private bool IsMessageCantModerate(string mesText)
         {
-            var r = mesText.Contains("не прошла модерацию по причине");
-            return r;
+            return mesText.Contains("не прошла модерацию по причине");
         }
 
         public static Dictionary<ImageView, EventHandler> dicImage2Handler = new Dictionary<ImageView, EventHandler>();
@@ -440,9 +438,7 @@ namespace TorteZa.Droid.CustomRenderer
                 }
             }
 
-            var viewHolder = new MessageViewHolder(itemView);
-
-            return viewHolder;
+            return new MessageViewHolder(itemView);
         }
 
         public override long GetItemId(int position)
