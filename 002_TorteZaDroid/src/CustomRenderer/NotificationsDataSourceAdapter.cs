@@ -45,8 +45,7 @@ namespace TorteZa.Droid.CustomRenderer
 
             public IList<NotificationWrapper> tableItems;
             /// <summary>
-            /// Shared by every instance because it is static; nothing in the shown code reads or
-            /// writes it.
+            /// Shared by every instance because it is static; nothing reads or writes it.
             /// </summary>
             public static Dictionary<ImageView, EventHandler> dicImage2Handler = new Dictionary<ImageView, EventHandler>();
 
