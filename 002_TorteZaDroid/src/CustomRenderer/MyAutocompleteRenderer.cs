@@ -43,7 +43,7 @@ namespace TorteZa.Droid.CustomRenderer
 
             // Element must be a MyAutocomplete, otherwise this cast throws.
             var myE = (MyAutocomplete)Element;
-            (this.Control.AutoEditText as TextView).TextSize = (int)myE.FontSize;
+            this.Control.AutoEditText.TextSize = (int)myE.FontSize;
             Control.AutoEditText.SetPadding(24, 0, 0, 0);
             // Colour parts are scaled from 0–1 to 0–255 and alpha is dropped, so the background is
             // opaque. An unset colour (R of -1) gives white, as in the editor.
@@ -51,7 +51,7 @@ namespace TorteZa.Droid.CustomRenderer
                 Control.AutoEditText.SetBackgroundColor(new Android.Graphics.Color((int)(Element.BackgroundColor.R * 255), (int)(Element.BackgroundColor.G * 255), (int)(Element.BackgroundColor.B * 255)));
             else
                 Control.AutoEditText.SetBackgroundColor(new Android.Graphics.Color(255, 255, 255));
-            (Control.AutoEditText as TextView).SetTextColor(new Android.Graphics.Color((int)(myE.TextColor.R * 255), (int)(myE.TextColor.G * 255), (int)(myE.TextColor.B * 255)));
+            Control.AutoEditText.SetTextColor(new Android.Graphics.Color((int)(myE.TextColor.R * 255), (int)(myE.TextColor.G * 255), (int)(myE.TextColor.B * 255)));
             
         }
         private static int lastKeyboardHeight = 0;

@@ -71,7 +71,7 @@ namespace TorteZa.Droid.CustomRenderer
             }
             // A null FontAssetName falls back to tahoma.ttf. Each font asset is loaded once and
             // then shared through RenderHelper.TypefaceCache.
-            var CustomFontName = ((MyEditor)Element).FontAssetName == null ? "tahoma.ttf" : ((MyEditor)Element).FontAssetName;
+            var CustomFontName = ed.FontAssetName == null ? "tahoma.ttf" : ed.FontAssetName;
             var TypeFace = RenderHelper.TypefaceCache.ContainsKey(CustomFontName) ? RenderHelper.TypefaceCache[CustomFontName] : null;
 
             if (TypeFace == null)

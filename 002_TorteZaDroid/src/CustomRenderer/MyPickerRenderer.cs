@@ -52,7 +52,7 @@ namespace TorteZa.Droid.CustomRenderer
             int iGreen = (byte) (pobjColor.G * 255);
             int iBlue = (byte)(pobjColor.B * 255);
 
-            Control.Foreground = (Drawable) new PaintDrawable(new Graphics.Color(iRed, iGreen, iBlue));
+            Control.Foreground = new PaintDrawable(new Graphics.Color(iRed, iGreen, iBlue));
         }
     }
 }

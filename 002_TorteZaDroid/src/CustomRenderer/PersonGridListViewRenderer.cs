@@ -170,9 +170,9 @@ namespace TorteZa.Droid.CustomRenderer
                 PersonGridDataSourceAdapter dataSourceAdapter = (PersonGridDataSourceAdapter)Control.GetAdapter();
 
                 // Удаляем завершающий елемент. Он в любом случае будет добавлен заного
-                if (((ICollection)dataSourceAdapter.Items).Count > 1 && ((UserWrapper)dataSourceAdapter.GetItem(((ICollection)dataSourceAdapter.Items).Count - 1)).msg.Id == 0)
+                if (dataSourceAdapter.Items.Count > 1 && ((UserWrapper)dataSourceAdapter.GetItem(dataSourceAdapter.Items.Count - 1)).msg.Id == 0)
                 {
-                    dataSourceAdapter.Remove(((ICollection)dataSourceAdapter.Items).Count - 1);
+                    dataSourceAdapter.Remove(dataSourceAdapter.Items.Count - 1);
                 }
 
                 // Collects the ids already shown. The value stored is unused, and duplicates are
@@ -207,7 +207,7 @@ namespace TorteZa.Droid.CustomRenderer
                             if (shown != null && shown != dataSourceAdapter.GetItem(pos))
                             {
                                 dataSourceAdapter.Remove(shown);
-                                ((ListViewAdapter)dataSourceAdapter).Add(pos, shown);
+                                dataSourceAdapter.Add(pos, shown);
                                 bHave = true;
                             }
                             if (item.IsOnline != ((UserWrapper)dataSourceAdapter.GetItem(pos)).msg.IsOnline)
@@ -217,7 +217,7 @@ namespace TorteZa.Droid.CustomRenderer
                         }
                         else
                         {
-                            ((ListViewAdapter)dataSourceAdapter).Add(pos, new UserWrapper(item));
+                            dataSourceAdapter.Add(pos, new UserWrapper(item));
                             bHave = true;
                         }
                     }

@@ -44,7 +44,7 @@ namespace TorteZa.Droid.CustomRenderer
 
             if (Control != null)
             { // второй запуск и последующие!!
-                ((Android.Webkit.WebView)Control).SetInitialScale((int)((AppHelper.Density * 100) * 0.7));
+                Control.SetInitialScale((int)((AppHelper.Density * 100) * 0.7));
                 CheckCookie();
 
                 string ticketString = BaseDAL.GetTicketCookieString();

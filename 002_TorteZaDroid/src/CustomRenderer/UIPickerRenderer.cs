@@ -42,10 +42,10 @@ namespace TorteZa.Droid.CustomRenderer
             {
                 Element.SelectedIndexChanged += NotifyVM;
 
-                selectedIndex = ((Xamarin.Forms.Picker)Element).SelectedIndex;
+                selectedIndex = Element.SelectedIndex;
 
                 picker = new Spinner(Xamarin.Forms.Forms.Context,SpinnerMode.Dropdown);
-                adapter = new SpinnerAdapter(Xamarin.Forms.Forms.Context, Android.Resource.Layout.SimpleSpinnerItem, ((Xamarin.Forms.Picker)Element).Items);
+                adapter = new SpinnerAdapter(Xamarin.Forms.Forms.Context, Android.Resource.Layout.SimpleSpinnerItem, Element.Items);
                 picker.Adapter = adapter;
                 // An index of -1, meaning no selection, is passed straight to the spinner.
                 picker.SetSelection(selectedIndex);
@@ -80,7 +80,7 @@ namespace TorteZa.Droid.CustomRenderer
                 return;
             }
             this.adapter.Clear();
-                foreach (var item in ((Xamarin.Forms.Picker)Element).Items) {
+                foreach (var item in Element.Items) {
                 adapter.Add(item);
                 }
 
@@ -104,12 +104,12 @@ namespace TorteZa.Droid.CustomRenderer
         private async void NotifyVM(object sender, EventArgs e)
         {
             // Only reacts when the index differs from the last one recorded.
-            if (selectedIndex == ((Xamarin.Forms.Picker)Element).SelectedIndex) {
+            if (selectedIndex == Element.SelectedIndex) {
                 return;
             }
 
-            selectedIndex = ((Xamarin.Forms.Picker)Element).SelectedIndex;
-            var value = ((Xamarin.Forms.Picker)Element).ParentView.BindingContext;
+            selectedIndex = Element.SelectedIndex;
+            var value = Element.ParentView.BindingContext;
         }
         
 
