@@ -209,8 +209,7 @@ namespace TorteZa.Droid
         int ConvertPixelsToDp(float pixelValue)
         {
             // The cast truncates toward zero. For example, 1080 px at density 2.625 gives 411.
-            var dp = (int)((pixelValue) / Resources.DisplayMetrics.Density);
-            return dp;
+            return (int)((pixelValue) / Resources.DisplayMetrics.Density);
         }
     }
 

@@ -126,11 +126,6 @@ namespace TorteZa.Droid.CustomRenderer
                 {
                     dicMsgIds[mw.msg.id] = 1;
                 }
-                
-                if (adapter.Items.Count > 0)
-                {
-                    var msg = ((MessageWrapper)adapter.GetItem(0)).msg;
-                }
 
                 int index = -1;
                 int IndexOfLastAdded = -1;

@@ -84,8 +84,6 @@ namespace TorteZa.Droid.CustomRenderer
             if (Control == null) {
                 return;
             }
-
-            var vm = (this.Element as MyDatePicker);
         }
     }
 }

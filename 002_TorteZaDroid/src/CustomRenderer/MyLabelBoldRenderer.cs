@@ -40,7 +40,6 @@ namespace TorteZa.Droid.CustomRenderer
             base.OnElementChanged(e);
 
 
-            var CustomLabel = Control;
             var MyCustomLabel = (MyLabelBold)Element;
             var CustomFontName = MyCustomLabel.FontAssetName == null ? "tahoma.ttf" : MyCustomLabel.FontAssetName;
 
@@ -52,7 +51,7 @@ namespace TorteZa.Droid.CustomRenderer
                 RenderHelper.TypefaceCache[CustomFontName] = TypeFace;
             }
 
-            CustomLabel.Typeface = TypeFace;
+            Control.Typeface = TypeFace;
 
             // Limits the label to exactly two lines, with longer text ending in an ellipsis.
             if (MyCustomLabel.IsEllipsizedWithTwoLines)

@@ -57,7 +57,7 @@ namespace TorteZa.Droid.CustomRenderer
             {
                 // No picture clears the view, and drops its pending download, so a reused view does
                 // not keep the picture of the row it showed before.
-                if (uri == null) { ImageQueueDictionary.TryRemove(imageView.Handle, out string P); imageView.SetImageDrawable(null); return; }
+                if (uri == null) { ImageQueueDictionary.TryRemove(imageView.Handle, out _); imageView.SetImageDrawable(null); return; }
                 // Protocol-relative addresses ("//host/path") get https.
                 if (uri.OriginalString.StartsWith("//"))
                     uri = new Uri("https:" + uri.OriginalString);
@@ -77,7 +77,7 @@ namespace TorteZa.Droid.CustomRenderer
                     // Drops any earlier pending request for this view.
                     if (ImageQueueDictionary.ContainsKey(imageView.Handle))
                     {
-                        ImageQueueDictionary.TryRemove(imageView.Handle, out string U);
+                        ImageQueueDictionary.TryRemove(imageView.Handle, out _);
                     }
                     // A cache hit is shown at once and leaves ItemIndex unchanged.
                     if (CachedBitmapsDictionary.ContainsKey(uri.AbsoluteUri))
@@ -130,8 +130,7 @@ namespace TorteZa.Droid.CustomRenderer
                                                     ToList();
                                         foreach (var cachedItem in cachedItesm)
                                         {
-                                            PhotoCacheItem V;
-                                            CachedBitmapsDictionary.TryRemove(cachedItem, out V);
+                                            CachedBitmapsDictionary.TryRemove(cachedItem, out _);
                                         }
 
                                         CachedBitmapsDictionary.TryAdd(uri.AbsoluteUri, new PhotoCacheItem() { Image = B, ItemIndex = 1 });
@@ -144,7 +143,7 @@ namespace TorteZa.Droid.CustomRenderer
                                         if (uri.AbsoluteUri == ImageQueueDictionary[imageView.Handle])
                                         {
                                             imageView.SetImageBitmap(B);
-                                            ImageQueueDictionary.TryRemove(imageView.Handle, out string U);
+                                            ImageQueueDictionary.TryRemove(imageView.Handle, out _);
 
                                         }
                                     }

@@ -64,7 +64,7 @@ namespace TorteZa.Droid.CustomRenderer
         {
             var cookieManager = Android.Webkit.CookieManager.Instance;
             cookieManager.RemoveSessionCookie();
-            var X = cookieManager.GetCookie("http://datingsite.example");
+            cookieManager.GetCookie("http://datingsite.example");
         }
 
         #endregion
