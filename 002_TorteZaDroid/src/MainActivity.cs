@@ -99,16 +99,16 @@ namespace TorteZa.Droid
             {
                 App.SetDatabaseConnection(new SQLiteConnection(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "torteza.db"), true));
 
-                var MetricsRet = Resources.DisplayMetrics;
-                AppHelper.ScreenSize = new Size(ConvertPixelsToDp(MetricsRet.WidthPixels), ConvertPixelsToDp(MetricsRet.HeightPixels));
-                AppHelper.ScreenSizePixels = new Size(MetricsRet.WidthPixels, MetricsRet.HeightPixels);
+                var metrics = Resources.DisplayMetrics;
+                AppHelper.ScreenSize = new Size(ConvertPixelsToDp(metrics.WidthPixels), ConvertPixelsToDp(metrics.HeightPixels));
+                AppHelper.ScreenSizePixels = new Size(metrics.WidthPixels, metrics.HeightPixels);
 
                 AppHelper.Density = Resources.DisplayMetrics.Density;
 
                 AppHelper.ChatZoom = 0.9;
                 // Ratio of the nominal dpi (Density × 160) to the measured horizontal dpi. For
                 // example, Density 2.0 and Xdpi 400 give 320 / 400 = 0.8.
-                AppHelper.Zoom = (AppHelper.Density * 160) / MetricsRet.Xdpi;
+                AppHelper.Zoom = (AppHelper.Density * 160) / metrics.Xdpi;
 
                 // Grows with the square root of the width relative to 360 dp and is clamped to at
                 // least 1. For example, 411 dp gives about 1.07, and 320 dp gives about 0.94,
@@ -119,7 +119,7 @@ namespace TorteZa.Droid
                 AppHelper.FontX = FontX;
                 // For example, Density 3, 1080 px wide and Xdpi 420 give 3 × 1080 / 420 / 3 ≈
                 // 2.57.
-                AppHelper.WebViewZoom = (AppHelper.Density * MetricsRet.WidthPixels) / MetricsRet.Xdpi / 3;
+                AppHelper.WebViewZoom = (AppHelper.Density * metrics.WidthPixels) / metrics.Xdpi / 3;
 
                 TelerikForms.Init();
 

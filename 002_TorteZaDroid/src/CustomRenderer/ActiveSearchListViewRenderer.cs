@@ -60,17 +60,17 @@ namespace TorteZa.Droid.CustomRenderer
                 // kept, because RemoveAt shifts the next user into slot i.
                 for (int i = 0; i < adapter.Items.Count; )
                 {
-                    var msg = ((UserWrapper)adapter.GetItem(i)).msg;
-                    bool bstay = false;
+                    var user = ((UserWrapper)adapter.GetItem(i)).msg;
+                    bool kept = false;
                     foreach (UserV1 it in this.Element.Items)
                     {
-                        if (it.Id == msg.Id)
+                        if (it.Id == user.Id)
                         {
-                            bstay = true;
+                            kept = true;
                             break;
                         }
                     }
-                    if (!bstay)
+                    if (!kept)
                     {
                         adapter.Items.RemoveAt(i);
                     }
@@ -93,17 +93,17 @@ namespace TorteZa.Droid.CustomRenderer
                 }
                 int index = -1;
                 var adapterItems = adapter.Items.Cast<UserWrapper>();
-                foreach (UserV1 msg in this.Element.Items)
+                foreach (UserV1 user in this.Element.Items)
                 {
                     index++;
-                    if (map.ContainsKey(msg.Id))
+                    if (map.ContainsKey(user.Id))
                     {
                         // Only a change of IsOnline replaces the user; other changed fields stay
                         // as they were until the user drops out and comes back.
-                        UserWrapper find_user =  adapterItems.FirstOrDefault(x => x.msg.Id == msg.Id);
-                        if (find_user != default(UserWrapper) && find_user.msg.IsOnline != msg.IsOnline)
+                        UserWrapper find_user =  adapterItems.FirstOrDefault(x => x.msg.Id == user.Id);
+                        if (find_user != default(UserWrapper) && find_user.msg.IsOnline != user.IsOnline)
                         {
-                            find_user.msg = msg;
+                            find_user.msg = user;
                         }
 
                     }
@@ -111,7 +111,7 @@ namespace TorteZa.Droid.CustomRenderer
                     {
                         // A new user is inserted at its index in Element.Items, which keeps the
                         // two lists aligned as long as kept users share the same order.
-                        adapter.Add(index, new UserWrapper(msg));
+                        adapter.Add(index, new UserWrapper(user));
                     }
                 }
 

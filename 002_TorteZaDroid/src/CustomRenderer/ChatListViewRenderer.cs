@@ -191,10 +191,10 @@ namespace TorteZa.Droid.CustomRenderer
                     // so the item that moves into slot j is checked as well.
                     for (var j = 0; j < adap.ItemCount; j++)
                     {
-                        ChatWrapper iii = (ChatWrapper)adap.GetItem(j);
-                        if (!newByContactId.Contains(iii.chat.ContactId))
+                        ChatWrapper row = (ChatWrapper)adap.GetItem(j);
+                        if (!newByContactId.Contains(row.chat.ContactId))
                         {
-                            adap.Remove(iii); j--;
+                            adap.Remove(row); j--;
                         }
                     }
 

@@ -76,10 +76,10 @@ namespace TorteZa.Droid.CustomRenderer
             headerImageView.LayoutParameters.Height= width;
             headerImageView.SetScaleType(ImageView.ScaleType.CenterCrop);
             
-            Typeface tooldFont = RenderHelper.TypefaceCache.ContainsKey("8422.otf") ? RenderHelper.TypefaceCache["8422.otf"] : null;
-            if (tooldFont == null) { tooldFont = Typeface.CreateFromAsset(Forms.Context.Assets, "8422.otf"); RenderHelper.TypefaceCache["8422.otf"] = tooldFont; }
+            Typeface headerFont = RenderHelper.TypefaceCache.ContainsKey("8422.otf") ? RenderHelper.TypefaceCache["8422.otf"] : null;
+            if (headerFont == null) { headerFont = Typeface.CreateFromAsset(Forms.Context.Assets, "8422.otf"); RenderHelper.TypefaceCache["8422.otf"] = headerFont; }
             
-            headerTextView.Typeface = tooldFont;
+            headerTextView.Typeface = headerFont;
             headerTextView.Text = NewElement.Header;
            
             RenderHelper.assignImage(headerImageView, Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity, NewElement.HeaderImage);

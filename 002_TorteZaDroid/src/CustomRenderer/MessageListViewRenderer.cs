@@ -46,13 +46,13 @@ namespace TorteZa.Droid.CustomRenderer
         {
             if (NewElement == null || NewElement.Header.Equals(""))
                 return;
-            headerTextView = new Android.Widget.ImageButton(Xamarin.Forms.Forms.Context);
-            headerTextView.SetImageBitmap(ImageMoreBitmap);
-            headerTextView.Click += headerclicked;
-            Control.HeaderView = headerTextView;
+            headerButton = new Android.Widget.ImageButton(Xamarin.Forms.Forms.Context);
+            headerButton.SetImageBitmap(ImageMoreBitmap);
+            headerButton.Click += headerclicked;
+            Control.HeaderView = headerButton;
         }
 
-        private Android.Widget.ImageButton headerTextView;
+        private Android.Widget.ImageButton headerButton;
 
         private static Bitmap ImageMoreBitmap
         {
@@ -110,7 +110,7 @@ namespace TorteZa.Droid.CustomRenderer
 
             if (e.PropertyName == MessageListView.HeaderProperty.PropertyName)
             {
-                if (!this.Element.Header.Equals("") && this.headerTextView == null)
+                if (!this.Element.Header.Equals("") && this.headerButton == null)
                 {
 
                     setHeader(Element);
@@ -121,10 +121,10 @@ namespace TorteZa.Droid.CustomRenderer
             if (e.PropertyName == MessageListView.ItemsProperty.PropertyName)
             {
                 var adapter = (MessagesDataSourceAdapter)Control.GetAdapter();
-                Dictionary<string, int> dicMsgIds = new Dictionary<string, int>();
+                Dictionary<string, int> shownMessageIds = new Dictionary<string, int>();
                 foreach (MessageWrapper mw in adapter.Items)
                 {
-                    dicMsgIds[mw.msg.id] = 1;
+                    shownMessageIds[mw.msg.id] = 1;
                 }
 
                 int index = -1;
@@ -133,7 +133,7 @@ namespace TorteZa.Droid.CustomRenderer
                 {
                     index++;
                     MessageWrapper mw = ((Control.GetAdapter().ItemCount > index) ? (MessageWrapper)adapter.GetItem(index) : null);
-                    if (mw == null || ((!dicMsgIds.ContainsKey(msg.id)) && !mw.msg.id.Equals(msg.tempid)))
+                    if (mw == null || ((!shownMessageIds.ContainsKey(msg.id)) && !mw.msg.id.Equals(msg.tempid)))
                     {
                         adapter.Add(index, new MessageWrapper(msg));
                         IndexOfLastAdded = index;

@@ -46,8 +46,8 @@ namespace TorteZa.Droid.CustomRenderer
             Control.SetHintTextColor(Android.Graphics.Color.Gray);
             Control.SetPadding(12,0,0,0);
             // The layout listener is added to the renderer, the control's parent.
-            var myEditorRender = Control.Parent as EntryRenderer;
-            if( myEditorRender != null ) myEditorRender.ViewTreeObserver.GlobalLayout += myEditorRender_LayoutChange;
+            var parentRenderer = Control.Parent as EntryRenderer;
+            if( parentRenderer != null ) parentRenderer.ViewTreeObserver.GlobalLayout += parentRenderer_LayoutChange;
         }
 
         /// <summary>
@@ -56,20 +56,20 @@ namespace TorteZa.Droid.CustomRenderer
         /// </summary>
         private static int lastKeyboardHeight = 0;
 
-        private void myEditorRender_LayoutChange(object sender, System.EventArgs e) {
+        private void parentRenderer_LayoutChange(object sender, System.EventArgs e) {
             try {
                 Android.Graphics.Rect r = new Android.Graphics.Rect();
-                var myEditorRender = Control.Parent as EntryRenderer;
-                if (myEditorRender == null) {
+                var parentRenderer = Control.Parent as EntryRenderer;
+                if (parentRenderer == null) {
                     return;
                 }
 
-                if (!myEditorRender.CanResolveLayoutDirection()) {
+                if (!parentRenderer.CanResolveLayoutDirection()) {
                     return;
                 }
-                myEditorRender.GetWindowVisibleDisplayFrame(r);
+                parentRenderer.GetWindowVisibleDisplayFrame(r);
 
-                var screenHeight = myEditorRender.RootView.Height;
+                var screenHeight = parentRenderer.RootView.Height;
                 // Keyboard height is the root height minus the visible frame, e.g. 1920 - 1200
                 // gives 720.
                 var keyboardHeight = screenHeight - (r.Bottom - r.Top);
@@ -97,7 +97,7 @@ namespace TorteZa.Droid.CustomRenderer
         protected override void Dispose(bool disposing)
         {
             if (disposing)
-                ViewTreeObserver.GlobalLayout -= myEditorRender_LayoutChange;
+                ViewTreeObserver.GlobalLayout -= parentRenderer_LayoutChange;
             base.Dispose(disposing);
         }
     }

@@ -169,8 +169,8 @@ namespace TorteZa.Droid.CustomRenderer
                             // When an ID is already in the adapter but the item at the same index
                             // is another one (a stale one before it), the ID's own item is moved
                             // to this index; the removal below then finds the stale one.
-                            Notification aN = ((NotificationWrapper) dsAdapter.GetItem(i)).Notification;
-                            if (notif.ID != aN.ID) {
+                            Notification shown = ((NotificationWrapper) dsAdapter.GetItem(i)).Notification;
+                            if (notif.ID != shown.ID) {
                                 int k = i;
                                 while (((NotificationWrapper) dsAdapter.GetItem(k)).Notification.ID != notif.ID) k++;
                                 dsAdapter.Add(i, dsAdapter.Remove(k));

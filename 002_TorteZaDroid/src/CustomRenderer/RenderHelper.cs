@@ -94,19 +94,19 @@ namespace TorteZa.Droid.CustomRenderer
                         // to be the UI thread for SetImageBitmap.
                         await GetBitmapAsync(new UriImageSource() { Uri = uri }, context).ContinueWith(t =>
                         {
-                            Android.Graphics.Bitmap B;
+                            Android.Graphics.Bitmap bitmap;
                             // A null result shows the embedded no-photo image. That placeholder is
                             // then cached under this URI like a real photo.
                             if (t.Result == null)
                             {
                                 using (var stream = Assembly.GetAssembly(typeof(App)).GetManifestResourceStream("TorteZa.Images.User.no_photo_825x1180_m.png"))
                                 {
-                                    B = BitmapFactory.DecodeStream(stream);
+                                    bitmap = BitmapFactory.DecodeStream(stream);
                                 }
                             }
-                            else B = t.Result;
+                            else bitmap = t.Result;
 
-                            if (B != null)
+                            if (bitmap != null)
                             {
                                 lock (lockObject)
                                 {
@@ -124,16 +124,16 @@ namespace TorteZa.Droid.CustomRenderer
                                         // For example, with 100 entries aged 1..100, adding one
                                         // raises the oldest to 101. It is removed and the new
                                         // entry starts at 1, so the count stays at 100.
-                                        var cachedItesm = CachedBitmapsDictionary.
+                                        var expiredKeys = CachedBitmapsDictionary.
                                                     Where(x => x.Value.ItemIndex > 100).
                                                     Select(x => x.Key).
                                                     ToList();
-                                        foreach (var cachedItem in cachedItesm)
+                                        foreach (var cachedItem in expiredKeys)
                                         {
                                             CachedBitmapsDictionary.TryRemove(cachedItem, out _);
                                         }
 
-                                        CachedBitmapsDictionary.TryAdd(uri.AbsoluteUri, new PhotoCacheItem() { Image = B, ItemIndex = 1 });
+                                        CachedBitmapsDictionary.TryAdd(uri.AbsoluteUri, new PhotoCacheItem() { Image = bitmap, ItemIndex = 1 });
                                     }
 
                                     // Only the request that is still current for this view sets
@@ -142,7 +142,7 @@ namespace TorteZa.Droid.CustomRenderer
                                     {
                                         if (uri.AbsoluteUri == ImageQueueDictionary[imageView.Handle])
                                         {
-                                            imageView.SetImageBitmap(B);
+                                            imageView.SetImageBitmap(bitmap);
                                             ImageQueueDictionary.TryRemove(imageView.Handle, out _);
 
                                         }

@@ -39,19 +39,19 @@ namespace TorteZa.Droid.Helpers
             }
             else
             {
-                Java.Lang.Object[] obj = output.GetSpans(0, len, span.Class);
+                Java.Lang.Object[] spans = output.GetSpans(0, len, span.Class);
 
                 int where = len;
-                if (obj.Length != 0)
+                if (spans.Length != 0)
                 {
                     // Searching from the end pairs each closing tag with the nearest open marker,
                     // so nested tags of one kind close inside out.
-                    for (int i = obj.Length - 1; i >= 0; i--)
+                    for (int i = spans.Length - 1; i >= 0; i--)
                     {
-                        if (output.GetSpanFlags(obj[i] ) == SpanTypes.MarkMark)
+                        if (output.GetSpanFlags(spans[i] ) == SpanTypes.MarkMark)
                         {
-                            where = output.GetSpanStart(obj[i]);
-                            output.RemoveSpan(obj[i]);
+                            where = output.GetSpanStart(spans[i]);
+                            output.RemoveSpan(spans[i]);
                             break;
                         }
                     }
