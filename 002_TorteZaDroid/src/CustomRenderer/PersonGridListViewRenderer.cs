@@ -150,7 +150,7 @@ namespace TorteZa.Droid.CustomRenderer
                 // retried every 100 ms instead.
                 if (Control.IsComputingLayout)
                 {
-                    if (Control.touchTime2 != DateTime.MinValue && Control.touchTime2.Subtract(DateTime.Now).TotalSeconds >= 2)
+                    if (Control.lastUpTime != DateTime.MinValue && Control.lastUpTime.Subtract(DateTime.Now).TotalSeconds >= 2)
                     {
                     }
                     else
@@ -177,14 +177,14 @@ namespace TorteZa.Droid.CustomRenderer
 
                 // Collects the ids already shown. The value stored is unused, and duplicates are
                 // kept only once.
-                Dictionary<int, int> dicId2Pos = new Dictionary<int, int>();
-                bool bHave = false;
+                Dictionary<int, int> shownIds = new Dictionary<int, int>();
+                bool changed = false;
 
                 foreach (var item in dataSourceAdapter.Items)
                 {
-                    if (!dicId2Pos.ContainsKey(((UserWrapper)item).msg.Id))
+                    if (!shownIds.ContainsKey(((UserWrapper)item).msg.Id))
                     {
-                        dicId2Pos.Add(((UserWrapper)item).msg.Id, 1);
+                        shownIds.Add(((UserWrapper)item).msg.Id, 1);
                     }
                 }
 
@@ -201,14 +201,14 @@ namespace TorteZa.Droid.CustomRenderer
                         // further down (someone before it left the list, or it moved up), and is
                         // compared with it there. That entry is replaced only when the online
                         // state differs. Any other item is inserted at pos.
-                        if (dataSourceAdapter.ItemCount > pos && dicId2Pos.ContainsKey(item.Id))
+                        if (dataSourceAdapter.ItemCount > pos && shownIds.ContainsKey(item.Id))
                         {
                             var shown = dataSourceAdapter.Items.Cast<UserWrapper>().Skip(pos).FirstOrDefault(w => w.msg.Id == item.Id);
                             if (shown != null && shown != dataSourceAdapter.GetItem(pos))
                             {
                                 dataSourceAdapter.Remove(shown);
                                 dataSourceAdapter.Add(pos, shown);
-                                bHave = true;
+                                changed = true;
                             }
                             if (item.IsOnline != ((UserWrapper)dataSourceAdapter.GetItem(pos)).msg.IsOnline)
                             {
@@ -218,7 +218,7 @@ namespace TorteZa.Droid.CustomRenderer
                         else
                         {
                             dataSourceAdapter.Add(pos, new UserWrapper(item));
-                            bHave = true;
+                            changed = true;
                         }
                     }
                 }
@@ -232,11 +232,11 @@ namespace TorteZa.Droid.CustomRenderer
                     if (shownId != 0 && !Element.Items.Any(item => item != null && item.Id == shownId))
                     {
                         dataSourceAdapter.Remove(j); j--;
-                        bHave = true;
+                        changed = true;
                     }
                 }
 
-                if (bHave)
+                if (changed)
                 {
                     UpdateDataSet();
                 }

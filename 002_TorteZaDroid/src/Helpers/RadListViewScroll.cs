@@ -19,8 +19,8 @@ namespace TorteZa.Droid.Helpers
     {
         public bool IsLoading;
 
-        public DateTime touchTime1 = DateTime.MinValue;
-        public DateTime touchTime2 = DateTime.MinValue;
+        public DateTime previousUpTime = DateTime.MinValue;
+        public DateTime lastUpTime = DateTime.MinValue;
 
         public RadListViewScroll(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
         {
@@ -46,8 +46,8 @@ namespace TorteZa.Droid.Helpers
 
 
         /// <summary>
-        /// touchTime1 holds the time of the second-last Up event, so a touch within 0.5 s of it is
-        /// dropped, which blocks a third tap in fast series.
+        /// previousUpTime holds the time of the second-last Up event, so a touch within 0.5 s of it
+        /// is dropped, which blocks a third tap in fast series.
         /// </summary>
         public override bool DispatchTouchEvent(MotionEvent e)
         {
@@ -55,14 +55,14 @@ namespace TorteZa.Droid.Helpers
                 return false;
             }
             try {
-                if (this.touchTime1 != DateTime.MinValue) {
-                    if (DateTime.Now.Subtract(touchTime1).TotalSeconds < 0.5) {
+                if (this.previousUpTime != DateTime.MinValue) {
+                    if (DateTime.Now.Subtract(previousUpTime).TotalSeconds < 0.5) {
                         return false;
                     }
                 }
                 if (e.Action == MotionEventActions.Up) {
-                    this.touchTime1 = this.touchTime2;
-                    this.touchTime2 = DateTime.Now;
+                    this.previousUpTime = this.lastUpTime;
+                    this.lastUpTime = DateTime.Now;
                 }
                 return base.DispatchTouchEvent(e);
             }
