@@ -60,7 +60,7 @@ namespace TorteZa.Droid.CustomRenderer
                 if (uri == null) { ImageQueueDictionary.TryRemove(imageView.Handle, out _); imageView.SetImageDrawable(null); return; }
                 // Protocol-relative addresses ("//host/path") get https.
                 if (uri.OriginalString.StartsWith("//"))
-                    uri = new Uri("https:" + uri.OriginalString);
+                    uri = new Uri(Constant.HttpsHttp + uri.OriginalString);
 
                 // When offline, it notifies, waits 3 seconds and tries again. This repeats until a
                 // connection exists.
@@ -99,7 +99,7 @@ namespace TorteZa.Droid.CustomRenderer
                             // then cached under this URI like a real photo.
                             if (t.Result == null)
                             {
-                                using (var stream = Assembly.GetAssembly(typeof(App)).GetManifestResourceStream("TorteZa.Images.User.no_photo_825x1180_m.png"))
+                                using (var stream = Assembly.GetAssembly(typeof(App)).GetManifestResourceStream(Constant.ImagePathNoPhotoBigM))
                                 {
                                     bitmap = BitmapFactory.DecodeStream(stream);
                                 }

@@ -14,7 +14,7 @@ namespace TorteZa.Droid.Helpers
         public Drawable GetDrawable(string source)
         {
             // Protocol-relative addresses get https, as in RenderHelper.assignImage.
-            if (!Uri.TryCreate(source.StartsWith("//") ? "https:" + source : source, UriKind.Absolute, out var uri)
+            if (!Uri.TryCreate(source.StartsWith("//") ? Constant.HttpsHttp + source : source, UriKind.Absolute, out var uri)
                 || !RenderHelper.CachedBitmapsDictionary.TryGetValue(uri.AbsoluteUri, out var cached))
                 return null;
 
