@@ -41,7 +41,7 @@ namespace TorteZa.Droid.CustomRenderer
             {
                 var list = new RadListView(Xamarin.Forms.Forms.Context);
                 // Three columns with vertical orientation, not reversed.
-                var llm = new GridLayoutManager(Xamarin.Forms.Forms.Context,3, LinearLayoutManager.Vertical, false);
+                var llm = new GridLayoutManager(Xamarin.Forms.Forms.Context,Constant.RowLength, LinearLayoutManager.Vertical, false);
                 list.SetLayoutManager(llm);
 
                 SetNativeControl(list);

@@ -76,7 +76,7 @@ namespace TorteZa.Droid.CustomRenderer
 
 
                 // The layout manager keeps a reference back to its list.
-                MyGridLayoutManager llm = new MyGridLayoutManager(Xamarin.Forms.Forms.Context, 3, LinearLayoutManager.Vertical, false);
+                MyGridLayoutManager llm = new MyGridLayoutManager(Xamarin.Forms.Forms.Context, Constant.RowLength, LinearLayoutManager.Vertical, false);
                 list.SetLayoutManager(llm);
                 llm.parent = list;
 
