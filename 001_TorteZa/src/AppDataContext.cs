@@ -11,7 +11,7 @@ namespace TorteZa
     public class AppDataContext
     {
         /// <summary>
-        /// Lazy singleton without locking: two threads reading Instatce at first use can each
+        /// Lazy singleton without locking: two threads reading Instance at first use can each
         /// create an instance, and only one is kept.
         /// </summary>
         private static AppDataContext instance = null;
@@ -21,7 +21,7 @@ namespace TorteZa
         {
         }
         
-        public static AppDataContext Instatce
+        public static AppDataContext Instance
         {
             get
             {

@@ -136,7 +136,7 @@ namespace TorteZa.ViewModels.UserListPages
                 if (loadedUsers == value) return;
                 loadedUsers = value;
 
-                AppDataContext.Instatce.FavoriteUsers = value.ToList();
+                AppDataContext.Instance.FavoriteUsers = value.ToList();
 
                 Device.BeginInvokeOnMainThread(() => { this.OnPropertyChanged(); });
             }
@@ -241,7 +241,7 @@ namespace TorteZa.ViewModels.UserListPages
             // check and notify the view; the cached copy is dropped so that the next load asks the
             // server.
             this.LoadedUsers = this.loadedUsers.ToList();
-            AppDataContext.Instatce.FavoriteUsers = null;
+            AppDataContext.Instance.FavoriteUsers = null;
         }
 
         public void load()
@@ -267,9 +267,9 @@ namespace TorteZa.ViewModels.UserListPages
 
                 // A cached list is shown as it is, and no request is sent. Paging goes on after
                 // its full pages, and its ids are known, so none of its users is added twice.
-                if (AppDataContext.Instatce.FavoriteUsers != null)
+                if (AppDataContext.Instance.FavoriteUsers != null)
                 {
-                    this.LoadedUsers = AppDataContext.Instatce.FavoriteUsers;
+                    this.LoadedUsers = AppDataContext.Instance.FavoriteUsers;
                     this.repeatedIds.UnionWith(this.loadedUsers.Select(u => u.Id));
                     this.currentPage = this.loadedUsers.Count / 20;
                     return;

@@ -128,7 +128,7 @@ namespace TorteZa.ViewModels.UserListPages
 
                 loadedUsers = value;
 
-                AppDataContext.Instatce.IntersectionsUsers = value.ToList();
+                AppDataContext.Instance.IntersectionsUsers = value.ToList();
 
                 Device.BeginInvokeOnMainThread(() => { this.OnPropertyChanged(); });
             }
@@ -340,9 +340,9 @@ namespace TorteZa.ViewModels.UserListPages
                         // When a cached list exists, it is shown and no request is made, even
                         // though load just cleared the list. Paging goes on after its full pages,
                         // and its ids are known, so none of its users is added twice.
-                        if (AppDataContext.Instatce.IntersectionsUsers != null)
+                        if (AppDataContext.Instance.IntersectionsUsers != null)
                         {
-                            this.LoadedUsers = AppDataContext.Instatce.IntersectionsUsers;
+                            this.LoadedUsers = AppDataContext.Instance.IntersectionsUsers;
 
                             this.repeatedIds.UnionWith(this.loadedUsers.Select(u => u.Id));
 

@@ -64,9 +64,9 @@ namespace TorteZa.ViewModels.UserListPages
 
             if (UserDAL.CurrentUserId > 0)
             {
-                if (AppDataContext.Instatce.BeautifulUsers != null)
+                if (AppDataContext.Instance.BeautifulUsers != null)
                 {
-                    LoadedUsers = AppDataContext.Instatce.BeautifulUsers;
+                    LoadedUsers = AppDataContext.Instance.BeautifulUsers;
                     // Paging goes on after the cached pages, of up to 10 guys and 10 girls each,
                     // and their ids are known, so none of their users is added twice.
                     this.repeatedIds.UnionWith(this.loadedUsers.Select(u => u.Id));
@@ -127,7 +127,7 @@ namespace TorteZa.ViewModels.UserListPages
 
                 loadedUsers = value;
 
-                AppDataContext.Instatce.BeautifulUsers = value.ToList();
+                AppDataContext.Instance.BeautifulUsers = value.ToList();
 
                 Device.BeginInvokeOnMainThread(() => { this.OnPropertyChanged(); });
             }
@@ -192,9 +192,9 @@ namespace TorteZa.ViewModels.UserListPages
 
             if (UserDAL.CurrentUserId > 0)
             {
-                if (AppDataContext.Instatce.BeautifulUsers != null)
+                if (AppDataContext.Instance.BeautifulUsers != null)
                 {
-                    LoadedUsers = AppDataContext.Instatce.BeautifulUsers;
+                    LoadedUsers = AppDataContext.Instance.BeautifulUsers;
                     // Paging goes on after the cached pages, of up to 10 guys and 10 girls each,
                     // and their ids are known, so none of their users is added twice.
                     this.repeatedIds.UnionWith(this.loadedUsers.Select(u => u.Id));

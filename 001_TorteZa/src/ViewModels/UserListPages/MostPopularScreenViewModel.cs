@@ -64,9 +64,9 @@ namespace TorteZa.ViewModels.UserListPages
 
             if (UserDAL.CurrentUserId > 0)
             {
-                if (AppDataContext.Instatce.PopularUsers != null)
+                if (AppDataContext.Instance.PopularUsers != null)
                 {
-                    LoadedUsers = AppDataContext.Instatce.PopularUsers;
+                    LoadedUsers = AppDataContext.Instance.PopularUsers;
                     // Paging goes on after the cached pages, of up to 10 guys and 10 girls each,
                     // and their ids are known, so none of their users is added twice.
                     this.repeatedIds.UnionWith(this.loadedUsers.Select(u => u.Id));
@@ -124,7 +124,7 @@ namespace TorteZa.ViewModels.UserListPages
                 if (this.loadedUsers == value) return;
                 this.loadedUsers = value;
 
-                AppDataContext.Instatce.PopularUsers = value.ToList();
+                AppDataContext.Instance.PopularUsers = value.ToList();
 
                 Device.BeginInvokeOnMainThread(() => { this.OnPropertyChanged(); });
             }
@@ -190,9 +190,9 @@ namespace TorteZa.ViewModels.UserListPages
 
             if (UserDAL.CurrentUserId > 0)
             {
-                if (AppDataContext.Instatce.PopularUsers != null)
+                if (AppDataContext.Instance.PopularUsers != null)
                 {
-                    this.LoadedUsers = AppDataContext.Instatce.PopularUsers;
+                    this.LoadedUsers = AppDataContext.Instance.PopularUsers;
                     // Paging goes on after the cached pages, of up to 10 guys and 10 girls each,
                     // and their ids are known, so none of their users is added twice.
                     this.repeatedIds.UnionWith(this.loadedUsers.Select(u => u.Id));

@@ -138,7 +138,7 @@ namespace TorteZa.ViewModels.UserListPages
                 loadedUsers = value;
                 // Copies the list into the app-wide cache so that returning to the screen can skip
                 // the network request.
-                AppDataContext.Instatce.OnlineUsers = loadedUsers.ToList();
+                AppDataContext.Instance.OnlineUsers = loadedUsers.ToList();
                 // Callbacks can run off the UI thread, so the change notification is raised on the
                 // main thread.
                 Device.BeginInvokeOnMainThread(() => OnPropertyChanged());
@@ -232,9 +232,9 @@ namespace TorteZa.ViewModels.UserListPages
             UserDAL.GetActiveSearchUsersAsync(ActiveSearchUsersCallback);
             // A cached list is shown as is; paging goes on after its full pages, and its ids are
             // in repeatedIds, so none of its users is added twice.
-            if (AppDataContext.Instatce.OnlineUsers != null)
+            if (AppDataContext.Instance.OnlineUsers != null)
             {
-                LoadedUsers = AppDataContext.Instatce.OnlineUsers;
+                LoadedUsers = AppDataContext.Instance.OnlineUsers;
                 repeatedIds.UnionWith(loadedUsers.Select(u => u.Id));
                 currentPage = loadedUsers.Count / PageSize;
             }
@@ -275,9 +275,9 @@ namespace TorteZa.ViewModels.UserListPages
                 return;
             }
             UserDAL.GetActiveSearchUsersAsync(ActiveSearchUsersCallback);
-            if (AppDataContext.Instatce.OnlineUsers != null)
+            if (AppDataContext.Instance.OnlineUsers != null)
             {
-                LoadedUsers = AppDataContext.Instatce.OnlineUsers;
+                LoadedUsers = AppDataContext.Instance.OnlineUsers;
                 repeatedIds.UnionWith(loadedUsers.Select(u => u.Id));
                 currentPage = loadedUsers.Count / PageSize;
             }

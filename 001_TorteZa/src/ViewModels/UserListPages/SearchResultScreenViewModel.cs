@@ -69,7 +69,7 @@ namespace TorteZa.ViewModels.UserListPages
                     ids.Add(userV1.Id);
                     loadedUsers.Add(userV1);
                 }
-                AppDataContext.Instatce.SearchUsers = loadedUsers.ToList();
+                AppDataContext.Instance.SearchUsers = loadedUsers.ToList();
                 Device.BeginInvokeOnMainThread(() => OnPropertyChanged());
             }
         }
@@ -144,15 +144,15 @@ namespace TorteZa.ViewModels.UserListPages
             // dropped and page 0 is fetched; it is then cleared so later returns reuse the cache.
             if (model.IsFirstLoad)
             {
-                AppDataContext.Instatce.SearchUsers = null;
+                AppDataContext.Instance.SearchUsers = null;
             }
             model.IsFirstLoad = false;
             currentPage = 0;
             loadedUsers.Clear();
             repeatedIds.Clear();
-            if (AppDataContext.Instatce.SearchUsers != null)
+            if (AppDataContext.Instance.SearchUsers != null)
             {
-                LoadedUsers = AppDataContext.Instatce.SearchUsers;
+                LoadedUsers = AppDataContext.Instance.SearchUsers;
                 // Paging goes on after the cached full pages of 20; their ids are known.
                 repeatedIds.UnionWith(loadedUsers.Select(u => u.Id));
                 currentPage = loadedUsers.Count / 20;
@@ -237,9 +237,9 @@ namespace TorteZa.ViewModels.UserListPages
             //загружаем данные
             if (UserDAL.CurrentUserId > 0)
             {
-                if (AppDataContext.Instatce.SearchUsers != null)
+                if (AppDataContext.Instance.SearchUsers != null)
                 {
-                    LoadedUsers = AppDataContext.Instatce.SearchUsers;
+                    LoadedUsers = AppDataContext.Instance.SearchUsers;
                     // Paging goes on after the cached full pages of 20; their ids are known.
                     repeatedIds.UnionWith(loadedUsers.Select(u => u.Id));
                     currentPage = loadedUsers.Count / 20;

@@ -57,7 +57,7 @@ namespace TorteZa.ViewModels.UserListPages
                     return;
                 }
                 loadedUsers = value;
-                AppDataContext.Instatce.SeenUsers = loadedUsers.ToList();
+                AppDataContext.Instance.SeenUsers = loadedUsers.ToList();
                 Device.BeginInvokeOnMainThread(() => OnPropertyChanged());
             }
         }
@@ -107,9 +107,9 @@ namespace TorteZa.ViewModels.UserListPages
 
             if (UserDAL.CurrentUserId > 0)
             {
-                if (AppDataContext.Instatce.SeenUsers != null)
+                if (AppDataContext.Instance.SeenUsers != null)
                 {
-                    LoadedUsers = AppDataContext.Instatce.SeenUsers;
+                    LoadedUsers = AppDataContext.Instance.SeenUsers;
                     // Paging goes on after the cached full pages; their ids are known, so none is
                     // added twice.
                     repeatedIds.UnionWith(loadedUsers.Select(u => u.Id));
@@ -209,9 +209,9 @@ namespace TorteZa.ViewModels.UserListPages
             //загружаем данные
             if (UserDAL.CurrentUserId > 0)
             {
-                if (AppDataContext.Instatce.SeenUsers != null)
+                if (AppDataContext.Instance.SeenUsers != null)
                 {
-                    LoadedUsers = AppDataContext.Instatce.SeenUsers;
+                    LoadedUsers = AppDataContext.Instance.SeenUsers;
                     // Paging goes on after the cached full pages; their ids are known, so none is
                     // added twice.
                     repeatedIds.UnionWith(loadedUsers.Select(u => u.Id));

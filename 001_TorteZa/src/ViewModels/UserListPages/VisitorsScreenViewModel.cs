@@ -45,9 +45,9 @@ namespace TorteZa.ViewModels.UserListPages
             _searchResultMoreCommand = new Command(RunSearchResultMore, () => CanRunSearchResultMore);
             if (UserDAL.CurrentUserId > 0)
             {
-                if (AppDataContext.Instatce.VisitorUsers != null)
+                if (AppDataContext.Instance.VisitorUsers != null)
                 {
-                    LoadedUsers = AppDataContext.Instatce.VisitorUsers;
+                    LoadedUsers = AppDataContext.Instance.VisitorUsers;
                     // Paging goes on after the cached full pages; their ids are known, so none is
                     // added twice.
                     repeatedIds.UnionWith(loadedUsers.Select(u => u.Id));
@@ -106,7 +106,7 @@ namespace TorteZa.ViewModels.UserListPages
                 if (loadedUsers == value)
                     return;
                 loadedUsers = value;
-                AppDataContext.Instatce.VisitorUsers = value.ToList();
+                AppDataContext.Instance.VisitorUsers = value.ToList();
                 Device.BeginInvokeOnMainThread(() => OnPropertyChanged());
             }
         }
@@ -156,9 +156,9 @@ namespace TorteZa.ViewModels.UserListPages
             repeatedIds.Clear();
             if (UserDAL.CurrentUserId > 0)
             {
-                if (AppDataContext.Instatce.VisitorUsers != null)
+                if (AppDataContext.Instance.VisitorUsers != null)
                 {
-                    LoadedUsers = AppDataContext.Instatce.VisitorUsers;
+                    LoadedUsers = AppDataContext.Instance.VisitorUsers;
                     // Paging goes on after the cached full pages; their ids are known, so none is
                     // added twice.
                     repeatedIds.UnionWith(loadedUsers.Select(u => u.Id));
