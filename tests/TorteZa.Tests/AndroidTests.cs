@@ -180,7 +180,7 @@ namespace TorteZa.Tests
 				grid.Items = new[] { users[0], users[2] };
 			});
 			// The grid takes the change after what is already posted.
-			Assert.Equal(new[] { 1002, 1006 }, TestApp.Run(() => ((ListViewAdapter)renderer.Control.GetAdapter()).Items.Cast<UserWrapper>().Select(u => u.msg.Id).ToList()));
+			Assert.Equal(new[] { 1002, 1006 }, TestApp.Run(() => ((ListViewAdapter)renderer.Control.GetAdapter()).Items.Cast<UserWrapper>().Select(u => u.user.Id).ToList()));
 
 			Comment Said(string text) => new Comment("", "Гульназ", 1005, false, "12.12.2026 10:00:00", text, "c-" + text);
 			var said = new[] { Said("Красиво"), Said("Где это?"), Said("В Казани") };
@@ -191,7 +191,7 @@ namespace TorteZa.Tests
 				list.SetElement(comments);
 				comments.Items = said.Skip(1).ToList();
 				comments.DeletedItemsIds = new HashSet<string> { said[0].CommentId };
-				return ((ListViewAdapter)list.Control.GetAdapter()).Items.Cast<CommentWrapper>().Select(c => c.msg.MesText).ToList();
+				return ((ListViewAdapter)list.Control.GetAdapter()).Items.Cast<CommentWrapper>().Select(c => c.comment.MesText).ToList();
 			}));
 		}
 

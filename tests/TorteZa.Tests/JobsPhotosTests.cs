@@ -563,7 +563,7 @@ namespace TorteZa.Tests
 			TestApp.Run(() =>
 			{
 				var rows = ((ListViewAdapter)list.GetAdapter()).Items.Cast<CommentWrapper>().ToList();
-				list.Behaviors.OfType<SwipeExecuteBehavior>().Single().Swipe(rows.FindIndex(r => r.msg.MesText == text), -400);
+				list.Behaviors.OfType<SwipeExecuteBehavior>().Single().Swipe(rows.FindIndex(r => r.comment.MesText == text), -400);
 			});
 			var sheet = TestApp.Next<ActionSheetArguments>();
 			Assert.Equal("Удалить комментарий?", sheet.Title);

@@ -57,7 +57,7 @@ namespace TorteZa.Droid.CustomRenderer
 
         public override int GetItemViewType(Java.Lang.Object p0)
         {
-            var item1 = ((UserWrapper)p0).msg;
+            var item1 = ((UserWrapper)p0).user;
             return 0;
         }
 
@@ -76,7 +76,7 @@ namespace TorteZa.Droid.CustomRenderer
         public override void OnBindItemViewHolder(ListViewHolder holder, Java.Lang.Object entity)
         {
             var viewHolder = (ActiveSearchViewHolder)holder;
-            var item = ((UserWrapper)entity).msg;
+            var item = ((UserWrapper)entity).user;
 
 
             RenderHelper.assignImage(viewHolder.stickerView, context, item.Uri);

@@ -60,7 +60,7 @@ namespace TorteZa.Droid.CustomRenderer
                 // kept, because RemoveAt shifts the next user into slot i.
                 for (int i = 0; i < adapter.Items.Count; )
                 {
-                    var user = ((UserWrapper)adapter.GetItem(i)).msg;
+                    var user = ((UserWrapper)adapter.GetItem(i)).user;
                     bool kept = false;
                     foreach (UserV1 it in this.Element.Items)
                     {
@@ -85,9 +85,9 @@ namespace TorteZa.Droid.CustomRenderer
                 var map = new System.Collections.Generic.Dictionary<int, int>();
                 foreach (UserWrapper it in adapter.Items)
                 {
-                    if (!map.ContainsKey(it.msg.Id))
+                    if (!map.ContainsKey(it.user.Id))
                     {
-                        map.Add(it.msg.Id, 1);
+                        map.Add(it.user.Id, 1);
                     }
 
                 }
@@ -100,10 +100,10 @@ namespace TorteZa.Droid.CustomRenderer
                     {
                         // Only a change of IsOnline replaces the user; other changed fields stay
                         // as they were until the user drops out and comes back.
-                        UserWrapper find_user =  adapterItems.FirstOrDefault(x => x.msg.Id == user.Id);
-                        if (find_user != default(UserWrapper) && find_user.msg.IsOnline != user.IsOnline)
+                        UserWrapper find_user =  adapterItems.FirstOrDefault(x => x.user.Id == user.Id);
+                        if (find_user != default(UserWrapper) && find_user.user.IsOnline != user.IsOnline)
                         {
-                            find_user.msg = user;
+                            find_user.user = user;
                         }
 
                     }
@@ -127,7 +127,7 @@ namespace TorteZa.Droid.CustomRenderer
         {
 
             var adap = ((ActiveSearchDataSourceAdapter)Control.GetAdapter());
-            var user = ((UserWrapper)adap.GetItem(e.P0)).msg;
+            var user = ((UserWrapper)adap.GetItem(e.P0)).user;
             this.Element.NotifyItemSelected(user);
 
         }

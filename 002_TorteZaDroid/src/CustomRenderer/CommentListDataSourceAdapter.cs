@@ -46,7 +46,7 @@ namespace TorteZa.Droid.CustomRenderer
 
         public override int GetItemViewType(Java.Lang.Object p0)
         {
-            return string.IsNullOrEmpty(((CommentWrapper)p0).msg.MesHtml) ? 0 : 1;
+            return string.IsNullOrEmpty(((CommentWrapper)p0).comment.MesHtml) ? 0 : 1;
         }
 
         public override ListViewHolder OnCreateItemViewHolder(ViewGroup parent, int viewType)
@@ -77,7 +77,7 @@ namespace TorteZa.Droid.CustomRenderer
         public override void OnBindItemViewHolder(ListViewHolder holder, Java.Lang.Object entity)
         {
             var commentHolder = (MessagesDataSourceAdapter.MessageViewHolder)holder;
-            var comment = ((CommentWrapper)entity).msg;
+            var comment = ((CommentWrapper)entity).comment;
 
             commentHolder.leftNameDatetimeView.Text = comment.AuthorName + ", " + comment.MesDateTime;
             // authorClicked reads the comment back from the Tag.
@@ -99,7 +99,7 @@ namespace TorteZa.Droid.CustomRenderer
 
         private void authorClicked(object sender, EventArgs e)
         {
-            element.NotifyPersonClicked(((CommentWrapper)((View)sender).Tag).msg.AuthorId);
+            element.NotifyPersonClicked(((CommentWrapper)((View)sender).Tag).comment.AuthorId);
         }
     }
 }

@@ -156,7 +156,7 @@ namespace TorteZa.Droid.CustomRenderer
 
                 foreach (CommentWrapper item in adapter.Items)
                 {
-                    existingElements[item.msg.id] = 1;
+                    existingElements[item.comment.id] = 1;
                 }
 
                 int i = -1; int SCROLL_TO = -1;
@@ -172,14 +172,14 @@ namespace TorteZa.Droid.CustomRenderer
 
                     if (itemCS != null)
                     {
-                        if (existingElements.ContainsKey(item.id) || (itemCS != null && itemCS.msg.id.Equals(item.tempid)))
+                        if (existingElements.ContainsKey(item.id) || (itemCS != null && itemCS.comment.id.Equals(item.tempid)))
                         {
                             // The row at i may be another comment's (one before this left the
                             // list): this comment's own row further down is then moved here
                             // rather than that one being overwritten.
-                            if (!itemCS.msg.id.Equals(item.id) && !itemCS.msg.id.Equals(item.tempid))
+                            if (!itemCS.comment.id.Equals(item.id) && !itemCS.comment.id.Equals(item.tempid))
                             {
-                                CommentWrapper own = adapter.Items.Cast<CommentWrapper>().Skip(i).FirstOrDefault(w => w.msg.id.Equals(item.id));
+                                CommentWrapper own = adapter.Items.Cast<CommentWrapper>().Skip(i).FirstOrDefault(w => w.comment.id.Equals(item.id));
                                 if (own != null)
                                 {
                                     adapter.Remove(own);
@@ -187,9 +187,9 @@ namespace TorteZa.Droid.CustomRenderer
                                     itemCS = own;
                                 }
                             }
-                            if (item.MesDateTime != itemCS.msg.MesDateTime || !item.id.Equals(itemCS.msg.id))
+                            if (item.MesDateTime != itemCS.comment.MesDateTime || !item.id.Equals(itemCS.comment.id))
                             {
-                                itemCS.msg = item;
+                                itemCS.comment = item;
                             }
                             continue;
                         }
@@ -217,7 +217,7 @@ namespace TorteZa.Droid.CustomRenderer
                 {
                     CommentWrapper item = (CommentWrapper)adapter.GetItem(i);
 
-                    if (Element.DeletedItemsIds.Contains(item.msg.CommentId))
+                    if (Element.DeletedItemsIds.Contains(item.comment.CommentId))
                     {
                         adapter.Remove(item);
                         // Steps back one position after removing, so the item that moved into this

@@ -30,7 +30,7 @@ namespace TorteZa.Droid.CustomRenderer
         {
             if (offset <= -100)
             {
-                Element.NotifyDeleteRequested(((CommentWrapper)listViewAdapter.GetItem(position)).msg);
+                Element.NotifyDeleteRequested(((CommentWrapper)listViewAdapter.GetItem(position)).comment);
             }
             listViewAdapter.NotifySwipeExecuteFinished();
         }

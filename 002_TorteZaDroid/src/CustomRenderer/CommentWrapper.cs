@@ -7,11 +7,11 @@ namespace TorteZa.Droid.CustomRenderer
     /// </summary>
     public class CommentWrapper : Java.Lang.Object
     {
-        public Comment msg;
+        public Comment comment;
 
-        public CommentWrapper(Comment msg)
+        public CommentWrapper(Comment comment)
         {
-            this.msg = msg;
+            this.comment = comment;
         }
     }
 }

@@ -121,7 +121,7 @@ namespace TorteZa.Droid.CustomRenderer
         {
             // Users with a known distance get the layout that has the range label (type 2). All
             // others get the plain layout (type 0).
-            if (((UserWrapper)p0).msg.Range > 0)
+            if (((UserWrapper)p0).user.Range > 0)
             {
                 return 2;
             }
@@ -165,7 +165,7 @@ namespace TorteZa.Droid.CustomRenderer
                     wrapper.IsNewItem = false;
                 }
 
-                UserV1 item = wrapper.msg;
+                UserV1 item = wrapper.user;
 
                 int distance = (int)item.Range;
 
@@ -198,7 +198,7 @@ namespace TorteZa.Droid.CustomRenderer
         public override long GetItemId(Java.Lang.Object o)
 
         {
-            return ((UserWrapper)o).msg.Id;
+            return ((UserWrapper)o).user.Id;
         }
 
         //Устанавливаем айди актуальной записи
@@ -207,7 +207,7 @@ namespace TorteZa.Droid.CustomRenderer
             // A position past the end gives -1 instead of an id.
             if (position < this.Items.Count)
             {
-                return ((UserWrapper)this.Items[position]).msg.Id;
+                return ((UserWrapper)this.Items[position]).user.Id;
             }
             else
                 return -1;

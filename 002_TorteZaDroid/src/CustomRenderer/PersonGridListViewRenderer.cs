@@ -170,7 +170,7 @@ namespace TorteZa.Droid.CustomRenderer
                 PersonGridDataSourceAdapter dataSourceAdapter = (PersonGridDataSourceAdapter)Control.GetAdapter();
 
                 // Удаляем завершающий елемент. Он в любом случае будет добавлен заного
-                if (dataSourceAdapter.Items.Count > 1 && ((UserWrapper)dataSourceAdapter.GetItem(dataSourceAdapter.Items.Count - 1)).msg.Id == 0)
+                if (dataSourceAdapter.Items.Count > 1 && ((UserWrapper)dataSourceAdapter.GetItem(dataSourceAdapter.Items.Count - 1)).user.Id == 0)
                 {
                     dataSourceAdapter.Remove(dataSourceAdapter.Items.Count - 1);
                 }
@@ -182,9 +182,9 @@ namespace TorteZa.Droid.CustomRenderer
 
                 foreach (var item in dataSourceAdapter.Items)
                 {
-                    if (!shownIds.ContainsKey(((UserWrapper)item).msg.Id))
+                    if (!shownIds.ContainsKey(((UserWrapper)item).user.Id))
                     {
-                        shownIds.Add(((UserWrapper)item).msg.Id, 1);
+                        shownIds.Add(((UserWrapper)item).user.Id, 1);
                     }
                 }
 
@@ -203,16 +203,16 @@ namespace TorteZa.Droid.CustomRenderer
                         // state differs. Any other item is inserted at pos.
                         if (dataSourceAdapter.ItemCount > pos && shownIds.ContainsKey(item.Id))
                         {
-                            var shown = dataSourceAdapter.Items.Cast<UserWrapper>().Skip(pos).FirstOrDefault(w => w.msg.Id == item.Id);
+                            var shown = dataSourceAdapter.Items.Cast<UserWrapper>().Skip(pos).FirstOrDefault(w => w.user.Id == item.Id);
                             if (shown != null && shown != dataSourceAdapter.GetItem(pos))
                             {
                                 dataSourceAdapter.Remove(shown);
                                 dataSourceAdapter.Add(pos, shown);
                                 changed = true;
                             }
-                            if (item.IsOnline != ((UserWrapper)dataSourceAdapter.GetItem(pos)).msg.IsOnline)
+                            if (item.IsOnline != ((UserWrapper)dataSourceAdapter.GetItem(pos)).user.IsOnline)
                             {
-                                ((UserWrapper)dataSourceAdapter.GetItem(pos)).msg = item;
+                                ((UserWrapper)dataSourceAdapter.GetItem(pos)).user = item;
                             }
                         }
                         else
@@ -228,7 +228,7 @@ namespace TorteZa.Droid.CustomRenderer
                 // checked as well.
                 for (var j = 0; j < dataSourceAdapter.ItemCount; j++)
                 {
-                    var shownId = ((UserWrapper)dataSourceAdapter.GetItem(j)).msg.Id;
+                    var shownId = ((UserWrapper)dataSourceAdapter.GetItem(j)).user.Id;
                     if (shownId != 0 && !Element.Items.Any(item => item != null && item.Id == shownId))
                     {
                         dataSourceAdapter.Remove(j); j--;
@@ -280,7 +280,7 @@ namespace TorteZa.Droid.CustomRenderer
             // Remembered for scroll restore when the grid is shown again.
             lastPosition = e.P0;
 
-            Element.NotifyItemSelected(((UserWrapper)((PersonGridDataSourceAdapter)Control.GetAdapter()).GetItem(e.P0)).msg);
+            Element.NotifyItemSelected(((UserWrapper)((PersonGridDataSourceAdapter)Control.GetAdapter()).GetItem(e.P0)).user);
         }
 
         private static int lastPosition;
@@ -300,7 +300,7 @@ namespace TorteZa.Droid.CustomRenderer
             // The position indexes the adapter's own items, not Element.Items.
             var item = adapter.Items[position];
 
-            Element.ShowBigImage(((UserWrapper)item).msg.Uri);
+            Element.ShowBigImage(((UserWrapper)item).user.Uri);
         }
 
         void headerclicked(object sender, EventArgs eventArgs)

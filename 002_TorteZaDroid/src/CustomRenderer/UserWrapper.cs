@@ -5,12 +5,12 @@ namespace TorteZa.Droid.CustomRenderer
 {
     public class UserWrapper : Java.Lang.Object
     {
-        public UserV1 msg;
+        public UserV1 user;
         public bool IsNewItem = true;
 
-        public UserWrapper(UserV1 msg)
+        public UserWrapper(UserV1 user)
         {
-            this.msg = msg;
+            this.user = user;
         }
     }
 }
