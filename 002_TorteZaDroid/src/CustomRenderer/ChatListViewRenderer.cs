@@ -132,7 +132,7 @@ namespace TorteZa.Droid.CustomRenderer
                 // unchanged rows keep their views and scroll position.
                 if (e.PropertyName == ChatListView.ItemsProperty.PropertyName)
                 {
-                    var vm = (ChatsTelerikScreenViewModel)(adap.nlw2.BindingContext);
+                    var vm = (ChatsTelerikScreenViewModel)(adap.element.BindingContext);
                     vm.LastScrolledDate = DateTime.Now;
 
                     // A mode switch drops every row and gives the list a fresh listener, whose

@@ -40,11 +40,11 @@ namespace TorteZa.Droid.CustomRenderer
         public int AvaWidth = 100;
         public IList<ChatWrapper> tableItems = new List<ChatWrapper>();
         public RadListView lv;
-        public ChatListView nlw2;
+        public ChatListView element;
         public ChatsDataSourceAdapter(Activity context, ChatListView view,RadListView lv) : base(wrap(view.Items.ToList()))
         {
             this.context = context;
-            this.nlw2 = view;
+            this.element = view;
             this.lv = lv;
         }
 

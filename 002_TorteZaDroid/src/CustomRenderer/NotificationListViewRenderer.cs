@@ -152,7 +152,7 @@ namespace TorteZa.Droid.CustomRenderer
                 // Syncs adapter items with the element's list by ID: new IDs are inserted at their
                 // index and IDs gone from the element are removed.
                 if (e.PropertyName == NotificationsListView.ItemsProperty.PropertyName) {
-                    (dsAdapter.nlw2.BindingContext as NotificationsListViewModel).LastScrolledDate = DateTime.Now;
+                    (dsAdapter.element.BindingContext as NotificationsListViewModel).LastScrolledDate = DateTime.Now;
                     HashSet<string> notifSetIDsAdapter = new HashSet<string>();
                     foreach (NotificationWrapper nw in dsAdapter.Items) {
                         notifSetIDsAdapter.Add(nw.Notification.ID);

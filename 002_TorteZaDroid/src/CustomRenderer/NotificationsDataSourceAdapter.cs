@@ -40,7 +40,7 @@ namespace TorteZa.Droid.CustomRenderer
             /// <summary>
             /// The list whose NotifyPersonClicked an avatar tap (clicked2) calls.
             /// </summary>
-            public Views._ListViews.NotificationsListView nlw2;
+            public Views._ListViews.NotificationsListView element;
             static Typeface CurrentFont;
 
             public IList<NotificationWrapper> tableItems;
@@ -53,7 +53,7 @@ namespace TorteZa.Droid.CustomRenderer
                 : base(wrap(new List<Notification>(view.Items)))
             {
                 this.context = context;
-                this.nlw2 = view;
+                this.element = view;
                 this.lv = lv;
             }
             
@@ -324,7 +324,7 @@ namespace TorteZa.Droid.CustomRenderer
                     // The guard checks OwnerId, but FromId is the value passed on.
                     if (notificationModel.OwnerId >= 0)
                     {
-                        nlw2.NotifyPersonClicked(notificationModel.FromId);
+                        element.NotifyPersonClicked(notificationModel.FromId);
 
                     }
                 }
