@@ -66,7 +66,7 @@ namespace TorteZa.ViewModels.CommonPages
             load(personId);
         }
 
-        public void MakeMainPhotoPhoto()
+        public void MakeMainPhoto()
         {
             PhotoDAL.MakeMainPhotoAsync(
                 (s) =>

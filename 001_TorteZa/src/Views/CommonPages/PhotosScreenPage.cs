@@ -348,7 +348,7 @@ namespace TorteZa.Views.CommonPages
             };
             btnPopupMakeMainPhoto.Clicked += (object sender, EventArgs args) => 
                 {
-                    ((PhotosScreenViewModel)BindingContext).MakeMainPhotoPhoto();
+                    ((PhotosScreenViewModel)BindingContext).MakeMainPhoto();
                     processPopup();
                };
             // The two buttons occupy the right half of the screen, stacked one big square apart
