@@ -51,9 +51,9 @@ namespace TorteZa.ViewModels
 				bool signedIn = UserDAL.GetLoginTicket() != null;
 				// RootPage gives the menu only to a user signed in at start; it is handed on once
 				// somebody signs in.
-				if (signedIn && root is RootPage rootPage && root.Master != rootPage.mp)
+				if (signedIn && root is RootPage rootPage && root.Master != rootPage.menuPage)
 				{
-					root.Master = rootPage.mp;
+					root.Master = rootPage.menuPage;
 				}
 				root.IsPresented = false;
 				LastModelNavigated = viewModel;

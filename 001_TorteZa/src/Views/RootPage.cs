@@ -18,7 +18,7 @@ namespace TorteZa.Views
     {
         static RootPage rp;
 
-        public Page mp;
+        public Page menuPage;
         RootPage() 
         {
             try
@@ -28,9 +28,9 @@ namespace TorteZa.Views
 
             
                 MenuViewModel2 vmMenu = MenuViewModel2.getMenu();
-                mp = ViewFactory.CreatePage(this, vmMenu);
+                menuPage = ViewFactory.CreatePage(this, vmMenu);
                 if (UserDAL.GetLoginTicket() != null)
-                    Master = mp;
+                    Master = menuPage;
                 else
                 {
                     Master = new ContentPage() { Title = " " };
