@@ -26,7 +26,7 @@ namespace TorteZa.Views.UserPages
         private readonly MyLabel lblTab3;
         public ContentButton btnAddPhoto;
         public ContentButton btnEditDating;
-        public Image imgButton1;
+        public Image imgSearch;
 	    public Image imgAddPhotoBackground;
         ContentButton btnSearch;
 	    public ContentButton btnLeft;
@@ -159,7 +159,7 @@ namespace TorteZa.Views.UserPages
         }
         public MyScreenPage2()
         {
-            imgButton1 = new Image
+            imgSearch = new Image
             {
                 Source = ImageSource.FromResource("TorteZa.Images.icons.button.png")
             };
@@ -226,7 +226,7 @@ namespace TorteZa.Views.UserPages
             
             this.IsPageTitleNameAndCity = true;
 
-            btnSearch = new ContentButton{Content = imgButton1};
+            btnSearch = new ContentButton{Content = imgSearch};
 
 	        btnSearch.BtnImpl.Clicked += BtnSearch_Clicked;
             // The sizes are set in InitControls, once the page has its size.

@@ -7,7 +7,7 @@ namespace TorteZa.Views.UserPages
     public class PersonScreenPage2 : BaseScreenPage, Interfaces.IPageWithoutEditor
     {
         #region buttons
-        public Image imgButton1 = new Image() { Source = ImageSource.FromResource("TorteZa.Images.icons.button.png") };
+        public Image imgGift = new Image() { Source = ImageSource.FromResource("TorteZa.Images.icons.button.png") };
         public Image imgButton2 = new Image() { Source = ImageSource.FromResource("TorteZa.Images.icons.button.png") };
         public Image imgLeft = new Image() { Source = ImageSource.FromResource("TorteZa.Images.icons.left.png") };
         public Image imgLike = new Image() { Source = ImageSource.FromResource("TorteZa.Images.icons.like.png") };
@@ -101,7 +101,7 @@ namespace TorteZa.Views.UserPages
             // and IndexChanged2 refreshes the arrows.
             ListPhotos.IndexChanged2 += ListPhotos_IndexChanged;
 
-            btnGift = new Views._Shared.ContentButton { Content = imgButton1 };
+            btnGift = new Views._Shared.ContentButton { Content = imgGift };
             btnMessage = new Views._Shared.ContentButton { Content = imgButton2 };
 
             btnGift.BtnImpl.SetBinding(Button.CommandProperty, "GiftCommand");

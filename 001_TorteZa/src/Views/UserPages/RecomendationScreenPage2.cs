@@ -19,7 +19,7 @@ namespace TorteZa.Views.UserPages
 		public ContentButton btnGift;
 		public ContentButton btnLike;
 		public ContentButton btnMessage;
-		public Image imgButton1;
+		public Image imgGift;
 		public Image imgButton2;
 		public Image imgCancelM;
 		public Image imgCancelW;
@@ -36,7 +36,7 @@ namespace TorteZa.Views.UserPages
 
 		public RecomendationScreenPage2()
 		{
-			imgButton1 = new Image
+			imgGift = new Image
 			{
 				Source = ImageSource.FromResource("TorteZa.Images.icons.button.png")
 			};
@@ -125,7 +125,7 @@ namespace TorteZa.Views.UserPages
 			lblPhotoCount.SetBinding(Label.TextProperty, "PhotoNumber");
 			btnLike = new ContentButton { Content = imgLike };
 
-			btnGift = new ContentButton { Content = imgButton1 };
+			btnGift = new ContentButton { Content = imgGift };
 
 
 			btnMessage = new ContentButton { Content = imgButton2 };
